@@ -1,0 +1,6 @@
+using UnityEngine;
+using Lanes;
+
+public class PanelAbility : MonoBehaviour
+{
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using Lanes;
+
+public class PanelAbilityMaxLevel : MonoBehaviour
+{
+
+}

@@ -1,0 +1,6 @@
+internal enum MatchState
+{
+    HasSymbol = 1,
+    HasMatch = 2,
+    HasSymbolAndMatch = 3,
+}

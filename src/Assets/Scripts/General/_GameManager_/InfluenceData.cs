@@ -1,0 +1,12 @@
+using UnityEngine;
+
+using GameProto;
+
+
+namespace Common
+{
+	public struct InfluenceData
+	{
+		public float center;
+	}
+}

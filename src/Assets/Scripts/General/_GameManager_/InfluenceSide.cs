@@ -1,0 +1,11 @@
+namespace Common
+{
+	public enum InfluenceSide
+	{
+		Friendly,
+		OtherFriendly,
+		Enemy,
+
+		All,
+	}
+}

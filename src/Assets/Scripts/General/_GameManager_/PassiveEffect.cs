@@ -1,0 +1,7 @@
+namespace Common
+{
+	internal interface PassiveEffect
+	{
+		void Apply(AttackContext context);
+	}
+}

@@ -1,0 +1,9 @@
+namespace Common
+{
+	public enum PlayerTeam
+	{
+		None = 0,
+		Red = 1,
+		Blue = 2,
+	}
+}

@@ -1,0 +1,10 @@
+using ServiceMessages;
+using Lanes;
+
+namespace Model 
+{
+	public class Shop
+	{
+		public const string VALIDATE_RECEIPT = "ShopValidateReceipt";
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DoubleBar : MonoBehaviour {
+
+    public GenericBar blueBar;
+    public GenericBar redBar;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class OnClickLaunchBattle : MonoBehaviour
+{
+	void OnClick()
+	{
+		FindObjectOfType<PanelWarLobbyManager>().OnButtonCasualPressed();
+	}
+}

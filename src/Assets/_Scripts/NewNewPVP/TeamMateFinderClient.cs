@@ -1,0 +1,34 @@
+using UnityEngine;
+using ServiceMessages;
+using ExitGames.Client.Photon;
+using Lanes;
+
+namespace WarLobby
+{
+	public class TeamMateFinderClient : MonoBehaviour
+	{
+
+		public static TeamMateFinderClient instance;
+		public string MateId;
+		
+		void Awake()
+		{
+			instance = this;
+		}
+		
+		void OnDestroy()
+		{
+			instance = null;
+		}
+		
+		public void Connect()
+		{
+
+		}
+		
+		public void Cancel()
+		{
+			
+		}
+	}
+}

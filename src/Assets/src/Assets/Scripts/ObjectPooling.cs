@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class FakeModel : MonoBehaviour
+{
+	public Common.GameObject model = new Common.GameObject (null);
+}

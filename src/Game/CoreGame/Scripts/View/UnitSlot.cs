@@ -1,0 +1,10 @@
+using UnityEngine;
+using Common;
+
+public class UnitSlot : MonoBehaviour {
+
+	public GameObjectType type;
+	public PlayerTeam team;
+	public float radius;
+	
+}

@@ -1,0 +1,7 @@
+namespace TeamMateFinder
+{
+	public class TeamMateFinder
+	{
+		public const string ASSIGN_TEAM_MATE = "TeamMateFinderAssignTeamMate";
+	};
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+
+
+public class NavChar : MonoBehaviour {
+
+	private UnityEngine.NavMeshAgent agent;
+
+	// Use this for initialization
+	void Start () {
+		agent = GetComponent<UnityEngine.NavMeshAgent>();
+	}
+	
+	// Update is called once per frame
+	void Update () {
+		if( Input.GetMouseButtonDown( 0 ) ) {
+			Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition);
+			RaycastHit hit;
+			if( Physics.Raycast( ray, out hit, 100 ) ) {
+				agent.SetDestination( hit.point );
+			}
+		}
+	}
+}
