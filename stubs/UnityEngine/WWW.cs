@@ -1,0 +1,111 @@
+// Stand-in for Unity's WWW: a real HTTP request made with HttpClient, finished when the reply has arrived.
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public class WWWForm
+    {
+        readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+
+        public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value)); }
+        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
+
+        public byte[] data
+        {
+            get
+            {
+                FormUrlEncodedContent content = new FormUrlEncodedContent(fields);
+                return content.ReadAsByteArrayAsync().Result;
+            }
+        }
+    }
+
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        readonly Task task;
+        byte[] body;
+        string errorText;
+
+        public string url { get; private set; }
+        public Dictionary<string, string> responseHeaders { get; private set; } = new Dictionary<string, string>();
+
+        public WWW(string url) : this(url, null, null) { }
+
+        public WWW(string url, WWWForm form) : this(url, form.data, new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }) { }
+
+        public WWW(string url, byte[] postData) : this(url, postData, null) { }
+
+        public WWW(string url, byte[] postData, Dictionary<string, string> headers)
+        {
+            this.url = url;
+            task = Fetch(postData, headers);
+        }
+
+        async Task Fetch(byte[] postData, Dictionary<string, string> headers)
+        {
+            try
+            {
+                HttpRequestMessage request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+                if (postData != null)
+                {
+                    request.Content = new ByteArrayContent(postData);
+                }
+                if (headers != null)
+                {
+                    foreach (KeyValuePair<string, string> h in headers)
+                    {
+                        if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
+                        {
+                            request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                        }
+                    }
+                }
+                using (HttpResponseMessage response = await client.SendAsync(request).ConfigureAwait(false))
+                {
+                    Dictionary<string, string> read = new Dictionary<string, string>();
+                    read["STATUS"] = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
+                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Headers) read[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+                    foreach (KeyValuePair<string, IEnumerable<string>> h in response.Content.Headers) read[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
+                    responseHeaders = read;
+                    body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
+                    if (!response.IsSuccessStatusCode) errorText = (int)response.StatusCode + " " + response.ReasonPhrase;
+                }
+            }
+            catch (Exception e)
+            {
+                errorText = e.GetBaseException().Message;
+                body = new byte[0];
+            }
+        }
+
+        public bool isDone { get { return task.IsCompleted; } }
+        public float progress { get { return isDone ? 1f : 0f; } }
+        public float uploadProgress { get { return isDone ? 1f : 0f; } }
+        public override bool keepWaiting { get { return !isDone; } }
+        public string error { get { return isDone ? errorText : null; } }
+        public byte[] bytes { get { return isDone ? body : new byte[0]; } }
+        public string text { get { return isDone ? Encoding.UTF8.GetString(body) : ""; } }
+        public Texture2D texture { get { return new Texture2D(1, 1); } }
+        public AssetBundle assetBundle { get { return isDone && errorText == null ? new AssetBundle { name = url } : null; } }
+
+        public void Dispose() { }
+    }
+
+    public class AssetBundle : Object
+    {
+        public string[] GetAllAssetNames() { return new string[0]; }
+
+        public Object LoadAsset(string name) { return Resources.Load(name); }
+
+        public T LoadAsset<T>(string name) where T : Object { return Resources.Load<T>(name); }
+
+        public Object LoadAsset(string name, System.Type type) { return Resources.Load(name, type); }
+
+        public void Unload(bool unloadAllLoadedObjects) { }
+    }
+}
