@@ -2,6 +2,7 @@ using UnityEngine;
 using System;
 using Lanes;
 using System.Collections.Generic;
+using InGame.Utils;
 
 
 public class ShopController : MonoBehaviour {

@@ -6,7 +6,6 @@ using Lanes;
 using ServiceMessages;
 using UnityEngine;
 using WarLobby;
-using PlayerIOClient;
 
 public class CoopManager : MonoBehaviour
 {
@@ -126,7 +125,7 @@ public class CoopManager : MonoBehaviour
     private IEnumerator SendTeam()
     {
         yield return new WaitForEndOfFrame();
-        PlayerIOClient.Message m = PlayerIOClient.Message.Create("TeamLobbyTeamSelected");
+        ServiceMessages.Message m = ServiceMessages.Message.Create("TeamLobbyTeamSelected");
         var team = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes;
         foreach (var hero in team)
         {

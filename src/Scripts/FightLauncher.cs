@@ -4,7 +4,6 @@ using Common;
 using InGame.Utils;
 using Lanes;
 using Model;
-using PlayerIOClient;
 using ServiceMessages;
 using UnityEngine;
 using UnityEngine.SceneManagement;

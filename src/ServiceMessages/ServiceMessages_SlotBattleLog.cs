@@ -1,6 +1,7 @@
 using UnityEngine;
 using ServerMapData;
 using ServiceMessages;
+using InGame.Utils;
 
 public class SlotBattleLog : MonoBehaviour {
 

@@ -69,5 +69,7 @@ namespace UnityEngine
         public float w;
 
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+
+        public static implicit operator Vector2(Vector4 v) { return new Vector2(v.x, v.y); }
     }
 }

@@ -407,8 +407,8 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; }
         public Vector3 extents { get { return size * 0.5f; } set { size = value * 2f; } }
-        public Vector3 min { get { return center - extents; } }
-        public Vector3 max { get { return center + extents; } }
+        public Vector3 min { get { return center - extents; } set { Vector3 hi = max; center = (value + hi) * 0.5f; size = hi - value; } }
+        public Vector3 max { get { return center + extents; } set { Vector3 lo = min; center = (lo + value) * 0.5f; size = value - lo; } }
 
         public Bounds(Vector3 center, Vector3 size) : this()
         {

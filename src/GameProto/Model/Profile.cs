@@ -26,7 +26,7 @@ namespace Model {
 				    Add (material, profile);
 			    });
 			
-			    reward.gachas.ForEach (delegate(Gacha gacha) {
+			    reward.gachas.ForEach (delegate(ServiceMessages.Gacha gacha) {
 				    profile.gachas.Add(gacha);
 			    });
 			

@@ -20,7 +20,7 @@ namespace Model
 
         public const string PARAM_PATTERN = @"\{p\d+\}";
 
-        static IEnumerable<Unit> UnlockedUnits(MetaContentParser metaContent, PlayerProfileData profile) {
+        static IEnumerable<ServiceMessages.Unit> UnlockedUnits(MetaContentParser metaContent, PlayerProfileData profile) {
         	return profile.units.Union(profile.totem_units)
         	    .Join(metaContent.unitsData.Values, up => up.name, ud => ud.id, (up, ud) => new { up, ud })
         	    .Where(a => a.up.level > 0 && !string.IsNullOrEmpty(a.ud.token_name))

@@ -3,6 +3,7 @@ using System.Collections;
 using System;
 using Lanes;
 using ServiceMessages;
+using InGame.Utils;
 
 public class SponsoredController : MonoBehaviour {
 	public GameObject buttonViewAd;

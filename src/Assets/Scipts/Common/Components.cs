@@ -9,9 +9,9 @@ namespace Common
 {
     public static class EnumUtils {
         #region Category flags checks
-        public static bool IsRegularHero(this Category c) { return (c & Category.RegularHero) != 0; }
-        public static bool IsTitan(this Category c) { return (c & Category.Titan) != 0; }
-        public static bool IsTotemUnit(this Category c) { return (c & Category.TotemUnit) != 0; }
+        public static bool IsRegularHero(this Category c) { return ((CategoryFlag)c & CategoryFlag.Hero) != 0; }
+        public static bool IsTitan(this Category c) { return ((CategoryFlag)c & CategoryFlag.Titan) != 0; }
+        public static bool IsTotemUnit(this Category c) { return ((CategoryFlag)c & CategoryFlag.TotemUnit) != 0; }
         public static bool IsArmyUnit(this Category c) { return c == Category.Invoker || c.IsRegularHero() || c.IsTitan(); }
         public static bool IsDps(this Category c) { return (c & Category.Dps) != 0; }
         public static bool IsTank(this Category c) { return (c & Category.Tank) != 0; }

@@ -3,6 +3,7 @@ using System.Collections;
 using Lanes;
 using ServiceMessages;
 using UnityEngine;
+using InGame.Utils;
 
 public class TimerHeroUpgrade : MonoBehaviour
 {

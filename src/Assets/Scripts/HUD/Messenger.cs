@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PlayerIOClient;
 using UnityEngine;
 using ServiceMessages;
 using Hashtable = System.Collections.Hashtable;

@@ -27,7 +27,7 @@ namespace Model
             }
             for (int i = profile.sponsored.previous_army.Count; i < 3; i++)
             {
-                profile.sponsored.previous_army.Add(new Army());
+                profile.sponsored.previous_army.Add(new ServiceMessages.Army());
             }
             for (int i = 0; i < 3; i++)
             {
@@ -178,9 +178,9 @@ namespace Model
             return unit.level;
         }
 
-        public static Unit GetUnit(PlayerProfileData profile, string unit_name)
+        public static ServiceMessages.Unit GetUnit(PlayerProfileData profile, string unit_name)
         {
-            var returnUnit = new Unit();
+            var returnUnit = new ServiceMessages.Unit();
             var unit = profile.sponsored.units.Where((u) => u.name == unit_name).FirstOrDefault();
             returnUnit.level = unit.level;
             returnUnit.power_level = unit.power_level;
@@ -280,7 +280,7 @@ namespace Model
 
         private static void SponsoredUnitLevel(PlayerProfileData profile , SponsoredUnit sponsoredUnit) 
         {
-            IEnumerable<Unit> levelUnits = profile.units.Where((o) => o.level != 0);
+            IEnumerable<ServiceMessages.Unit> levelUnits = profile.units.Where((o) => o.level != 0);
             int maxLevel = 0;
             int maxAutoLevel = 0;
             int maxPowerLevel = 0;

@@ -217,7 +217,7 @@ namespace Common {
             }
             //enemies left lane, right lane, total
             IEnumerable<GameObject> enemyObjects = simulation.GetObjectsOfDifferentTeam(GetTeam());
-            IEnumerable<GameObject> neutralZone = simulation.GetObjects().Where(o => o.team == PlayerTeam.Neutral && o.BonusComponent != null);
+            IEnumerable<GameObject> neutralZone = simulation.GetObjects().Where(o => o.team == PlayerTeam.None && o.BonusComponent != null);
 
             int[] scores = new int[lanes];
             for (int i = 0; i < lanes; i++) {

@@ -2,6 +2,7 @@ using System;
 using Lanes;
 using ServiceMessages;
 using UnityEngine;
+using InGame.Utils;
 
 public class TimeToEndSeason : MonoBehaviour {
   public UILabel label;

@@ -64,7 +64,7 @@ namespace Model
                 context.contextValues.Add("power_level", 0f);
                 context.with = TriggerContext.UnitsFromProfile(profile, metacontent, TriggerContext.Team.Player, true);
 
-                foreach(Unit u in profile.units.Where(u => u.level > 0))
+                foreach(ServiceMessages.Unit u in profile.units.Where(u => u.level > 0))
                 {
                     context.contextValues.Add(u.name, 0f);
 

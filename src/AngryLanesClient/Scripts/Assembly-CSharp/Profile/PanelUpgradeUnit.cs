@@ -1,5 +1,6 @@
 using UnityEngine;
 using Lanes;
+using InGame.Utils;
 
 public class PanelUpgradeUnit : MonoBehaviour
 {

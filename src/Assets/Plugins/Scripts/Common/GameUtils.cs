@@ -479,7 +479,7 @@ namespace Common
             foreach (var object2 in simulation.GetObjects())
             {
                 if(object2.lane != unit.lane || object2.gameObjectId == unit.gameObjectId || (unit.groupId >= 0 && unit.groupId == object2.groupId) ||
-                    ((object2.team == Team.Null && (unit.type != GameObjectType.Unit || object2.type != GameObjectType.ControlBonus || !UnitIsControlBonusCustodian(object2, unit))) ||
+                    ((object2.team == PlayerTeam.None && (unit.type != GameObjectType.Unit || object2.type != GameObjectType.ControlBonus || !UnitIsControlBonusCustodian(object2, unit))) ||
                      (object2.team == unit.team && (object2.type == GameObjectType.Invoker || object2.type == GameObjectType.Tower)) ||
                      (unit.type == GameObjectType.Minion && object2.type == GameObjectType.Unit)))
                     continue;

@@ -3,7 +3,7 @@ using Messages;
 
 namespace Common
 {
-    public class Globals
+    public partial class Globals
     {
         private Dictionary<string, float> rows;
         public float laneLength = 200;

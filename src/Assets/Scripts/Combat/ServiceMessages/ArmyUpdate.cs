@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System;
 using Persistence;
-using UnityEngine.Purchasing.Security;
 
 namespace ServiceMessages {
 	public class ArmyUpdate {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System;
 using Persistence;
-using UnityEngine.Purchasing.Security;
 
 namespace ServiceMessages {
 	public class PublicProfileList {

@@ -1,6 +1,5 @@
 using System;
 using Common;
-using Domain;
 using Persistence;
 using ServiceMessages;
 using UnityEngine;

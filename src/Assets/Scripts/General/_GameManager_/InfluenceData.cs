@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using GameProto;
 
 
 namespace Common

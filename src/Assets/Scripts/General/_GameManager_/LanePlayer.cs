@@ -1,6 +1,6 @@
 using ServiceMessages;
 using Common;
-using Common.Messages;
+using Messages;
 
 namespace Common
 {

@@ -2,8 +2,6 @@ using System;
 using UnityEngine;
 
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using UnityEngine.EventSystems;
 using UnityEngine.Events;
 
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Message = PlayerIOClient.Message;
+using Message = ServiceMessages.Message;
 using System.Linq;
 using Persistence;
 using Model;

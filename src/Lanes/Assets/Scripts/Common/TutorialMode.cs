@@ -31,7 +31,7 @@ namespace Common
 			{
 				factory = new GameObjectFactory(simulation, p, ref objectIdCounter);
 
-				GameObject leader = factory.Create(p.leader, groupId: 0);
+				GameObject leader = factory.Create(p.leader, lane: 0);
 
 				leader.commonZone = true;
 				leader.SummonerComponent.playerId = leader.gameObjectId = p.connection.id;
@@ -129,7 +129,7 @@ namespace Common
 			}
 
 			default:
-				return new Bot(metaContent, bot_id, seed, team, playersCount: 5);
+				return new Bot(metaContent, bot_id, seed, team, skill: 5);
 			}
 		}
 

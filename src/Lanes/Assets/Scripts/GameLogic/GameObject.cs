@@ -5,7 +5,7 @@ using System.Diagnostics;
 namespace Common
 {
 	[DebuggerDisplay("GameObject {gameObjectId} ({team} {this.StatsComponent.stats.name})")]
-	public class GameObject
+	public partial class GameObject
 	{
 		// Public data model. May be sent over the wire
 		public Simulation simulation;
@@ -255,7 +255,7 @@ namespace Common
 			fakeInterrupt = false;
 			changed = changed | this.simulation.RemoveFractionedAttacks(this);
 			changed = changed | (AttackComponent != null ? AttackComponent.Interrupt() : false);
-			changed = changed | (PowerupComponent != null ? PowerupComponent.Interrupt(out fakeInterrupt) : false);
+			changed = changed | (PowerupComponent != null ? PowerupComponent.Interrupt(ref fakeInterrupt) : false);
 			changed = changed | (ProjectileComponent != null ? ProjectileComponent.Interrupt() : false);
 			if (StatsComponent != null) StatsComponent.Interrupt();
 

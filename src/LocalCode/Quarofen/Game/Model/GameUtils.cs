@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using GameProto;
 using Lanes;
 using Common;
 using InGame.Utils;
@@ -217,7 +216,7 @@ public static class ModifyStatsPowerup
                 var sc = target.ShieldComponent;
                 var shield_orig = sc != null ? sc.shield : 0;
                 var shield_next = shield_orig;
-                StatsComponent.Modify(ref shield_next, shield_orig, shield, applyTemporary: true);
+                StatsComponent.Modify(ref shield_next, shield_orig, shield, clampToZero: true);
                 var shieldHit = new Messages.HitParams {
                     shield = (int)(shield_next - shield_orig)
                 };
@@ -310,7 +309,7 @@ public static class ProjectilePowerup
             }
         }
         if( attacked && projectile.ride ) {
-            return PowerupComponent.State.Projectile_Waiting;
+            return PowerupComponent.State.Deploying;
         } else {
             return PowerupComponent.State.Recovering;
         }

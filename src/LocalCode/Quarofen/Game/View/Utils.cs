@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using GameProto;
 using Common;
 using Lanes;
 using InGame.Utils;

@@ -605,7 +605,7 @@ namespace Common
             this.enemy = enemy;
             this.simulation = simulation;
             this.hitParams = hitParams;
-            this.element = attacker != null ? attacker.Stats.element : Element.neutral;
+            this.element = attacker != null ? attacker.Stats.element : Element.None;
             this.currentRound = currentRound;
         }
 
@@ -630,7 +630,7 @@ namespace Common
             this.enemy = state.enemyId >= 0 ? world.GetObjectById(state.enemyId) : null;
             this.simulation = world;
             this.hitParams = state.hitParams;
-            this.element = attacker != null ? attacker.Stats.element : Element.neutral;
+            this.element = attacker != null ? attacker.Stats.element : Element.None;
             this.currentRound = state.currentRound;
         }
 

@@ -66,7 +66,7 @@ namespace Model
 
 		public static List<Token> TokensAllowedToRequest(MetaContentParser content, PlayerProfileData profile)
 		{
-			IEnumerable<Unit> unlockedUnits = profile.units.Where(u => u.level > 0);
+			IEnumerable<ServiceMessages.Unit> unlockedUnits = profile.units.Where(u => u.level > 0);
 
 			IEnumerable<string> unlockedTokenNames = content.unitsData.Values.Where(u => unlockedUnits.Select(inner => inner.name).Contains(u.id)).Select(u => u.token_name).Distinct().Where(t => !string.IsNullOrEmpty(t));
 

@@ -77,17 +77,15 @@ namespace Common
 			if(invoker == null)
 			{
 				// Find the user's invoker instance, which is the "puppet master" controlling our actions
-				invoker = simulation.GetObjectsByType(Messages.GameObjectType.Invoker, gameObject.team)
+				invoker = simulation.GetObjectsByType(GameObjectType.Invoker, gameObject.team)
 						.Where(o => o.SummonerComponent.playerId == playerId).FirstOrDefault();
 			}
 		}
 
-		public bool CurrentPowerHalts => currentPowerup switch 
-			{
-				PowerType.Active => halting[depth],
-				PowerType.Automatic => halting[powerDepth + depth],
-				_ => false
-			};
+		public bool CurrentPowerHalts =>
+			currentPowerup == PowerType.Active ? halting[depth] :
+			currentPowerup == PowerType.Automatic ? halting[powerDepth + depth] :
+			false;
 			
 		public bool Halting => Attacking && CurrentPowerHalts;
 		
@@ -337,7 +335,7 @@ namespace Common
 			evnt.parameters = new Dictionary<string, float> ();
 			evnt.powerId = powerup.id;
 
-			bool elasticTarget = (powerup.influence.flags & Messages.InfluenceFlags.ElasticTarget) != 0;
+			bool elasticTarget = (powerup.influence.flags & InfluenceFlags.ElasticTarget) != 0;
 
 			switch(powerup.action) {
 			case ActionType.Spawn:
@@ -368,7 +366,7 @@ namespace Common
 				}
 				else
 				{
-					evnt.position = gameObject.posx + (powerup.influence.distance * gameObject.SpeedFactor());
+					evnt.position = gameObject.posx + (powerup.influence.distance * GameUtils.SpeedFactor(gameObject));
 					evnt.lane = gameObject.lane;
 				}
 

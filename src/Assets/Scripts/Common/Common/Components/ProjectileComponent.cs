@@ -108,7 +108,7 @@ namespace Common
 
 			// Impact condition
 			bool impact = inRange(targetPos, this.posx, nextPos + extraReach * direction + frontier) && 
-				(simulation.globals.CommonZone(targetPos) || targetLane == config.targetLane); 
+				(GameUtils.CommonZone(simulation.globals, targetPos) || targetLane == config.targetLane); 
 			
 			// Adjust next position to target
 			if(impact && direction * (targetPos - nextPos) < extraReach)

@@ -2,7 +2,7 @@ using ServiceMessages;
 
 using System;
 using System.Collections.Generic;
-using Common.Messages;
+using Messages;
 
 namespace Common
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Lanes;
-using Model.Campaign;
+using static Model.Campaign;
 using ServiceMessages;
 
 namespace Common
@@ -38,7 +38,7 @@ namespace Common
             if (campaignBattle + 1 < profile.campaignBattles.Count)
             {
                 var next = profile.campaignBattles[campaignBattle + 1];
-                if (next.status == Status.Lock)
+                if (next.status == Status.Locked)
                 {
                     next.status = Status.Fight;
                 }

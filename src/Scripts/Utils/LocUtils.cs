@@ -1,0 +1,71 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Lanes;
+
+namespace InGame.Utils
+{
+    public static class LocUtils
+    {
+        const string LanguagePref = "language";
+        const string DefaultLanguage = "en";
+
+        static readonly Dictionary<SystemLanguage, string> systemLanguages = new Dictionary<SystemLanguage, string> {
+            { SystemLanguage.English, "en" },
+            { SystemLanguage.Spanish, "es" },
+            { SystemLanguage.Portuguese, "pt" },
+            { SystemLanguage.Russian, "ru" },
+            { SystemLanguage.Italian, "it" },
+            { SystemLanguage.French, "fr" },
+            { SystemLanguage.German, "de" },
+        };
+
+        static LocalizationParser parser;
+
+        public static bool Downloaded
+        {
+            get { return parser != null; }
+        }
+
+        /// <summary>
+        /// Takes the localisation table (the TSV of localization.tsv.gz) once it is downloaded.
+        /// </summary>
+        public static void Load(string tsv)
+        {
+            parser = new LocalizationParser(tsv);
+        }
+
+        /// <summary>
+        /// The player's choice if made, else the device's language, else English.
+        /// </summary>
+        public static string GetLanguage()
+        {
+            string language;
+            if (!systemLanguages.TryGetValue(Application.systemLanguage, out language))
+                language = DefaultLanguage;
+            return PlayerPrefs.GetString(LanguagePref, language);
+        }
+
+        public static void SetLanguage(string language)
+        {
+            PlayerPrefs.SetString(LanguagePref, language);
+        }
+
+        public static bool HasKey(string tid)
+        {
+            if (parser == null)
+                return false;
+            Dictionary<string, string> strings = parser.GetDictionary(GetLanguage());
+            return strings != null && strings.ContainsKey(tid);
+        }
+
+        /// <summary>
+        /// The text of tid in the current language with args put in its {0}, {1}...; tid itself when the table
+        /// has no text for it.
+        /// </summary>
+        public static string Localize(this string tid, params object[] args)
+        {
+            string text = parser == null ? tid : parser.Localize(tid, GetLanguage());
+            return args.Length == 0 ? text : string.Format(text, args);
+        }
+    }
+}
