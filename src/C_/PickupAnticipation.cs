@@ -3,6 +3,7 @@ using CoreGame;
 using Common;
 using System;
 using Messages;
+using GameUtils = CoreGame.GameUtils;
 
 public class PickupAnticipation : MonoBehaviour
 {

@@ -3,6 +3,7 @@ using UnityEngine;
 using Common;
 using CoreGame;
 using System.Collections;
+using GameUtils = CoreGame.GameUtils;
 
 public class PickupView : MonoBehaviour, ViewInterface
 {

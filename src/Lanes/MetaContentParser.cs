@@ -9,6 +9,7 @@ using InGame.Utils;
 using System.Diagnostics;
 using System.Globalization;
 using Lanes.MiniJSON;
+using Achievement = Model.Achievement;
 
 namespace Lanes {
 	public class MetaContentParser {
@@ -447,7 +448,7 @@ namespace Lanes {
 				//Fill the Gacha list with the correspondent number of Gachas
 				var gachaNum = Common.Parameter.ParseInt(gachaParams, gachaType);
 				for(var i = 0; i < gachaNum; i++) {
-					var gacha = new Gacha();
+					var gacha = new ServiceMessages.Gacha();
 					bundle.gachas.Add(gacha);
 					gacha.type = gachaType;
 				}

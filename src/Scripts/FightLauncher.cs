@@ -8,6 +8,7 @@ using ServiceMessages;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;
+using GameObject = UnityEngine.GameObject;
 
 public class FightLauncher : MonoBehaviour
 {

@@ -39,37 +39,22 @@ namespace Persistence
 			return GetInt(key) ?? defaultValue;
 		}
 
-		public long? GetLong(string key)
-		{
-			object value = Get(key);
-			return value == null ? (long?)null : Convert.ToInt64(value, CultureInfo.InvariantCulture);
-		}
-
 		public long GetLong(string key, long defaultValue)
 		{
-			return GetLong(key) ?? defaultValue;
-		}
-
-		public float? GetFloat(string key)
-		{
 			object value = Get(key);
-			return value == null ? (float?)null : Convert.ToSingle(value, CultureInfo.InvariantCulture);
+			return value == null ? defaultValue : Convert.ToInt64(value, CultureInfo.InvariantCulture);
 		}
 
 		public float GetFloat(string key, float defaultValue)
 		{
-			return GetFloat(key) ?? defaultValue;
-		}
-
-		public double? GetDouble(string key)
-		{
 			object value = Get(key);
-			return value == null ? (double?)null : Convert.ToDouble(value, CultureInfo.InvariantCulture);
+			return value == null ? defaultValue : Convert.ToSingle(value, CultureInfo.InvariantCulture);
 		}
 
 		public double GetDouble(string key, double defaultValue)
 		{
-			return GetDouble(key) ?? defaultValue;
+			object value = Get(key);
+			return value == null ? defaultValue : Convert.ToDouble(value, CultureInfo.InvariantCulture);
 		}
 
 		public bool? GetBool(string key)
@@ -83,26 +68,16 @@ namespace Persistence
 			return GetBool(key) ?? defaultValue;
 		}
 
-		public string GetString(string key)
-		{
-			object value = Get(key);
-			return value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
-		}
-
 		public string GetString(string key, string defaultValue)
 		{
-			return GetString(key) ?? defaultValue;
-		}
-
-		public DateTime? GetDateTime(string key)
-		{
 			object value = Get(key);
-			return value == null ? (DateTime?)null : Convert.ToDateTime(value, CultureInfo.InvariantCulture);
+			return value == null ? defaultValue : Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
 
 		public DateTime GetDateTime(string key, DateTime defaultValue)
 		{
-			return GetDateTime(key) ?? defaultValue;
+			object value = Get(key);
+			return value == null ? defaultValue : Convert.ToDateTime(value, CultureInfo.InvariantCulture);
 		}
 
 		public DatabaseArray GetArray(string key)
@@ -150,11 +125,6 @@ namespace Persistence
 		{
 			object value = values[index];
 			return value == null ? null : Convert.ToString(value, CultureInfo.InvariantCulture);
-		}
-
-		public DatabaseArray GetArray(int index)
-		{
-			return values[index] as DatabaseArray;
 		}
 
 		public DatabaseObject GetObject(int index)

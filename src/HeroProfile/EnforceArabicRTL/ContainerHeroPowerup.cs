@@ -7,6 +7,7 @@ using Model;
 using Lanes;
 using InGame.Utils;
 using TrackingHelper;
+using GameObject = UnityEngine.GameObject;
 
 public class ContainerHeroPowerup : MonoBehaviour {
 

@@ -6,6 +6,7 @@ using Common;
 using Model;
 using Lanes;
 using TrackingHelper;
+using GameObject = UnityEngine.GameObject;
 
 
 public class CostSpeedUp : MonoBehaviour {

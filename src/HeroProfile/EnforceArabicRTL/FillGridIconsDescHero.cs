@@ -4,6 +4,7 @@ using System;
 using Messages ;
 using Common;
 using InGame.Utils;
+using GameObject = UnityEngine.GameObject;
 
 public class FillGridIconsDescHero : MonoBehaviour {
 

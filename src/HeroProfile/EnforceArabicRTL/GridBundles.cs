@@ -3,6 +3,7 @@ using ServiceMessages;
 using Common;
 using Lanes;
 using Brain;
+using GameObject = UnityEngine.GameObject;
 
 public class GridBundles : MonoBehaviour {
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Lanes;
 using Common ;
+using GameObject = UnityEngine.GameObject;
 
 public class HeroAltarController : MonoBehaviour {
 

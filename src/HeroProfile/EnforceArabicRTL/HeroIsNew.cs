@@ -5,6 +5,7 @@ using ServiceMessages;
 using Common;
 using Model;
 using Lanes;
+using GameObject = UnityEngine.GameObject;
 
 public class HeroIsNew : MonoBehaviour {
 

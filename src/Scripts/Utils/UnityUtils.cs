@@ -10,6 +10,7 @@ using Lanes;
 using IO.Photon;
 using UnityEngine;
 using UnityEngine.Purchasing;
+using GameObject = UnityEngine.GameObject;
 
 namespace InGame.Utils
 {

@@ -421,7 +421,7 @@ namespace Common
                         i.flags |= InfluenceFlags.All;
                     }
                     string side = item[(int)InfluenceRow.Side].ToString();
-                    i.side = side.Count() == 0 ? InfluenceSide.Both : (InfluenceSide)(Enum.Parse(typeof(InfluenceSide), side));
+                    i.side = side.Count() == 0 ? InfluenceSide.All : (InfluenceSide)(Enum.Parse(typeof(InfluenceSide), side));
                     i.units = (GameObjectType)(TextUtils.ParseFlags<GameObjectType>(item[(int)InfluenceRow.Units].ToString(), TextUtils.FirstCaps));
                     i.block = (GameObjectType)(TextUtils.ParseFlags<GameObjectType>(item[(int)InfluenceRow.Block].ToString(), TextUtils.FirstCaps));
                     i.sortFormula = item[(int)InfluenceRow.SortFormula].ToString();

@@ -10,6 +10,7 @@ using Lanes;
 using Common;
 
 using InGame.Utils;
+using GameObject = UnityEngine.GameObject;
 
 public class ContainerMissionController : MonoBehaviour
 {

@@ -8,6 +8,7 @@ using InGame;
 using Common;
 using Model;
 using DateTimeTools = InGame.Utils.DateTimeTools;
+using GameObject = UnityEngine.GameObject;
 
 public class HeroCardManager : MonoBehaviour {
 	//--

@@ -4,6 +4,7 @@ using ServiceMessages;
 using Common;
 using Model.Battle;
 using Lanes;
+using GameObject = UnityEngine.GameObject;
 
 public class PanelWarLobbyManager : MonoBehaviour
 {

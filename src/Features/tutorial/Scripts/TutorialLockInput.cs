@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Common;
+using GameObject = UnityEngine.GameObject;
 
 public class TutorialLockInput : MonoBehaviour {
 	

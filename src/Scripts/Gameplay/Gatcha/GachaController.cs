@@ -6,6 +6,7 @@ using Lanes;
 using Common;
 using ServiceMessages;
 using System;
+using GameObject = UnityEngine.GameObject;
 
 public class GachaController : MonoBehaviour
 {

@@ -8,6 +8,7 @@ using Common;
 
 using Player = Common.GameObject;
 using ModelConnection = ViewModels.ModelConnection;
+using GameUtils = CoreGame.GameUtils;
 
 public class Hud_Powerup : MonoBehaviour
 {

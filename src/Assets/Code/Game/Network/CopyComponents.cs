@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameProto;
 
 namespace Lanes {
 public class ReadOnlyAttribute : PropertyAttribute {}

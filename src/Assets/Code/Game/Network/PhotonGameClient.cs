@@ -7,14 +7,11 @@ using System;
 using Random = UnityEngine.Random;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 using Lanes;
-using PlayMaker;
 using ExitGames.Client.Photon;
 using ExitGames.Client.Photon.LoadBalancing;
-using Engine.Serialization;
 using eventType = ExitGames.Client.Photon.EventCode;
 using ServiceMessages;
 using UnityEngine.SceneManagement;
-using UnityEngine.Advertisements;
 using Common;
 using InGame.Utils;
 

@@ -9,6 +9,7 @@ using Model;
 using ServiceMessages;
 
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 
 // top-level logic for handling the content of the missions panels
 public class PanelQuestsController : MonoBehaviour

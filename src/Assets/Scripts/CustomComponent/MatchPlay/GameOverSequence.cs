@@ -1,6 +1,8 @@
 using UnityEngine;
 using Common;
 using CoreGame;
+using GameObject = UnityEngine.GameObject;
+using GameUtils = CoreGame.GameUtils;
 
 public class GameOverSequence : MonoBehaviour 
 {

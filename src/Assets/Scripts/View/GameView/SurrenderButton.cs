@@ -1,6 +1,7 @@
 using Common;
 using InGame.Utils;
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 
 public class SurrenderButton : MonoBehaviour
 {

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Model = Engine.Models.ProfileModel;
+using GameObject = UnityEngine.GameObject;
 
 public class MainMenuCamera : MonoBehaviour {
   public static MainMenuCamera instance;

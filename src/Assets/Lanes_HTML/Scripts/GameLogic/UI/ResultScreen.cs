@@ -8,6 +8,7 @@ using Model;
 using Triggering;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using GameObject = UnityEngine.GameObject;
 
 public class ResultScreen : MonoBehaviour
 {

@@ -7,6 +7,7 @@ using InGame.Utils;
 using Lanes;
 using Model;
 using UnityEngine;
+using GameObject = UnityEngine.GameObject;
 
 public class RewardController : MonoBehaviour
 {

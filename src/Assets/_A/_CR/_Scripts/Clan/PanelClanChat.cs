@@ -5,6 +5,7 @@ using Common;
 using ServiceMessages;
 using System;
 using Lanes;
+using GameObject = UnityEngine.GameObject;
 
 /// <summary>
 /// this class controls the diversity of tabs we could possibly find in the chat screen

@@ -8,11 +8,6 @@ using System;
 using InGame.Utils;
 using Common;
 using game;
-using Common.TitanBrawl;
-using DataTable;
-#if !UNITY_ANDROID
-using PlayerIO;
-#endif
 using UnityEngine.SceneManagement;
 
 namespace Lanes {
@@ -118,7 +113,7 @@ namespace Lanes {
 
       string platform = "android";
 
-      string serverURL = String.Format("http://{0}/{1}/{2}", "lobby-proxy.example", platform, "1.4");
+      string serverURL = String.Format("http://{0}/{1}/{2}", localhost ? "127.0.0.1" : useCustomIP ? customIP : "lobby-proxy.example", platform, "1.4");
       WWW www = new WWW(serverURL);
       yield return www;
       Debug.Log("ClientSession.Start : serverURL: " + serverURL);

@@ -6,6 +6,8 @@ using CoreGame;
 using InGame.View;
 using Messages;
 using UnityEngine;
+using GameObject = Common.GameObject;
+using GameUtils = CoreGame.GameUtils;
 
 public class TowerView : MonoBehaviour, ViewInterface
 {

@@ -1,0 +1,9 @@
+namespace ServiceMessages
+{
+	public class ClanInboxMessage
+	{
+		public string msg = string.Empty;
+		public PublicProfile sender;
+		public double timestamp;
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class HelpShiftManager : MonoBehaviour
+{
+	public static bool IsOpen { get; private set; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SocialManager : MonoBehaviour
+{
+	public static bool LoginInProgress { get; private set; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class IAPManager : MonoBehaviour
+{
+    public static bool PurchaseInProgress { get; private set; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class AdsController : MonoBehaviour
+{
+	public static bool IsPlaying { get; private set; }
+}
