@@ -1,4 +1,7 @@
 using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -7,18 +10,39 @@ namespace Host
     public static class Program
     {
         public const string FirstScene = "Splash";
+        const string Usage = "usage: Host [frames] [--server 127.0.0.1:PORT] [--data DIR]";
+
+        /// <summary>The lobby proxy's address (host:port) that the scenes' ClientSession asks.</summary>
+        public static string Lobby { get; set; }
 
         public static int Main(string[] args)
         {
             int frames = 600;
-            if (args.Length > 0 && !int.TryParse(args[0], out frames))
+            string data = "host-data";
+            for (int i = 0; i < args.Length; i++)
             {
-                Console.Error.WriteLine("usage: Host [frames]");
-                return 2;
+                if (args[i] == "--server" && i + 1 < args.Length) Lobby = args[++i];
+                else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+                else if (!int.TryParse(args[i], out frames))
+                {
+                    Console.Error.WriteLine(Usage);
+                    return 2;
+                }
             }
-            Start();
-            EngineLoop.Run(frames);
-            PlayerPrefs.Save();
+            data = Path.GetFullPath(data);
+            Application.persistentDataPath = data;
+            PlayerPrefs.Load(Path.Combine(data, "PlayerPrefs.txt"));
+            Process server = Lobby == null ? StartServer(Path.Combine(data, "server")) : null;
+            try
+            {
+                Start();
+                Run(frames, null);
+            }
+            finally
+            {
+                PlayerPrefs.Save();
+                if (server != null) StopServer(server);
+            }
             return 0;
         }
 
@@ -27,6 +51,55 @@ namespace Host
             EngineLoop.Reset();
             Scenes.RegisterAll();
             SceneManager.LoadScene(FirstScene);
+        }
+
+        /// <summary>
+        /// Runs frames at the pace of real time, so the game's timeouts measure the same time as the network does,
+        /// until the frame limit, the game quits or until() holds; then the game is told it quits.
+        /// </summary>
+        public static int Run(int frames, Func<bool> until)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            int frame = 0;
+            while (frame < frames && !EngineLoop.QuitRequested && (until == null || !until()))
+            {
+                EngineLoop.RunFrame();
+                frame++;
+                int ahead = (int)(frame * Time.Step * 1000 - clock.ElapsedMilliseconds);
+                if (ahead > 0) Thread.Sleep(ahead);
+            }
+            EngineLoop.BroadcastToAll("OnApplicationQuit", null);
+            return frame;
+        }
+
+        static Process StartServer(string data)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                UseShellExecute = false,
+            };
+            info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Server.dll"));
+            info.ArgumentList.Add("--data");
+            info.ArgumentList.Add(data);
+            Process server = Process.Start(info);
+            string line;
+            while ((line = server.StandardOutput.ReadLine()) != null && !line.StartsWith("LOBBY "))
+            {
+                Console.WriteLine(line);
+            }
+            if (line == null) throw new InvalidOperationException("the server stand-in did not start");
+            Lobby = line.Substring("LOBBY ".Length);
+            server.OutputDataReceived += (sender, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
+            server.BeginOutputReadLine();
+            return server;
+        }
+
+        static void StopServer(Process server)
+        {
+            server.StandardInput.Close();
+            if (!server.WaitForExit(5000)) server.Kill();
         }
     }
 }

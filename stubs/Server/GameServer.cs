@@ -40,8 +40,6 @@ namespace LanesServer
         public string LoginError { get; set; }
         /// <summary>The version the LoginResponse names.</summary>
         public string LoginVersion { get; set; }
-        /// <summary>The lobby proxy answers 503 while set.</summary>
-        public bool Maintenance { get; set; }
 
         class Player
         {
@@ -129,6 +127,18 @@ namespace LanesServer
 
         #region Content
 
+        /// <summary>The MD5 of each gzipped content file, as the LoginResponse's chk gives it.</summary>
+        public Dictionary<string, object> ContentChecksums()
+        {
+            return checksums.ToDictionary(kv => kv.Key, kv => (object)kv.Value);
+        }
+
+        /// <summary>Where each content file is served, as the LoginResponse's contentURLs gives it.</summary>
+        public Dictionary<string, object> ContentURLs()
+        {
+            return checksums.ToDictionary(kv => kv.Key, kv => (object)("http://" + LobbyAddress + "/content/" + kv.Key));
+        }
+
         void LoadContent()
         {
             foreach (string filename in ContentFiles)
@@ -186,14 +196,14 @@ namespace LanesServer
             {
                 Log("HTTP content " + path[1]);
             }
-            else if (path.Length == 2 && !Maintenance)
+            else if (path.Length == 2)
             {
                 Log("HTTP lobby proxy for " + path[0] + " " + path[1]);
                 body = Encoding.UTF8.GetBytes("127.0.0.1:" + TcpPort);
             }
             else
             {
-                context.Response.StatusCode = Maintenance ? 503 : 404;
+                context.Response.StatusCode = 404;
                 return;
             }
             context.Response.OutputStream.Write(body, 0, body.Length);
@@ -328,8 +338,8 @@ namespace LanesServer
                 c.deviceId = deviceId;
                 Log("login of " + deviceId + " as " + player.profile.pub.id);
                 reply["version"] = LoginVersion;
-                reply["chk"] = checksums.ToDictionary(kv => kv.Key, kv => (object)kv.Value);
-                reply["contentURLs"] = checksums.ToDictionary(kv => kv.Key, kv => (object)("http://" + LobbyAddress + "/content/" + kv.Key));
+                reply["chk"] = ContentChecksums();
+                reply["contentURLs"] = ContentURLs();
             }
             Send(c, Message.Create("LoginResponse", Json.Serialize(reply)));
         }

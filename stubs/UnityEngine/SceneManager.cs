@@ -1,6 +1,7 @@
 // Stand-in for Unity's SceneManager: a scene is a builder that the host registers under the scene's name.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
@@ -13,6 +14,11 @@ namespace UnityEngine.SceneManagement
         public int buildIndex { get; internal set; }
         public bool isLoaded { get { return name != null; } }
         public bool IsValid() { return name != null; }
+
+        public GameObject[] GetRootGameObjects()
+        {
+            return EngineLoop.SceneObjects().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToArray();
+        }
     }
 
     public static class SceneManager

@@ -1,4 +1,4 @@
-// Stand-in for Unity's WWW: a real HTTP request made with HttpClient, finished when the reply has arrived.
+// Stand-in for Unity's WWW: a real HTTP request made with HttpClient to 127.0.0.1, finished when the reply has arrived; other addresses answer as an offline device would.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -43,7 +43,17 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            task = Fetch(postData, headers);
+            Uri uri;
+            if (Uri.TryCreate(url, UriKind.Absolute, out uri) && uri.IsLoopback)
+            {
+                task = Fetch(postData, headers);
+            }
+            else
+            {
+                errorText = "Cannot resolve destination host: this machine reaches only 127.0.0.1";
+                body = new byte[0];
+                task = Task.CompletedTask;
+            }
         }
 
         async Task Fetch(byte[] postData, Dictionary<string, string> headers)

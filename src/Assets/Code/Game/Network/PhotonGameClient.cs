@@ -203,7 +203,7 @@ public class PhotonGameClient : PhotonBaseClient {
 		ClientSession.OnBattleConnected();
 		timeout.Begin("game_timeout");
 		
-		if(GameManager.NextGameMode == Common.EGameMode.Invalid) { //If the scene was run directly instead of through an event (i.e. for training mode) just create a match against a bot
+		if(GameManager.NextGameMode == Common.EGameMode.None) { //If the scene was run directly instead of through an event (i.e. for training mode) just create a match against a bot
 			GameManager.NextGameMode = Common.EGameMode.Ranked;
 			GameManager.PlayAgainstBot = true;
 			Common.Logger.LogWarning(string.Format("No Game Mode found, will create a {0} game against a bot.", GameManager.NextGameMode));
