@@ -14,6 +14,8 @@ public abstract class UITweener : MonoBehaviour
     float mFactor;
     float mDirection = 1f;
 
+    public float tweenFactor { get { return mFactor; } set { mFactor = Mathf.Clamp01(value); } }
+
     protected abstract void OnUpdate(float factor);
 
     void Start() { Update(); }

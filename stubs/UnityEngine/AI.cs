@@ -1,11 +1,14 @@
-// Stand-in for Unity's navigation: an agent walks straight to its destination at its speed, one frame at a time.
+// Stand-in for Unity's navigation: an agent walks straight to its destination at its speed, one frame at a time; the whole ground is open navmesh.
 namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
     {
         Vector3 destinationValue;
-        bool hasPath;
 
+        public bool hasPath { get; private set; }
+        public bool pathPending { get { return false; } }
+        public Vector3 velocity { get; set; }
+        public float acceleration { get; set; } = 8f;
         public float speed { get; set; } = 3.5f;
         public float radius { get; set; } = 0.5f;
         public float stoppingDistance { get; set; }
@@ -33,8 +36,31 @@ namespace UnityEngine.AI
 
         internal void Move()
         {
-            if (!hasPath || isStopped || !isActiveAndEnabled) return;
-            transform.position = Vector3.MoveTowards(transform.position, destinationValue, speed * Time.deltaTime);
+            if (!hasPath || isStopped || !isActiveAndEnabled)
+            {
+                velocity = Vector3.zero;
+                return;
+            }
+            Vector3 before = transform.position;
+            transform.position = Vector3.MoveTowards(before, destinationValue, speed * Time.deltaTime);
+            velocity = Time.deltaTime > 0f ? (transform.position - before) / Time.deltaTime : Vector3.zero;
+            if (transform.position == destinationValue) hasPath = false;
+        }
+    }
+
+    public struct NavMeshHit
+    {
+        public Vector3 position { get; internal set; }
+    }
+
+    public static class NavMesh
+    {
+        public const int AllAreas = -1;
+
+        public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
+        {
+            hit = new NavMeshHit { position = targetPosition };
+            return false;
         }
     }
 

@@ -89,10 +89,12 @@ namespace UnityEngine
         public void Play(string stateName) { Play(StringToHash(stateName), 0); }
         public void Play(string stateName, int layer) { Play(StringToHash(stateName), layer); }
         public void Play(string stateName, int layer, float normalizedTime) { Play(StringToHash(stateName), layer); }
+        public void Play(int stateNameHash) { Play(stateNameHash, 0); }
         public void Play(int stateNameHash, int layer) { states[layer] = new AnimatorStateInfo { hash = stateNameHash, started = Time.time }; }
         public void Play(int stateNameHash, int layer, float normalizedTime) { Play(stateNameHash, layer); }
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
         public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName, layer); }
+        public void CrossFade(int stateHashName, float transitionDuration, int layer, float normalizedTime) { Play(stateHashName, layer); }
         public bool HasState(int layerIndex, int stateID) { return true; }
         public void Rebind() { values.Clear(); }
         public void Update(float deltaTime) { }
@@ -200,6 +202,9 @@ namespace UnityEngine
         internal bool emitting = true;
 
         public Color startColor { get; set; } = Color.white;
+        public float startRotation { get; set; }
+        public float duration { get; set; } = 5f;
+        public float playbackSpeed { get; set; } = 1f;
         public bool loop { get; set; }
         public bool isPlaying { get { return playing; } }
         public float time { get; set; }

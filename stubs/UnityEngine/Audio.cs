@@ -6,6 +6,8 @@ namespace UnityEngine
         public float length { get; set; } = 1f;
     }
 
+    public class AudioListener : Behaviour { }
+
     public class AudioSource : Behaviour
     {
         float startedAt = -1f;

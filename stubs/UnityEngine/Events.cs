@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEvent and UnityAction.
+// Stand-in for Unity's UnityEvent and UnityAction; the listeners a scene builder adds stand for the ones set in the inspector.
 using System.Collections.Generic;
 
 namespace UnityEngine.Events
@@ -14,6 +14,7 @@ namespace UnityEngine.Events
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
+        public int GetPersistentEventCount() { return listeners.Count; }
 
         public void Invoke()
         {

@@ -93,8 +93,16 @@ namespace UnityEngine
         internal override Bounds LocalBounds { get { return new Bounds(center, new Vector3(radius * 2f, height, radius * 2f)); } }
     }
 
+    public class Collider2D : Behaviour { }
+
     public static class Physics
     {
+        public static bool Raycast(Ray ray)
+        {
+            RaycastHit hit;
+            return Raycast(ray, out hit, float.MaxValue, -1);
+        }
+
         public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Raycast(ray, out hitInfo, float.MaxValue, -1); }
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { return Raycast(ray, out hitInfo, maxDistance, -1); }
@@ -121,9 +129,19 @@ namespace UnityEngine
             return Raycast(new Ray(origin, direction), out hit, maxDistance, -1);
         }
 
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
+        }
+
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo)
         {
             return Raycast(new Ray(start, end - start), out hitInfo, Vector3.Distance(start, end), -1);
+        }
+
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask)
+        {
+            return Raycast(new Ray(start, end - start), out hitInfo, Vector3.Distance(start, end), layerMask);
         }
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask)

@@ -74,6 +74,12 @@ namespace UnityEngine
         public Vector2 GetTextureOffset(string key) { return Get(key + "_ST_offset", Vector2.zero); }
         public void SetTextureScale(string key, Vector2 value) { properties[key + "_ST_scale"] = value; }
         public Vector2 GetTextureScale(string key) { return Get(key + "_ST_scale", Vector2.one); }
+
+        public void CopyPropertiesFromMaterial(Material mat)
+        {
+            properties.Clear();
+            foreach (KeyValuePair<string, object> p in mat.properties) properties[p.Key] = p.Value;
+        }
     }
 
     public class Renderer : Component
@@ -86,6 +92,8 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public bool receiveShadows { get; set; }
         public bool useLightProbes { get; set; }
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
+        public Rendering.ReflectionProbeUsage reflectionProbeUsage { get; set; } = Rendering.ReflectionProbeUsage.BlendProbes;
         public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } }
 
         public Material[] sharedMaterials
@@ -135,12 +143,22 @@ namespace UnityEngine
     public class Projector : Behaviour
     {
         public Material material { get; set; }
+        public float orthographicSize { get; set; } = 2f;
+    }
+
+    public struct LOD
+    {
+        public Renderer[] renderers;
     }
 
     public class LODGroup : Component
     {
         public bool enabled { get; set; } = true;
+
+        public LOD[] GetLODs() { return new LOD[0]; }
     }
+
+    public class Light : Behaviour { }
 
     public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
@@ -167,6 +185,7 @@ namespace UnityEngine
         public Color backgroundColor { get; set; }
         public CameraClearFlags clearFlags { get; set; }
         public RenderTexture targetTexture { get; set; }
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public float aspect { get { return (float)Screen.width / Screen.height; } }
         public int pixelWidth { get { return Screen.width; } }
         public int pixelHeight { get { return Screen.height; } }
@@ -210,10 +229,17 @@ namespace UnityEngine
 
         public Ray ScreenPointToRay(Vector3 position)
         {
-            Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
-            Vector3 far = ScreenToWorldPoint(new Vector3(position.x, position.y, farClipPlane));
+            return ViewportPointToRay(ScreenToViewportPoint(position));
+        }
+
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
+            Vector3 far = ViewportToWorldPoint(new Vector3(position.x, position.y, farClipPlane));
             return new Ray(near, far - near);
         }
+
+        public void Render() { }
     }
 
     public static class Gizmos
@@ -224,4 +250,11 @@ namespace UnityEngine
 
         public static void DrawWireSphere(Vector3 center, float radius) { }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum ShadowCastingMode { Off = 0, On = 1 }
+
+    public enum ReflectionProbeUsage { Off = 0, BlendProbes = 1 }
 }

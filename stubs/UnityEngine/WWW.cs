@@ -101,6 +101,8 @@ namespace UnityEngine
         public byte[] bytes { get { return isDone ? body : new byte[0]; } }
         public string text { get { return isDone ? Encoding.UTF8.GetString(body) : ""; } }
         public Texture2D texture { get { return new Texture2D(1, 1); } }
+
+        public void LoadImageIntoTexture(Texture2D tex) { }
         public AssetBundle assetBundle { get { return isDone && errorText == null ? new AssetBundle { name = url } : null; } }
 
         public void Dispose() { }

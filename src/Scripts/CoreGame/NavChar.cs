@@ -3,11 +3,11 @@ using UnityEngine;
 
 public class NavChar : MonoBehaviour {
 
-	private UnityEngine.NavMeshAgent agent;
+	private UnityEngine.AI.NavMeshAgent agent;
 
 	// Use this for initialization
 	void Start () {
-		agent = GetComponent<UnityEngine.NavMeshAgent>();
+		agent = GetComponent<UnityEngine.AI.NavMeshAgent>();
 	}
 	
 	// Update is called once per frame

@@ -103,13 +103,13 @@ namespace Model
                 switch (i)
                 {
                     case 0:
-                        tier = Unit.Tier.Wizard;
+                        tier = Unit.Tier.Totem;
                         break;
                     case 4:
-                        tier = Unit.Tier.Special;
+                        tier = Unit.Tier.Titan;
                         break;
                     default:
-                        tier = Unit.Tier.Normal;
+                        tier = Unit.Tier.Champion;
                         break;
                 }
                 var hero=heroes[i];

@@ -7,9 +7,7 @@ using System;
 using Common;
 using ServiceMessages;
 using Lanes;
-using IO.Photon;
 using UnityEngine;
-using UnityEngine.Purchasing;
 using GameObject = UnityEngine.GameObject;
 
 namespace InGame.Utils

@@ -245,7 +245,7 @@ namespace Common
 			c.influence = new Messages.Influence();
 			c.influence.id = stats.name+"Proj";
 			c.influence.side = InfluenceSide.Enemy;
-			c.influence.type = stats.areaAttack == null ? InfluenceType.All : InfluenceType.Area;
+			c.influence.type = stats.areaAttack == null ? InfluenceType.Single : InfluenceType.Area;
 			c.influence.units = GameObjectType.All;
 			
 			if(c.hitParams.shove_to_distance)

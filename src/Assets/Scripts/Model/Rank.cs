@@ -1,6 +1,7 @@
 using System;
 using ServiceMessages;
 using Common;
+using Lanes;
 
 namespace Model
 {	

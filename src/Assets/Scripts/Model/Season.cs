@@ -3,7 +3,6 @@ using System.Globalization;
 using ServiceMessages;
 using Common;
 using Lanes;
-using Calc = Common.Calc;
 
 namespace Model
 {

@@ -10,6 +10,7 @@ using Model;
 using Lanes.MetaContentParser;
 using ServiceMessages;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.SceneManagement;
 using MessageType = Common.MessageType;
 

@@ -458,7 +458,7 @@ namespace Model
                     }
                     else if (cond.trigger == "gift" || cond.trigger == "battle_end")
                     {
-                        float evaluation = string.IsNullOrEmpty(cond.contextExpression) ? 1.0f : context.EvalExpression(cond.contextExpression);
+                        double evaluation = string.IsNullOrEmpty(cond.contextExpression) ? 1.0f : context.EvalExpression(cond.contextExpression);
                         int v = (int)evaluation;
                         if (progressRecord != null) { progressRecord.Add(v); }
                         progressValue += v;
@@ -646,9 +646,9 @@ namespace Model
         public static bool CanComplete(Lanes.MetaContentParser metacontent, PlayerProfileData profile, Quest quest, QuestProgress questProgress)
         {
             List<QuestProgress> missions = profile.quests;
-            List<Achievement> achievements = profile.achievements;
+            List<ServiceMessages.Achievement> achievements = profile.achievements;
             profile.quests = new List<QuestProgress> { questProgress.Copy() };
-            profile.achievements = new List<Achievement>();
+            profile.achievements = new List<ServiceMessages.Achievement>();
             EvaluateCurrentState(profile, metacontent);
             bool can = !profile.quests.SelectMany(q => q.stages).Where(s => !s.completed).Any();
             profile.quests = missions;

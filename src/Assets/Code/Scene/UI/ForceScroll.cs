@@ -1,5 +1,4 @@
 using UnityEngine;
-using Anim;
 using InGame.Utils;
 using Lanes;
 

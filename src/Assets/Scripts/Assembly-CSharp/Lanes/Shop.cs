@@ -10,7 +10,7 @@ namespace Lanes
 	{
 		public enum Type
 		{
-			free, premium, temporal_offer, guaranteed
+			time, premium, temporal_offer, guaranteed
 		}
 
 		public string	id;

@@ -1,6 +1,7 @@
 using Common;
 using Lanes;
 using ServiceMessages;
+using Token = ServiceMessages.Token;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -336,7 +337,7 @@ namespace Model
                 }
             }
 
-            if ( box.type == ShopItem.Type.free_offering )
+            if ( box.type == ShopItem.Type.time )
             {
                 if ( CanClaimFreeBox( playerProfile, box ) )
                 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.AI;
 using Common;
 using CoreGame.Model;
 using Lanes;

@@ -21,7 +21,7 @@ namespace Common
                         context.AddUnit(FindProfileUnit(profile, o.Stats.name),
                         o.team == simulation.GetWinner() ? Model.TriggerContext.Team.Player : Model.TriggerContext.Team.Enemy, metaContent);
                 }
-                context.contextValues.Add("elo", profile.pub.elo);
+                context.contextValues.Add("elo", (float)profile.pub.elo);
                 context.contextValues.Add("rank", profile.pub.rank);
                 context.contextValues.Add("score", GetInvoker(profile, simulation).ScoreComponent.GetScore());
                 context.contextValues.Add("time", (simulation.GetFrame() - 1) * 0.04f);

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Collections;
 using CoreGame;
 using UnityEngine;
+using UnityEngine.AI;
 using System.Collections.Generic;
 using InGame.View;
 

@@ -6,6 +6,7 @@ using CoreGame;
 using InGame.View;
 using Messages;
 using UnityEngine;
+using UnityEngine.AI;
 using GameObject = Common.GameObject;
 using GameUtils = CoreGame.GameUtils;
 

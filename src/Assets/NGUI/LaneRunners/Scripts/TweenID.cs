@@ -1,0 +1,5 @@
+public enum TweenID
+{
+    MissionInPanel = 82,
+    NewMissionText = 83
+}

@@ -1,0 +1,30 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// The device's back key clicks the button of the most recently enabled ButtonBackAndroid, once per press.
+public class ButtonBackAndroid : MonoBehaviour
+{
+    static readonly List<ButtonBackAndroid> enabledButtons = new List<ButtonBackAndroid>();
+    static int handledFrame = -1;
+
+    void OnEnable()
+    {
+        enabledButtons.Remove(this);
+        enabledButtons.Add(this);
+    }
+
+    void OnDisable()
+    {
+        enabledButtons.Remove(this);
+    }
+
+    void Update()
+    {
+        if (!Input.GetKeyDown(KeyCode.Escape) || handledFrame == Time.frameCount || enabledButtons[enabledButtons.Count - 1] != this)
+        {
+            return;
+        }
+        handledFrame = Time.frameCount;
+        gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+    }
+}

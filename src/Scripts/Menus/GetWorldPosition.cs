@@ -1,0 +1,9 @@
+public static class GetWorldPosition
+{
+    public enum Objects
+    {
+        Gems,
+        Team,
+        Altar
+    }
+}
