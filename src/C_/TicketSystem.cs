@@ -54,7 +54,7 @@ namespace InGame.View
 
 				var reservationsInRange = reservations
 					.Where (r => (
-						r.team == PlayerTeam.NONE ||
+						r.team == PlayerTeam.None ||
 						r.team != team) &&
 						(target - r.position).sqrMagnitude < MathUtils.Sqr(radius + r.radius))
 					.ToList ();

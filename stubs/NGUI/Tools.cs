@@ -182,6 +182,8 @@ public class BetterList<T>
 
     public void RemoveAt(int index) { items.RemoveAt(index); }
 
+    public bool Remove(T item) { return items.Remove(item); }
+
     public void Sort(Comparison<T> comparer)
     {
         for (int i = 1; i < items.Count; i++)

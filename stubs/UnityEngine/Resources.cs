@@ -1,4 +1,4 @@
-// Stand-in for Unity's Resources: the game's art is not here, so each path loads a blank placeholder of the asked type, the same one each time.
+// Stand-in for Unity's Resources: the game's art is not here, so each path loads a placeholder of the asked type, the same one each time: blank, or holding what the host registers for its folder.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,6 +13,16 @@ namespace UnityEngine
     public static class Resources
     {
         static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+        static readonly Dictionary<string, Action<GameObject>> prefabBuilders = new Dictionary<string, Action<GameObject>>();
+
+        /// <summary>
+        /// Gives the placeholders of the prefabs under a folder the components that the game looks up on them
+        /// (the host's part, as the prefabs are assets); a prefab already loaded keeps what it had.
+        /// </summary>
+        public static void RegisterPrefabs(string folder, Action<GameObject> build)
+        {
+            prefabBuilders[folder.TrimEnd('/') + "/"] = build;
+        }
 
         public static Object Load(string path) { return Load(path, typeof(GameObject)); }
 
@@ -29,6 +39,10 @@ namespace UnityEngine
             {
                 GameObject prefab = new GameObject(assetName);
                 prefab.isPrefab = true;
+                foreach (KeyValuePair<string, Action<GameObject>> builder in prefabBuilders)
+                {
+                    if (path.StartsWith(builder.Key)) builder.Value(prefab);
+                }
                 asset = prefab;
             }
             else if (typeof(Component).IsAssignableFrom(type))

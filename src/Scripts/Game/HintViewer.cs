@@ -779,10 +779,10 @@ public class HintViewer : MonoBehaviour
     {
         var targetCount = targets.Count();
         var state = targetCount == 0
-            ? HintTarget.TargetState.Friendly
+            ? HintTarget.TargetState.Disabled
             : (targetCount == 1
-                ? HintTarget.TargetState.Enemy
-                : HintTarget.TargetState.Marked);
+                ? HintTarget.TargetState.Single
+                : HintTarget.TargetState.Multiple);
 
         // Disable projectors on units that are no longer predicted
         foreach (var old in curTargets.Except(targets))

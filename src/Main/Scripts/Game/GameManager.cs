@@ -3,16 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CoreGame;
-using GameProto;
 using Lanes;
 using Messages;
 using Model;
-using Lanes.MetaContentParser;
 using ServiceMessages;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.SceneManagement;
 using MessageType = Common.MessageType;
+using LevelData = CoreGame.LevelData;
 
 public class GameManager : MonoBehaviour {
     public static GameManager Instance { get; private set; }

@@ -552,7 +552,7 @@ public class ViewEffect
 		if(fx != null)
 		{
 			// check team
-			if(model != null && fx.filter.team != Common.PlayerTeam.Single && fx.filter.team != model.team)
+			if(model != null && fx.filter.team != Common.PlayerTeam.None && fx.filter.team != model.team)
 				return;
 
 			// spawn the effect for this hit

@@ -56,7 +56,7 @@ public class GameOverSequence : MonoBehaviour
 
 	public void Trigger(Common.PlayerTeam winner)
 	{
-		if(winner == Common.PlayerTeam.Single)
+		if(winner == Common.PlayerTeam.None)
 			return;
 		
 		cameraControl = GetComponent<CameraController>();
@@ -64,7 +64,7 @@ public class GameOverSequence : MonoBehaviour
 		enabled = true;
 		cameraControl.Shake(1f, 1f);
 
-		var losingTeam = winner == GameUtils.GetPlayerTeam() ? Common.PlayerTeam.Enemy : Common.PlayerTeam.Player;
+		var losingTeam = winner == GameUtils.GetPlayerTeam() ? GameUtils.GetEnemyTeam() : GameUtils.GetPlayerTeam();
 
 		var slots = FindObjectsOfType<UnitSlot>();
 		foreach(var slot in slots)

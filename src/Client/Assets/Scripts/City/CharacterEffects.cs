@@ -1,7 +1,6 @@
 using System.Linq;
 using Common;
 using CoreGame;
-using DG.Tweening;
 using InGame.Utils;
 using UnityEngine;
 using System.Collections.Generic;
@@ -249,7 +248,7 @@ public class CharacterEffects : UseViewEffectsData, ViewInterface
 
         if (data != null)
         {
-	        if (data.spawnProjectileOnCharge && args.powerType != PowerType.Regular && model.Stats.projectile_params != null)
+	        if (data.spawnProjectileOnCharge && args.powerType != PowerType.None && model.Stats.projectile_params != null)
 		        SpawnProjectile(data, args);
 
 	        DoGroundEffect(data, args);
@@ -279,7 +278,7 @@ public class CharacterEffects : UseViewEffectsData, ViewInterface
 			    ( (depth <= chainPowerup1.Count && depth >= 0) ? chainPowerup1[depth-1] : null);
 	    }
 
-	    return type == PowerType.Regular ? regular : null;
+	    return type == PowerType.None ? regular : null;
     }
     
    	public void OnViewAttack(ViewEventArgs args)

@@ -13,6 +13,7 @@ using Lanes;
 using SRDebugger;
 using UnityEngine.SceneManagement;
 using GameObject = UnityEngine.GameObject;
+using Gacha = ServiceMessages.Gacha;
 
 public class SROptions {
 

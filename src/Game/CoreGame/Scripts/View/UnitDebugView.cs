@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.AI;
 using Common;
-using CoreGame.Model;
 using Lanes;
 
 namespace CoreGame
