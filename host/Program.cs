@@ -32,7 +32,7 @@ namespace Host
             data = Path.GetFullPath(data);
             Application.persistentDataPath = data;
             PlayerPrefs.Load(Path.Combine(data, "PlayerPrefs.txt"));
-            Process server = Lobby == null ? StartServer(Path.Combine(data, "server")) : null;
+            Process server = Lobby == null && File.Exists(Path.Combine(AppContext.BaseDirectory, "Server.dll")) ? StartServer(Path.Combine(data, "server")) : null;
             try
             {
                 Start();
@@ -91,8 +91,11 @@ namespace Host
             }
             if (line == null) throw new InvalidOperationException("the server stand-in did not start");
             Lobby = line.Substring("LOBBY ".Length);
-            server.OutputDataReceived += (sender, e) => { if (e.Data != null) Console.WriteLine(e.Data); };
-            server.BeginOutputReadLine();
+            new Thread(() =>
+            {
+                string more;
+                while ((more = server.StandardOutput.ReadLine()) != null) Console.WriteLine(more);
+            }) { IsBackground = true }.Start();
             return server;
         }
 

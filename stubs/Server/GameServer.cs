@@ -248,7 +248,7 @@ namespace LanesServer
             }
             catch (Exception e)
             {
-                Log("connection ended: " + e.Message);
+                Log("connection ended: " + (e is IOException ? e.Message : e.ToString()));
             }
             lock (sync)
             {
@@ -383,7 +383,16 @@ namespace LanesServer
             profile.device_id = deviceId;
             profile.devices.Add(deviceId);
             profile.pub = new PublicProfile { id = Guid.NewGuid().ToString("N"), username = username };
+            Model.Sponsored.Validate(profile);
             Model.Unit.ValidateProfileUnits(profile, metacontent);
+            foreach (string name in Model.Unit.StartingUnits(profile, metacontent).ToList())
+            {
+                Model.Unit.FindUnit(name, profile).level = 1;
+                if (metacontent.unitsData[name].category == Common.Category.Invoker)
+                {
+                    Model.Unit.UnlockTotemUnits(name, profile, metacontent);
+                }
+            }
             Model.Army.CreateNew(profile, metacontent);
             Player player = new Player { profile = profile, language = language };
             lock (sync)

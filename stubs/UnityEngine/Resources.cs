@@ -33,7 +33,7 @@ namespace UnityEngine
             if (type == typeof(Object)) type = typeof(GameObject);
             string key = type.FullName + ":" + path;
             Object asset;
-            if (loaded.TryGetValue(key, out asset)) return asset;
+            if (loaded.TryGetValue(key, out asset) && asset != null) return asset;
             string assetName = path.Substring(path.LastIndexOf('/') + 1);
             if (type == typeof(GameObject))
             {

@@ -1,0 +1,144 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text;
+using LanesServer;
+using ServiceMessages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class FlowTests : IDisposable
+    {
+        readonly string data = Path.Combine(Path.GetTempPath(), "lanes-test-" + Guid.NewGuid().ToString("N"));
+        readonly List<string> log = new List<string>();
+        readonly Application.LogCallback record;
+        readonly List<GameServer> servers = new List<GameServer>();
+
+        public FlowTests()
+        {
+            record = (text, stack, type) => log.Add(text);
+            Application.logMessageReceived += record;
+            Application.persistentDataPath = Path.Combine(data, "client");
+            PlayerPrefs.DeleteAll();
+        }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= record;
+            EngineLoop.Reset();
+            servers.ForEach(s => s.Stop());
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+        }
+
+        GameServer StartServer(string content = null)
+        {
+            GameServer server = new GameServer(Path.Combine(data, "server"), content);
+            server.Start();
+            servers.Add(server);
+            Host.Program.Lobby = server.LobbyAddress;
+            return server;
+        }
+
+        [Fact]
+        public void StartLogsInDownloadsAndLoadsTheProfileThenGameFlowChoosesTheScene()
+        {
+            StartServer();
+            PlayerProfileData profile = null;
+            Action loaded = () => profile = PlayerProfile.Instance.data;
+            Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, loaded);
+            try
+            {
+                Host.Program.Start();
+                Host.Program.Run(300, () => SceneManager.GetActiveScene().name == "Battle_castles");
+            }
+            finally
+            {
+                Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, loaded);
+            }
+
+            Assert.Equal("Battle_castles", SceneManager.GetActiveScene().name);
+            Assert.Contains("Starting tutorial 'FirstBattle' in scene 'Battle_castles'", log);
+            Assert.True(Downloader.AllDownloaded);
+            Assert.NotNull(profile);
+            Assert.Equal(Model.Army.MAX_ARMIES, profile.armies.Count);
+            Assert.True(File.Exists(Path.Combine(data, "server", "profiles", AndroidDeviceId.generateDeviceUniqueIdentifier() + ".profile")));
+        }
+
+        [Fact]
+        public void DownloaderFetchesOnlyTheFilesWhoseChecksumChanged()
+        {
+            string content = Path.Combine(data, "content");
+            Directory.CreateDirectory(content);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content")))
+            {
+                File.Copy(file, Path.Combine(content, Path.GetFileName(file)));
+            }
+            GameServer first = StartServer(content);
+
+            Drain(Downloader.DownloadFromURLs(first.ContentChecksums(), first.ContentURLs()));
+            Assert.Equal(3, log.Count(l => l.StartsWith("Downloader : downloading")));
+            Assert.True(Downloader.AllDownloaded);
+
+            log.Clear();
+            Drain(Downloader.DownloadFromURLs(first.ContentChecksums(), first.ContentURLs()));
+            Assert.DoesNotContain(log, l => l.StartsWith("Downloader : downloading"));
+
+            File.AppendAllText(Path.Combine(content, "localization.tsv"), "TID_TEST_CHANGED\t\tChanged\n");
+            GameServer changed = StartServer(content);
+            Assert.True(Downloader.onChecksumUpdated("localization.tsv.gz", changed.ContentChecksums()["localization.tsv.gz"].ToString()));
+            log.Clear();
+            Drain(Downloader.DownloadFromURLs(changed.ContentChecksums(), changed.ContentURLs()));
+            Assert.Equal(new[] { "Downloader : downloading localization.tsv.gz" }, log.Where(l => l.StartsWith("Downloader : downloading")).Select(l => l.Split(" from ")[0]));
+            Assert.Equal("Changed", InGame.Utils.LocUtils.Localize("TID_TEST_CHANGED"));
+        }
+
+        [Fact]
+        public void LoginErrorIsBroadcastAndStopsTheFlow()
+        {
+            GameServer server = StartServer();
+            server.LoginError = "Device banned";
+            List<string> errors = new List<string>();
+            Action<string> onError = errors.Add;
+            Messenger<string>.AddListener(MessengerEventsEnum.GAME_ON_ERROR, onError);
+            try
+            {
+                Host.Program.Start();
+                Host.Program.Run(300, () => errors.Count > 0);
+                Host.Program.Run(30, null);
+            }
+            finally
+            {
+                Messenger<string>.RemoveListener(MessengerEventsEnum.GAME_ON_ERROR, onError);
+            }
+
+            Assert.Equal(new[] { "Device banned" }, errors);
+            Assert.Equal("GameFlow", SceneManager.GetActiveScene().name);
+            Assert.False(PlayerProfile.IsLoaded);
+            Assert.DoesNotContain("Requesting Profile", log);
+        }
+
+        static void Drain(IEnumerator routine)
+        {
+            Stack<IEnumerator> stack = new Stack<IEnumerator>();
+            stack.Push(routine);
+            while (stack.Count > 0)
+            {
+                if (!stack.Peek().MoveNext())
+                {
+                    stack.Pop();
+                    continue;
+                }
+                object current = stack.Peek().Current;
+                CustomYieldInstruction wait = current as CustomYieldInstruction;
+                while (wait != null && wait.keepWaiting) System.Threading.Thread.Sleep(5);
+                if (wait == null && current is IEnumerator) stack.Push((IEnumerator)current);
+            }
+        }
+    }
+}
