@@ -1,3 +1,4 @@
+using Lanes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -9,6 +10,8 @@ namespace Host
         {
             SceneManager.Register("Splash", BuildSplash);
             SceneManager.Register("GameFlow", BuildGameFlow);
+            SceneManager.Register("Main_Menu", BuildSession);
+            BattleScene.Register(BuildSession);
         }
 
         static void BuildSplash()
@@ -18,6 +21,30 @@ namespace Host
 
         static void BuildGameFlow()
         {
+            BuildSession();
+            new GameObject("Tutorial").AddComponent<Tutorial>();
+            new GameObject("TrackingClient").AddComponent<TrackingClient>();
+            new GameObject("GameServicesManager").AddComponent<GameServicesManager>();
+            new GameObject("GameFlow").AddComponent<GameFlow>();
+        }
+
+        /// <summary>
+        /// The lobby session and the profile that every scene after Splash holds; the session asks the lobby proxy
+        /// that the host names.
+        /// </summary>
+        static void BuildSession()
+        {
+            ClientSession session = new GameObject("ClientSession").AddComponent<ClientSession>();
+            if (Program.Lobby != null)
+            {
+                session.useCustomIP = true;
+                session.customIP = Program.Lobby;
+            }
+            else
+            {
+                session.localhost = true;
+            }
+            new GameObject("PlayerProfile").AddComponent<PlayerProfile>();
         }
     }
 }

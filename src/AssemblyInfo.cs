@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("Server")]
+[assembly: InternalsVisibleTo("Game.Tests")]

@@ -38,6 +38,7 @@ namespace UnityEngine
             invokes.Clear();
             FrameCount = 0;
             QuitRequested = false;
+            SceneManagement.SceneManager.Reset();
         }
 
         public static void Run(int frames)

@@ -71,6 +71,13 @@ namespace UnityEngine.SceneManagement
             return false;
         }
 
+        internal static void Reset()
+        {
+            active = default(Scene);
+            pendingName = null;
+            pendingOperation = null;
+        }
+
         internal static void RunPendingLoad()
         {
             if (pendingName == null) return;

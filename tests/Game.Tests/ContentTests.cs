@@ -4,60 +4,88 @@ using System.IO;
 using System.Linq;
 using Common;
 using Lanes;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
     public class ContentTests
     {
-        static Dictionary<string, object> Tables(string file)
-        {
-            // ContentParser.Create and MetaContentParser.Create read <base directory>/Content/<file>.
-            return TSV.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", file)));
-        }
-
-        static List<List<object>> Rows(Dictionary<string, object> tables, string name)
-        {
-            return ((List<object>)tables[name]).Cast<List<object>>().ToList();
-        }
-
         [Fact]
-        public void ShippedContentHoldsTheTablesTheParsersRead()
+        public void ShippedContentParsesIntoBattleAndMenuTables()
         {
-            Dictionary<string, object> battle = Tables("content.tsv");
-            foreach (string table in new[] { "Influences", "Powers", "Passives", "Units", "UnitsLevels", "Bonuses", "Tiers", "Globals" })
+            List<string> problems = new List<string>();
+            Application.LogCallback record = (text, stack, type) => { if (type != LogType.Log) problems.Add(text); };
+            Application.logMessageReceived += record;
+            ContentParser content;
+            MetaContentParser meta;
+            LocalizationParser localization;
+            try
             {
-                Assert.True(battle.ContainsKey(table), table);
+                content = ContentParser.Create();
+                meta = MetaContentParser.Create();
+                localization = new LocalizationParser(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", "localization.tsv")));
             }
-            List<List<object>> units = Rows(battle, "Units");
-            Assert.All(units, u => Assert.Equal(31, u.Count));
-            Assert.Contains(units, u => (string)u[1] == "Merlin" && (string)u[24] == "Invoker" && (string)u[28] == "MERLIN_RALLY");
-            Assert.Equal(4, Rows(battle, "Tiers").Count);
-
-            Dictionary<string, object> meta = Tables("metagamecontent.tsv");
-            Assert.Equal(28, meta.Count);
-            List<List<object>> unitsData = Rows(meta, "UnitsData");
-            Assert.All(unitsData, u => Assert.Equal(Enum.GetValues(typeof(UnitDataColumn)).Length, u.Count));
-            Assert.All(Rows(meta, "Quests"), q => Assert.Equal(Enum.GetValues(typeof(QuestColumn)).Length, q.Count));
-            List<string> starting = Rows(meta, "UnlockOrder").Where(r => (string)r[0] == "0").Select(r => (string)r[1]).ToList();
-            Assert.Equal(new[] { "Merlin", "Knight", "Vee", "Druid", "Golem" }, starting);
-            Assert.All(starting, name => Assert.Contains(units, u => (string)u[1] == name));
-
-            LocalizationParser localization = new LocalizationParser(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", "localization.tsv")));
-            Assert.All(unitsData, u =>
+            finally
             {
-                string tid = (string)u[(int)UnitDataColumn.name];
-                Assert.NotEqual(tid, localization.Localize(tid, "en"));
-            });
-            Assert.Equal("Version {0} is out. Please update.", localization.Localize("TID_NEW_UPDATE_FORCED", "en"));
-        }
+                Application.logMessageReceived -= record;
+            }
+            Assert.Empty(problems);
 
-        [Fact]
-        public void TsvDropsHeadersAndPadsShortRows()
-        {
-            Dictionary<string, object> tables = TSV.Parse("[A]\r\nid\tx\ty\r\na\t1\r\n\r\n[B]\nid\nb\n");
-            Assert.Equal(new object[] { "a", "1", "" }, Rows(tables, "A")[0]);
-            Assert.Equal(new object[] { "b" }, Rows(tables, "B").Single());
+            // A new player's army (invoker, three heroes, titan) and both bots' armies exist as battle units with their powers.
+            List<string> army = meta.unlockOrder.Where(r => r.throws == 0).Select(r => r.tokens[0]).ToList();
+            Assert.Equal(5, army.Count);
+            Assert.Equal(Category.Invoker, meta.unitsData[army[0]].category);
+            Assert.Equal(GameObjectType.Invoker, content.units[army[0]].type);
+            foreach (string name in army.Concat(meta.campaignPVE["2"].team.Select(u => u.hero)))
+            {
+                Assert.NotNull(content.units[name].active);
+                Assert.NotEmpty(meta.upgrades.Values.Where(u => u.unit_id == name));
+            }
+            Messages.UnitDescription vee = content.units["Vee"];
+            Assert.Equal(GameObjectType.Unit, vee.type);
+            Assert.Equal(ActionType.Projectile, vee.active.action);
+            Assert.NotNull(vee.active.projectile_influence);
+            Assert.Equal(10, vee.active.levels.Count);
+            Assert.Equal("onAttack", vee.automatic.trigger);
+            Assert.Equal(content.tiers.Count, vee.stats.tier_cooldowns.Count);
+            Assert.Equal(GameObjectType.Pickup, content.units["PICKUP_DMG"].type);
+
+            Assert.Equal(4, content.tiers.Count);
+            Assert.Equal(180f, content.globals["MAX_GAME_DURATION_SECONDS"]);
+            foreach (MetaContentParser.TotemData totem in meta.totems.Values)
+            {
+                Assert.Equal(GameObjectType.Tower, content.units[totem.tower].type);
+                Assert.Equal(GameObjectType.Minion, content.units[totem.minion].type);
+                Assert.Equal(content.tiers.Count, totem.poolSize.Length);
+            }
+            MetaContentParser.LevelData castles = meta.scenes["castles"];
+            Assert.Equal(4, castles.towers.Count);
+            Assert.Equal(new[] { 1, 2 }, castles.spawn.Select(s => s.team).OrderBy(t => t));
+            Assert.True(meta.scenes.ContainsKey("Tutorial"));
+
+            // The tables the menus read: quests for each slot, achievements, shop, boxes, ranks, campaign, XP, globals.
+            int slots = meta.Globals.GetInt("NUM_QUESTS");
+            for (int slot = 0; slot < slots; slot++)
+            {
+                Assert.Contains(meta.quests.Values, q => q.slot == slot);
+            }
+            Assert.All(meta.quests.Values.SelectMany(q => q.stages), s => Assert.True(meta.bundles.ContainsKey(s.reward)));
+            Assert.All(meta.achievements.Values, a => Assert.NotNull(a.reward));
+            Assert.All(meta.shopItems.Values, i => Assert.True(i.box_id == "Guaranteed" || meta.boxes.ContainsKey(i.box_id)));
+            Assert.Equal(4, meta.boxes["BOX_GOLD"].slots.Count);
+            Assert.Equal(3, meta.guaranteedboxes["1"].tiers.Count);
+            Assert.Equal(26, meta.rankStars.Count);
+            Assert.Equal(6, meta.campaignPVE.Count);
+            Assert.Equal(10, meta.xp.Count);
+            Assert.True(meta.bundles.ContainsKey(meta.Globals.GetString("BATTLE_WIN_REWARD")));
+            Assert.True(meta.bundles.ContainsKey(meta.Globals.GetString("TUTORIAL_1_BUNDLE")));
+            Assert.Single(meta.bundles["TUTORIAL_1"].gachas);
+
+            // Every unit and token name that the menus show has an English text.
+            IEnumerable<string> tids = meta.unitsData.Values.Select(u => u.name).Concat(meta.tokens.Values.Select(t => t.name));
+            Assert.All(tids, tid => Assert.NotEqual(tid, localization.Localize(tid, "en")));
+            Assert.Equal("Version {0} is out. Please update.", localization.Localize("TID_NEW_UPDATE_FORCED", "en"));
         }
     }
 }

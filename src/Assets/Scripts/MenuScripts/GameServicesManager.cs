@@ -11,6 +11,8 @@ public class GameServicesManager : MonoBehaviour
 
     public bool IsLoggedIn { get; private set; }
 
+    public string GameServiceId { get; private set; }
+
     void Awake()
     {
         instance = this;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using LanesServer;
 using ServiceMessages;
@@ -26,6 +27,8 @@ namespace Game.Tests
             Application.logMessageReceived += record;
             Application.persistentDataPath = Path.Combine(data, "client");
             PlayerPrefs.DeleteAll();
+            // PlayerProfile keeps the last profile in a static for the process: each test is a first start.
+            typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         public void Dispose()
@@ -68,6 +71,47 @@ namespace Game.Tests
             Assert.NotNull(profile);
             Assert.Equal(Model.Army.MAX_ARMIES, profile.armies.Count);
             Assert.True(File.Exists(Path.Combine(data, "server", "profiles", AndroidDeviceId.generateDeviceUniqueIdentifier() + ".profile")));
+        }
+
+        [Fact]
+        public void NewPlayersFirstTutorialBattleIsPlayedToItsEndThenTheMainMenuLoadsAndTheServerKeepsItDone()
+        {
+            StartServer();
+            List<Common.PlayerTeam> result = new List<Common.PlayerTeam>();
+            Action finished = () => result.AddRange(new[] { GameManager.Instance.GameResult.winner, GameManager.Instance.GetPlayerTeam() });
+            Messenger.AddListener(MessengerEventsEnum.GAME_ON_FINISHED, finished);
+            try
+            {
+                Host.Program.Start();
+                RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Battle_castles");
+                RunFrames(5000, false, () => SceneManager.GetActiveScene().name == "GameFlow");
+                RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            }
+            finally
+            {
+                Messenger.RemoveListener(MessengerEventsEnum.GAME_ON_FINISHED, finished);
+            }
+
+            Assert.Equal(result[1], result[0]);
+            Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+            Assert.Contains("Starting tutorial 'AfterFirstBattle' in scene 'Main_Menu'", log);
+            Assert.Contains("FirstBattle", PlayerProfile.Instance.data.completed_tutorials);
+
+            log.Clear();
+            Host.Program.Start();
+            Host.Program.Run(300, () => log.Any(l => l.StartsWith("Starting tutorial")));
+            Assert.Contains("Starting tutorial 'AfterFirstBattle' in scene 'Main_Menu'", log);
+        }
+
+        // Runs frames as the host does, without telling the game it quits; paced to real time while the network is
+        // waited on, at full speed through a battle played on the device.
+        static void RunFrames(int frames, bool paced, Func<bool> until)
+        {
+            for (int i = 0; i < frames && !until(); i++)
+            {
+                EngineLoop.RunFrame();
+                if (paced) System.Threading.Thread.Sleep((int)(Time.Step * 1000));
+            }
         }
 
         [Fact]

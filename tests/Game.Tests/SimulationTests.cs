@@ -97,5 +97,32 @@ namespace Game.Tests
             Assert.Equal(before - cost, mana.Mana, 3);
             Assert.Equal(PowerupComponent.State.Charging, unit.PowerupComponent.CurrentState);
         }
+
+        [Fact]
+        public void TowersFallScoresForTheOtherSideAndTheLeadersFallEndsTheBattle()
+        {
+            Simulation simulation = StartBattle();
+            Common.GameObject red = Deploy(simulation, RedId, PlayerTeam.Red, UnitType.Unit1);
+            Common.GameObject redLeader = simulation.GetObjectsByType(GameObjectType.Invoker, PlayerTeam.Red).Single();
+            Common.GameObject blueLeader = simulation.GetObjectsByType(GameObjectType.Invoker, PlayerTeam.Blue).Single();
+            Common.GameObject tower = simulation.GetObjectsByType(GameObjectType.Tower, PlayerTeam.Blue).First();
+            int score = redLeader.ScoreComponent.GetScore();
+            float health = blueLeader.health;
+
+            GameUtils.AttackUnit(new AttackContext(red, tower, simulation, new HitParams { damage = tower.health * 10 }));
+            simulation.Step();
+
+            Assert.DoesNotContain(tower, simulation.GetObjects());
+            Assert.Equal(score + (int)simulation.globals.Get("SCORE_ON_TOWER_DESTROY"), redLeader.ScoreComponent.GetScore());
+            Assert.True(blueLeader.health < health, "a tower's fall hurts its leader");
+            Assert.False(simulation.Finished());
+
+            GameUtils.AttackUnit(new AttackContext(red, blueLeader, simulation, new HitParams { damage = blueLeader.health * 10 }));
+            simulation.Step();
+
+            Assert.True(simulation.Finished());
+            Assert.Equal(PlayerTeam.Red, simulation.GetWinner());
+            Assert.Empty(simulation.GetObjectsOfTeam(PlayerTeam.Blue));
+        }
     }
 }

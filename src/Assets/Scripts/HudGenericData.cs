@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class HudGenericData : MonoBehaviour
+{
+    public int laneID;
+}

@@ -1,0 +1,34 @@
+using UnityEngine;
+
+public class LaneSelectionController : MonoBehaviour {
+
+	public GameObject[] lanes = new GameObject[0];
+
+	public int SelectedLane { get; private set; }
+
+	string lockedLane = string.Empty;
+
+	public void Show() {
+		gameObject.SetActive(true);
+	}
+
+	public void Hide() {
+		gameObject.SetActive(false);
+	}
+
+	public void LockLane(string laneName) {
+		lockedLane = laneName;
+	}
+
+	public void SelectLane(int lane, bool hideOthers) {
+		if (lockedLane != string.Empty && lane < lanes.Length && lanes[lane] != null && lanes[lane].name != lockedLane) {
+			return;
+		}
+		SelectedLane = lane;
+		for (int i = 0; i < lanes.Length; i++) {
+			if (lanes[i] != null) {
+				lanes[i].SetActive(i == lane || !hideOthers);
+			}
+		}
+	}
+}

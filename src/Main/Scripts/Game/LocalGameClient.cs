@@ -1,0 +1,216 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Common;
+using Lanes;
+using Messages;
+using ServiceMessages;
+using UnityEngine;
+
+// Plays the game server's part on the device: the battle runs in a simulation of its own, with the game's rules.
+public class LocalGameClient : MonoBehaviour, GameClient
+{
+    private const int PLAYER_ID = 1;
+    private const int BOT_ID = 2;
+    private const int STATE_UPDATE_FRAMES = 25;
+
+    public event MessageHandler OnMessage;
+
+    private GameMode gameMode;
+    private Simulation simulation;
+    private LanePlayer player;
+    private LanePlayer bot;
+    private List<LanePlayer> players;
+    private bool running;
+    private float timeScale = 1.0f;
+
+    private IEnumerator Start()
+    {
+        do
+        {
+            yield return null;
+        }
+        while (!PlayerProfile.IsLoaded);
+        Messenger.Broadcast(MessengerEventsEnum.GAME_ROOM_JOINED);
+    }
+
+    public void Disconnect()
+    {
+        running = false;
+        simulation = null;
+    }
+
+    public void Send(string type, params object[] parameters)
+    {
+        Send(Message.Create(type, parameters));
+    }
+
+    public void Send(Message m)
+    {
+        switch (m.Type)
+        {
+            case "AskForDummyBot":
+            case "DevelopmentAskForBot":
+                CreateBattle();
+                break;
+            case "GameDataAck":
+                if (simulation != null && !running)
+                {
+                    running = true;
+                    Reply(Message.Create("GameStart"));
+                }
+                break;
+            case "PlayerButtonClick":
+                InjectCommand(m, player);
+                break;
+            case "BotButtonClick":
+                InjectCommand(m, bot);
+                break;
+            case "DevelopmentSetTimeScale":
+                timeScale = m.GetFloat(0);
+                Reply(m);
+                break;
+        }
+    }
+
+    private void CreateBattle()
+    {
+        if (simulation != null)
+            return;
+
+        MetaContentParser metaContent = Content.Parser;
+        BattleConfig battleConfig = PhotonGameClient.BattleConfig;
+        System.Random random = new System.Random();
+
+        gameMode = GameModeFactory.Create(GameManager.NextGameMode);
+        player = new LocalPlayer(PLAYER_ID, PlayerTeam.Red, PlayerProfile.Instance.data, gameMode.Mode);
+        bool victim = Bot.ShouldFightAgainstVictimBot(player.GetProfile(), metaContent);
+        bot = gameMode.CreateBot(metaContent, BOT_ID, random.Next(), PlayerTeam.Blue, new[] { player }, victim, battleConfig);
+        players = new List<LanePlayer> { player, bot };
+
+        GameStartInfo info = gameMode.CreateGameStartInfo(random, battleConfig, players, CoreContent.ContentParser, metaContent);
+        simulation = new Simulation(info, gameMode, random.Next());
+        simulation.IsAuthority = true;
+        simulation.OnEvent += OnSimulationEvent;
+        simulation.Start();
+
+        Message m = Message.Create("GameStartInfo");
+        info.Serialize(m);
+        Reply(m);
+    }
+
+    private void InjectCommand(Message m, LanePlayer from)
+    {
+        if (simulation == null || from == null)
+            return;
+
+        PlayerCommand command = new PlayerCommand();
+        command.ParseFromMessage(m);
+        command.playerId = from.GetId();
+        command.frame = simulation.GetFrame();
+        simulation.InjectInput(command);
+    }
+
+    private void FixedUpdate()
+    {
+        if (!running || timeScale <= 0.0f)
+            return;
+
+        foreach (LanePlayer p in players)
+        {
+            simulation.InjectInput(p.GetCommand(simulation));
+        }
+        simulation.Step();
+
+        if (simulation.Finished())
+        {
+            Finish();
+        }
+        else if (simulation.GetFrame() % STATE_UPDATE_FRAMES == 0)
+        {
+            Message m = Message.Create("GameStateUpdate");
+            simulation.GetGameState().Serialize(m);
+            Reply(m);
+        }
+    }
+
+    private void OnSimulationEvent(object sender, SimulationEvent e)
+    {
+        if (e.serverCommand == null)
+            return;
+
+        Message m = Message.Create("ServerCreateCommand");
+        e.serverCommand.Serialize(m);
+        Reply(m);
+    }
+
+    private void Finish()
+    {
+        running = false;
+
+        PlayerTeam winner = simulation.GetWinner();
+        PlayerProfileData profile = player.GetProfile();
+        MetaContentParser metaContent = Content.Parser;
+        if (winner == player.GetTeam())
+            gameMode.UpdateWinnerProfile(profile, metaContent, simulation, player.GetTeam());
+        else if (winner == PlayerTeam.None)
+            gameMode.UpdateDrawProfile(profile, metaContent, simulation, player.GetTeam());
+        else
+            gameMode.UpdateLoserProfile(profile, metaContent, simulation, player.GetTeam());
+
+        if (ClientSession.instance != null)
+            PlayerProfile.Instance.Save();
+
+        GameResult result = new GameResult();
+        result.winner = winner;
+        result.profile = profile;
+        Message m = Message.Create("GameFinished");
+        result.Serialize(m);
+        Reply(m);
+    }
+
+    private void Reply(Message m)
+    {
+        if (OnMessage != null)
+            OnMessage(this, m);
+    }
+
+    private class LocalPlayer : LanePlayer
+    {
+        private readonly int id;
+        private PlayerTeam team;
+        private readonly PlayerProfileData profile;
+        private readonly EGameMode mode;
+
+        public LocalPlayer(int id, PlayerTeam team, PlayerProfileData profile, EGameMode mode)
+        {
+            this.id = id;
+            this.team = team;
+            this.profile = profile;
+            this.mode = mode;
+        }
+
+        public int GetId() { return id; }
+
+        public string GetUserId() { return profile.pub.id; }
+
+        public PlayerTeam GetTeam() { return team; }
+
+        public void SetTeam(PlayerTeam playerTeam) { team = playerTeam; }
+
+        public Army GetArmy() { return profile.armies[profile.currentArmy]; }
+
+        public PlayerProfileData GetProfile() { return profile; }
+
+        public EGameMode GameMode() { return mode; }
+
+        public PlayerCommand GetCommand(Simulation simulation) { return null; }
+
+        public void Send(object message) { }
+
+        public void Send(string type, params object[] parameters) { }
+
+        public bool IsBot() { return false; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Common
+{
+    public static class MessageType
+    {
+        public enum EndMatchResult
+        {
+            Draft
+        }
+    }
+}
