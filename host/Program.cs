@@ -32,7 +32,7 @@ namespace Host
             data = Path.GetFullPath(data);
             Application.persistentDataPath = data;
             PlayerPrefs.Load(Path.Combine(data, "PlayerPrefs.txt"));
-            Process server = Lobby == null && File.Exists(Path.Combine(AppContext.BaseDirectory, "Server.dll")) ? StartServer(Path.Combine(data, "server")) : null;
+            Process server = Lobby == null ? StartServer(Path.Combine(data, "server")) : null;
             try
             {
                 Start();
