@@ -4,13 +4,13 @@ using UnityEngine.SceneManagement;
 
 namespace Host
 {
-    public static class Scenes
+    public static partial class Scenes
     {
         public static void RegisterAll()
         {
             SceneManager.Register("Splash", BuildSplash);
             SceneManager.Register("GameFlow", BuildGameFlow);
-            SceneManager.Register("Main_Menu", BuildSession);
+            SceneManager.Register("Main_Menu", BuildMainMenu);
             BattleScene.Register(BuildSession);
         }
 
@@ -27,6 +27,22 @@ namespace Host
             new GameObject("GameServicesManager").AddComponent<GameServicesManager>();
             new GameObject("GameFlow").AddComponent<GameFlow>();
         }
+
+        static void BuildMainMenu()
+        {
+            BuildSession();
+            BuildNavigation();
+            BuildHeroMenus();
+            BuildProgressMenus();
+            BuildSocialMenus();
+            BuildBattleLobby();
+        }
+
+        static partial void BuildNavigation();
+        static partial void BuildHeroMenus();
+        static partial void BuildProgressMenus();
+        static partial void BuildSocialMenus();
+        static partial void BuildBattleLobby();
 
         /// <summary>
         /// The lobby session and the profile that every scene after Splash holds; the session asks the lobby proxy

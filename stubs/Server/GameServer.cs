@@ -17,7 +17,7 @@ using ServiceMessages;
 
 namespace LanesServer
 {
-    public class GameServer
+    public partial class GameServer
     {
         public const string Version = "1.4";
         static readonly string[] ContentFiles = { Globals.ContentFile, Globals.MetaContentFile, Globals.LocalizationFile };
@@ -320,8 +320,22 @@ namespace LanesServer
                 case "Ping":
                     Send(c, Message.Create("Received"));
                     break;
+                default:
+                    bool handled = false;
+                    HandleHeroes(c, player, m, ref handled);
+                    HandleProgress(c, player, m, ref handled);
+                    HandleSocial(c, player, m, ref handled);
+                    HandleMenu(c, player, m, ref handled);
+                    HandleBattles(c, player, m, ref handled);
+                    break;
             }
         }
+
+        partial void HandleHeroes(Connection c, Player player, Message m, ref bool handled);
+        partial void HandleProgress(Connection c, Player player, Message m, ref bool handled);
+        partial void HandleSocial(Connection c, Player player, Message m, ref bool handled);
+        partial void HandleMenu(Connection c, Player player, Message m, ref bool handled);
+        partial void HandleBattles(Connection c, Player player, Message m, ref bool handled);
 
         void Login(Connection c, string loginString)
         {
