@@ -14,14 +14,18 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class FlowTests : IDisposable
+    /// <summary>
+    /// A first start on a fresh device: its own data folder, the log recorded, the server stand-in in process, and
+    /// the way from the start to the main menu.
+    /// </summary>
+    public abstract class StartFixture : IDisposable
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "lanes-test-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> log = new List<string>();
+        protected readonly string data = Path.Combine(Path.GetTempPath(), "lanes-test-" + Guid.NewGuid().ToString("N"));
+        protected readonly List<string> log = new List<string>();
         readonly Application.LogCallback record;
         readonly List<GameServer> servers = new List<GameServer>();
 
-        public FlowTests()
+        protected StartFixture()
         {
             record = (text, stack, type) => log.Add(text);
             Application.logMessageReceived += record;
@@ -31,7 +35,7 @@ namespace Game.Tests
             typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Application.logMessageReceived -= record;
             EngineLoop.Reset();
@@ -39,7 +43,7 @@ namespace Game.Tests
             if (Directory.Exists(data)) Directory.Delete(data, true);
         }
 
-        GameServer StartServer(string content = null)
+        protected GameServer StartServer(string content = null)
         {
             GameServer server = new GameServer(Path.Combine(data, "server"), content);
             server.Start();
@@ -48,6 +52,29 @@ namespace Game.Tests
             return server;
         }
 
+        /// <summary>From the start through the first tutorial battle, played to its end, to the loaded main menu.</summary>
+        protected void ReachMainMenu()
+        {
+            Host.Program.Start();
+            RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Battle_castles");
+            RunFrames(5000, false, () => SceneManager.GetActiveScene().name == "GameFlow");
+            RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+        }
+
+        // Runs frames as the host does, without telling the game it quits; paced to real time while the network is
+        // waited on, at full speed through a battle played on the device.
+        protected static void RunFrames(int frames, bool paced, Func<bool> until)
+        {
+            for (int i = 0; i < frames && !until(); i++)
+            {
+                EngineLoop.RunFrame();
+                if (paced) System.Threading.Thread.Sleep((int)(Time.Step * 1000));
+            }
+        }
+    }
+
+    public class FlowTests : StartFixture
+    {
         [Fact]
         public void StartLogsInDownloadsAndLoadsTheProfileThenGameFlowChoosesTheScene()
         {
@@ -82,10 +109,7 @@ namespace Game.Tests
             Messenger.AddListener(MessengerEventsEnum.GAME_ON_FINISHED, finished);
             try
             {
-                Host.Program.Start();
-                RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Battle_castles");
-                RunFrames(5000, false, () => SceneManager.GetActiveScene().name == "GameFlow");
-                RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+                ReachMainMenu();
             }
             finally
             {
@@ -101,17 +125,6 @@ namespace Game.Tests
             Host.Program.Start();
             Host.Program.Run(300, () => log.Any(l => l.StartsWith("Starting tutorial")));
             Assert.Contains("Starting tutorial 'AfterFirstBattle' in scene 'Main_Menu'", log);
-        }
-
-        // Runs frames as the host does, without telling the game it quits; paced to real time while the network is
-        // waited on, at full speed through a battle played on the device.
-        static void RunFrames(int frames, bool paced, Func<bool> until)
-        {
-            for (int i = 0; i < frames && !until(); i++)
-            {
-                EngineLoop.RunFrame();
-                if (paced) System.Threading.Thread.Sleep((int)(Time.Step * 1000));
-            }
         }
 
         [Fact]

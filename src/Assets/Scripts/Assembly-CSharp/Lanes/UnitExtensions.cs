@@ -16,6 +16,14 @@ namespace Lanes {
 			return GetAvatarS(unit.name, format);
 		}
 
+		public static int GetLevel(this ServiceMessages.PlayerProfileData profile, MetaContentParser content) {
+			return Model.Profile.GetLevel(profile, content);
+		}
+
+		public static int GetLevel(this ServiceMessages.PublicProfile profile, MetaContentParser content) {
+			return Model.Profile.GetLevel(profile, content);
+		}
+
 		static Sprite GetAvatarS(string image, Avatar format) {
 			string name = format == Avatar.Default ? image + "_avatar" : image + "_avatar_" + format.ToString().ToLower();
 			return Resources.LoadAll<Sprite>("Avatars/avatar/" + image + "_avatar").FirstOrDefault(s => s.name == name);
