@@ -3,7 +3,6 @@ using ServiceMessages;
 using System.Collections;
 using System.Linq;
 using UnityEngine;
-using XPSystem;
 
 public class SlotClanMember : UnityEngine.MonoBehaviour
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ServiceMessages;
-using XPSystem;
 
 public class SlotClanMemberInviteToClan : MonoBehaviour
 {

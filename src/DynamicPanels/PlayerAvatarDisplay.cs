@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections;
 using Lanes;
 using ServiceMessages;
+using Avatar = Lanes.Avatar;
 
 public class PlayerAvatarDisplay : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections;
-using ServerMapData;
 using System.Collections.Generic;
 using ServiceMessages;
 

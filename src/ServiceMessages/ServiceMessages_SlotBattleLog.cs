@@ -1,5 +1,4 @@
 using UnityEngine;
-using ServerMapData;
 using ServiceMessages;
 using InGame.Utils;
 

@@ -21,7 +21,7 @@ namespace SWS
         }
     }
 
-    public static class WaypointManager
+    public class WaypointManager : MonoBehaviour
     {
         public static float GetPathLength(Vector3[] path)
         {

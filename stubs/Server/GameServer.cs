@@ -354,6 +354,7 @@ namespace LanesServer
                 reply["version"] = LoginVersion;
                 reply["chk"] = ContentChecksums();
                 reply["contentURLs"] = ContentURLs();
+                if (PhotonAddress != null) reply["gameURLs"] = new List<object> { PhotonAddress };
             }
             Send(c, Message.Create("LoginResponse", Json.Serialize(reply)));
         }

@@ -38,6 +38,8 @@ namespace UnityEngine
     public class Sprite : Object
     {
         public Texture2D texture { get; internal set; } = new Texture2D(1, 1);
+
+        public Rect rect { get { return new Rect(0, 0, texture.width, texture.height); } }
     }
 
     public class Material : Object

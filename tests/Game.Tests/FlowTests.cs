@@ -38,8 +38,10 @@ namespace Game.Tests
         public virtual void Dispose()
         {
             Application.logMessageReceived -= record;
-            EngineLoop.Reset();
+            EngineLoop.BroadcastToAll("OnApplicationQuit", null);
             servers.ForEach(s => s.Stop());
+            EngineLoop.Reset();
+            System.Threading.Thread.Sleep(250);
             if (Directory.Exists(data)) Directory.Delete(data, true);
         }
 

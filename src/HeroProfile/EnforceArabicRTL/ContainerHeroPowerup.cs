@@ -6,7 +6,6 @@ using Common;
 using Model;
 using Lanes;
 using InGame.Utils;
-using TrackingHelper;
 using GameObject = UnityEngine.GameObject;
 
 public class ContainerHeroPowerup : MonoBehaviour {

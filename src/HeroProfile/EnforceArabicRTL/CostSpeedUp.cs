@@ -5,7 +5,6 @@ using ServiceMessages;
 using Common;
 using Model;
 using Lanes;
-using TrackingHelper;
 using GameObject = UnityEngine.GameObject;
 
 

@@ -2,8 +2,8 @@ using UnityEngine;
 using ServiceMessages;
 using Common;
 using Lanes;
-using Brain;
 using GameObject = UnityEngine.GameObject;
+using Token = ServiceMessages.Token;
 
 public class GridBundles : MonoBehaviour {
 

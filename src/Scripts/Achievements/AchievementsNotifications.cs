@@ -1,6 +1,6 @@
 using UnityEngine;
 using ServiceMessages;
-using ModelEnums;
+using Achievement = ServiceMessages.Achievement;
 using Model;
 using System;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using XPSystem;
 using ServiceMessages;
 
 public class PanelMyClanManager : MonoBehaviour 

@@ -36,7 +36,7 @@ public class SlotClan : MonoBehaviour
     {
 		if (ClanManager.Instance.clan != null)
         {
-            DynamicPanelsController.Instance.showConfirmationPopup(MessengerEventsEnum.CLAN_JOIN, clanInfo:clanInfo);
+            DynamicPanelsController.Instance.showConfirmationPopup(MessengerEventsEnum.CLAN_JOIN, claninfo:clanInfo);
 		}
         else
         {
@@ -52,7 +52,7 @@ public class SlotClan : MonoBehaviour
         {
             if (ClanManager.Instance.clan != null)
             {
-                DynamicPanelsController.Instance.showConfirmationPopup(MessengerEventsEnum.CLAN_JOIN_REQUEST, clanInfo: clanInfo);
+                DynamicPanelsController.Instance.showConfirmationPopup(MessengerEventsEnum.CLAN_JOIN_REQUEST, claninfo: clanInfo);
             }
             else
             {

@@ -10,7 +10,7 @@ namespace Lanes {
 
 	internal static class BattleConfigurator 
 	{
-		public static BattleConfig CreateConfig(IEnumerable<PlayerProfileData> players, MetaContentParser content)
+		public static BattleConfig CreateConfig(this IEnumerable<PlayerProfileData> players, MetaContentParser content)
 		{		
 			var groupId="Battle";
 			

@@ -59,12 +59,14 @@ namespace InGame.Utils
         }
 
         /// <summary>
-        /// The text of tid in the current language with args put in its {0}, {1}...; tid itself when the table
-        /// has no text for it.
+        /// The text of tid in the current language (else in English) with args put in its {0}, {1}...; tid itself
+        /// when the table has no text for it.
         /// </summary>
         public static string Localize(this string tid, params object[] args)
         {
             string text = parser == null ? tid : parser.Localize(tid, GetLanguage());
+            if (text == tid && parser != null)
+                text = parser.Localize(tid, DefaultLanguage);
             return args.Length == 0 ? text : string.Format(text, args);
         }
     }

@@ -39,7 +39,7 @@ public class TimerHeroUpgrade : MonoBehaviour
 	{
 		if (PlayerProfile.Instance.data.unit_upgrade == null)
 			return;
-		ServiceMessages.Upgrade selectUpgrade = ServiceMessages.Model.Unit.FindUpgrade(PlayerProfile.Instance.data.unit_upgrade.unit, PlayerProfile.Instance.data, Content.Parser);
+		ServiceMessages.Upgrade selectUpgrade = Model.Unit.FindUpgrade(PlayerProfile.Instance.data.unit_upgrade.unit, PlayerProfile.Instance.data, Content.Parser);
 
 		TimeSpan durationUpgradeHire = new TimeSpan (0, 0, selectUpgrade.time);
 		DateTime startToUpgrade = PlayerProfile.Instance.data.unit_upgrade.started;

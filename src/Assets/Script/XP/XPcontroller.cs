@@ -30,7 +30,7 @@ public class XPcontroller : MonoBehaviour
 
     void updateXPbar()
     {
-        xp_level.text = ServiceMessages.Model.Profile.GetLevel(PlayerProfile.Instance.data, Lanes.Content.Parser).ToString();
+        xp_level.text = Model.Profile.GetLevel(PlayerProfile.Instance.data, Lanes.Content.Parser).ToString();
 
         var current_points = PlayerProfile.Instance.data.pub.xp;
 

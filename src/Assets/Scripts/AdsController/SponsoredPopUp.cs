@@ -4,6 +4,7 @@ using ServiceMessages;
 using Model;
 using Lanes;
 using InGame.Utils;
+using Avatar = Lanes.Avatar;
 
 public class SponsoredPopUp : MonoBehaviour 
 {

@@ -1,6 +1,4 @@
 using Common;
-using InGame.Characters.View;
-using InGame.Menu.View;
 using CoreGame;
 using InGame.View;
 using System.Collections;

@@ -114,4 +114,11 @@ static public class Messenger<T, U, V> {
 	static public void RemoveListener(MessengerEventsEnum eventType, Action<T, U, V> handler) {
 		MessengerInternal.RemoveListener(eventType, handler);
 	}
+
+	static public void Broadcast(MessengerEventsEnum eventType, T arg1, U arg2, V arg3) {
+		Action<T, U, V> listeners = MessengerInternal.GetListeners<Action<T, U, V>>(eventType, MessengerMode.DONT_REQUIRE_LISTENER);
+		if (listeners != null) {
+			listeners(arg1, arg2, arg3);
+		}
+	}
 }

@@ -87,7 +87,8 @@ public class Clans {
 	public enum Access {
 		PUBLIC = 0,
 		PRIVATE = 1,
-		HIDDEN = 2
+		HIDDEN = 2,
+		OPEN = PUBLIC
 	}
    
 	[Flags]

@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 using ServiceMessages;
-using SampleClassLibrary;
-using Model.Battle;
-using Messages = Model.Battle.Messages;
 using Lanes;
 
 public class FriendsChallengeManager : MonoBehaviour 

@@ -57,7 +57,7 @@ class MatchMakingClient : PhotonBaseClient
 		
 		if(IsError)
 		{
-			Lanes.ConnectionError.lastError = "matchmaking";
+			ConnectionError.lastError = "matchmaking";
 			Messenger<string>.Broadcast(MessengerEventsEnum.GAME_ON_ERROR, message);
 		}
 	}
@@ -71,7 +71,7 @@ class MatchMakingClient : PhotonBaseClient
 		
 		base.OnError(error);
 		
-		Lanes.ConnectionError.lastError = "matchmaking";
+		ConnectionError.lastError = "matchmaking";
 		Messenger<string>.Broadcast(MessengerEventsEnum.GAME_ON_ERROR, error);
 		
 		if(onTrackResult != null)

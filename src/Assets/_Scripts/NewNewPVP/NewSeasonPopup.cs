@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using ServiceMessages;
+using Profile = ServiceMessages.PlayerProfileData;
 
 public class NewSeasonPopup : MonoBehaviour {
 

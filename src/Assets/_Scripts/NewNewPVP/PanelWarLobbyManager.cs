@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using ServiceMessages;
 using Common;
-using Model.Battle;
 using Lanes;
 using GameObject = UnityEngine.GameObject;
 

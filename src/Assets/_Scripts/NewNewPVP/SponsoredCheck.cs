@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using Model.HeroUpgrade;
 
 public class SponsoredCheck : MonoBehaviour
 {

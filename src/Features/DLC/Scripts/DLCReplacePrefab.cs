@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using Lanes.Content;
+using static Lanes.Content;
 
 namespace Assets.Scripts.Menus {
 	public sealed class DLCReplacePrefab : MonoBehaviour {

@@ -71,6 +71,11 @@ public class LocalGameClient : MonoBehaviour, GameClient
                 timeScale = m.GetFloat(0);
                 Reply(m);
                 break;
+            case "Surrender":
+                Reply(Message.Create("Surrender", player.GetUserId()));
+                if (running)
+                    Finish(bot.GetTeam());
+                break;
         }
     }
 
@@ -125,7 +130,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
 
         if (simulation.Finished())
         {
-            Finish();
+            Finish(simulation.GetWinner());
         }
         else if (simulation.GetFrame() % STATE_UPDATE_FRAMES == 0)
         {
@@ -145,11 +150,10 @@ public class LocalGameClient : MonoBehaviour, GameClient
         Reply(m);
     }
 
-    private void Finish()
+    private void Finish(PlayerTeam winner)
     {
         running = false;
 
-        PlayerTeam winner = simulation.GetWinner();
         PlayerProfileData profile = player.GetProfile();
         MetaContentParser metaContent = Content.Parser;
         if (winner == player.GetTeam())

@@ -7,6 +7,7 @@ using Common;
 using ServiceMessages;
 using System;
 using GameObject = UnityEngine.GameObject;
+using Gacha = ServiceMessages.Gacha;
 
 public class GachaController : MonoBehaviour
 {

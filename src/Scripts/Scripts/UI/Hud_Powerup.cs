@@ -7,7 +7,6 @@ using UnityEngine;
 using Common;
 
 using Player = Common.GameObject;
-using ModelConnection = ViewModels.ModelConnection;
 using GameUtils = CoreGame.GameUtils;
 
 public class Hud_Powerup : MonoBehaviour

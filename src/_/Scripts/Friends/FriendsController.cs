@@ -1,12 +1,8 @@
 using UnityEngine;
 using ServiceMessages;
 using Lanes;
-using GameProto;
-using Lanes.Challenges.ChallengeAssets;
-using ServiceMessages.Api;
 using Model;
 using InGame;
-using ServiceMessages.Shared;
 
 
 public class FriendsController : MonoBehaviour

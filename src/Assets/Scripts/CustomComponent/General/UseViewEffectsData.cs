@@ -63,4 +63,24 @@ public class UseViewEffectsData : MonoBehaviour
 	{
 		viewEffect.ApplyEffects(permanentEffect, true);
 	}
+
+	public void CopyFrom(UseViewEffectsData other)
+	{
+		anchorTargetHit = other.anchorTargetHit;
+		anchorFX = other.anchorFX;
+		anchorHead = other.anchorHead;
+		anchorExtra = other.anchorExtra;
+		maxOverlays = other.maxOverlays;
+		permanentEffect = other.permanentEffect;
+	}
+
+	public void SetupMenu(string effect)
+	{
+		viewEffect.ApplyEffects(effect, true);
+	}
+
+	public void UpdateEffects(float deltaTime)
+	{
+		viewEffect.Update(deltaTime);
+	}
 }

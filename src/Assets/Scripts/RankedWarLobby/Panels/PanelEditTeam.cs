@@ -143,7 +143,7 @@ public partial class PanelEditTeam : MonoBehaviour
 
         var msg = new ArmyUpdate();
 		msg.index = PlayerProfile.Instance.data.currentArmy;
-        msg.heroes = heroes.lastArmyValidation (PlayerProfile.Instance.data, Content.Parser);//no need to check heroes nb just check Army validity
+        msg.heroes = Model.Army.lastArmyValidation (heroes, PlayerProfile.Instance.data, Content.Parser);//no need to check heroes nb just check Army validity
 		var m = Message.Create ("ArmyUpdate");
 		msg.Serialize (m);
 		ClientSession.instance.Send (m);

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
+using Lanes;
 using UnityEngine;
 
 public class VictoriesController : MonoBehaviour

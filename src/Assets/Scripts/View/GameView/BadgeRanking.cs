@@ -11,7 +11,9 @@ public class BadgeRanking : MonoBehaviour
 		Current,
 		Lost,
 		Won,
-		New
+		New,
+		NotPlayed = Shadow,
+		Star = Won
 	}
 	
 	public GameObject shadow;

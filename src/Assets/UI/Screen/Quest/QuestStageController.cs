@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using ServiceMessages;
-using Assets.Scripts.Utils;
+using Lanes;
 using UnityEngine;
 using Condition = Model.Condition;
 

@@ -8,6 +8,7 @@ using Model;
 using UnityEngine;
 using Utils = InGame.Utils.Utils;
 using Condition = Model.Condition;
+using Gacha = ServiceMessages.Gacha;
 
 internal static class QuestUtils
 {

@@ -1,17 +1,15 @@
 using Common;
-using Engine.Utility;
 using InGame.Utils;
 using Lanes;
-using NGUI.Animate.Core;
-using PlayMaker;
 using ServiceMessages;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Model = Engine.Models.ProfileModel;
 using GameObject = UnityEngine.GameObject;
+using Component = UnityEngine.Component;
+using Material = UnityEngine.Material;
 
 public class MainMenuCamera : MonoBehaviour {
   public static MainMenuCamera instance;

@@ -20,7 +20,7 @@ public class Heal : MonoBehaviour {
 
     public void OnViewDeploy(ViewEventArgs args)
     {
-        if ((int)args.powerType == (int)powerType || args.powerType != Common.PowerType.Regular && powerType == PowerType.Both)
+        if ((int)args.powerType == (int)powerType || args.powerType != Common.PowerType.None && powerType == PowerType.Both)
         {
             var globals = GameManager.Instance.Globals;
             var pos = CoreGame.GameUtils.GetPosition(globals, args.target.posx, args.target.lane);

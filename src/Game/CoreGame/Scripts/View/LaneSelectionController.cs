@@ -9,11 +9,11 @@ public class LaneSelectionController : MonoBehaviour {
 	string lockedLane = string.Empty;
 
 	public void Show() {
-		gameObject.SetActive(true);
+		SetLanesActive(true);
 	}
 
 	public void Hide() {
-		gameObject.SetActive(false);
+		SetLanesActive(false);
 	}
 
 	public void LockLane(string laneName) {
@@ -28,6 +28,14 @@ public class LaneSelectionController : MonoBehaviour {
 		for (int i = 0; i < lanes.Length; i++) {
 			if (lanes[i] != null) {
 				lanes[i].SetActive(i == lane || !hideOthers);
+			}
+		}
+	}
+
+	void SetLanesActive(bool active) {
+		foreach (GameObject lane in lanes) {
+			if (lane != null) {
+				lane.SetActive(active && (lockedLane == string.Empty || lane.name == lockedLane));
 			}
 		}
 	}

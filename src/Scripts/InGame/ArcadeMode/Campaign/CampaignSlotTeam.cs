@@ -4,10 +4,11 @@ using InGame.Utils;
 using System.Linq;
 using System.Collections.Generic;
 using Lanes;
-using Lanes.MetaContentParser.CampaignBattle;
+using static Lanes.MetaContentParser.CampaignBattle;
 using ServiceMessages;
 using Campaign = Model.Campaign;
 using Status = Model.Campaign.Status;
+using Gacha = ServiceMessages.Gacha;
 
 public class CampaignSlotTeam : MonoBehaviour {
   //Attribues

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using CTP;
 
 public class DestroyOnGameLoad : MonoBehaviour {
 	public float delay = 0f;

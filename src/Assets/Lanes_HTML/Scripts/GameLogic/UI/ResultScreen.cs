@@ -5,7 +5,6 @@ using System.Linq;
 using Common;
 using Lanes;
 using Model;
-using Triggering;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using GameObject = UnityEngine.GameObject;

@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Lanes.Content;
-using lanes_aux;
+using static Lanes.Content;
 using I2.Loc;
 
 public class RateTheApp : MonoBehaviour

@@ -17,6 +17,14 @@ public class FillProfileFields : MonoBehaviour
 			labelRank.text = profile.rank.ToString();
 	}
 
+	public void Clear()
+	{
+		if (labelName)
+			labelName.text = string.Empty;
+		if (labelRank)
+			labelRank.text = string.Empty;
+	}
+
 	public void UpdateGems(int gems)
 	{
 		if (labelGems)

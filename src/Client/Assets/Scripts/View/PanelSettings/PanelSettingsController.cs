@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using InGame.Utils;
 
 using ServiceMessages;
-using GameProto;
 using Lanes;
 
 public class PanelSettingsController : MonoBehaviour
@@ -66,7 +65,7 @@ public class PanelSettingsController : MonoBehaviour
 
 		updateQualityButton();
 
-		int isOn = Globals.GetInt("HELPSHIFT_ON");
+		int isOn = Content.Globals.GetInt("HELPSHIFT_ON");
 		faq.button.gameObject.SetActive(isOn == 1);
 	}
 	

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using LanesGameObjectLoaders;
 
 [RequireComponent (typeof(AudioSource))]
 public class PlayAudioSource : MonoBehaviour

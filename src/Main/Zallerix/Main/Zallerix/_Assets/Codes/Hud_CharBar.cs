@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using InGame.UI;
 using Lanes;
 using Messages;
 using UnityEngine;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using InGame;
-using InGame.UI;
 using UnityEngine.SceneManagement;
 
 public class Hud_ErrorPanel : MonoBehaviour

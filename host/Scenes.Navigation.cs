@@ -1,0 +1,204 @@
+using UnityEngine;
+
+namespace Host
+{
+    public static partial class Scenes
+    {
+        public static readonly string[] MenuTabs = { "Shop", "Heroes", "Battle", "Clans", "Ranking" };
+        const float MenuTabWidth = 1024f;
+
+        /// <summary>
+        /// The main menu's navigation: the tabs of the horizontal menu, the settings panel and its button, the
+        /// account popup, the rate-the-app popup, the menu music and the sign-in and help-desk managers.
+        /// </summary>
+        static partial void BuildNavigation()
+        {
+            new GameObject("SocialManager").AddComponent<SocialManager>();
+            new GameObject("GameServicesManager").AddComponent<GameServicesManager>();
+            new GameObject("HelpShiftManager").AddComponent<HelpShiftManager>();
+
+            GameObject quality = NavInactive("QualityManager", null);
+            quality.AddComponent<QualityManager>().ranges = new QualityManager.QualityRange[0];
+            quality.SetActive(true);
+
+            GameObject music = NavInactive("MenuMusic", null);
+            music.AddComponent<PlayAudioSource>().isMusic = true;
+            music.SetActive(true);
+
+            BuildMenuTabs();
+            BuildDynamicPanels();
+            BuildSettings();
+            BuildAccount();
+
+            GameObject rate = NavInactive("RateTheApp", null);
+            rate.AddComponent<RateTheApp>().popupRateMe = NavInactive("PopupRateMe", rate);
+            rate.SetActive(true);
+        }
+
+        static void BuildMenuTabs()
+        {
+            GameObject menu = NavInactive("MenuHorizontal", null);
+            MenuHorizontalManager manager = menu.AddComponent<MenuHorizontalManager>();
+            GameObject scroll = NavChild("Scroll", menu);
+            manager.scroll = scroll.AddComponent<UIScrollView>();
+            manager.grid = NavChild("Grid", scroll);
+            manager.grid.AddComponent<UICenterOnChild>();
+            manager.panels = new GameObject[MenuTabs.Length];
+            manager.buttons = new UIButton[MenuTabs.Length];
+            for (int i = 0; i < MenuTabs.Length; i++)
+            {
+                manager.panels[i] = NavChild("Panel" + MenuTabs[i], manager.grid);
+                manager.panels[i].transform.localPosition = new Vector3(i * MenuTabWidth, 0f, 0f);
+                manager.buttons[i] = NavButton("Button" + MenuTabs[i], menu);
+            }
+            menu.SetActive(true);
+        }
+
+        /// <summary>
+        /// The panels that open over the menu in a stack (DynamicPanelsController): the action-in-progress notice and
+        /// the no-gems panel, whose close button answers the back key.
+        /// </summary>
+        static void BuildDynamicPanels()
+        {
+            GameObject root = NavInactive("DynamicPanels", null);
+            DynamicPanelsController panels = root.AddComponent<DynamicPanelsController>();
+            panels.MasterFolder = NavChild("MasterFolder", root);
+
+            panels.panelActionInProgress = NavStackedPanel("PanelActionInProgress", panels.MasterFolder);
+            ActionInProgress action = panels.panelActionInProgress.AddComponent<ActionInProgress>();
+            action.label = NavLabel("Label", panels.panelActionInProgress, string.Empty);
+            action.loadingIcon = NavChild("LoadingIcon", panels.panelActionInProgress);
+
+            panels.panelNoGems = NavStackedPanel("PanelNoGems", panels.MasterFolder);
+            UIButton close = NavButton("ButtonClose", panels.panelNoGems);
+            ButtonController closer = close.gameObject.AddComponent<ButtonController>();
+            closer.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
+            closer.targetPanel = panels.panelNoGems;
+            close.gameObject.AddComponent<ButtonBackAndroid>();
+            root.SetActive(true);
+        }
+
+        static GameObject NavStackedPanel(string name, GameObject parent)
+        {
+            GameObject panel = NavInactive(name, parent);
+            panel.AddComponent<UIPanel>();
+            panel.AddComponent<PanelChangeDepth>();
+            return panel;
+        }
+
+        /// <summary>The settings panel, closed, and the button that opens it; its close button answers the back key.</summary>
+        static void BuildSettings()
+        {
+            GameObject root = new GameObject("Settings");
+            GameObject panel = NavInactive("PanelSettings", root);
+            PanelSettingsController settings = panel.AddComponent<PanelSettingsController>();
+            settings.LabelVersion = NavLabel("LabelVersion", panel, string.Empty);
+            settings.LabelUserId = NavLabel("LabelUserId", panel, string.Empty);
+            settings.LabelCompany = NavLabel("LabelCompany", panel, string.Empty);
+            settings.LabelLanguage = NavLabel("LabelLanguage", panel, string.Empty);
+            settings.LabelFacebook = NavLabel("LabelFacebook", panel, string.Empty);
+            settings.FacebookLogin = NavButton("ButtonFacebook", panel, settings, "OnButtonFacebookClick").gameObject;
+            settings.MusicButton = NavButton("ButtonMusic", panel, settings, "OnButtonMusicClick").gameObject.AddComponent<UIToggle>();
+            settings.SoundButton = NavButton("ButtonSound", panel, settings, "OnButtonSoundClick").gameObject.AddComponent<UIToggle>();
+
+            GameObject languages = NavChild("Languages", panel);
+            languages.AddComponent<UIScrollView>();
+            settings.languagesParent = NavChild("Grid", languages);
+            settings.languagesParent.AddComponent<UIGrid>();
+            NavLanguage("en", "English", settings.languagesParent);
+            NavLanguage("es", "Español", settings.languagesParent);
+
+            settings.qualityLevel = NavLabel("LabelQuality", panel, string.Empty);
+            settings.qualityLevelSelection = new GameObject[2];
+            QualityManager.QualityLevel[] levels = { QualityManager.QualityLevel.High, QualityManager.QualityLevel.Good };
+            for (int i = 0; i < levels.Length; i++)
+            {
+                GameObject selector = NavButton("Quality" + levels[i], panel).gameObject;
+                selector.AddComponent<UIToggle>().group = 2;
+                selector.AddComponent<QualitySelector>().level = levels[i];
+                settings.qualityLevelSelection[i] = selector;
+            }
+
+            settings.facebook = new PanelSettingsController.ButtonData { enable = true };
+            settings.youtube = new PanelSettingsController.ButtonData();
+            settings.twitter = new PanelSettingsController.ButtonData();
+            settings.faq = new PanelSettingsController.LinkButtonData { button = NavButton("ButtonFAQ", panel, settings, "OnButtonFAQClick") };
+            settings.credits = new PanelSettingsController.LinkButtonData();
+            settings.support = new PanelSettingsController.LinkButtonData();
+            settings.privacy = new PanelSettingsController.LinkButtonData();
+
+            UIButton close = NavButton("ButtonClose", panel);
+            ButtonController closer = close.gameObject.AddComponent<ButtonController>();
+            closer.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
+            closer.targetPanel = panel;
+            close.gameObject.AddComponent<ButtonBackAndroid>();
+
+            GameObject open = NavInactive("ButtonSettings", root);
+            NavButton(open);
+            ButtonController opener = open.AddComponent<ButtonController>();
+            opener.targetPanel = panel;
+            open.SetActive(true);
+        }
+
+        /// <summary>The account popup, which hides itself until the server answers a link.</summary>
+        static void BuildAccount()
+        {
+            GameObject popup = NavInactive("AccountManager", null);
+            AccountManager account = popup.AddComponent<AccountManager>();
+            account.panelChooseAccount = NavChild("PanelChooseAccount", popup);
+            account.panelAccountInformation = NavChild("PanelAccountInformation", popup);
+            account.panelAccountConfirmation = NavChild("PanelAccountConfirmation", popup);
+            account.labelAccountHeader = NavLabel("LabelHeader", account.panelAccountConfirmation, string.Empty);
+            account.labelAccountMessage = NavLabel("LabelMessage", account.panelAccountConfirmation, string.Empty);
+            popup.SetActive(true);
+        }
+
+        static void NavLanguage(string code, string name, GameObject parent)
+        {
+            UIButton button = NavButton("Language_" + code, parent);
+            button.gameObject.AddComponent<UILabel>().text = name;
+            button.gameObject.AddComponent<UIToggle>().group = 1;
+            button.gameObject.AddComponent<LanguageSelector>().languageCode = code;
+        }
+
+        static GameObject NavInactive(string name, GameObject parent)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static GameObject NavChild(string name, GameObject parent)
+        {
+            GameObject go = new GameObject(name);
+            go.transform.SetParent(parent.transform, false);
+            return go;
+        }
+
+        static UILabel NavLabel(string name, GameObject parent, string text)
+        {
+            UILabel label = NavChild(name, parent).AddComponent<UILabel>();
+            label.text = text;
+            return label;
+        }
+
+        static UIButton NavButton(GameObject go)
+        {
+            go.AddComponent<BoxCollider>();
+            return go.AddComponent<UIButton>();
+        }
+
+        static UIButton NavButton(string name, GameObject parent)
+        {
+            return NavButton(NavChild(name, parent));
+        }
+
+        static UIButton NavButton(string name, GameObject parent, MonoBehaviour target, string method)
+        {
+            UIButton button = NavButton(name, parent);
+            button.onClick.Add(new EventDelegate(target, method));
+            return button;
+        }
+    }
+}

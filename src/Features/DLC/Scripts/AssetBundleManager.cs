@@ -1,0 +1,73 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The downloaded content bundles, kept by url and version while something holds them.
+/// </summary>
+public static class AssetBundleManager
+{
+	class AssetBundleRef
+	{
+		public AssetBundle assetBundle;
+		public int references;
+	}
+
+	static readonly Dictionary<string, AssetBundleRef> bundles = new Dictionary<string, AssetBundleRef>();
+
+	static string Key(string url, int version)
+	{
+		return url + "@" + version;
+	}
+
+	public static string HomeURL()
+	{
+		return "file://" + Application.persistentDataPath + "/AssetBundles/";
+	}
+
+	public static AssetBundle getAssetBundle(string url, int version)
+	{
+		AssetBundleRef abRef;
+		return bundles.TryGetValue(Key(url, version), out abRef) ? abRef.assetBundle : null;
+	}
+
+	public static IEnumerator downloadAssetBundle(string url, int version)
+	{
+		string key = Key(url, version);
+		if (bundles.ContainsKey(key))
+		{
+			yield break;
+		}
+		WWW www = new WWW(url);
+		yield return www;
+		if (!string.IsNullOrEmpty(www.error))
+		{
+			Debug.LogError("AssetBundleManager : can't download " + url + " : " + www.error);
+			yield break;
+		}
+		if (!bundles.ContainsKey(key))
+		{
+			bundles.Add(key, new AssetBundleRef { assetBundle = www.assetBundle });
+		}
+	}
+
+	public static void Acquire(string url, int version)
+	{
+		AssetBundleRef abRef;
+		if (bundles.TryGetValue(Key(url, version), out abRef))
+		{
+			abRef.references++;
+		}
+	}
+
+	public static void Release(string url, int version)
+	{
+		string key = Key(url, version);
+		AssetBundleRef abRef;
+		if (bundles.TryGetValue(key, out abRef) && --abRef.references <= 0)
+		{
+			abRef.assetBundle.Unload(false);
+			bundles.Remove(key);
+		}
+	}
+}

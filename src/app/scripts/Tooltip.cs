@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Tooltip : MonoBehaviour
+{
+	public string text;
+	public string tidText;
+}

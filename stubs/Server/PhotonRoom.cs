@@ -1,0 +1,317 @@
+// Stand-in for a Photon game room on the game server: plays the server's part of one battle with the game's own rules, as LocalGameClient does on the device.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Common;
+using ExitGames.Client.Photon;
+using Lanes;
+using Messages;
+using ServiceMessages;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+using Peer = LanesServer.PhotonServer.Peer;
+
+namespace LanesServer
+{
+    class PhotonRoom
+    {
+        const int BOT_ID = 100;
+        const int STATE_UPDATE_FRAMES = 25;
+        const int PING_TICKS = 30;
+
+        readonly GameServer lobby;
+        readonly EGameMode mode;
+        readonly BattleConfig config = new BattleConfig();
+        readonly int maxPlayers;
+        readonly List<Member> members = new List<Member>();
+        readonly List<PlayerCommand> commands = new List<PlayerCommand>();
+        readonly Random random = new Random();
+        GameMode gameMode;
+        Simulation simulation;
+        List<LanePlayer> players;
+        GameStartInfo info;
+        LanePlayer bot;
+        bool running;
+        bool finished;
+        bool closed;
+        float timeScale = 1.0f;
+        int ticks;
+
+        public PhotonRoom(GameServer lobby, string id, Hashtable properties)
+        {
+            this.lobby = lobby;
+            Id = id;
+            mode = (EGameMode)Enum.Parse(typeof(EGameMode), (string)properties["gamemode"]);
+            maxPlayers = Convert.ToInt32(properties[ParameterCode.MaxPlayers]);
+            config.DeserializeFromString(string.Join(";", properties.Keys.OfType<string>().Where(k => k.StartsWith("cfg.")).Select(k => k.Substring(4) + "=" + properties[k])));
+        }
+
+        public string Id { get; private set; }
+
+        /// <summary>Finished or closed, and no player is left connected.</summary>
+        public bool IsOver { get { return closed || (finished || simulation == null) && members.All(m => m.peer == null); } }
+
+        public bool Accepts(string userId)
+        {
+            return members.Any(m => m.GetUserId() == userId) || (simulation == null && members.Count < maxPlayers);
+        }
+
+        public int ActorNr(string userId)
+        {
+            Member member = members.FirstOrDefault(m => m.GetUserId() == userId);
+            return member != null ? member.GetId() : members.Count + 1;
+        }
+
+        public void Join(Peer peer, PlayerProfileData profile)
+        {
+            Member member = members.FirstOrDefault(m => m.GetUserId() == peer.userId);
+            if (member == null)
+            {
+                member = new Member(members.Count + 1, members.Count % 2 == 0 ? PlayerTeam.Red : PlayerTeam.Blue, profile, mode);
+                members.Add(member);
+            }
+            member.peer = peer;
+            if (simulation == null)
+            {
+                if (members.Count == maxPlayers)
+                {
+                    CreateBattle(false);
+                }
+            }
+            else if (!finished)
+            {
+                GameStateRestore restore = new GameStateRestore();
+                restore.startInfo = info;
+                restore.state = simulation.GetGameState();
+                restore.commands.AddRange(commands);
+                Message m = Message.Create("GameStateRestore");
+                restore.Serialize(m);
+                PhotonServer.Log(peer.userId + " restored to " + Id + " at frame " + simulation.GetFrame());
+                peer.Send(m);
+            }
+        }
+
+        public void Leave(Peer peer)
+        {
+            Member member = members.FirstOrDefault(m => m.peer == peer);
+            if (member == null)
+            {
+                return;
+            }
+            member.peer = null;
+            Broadcast(Message.Create("UserLeft", member.GetUserId()));
+        }
+
+        public void Close()
+        {
+            closed = true;
+            running = false;
+            foreach (Member member in members.Where(m => m.peer != null))
+            {
+                member.peer.client.Close();
+            }
+        }
+
+        public void Receive(Peer peer, Message m)
+        {
+            Member member = members.FirstOrDefault(p => p.peer == peer);
+            if (member == null)
+            {
+                return;
+            }
+            switch (m.Type)
+            {
+                case "AskForDummyBot":
+                case "DevelopmentAskForBot":
+                    if (simulation == null)
+                    {
+                        CreateBattle(true);
+                    }
+                    break;
+                case "GameDataAck":
+                    member.acked = true;
+                    if (simulation != null && !running && !finished && members.All(p => p.acked))
+                    {
+                        running = true;
+                        Broadcast(Message.Create("GameStart"));
+                    }
+                    break;
+                case "PlayerButtonClick":
+                    InjectCommand(m, member);
+                    break;
+                case "BotButtonClick":
+                    InjectCommand(m, bot);
+                    break;
+                case "DevelopmentSetTimeScale":
+                    timeScale = m.GetFloat(0);
+                    Broadcast(m);
+                    break;
+                case "Surrender":
+                    Broadcast(Message.Create("Surrender", member.GetUserId()));
+                    if (simulation != null && !finished)
+                    {
+                        Finish(member.GetTeam() == PlayerTeam.Red ? PlayerTeam.Blue : PlayerTeam.Red);
+                    }
+                    break;
+            }
+        }
+
+        public void Tick()
+        {
+            if (++ticks % PING_TICKS == 0)
+            {
+                Broadcast(Message.Create("Ping", (double)DateTime.UtcNow.Ticks));
+            }
+            if (!running || timeScale <= 0.0f)
+            {
+                return;
+            }
+            foreach (LanePlayer p in players)
+            {
+                simulation.InjectInput(p.GetCommand(simulation));
+            }
+            simulation.Step();
+            if (simulation.Finished())
+            {
+                Finish(simulation.GetWinner());
+            }
+            else if (simulation.GetFrame() % STATE_UPDATE_FRAMES == 0)
+            {
+                Message m = Message.Create("GameStateUpdate");
+                simulation.GetGameState().Serialize(m);
+                Broadcast(m);
+            }
+        }
+
+        void CreateBattle(bool withBot)
+        {
+            MetaContentParser metaContent = lobby.MetaContent;
+            gameMode = GameModeFactory.Create(mode);
+            players = members.Cast<LanePlayer>().ToList();
+            if (withBot)
+            {
+                bool victim = Bot.ShouldFightAgainstVictimBot(members[0].GetProfile(), metaContent);
+                bot = gameMode.CreateBot(metaContent, BOT_ID, random.Next(), PlayerTeam.Blue, players.ToArray(), victim, config);
+                players.Add(bot);
+            }
+            info = gameMode.CreateGameStartInfo(random, config, players, lobby.CoreContent, metaContent);
+            simulation = new Simulation(info, gameMode, random.Next());
+            simulation.IsAuthority = true;
+            simulation.OnEvent += OnSimulationEvent;
+            simulation.Start();
+            PhotonServer.Log("battle in " + Id + ": " + mode + " on " + config.sceneId + " between " + string.Join(", ", players.Select(p => p.GetUserId())));
+
+            Message m = Message.Create("GameStartInfo");
+            info.Serialize(m);
+            Broadcast(m);
+        }
+
+        void InjectCommand(Message m, LanePlayer from)
+        {
+            if (simulation == null || from == null || finished)
+            {
+                return;
+            }
+            PlayerCommand command = new PlayerCommand();
+            command.ParseFromMessage(m);
+            command.playerId = from.GetId();
+            command.frame = simulation.GetFrame();
+            simulation.InjectInput(command);
+        }
+
+        void OnSimulationEvent(object sender, SimulationEvent e)
+        {
+            if (e.serverCommand == null)
+            {
+                return;
+            }
+            commands.Add(e.serverCommand);
+            Message m = Message.Create("ServerCreateCommand");
+            e.serverCommand.Serialize(m);
+            Broadcast(m);
+        }
+
+        void Finish(PlayerTeam winner)
+        {
+            running = false;
+            finished = true;
+            MetaContentParser metaContent = lobby.MetaContent;
+            Dictionary<Member, PlayerProfileData> profiles = members.ToDictionary(p => p, p => lobby.ProfileOf(p.GetUserId()) ?? p.GetProfile());
+            Member won = members.FirstOrDefault(p => p.GetTeam() == winner);
+            Member lost = members.FirstOrDefault(p => winner != PlayerTeam.None && p.GetTeam() != winner);
+            if (won != null && lost != null)
+            {
+                gameMode.UpdateELO(profiles[won], profiles[lost]);
+            }
+            foreach (Member member in members)
+            {
+                PlayerProfileData profile = profiles[member];
+                if (winner == member.GetTeam())
+                    gameMode.UpdateWinnerProfile(profile, metaContent, simulation, member.GetTeam());
+                else if (winner == PlayerTeam.None)
+                    gameMode.UpdateDrawProfile(profile, metaContent, simulation, member.GetTeam());
+                else
+                    gameMode.UpdateLoserProfile(profile, metaContent, simulation, member.GetTeam());
+                lobby.SaveProfile(profile);
+
+                GameResult result = new GameResult();
+                result.winner = winner;
+                result.profile = profile;
+                Message m = Message.Create("GameFinished");
+                result.Serialize(m);
+                if (member.peer != null)
+                {
+                    member.peer.Send(m);
+                }
+            }
+            PhotonServer.Log("battle in " + Id + " finished, winner " + winner);
+        }
+
+        void Broadcast(Message m)
+        {
+            foreach (Member member in members.Where(p => p.peer != null))
+            {
+                member.peer.Send(m);
+            }
+        }
+
+        class Member : LanePlayer
+        {
+            readonly int id;
+            PlayerTeam team;
+            readonly PlayerProfileData profile;
+            readonly EGameMode mode;
+            public Peer peer;
+            public bool acked;
+
+            public Member(int id, PlayerTeam team, PlayerProfileData profile, EGameMode mode)
+            {
+                this.id = id;
+                this.team = team;
+                this.profile = profile;
+                this.mode = mode;
+            }
+
+            public int GetId() { return id; }
+
+            public string GetUserId() { return profile.pub.id; }
+
+            public PlayerTeam GetTeam() { return team; }
+
+            public void SetTeam(PlayerTeam playerTeam) { team = playerTeam; }
+
+            public Army GetArmy() { return profile.armies[profile.currentArmy]; }
+
+            public PlayerProfileData GetProfile() { return profile; }
+
+            public EGameMode GameMode() { return mode; }
+
+            public PlayerCommand GetCommand(Simulation simulation) { return null; }
+
+            public void Send(object message) { }
+
+            public void Send(string type, params object[] parameters) { }
+
+            public bool IsBot() { return false; }
+        }
+    }
+}

@@ -1,0 +1,289 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using LanesServer;
+using ServiceMessages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class HeroesTests : StartFixture
+    {
+        // The lobby connection is kept in a static across scenes; it must not outlive this device's server.
+        [Fact]
+        public void BoxIsBoughtWithGemsOnlyWhenThereAreEnoughThenOpenedAndAGemsPurchaseLeftUnpaidGivesNothing()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfileData mine = PlayerProfile.Instance.data;
+            PlayerProfileData kept = server.ProfileOf(mine.pub.id);
+            int boxes = mine.gachas.Count;
+
+            ShopController shop = Open<ShopController>("PanelShop");
+            ShopButtonCtrl silver = shop.GetComponentsInChildren<ShopButtonCtrl>().First(b => b.id == "SHOP_SILVER");
+            GameObject buy = shop.shopItemCtrl.transform.Find("ButtonBuy").gameObject;
+            mine.gems = kept.gems = 10;
+            UICamera.Click(silver.gameObject);
+            UICamera.Click(buy);
+            Assert.Equal(10, mine.gems);
+            Assert.Equal(boxes, mine.gachas.Count);
+            Assert.False(shop.shopItemCtrl.gameObject.activeSelf);
+
+            mine.gems = kept.gems = 100;
+            UICamera.Click(silver.gameObject);
+            UICamera.Click(buy);
+            RunFrames(100, true, () => kept.gachas.Count > boxes);
+            Assert.False(shop.shopItemCtrl.gameObject.activeSelf);
+            Assert.Equal(new[] { 50, 50 }, new[] { mine.gems, kept.gems });
+            Assert.Equal("BOX_SILVER", mine.gachas.Last().type);
+            Assert.Equal(boxes + 1, kept.gachas.Count);
+
+            GachaController gacha = Open<GachaController>("PanelGatcha");
+            int items = Items(mine);
+            GameObject box = gacha.gatchaBoxDragDrop.gameObject;
+            box.SendMessage("OnDragStart");
+            UICamera.hoveredObject = gacha.endpos_collider.gameObject;
+            box.SendMessage("OnDragEnd");
+            RunFrames(300, true, () => gacha.RewardsReady);
+            Assert.True(gacha.RewardsReady);
+            Assert.Equal(boxes, mine.gachas.Count);
+            Assert.Equal(boxes, kept.gachas.Count);
+            Assert.True(Items(mine) > items);
+            Assert.Equal(Items(kept), Items(mine));
+            Assert.Equal(kept.tokens.Select(t => t.id + t.quantity), mine.tokens.Select(t => t.id + t.quantity));
+
+            int before = mine.gems;
+            ShopGemsButton gems = Object.FindObjectOfType<ShopGemsButton>();
+            IAPpopups popups = Object.FindObjectOfType<IAPpopups>();
+            gems.Initialize("GEMS_SMALL");
+            UICamera.Click(gems.gameObject);
+            RunFrames(100, true, () => popups.fail.activeSelf);
+            Assert.True(popups.fail.activeSelf);
+            Assert.Equal("The purchase was not paid.", popups.label_error.text);
+            Assert.False(IAPManager.PurchaseInProgress);
+            Assert.Equal(new[] { before, before }, new[] { mine.gems, kept.gems });
+            Assert.False(kept.has_purchased);
+        }
+
+        [Fact]
+        public void TeamChangedInTheEditorIsKeptAfterARestartAndALockedHeroCannotJoinIt()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfileData mine = PlayerProfile.Instance.data;
+            PlayerProfileData kept = server.ProfileOf(mine.pub.id);
+            string newcomer = mine.units.First(u => u.level == 0 && Model.Unit.GetTier(u.name, Lanes.Content.Parser) == Model.Unit.Tier.Champion).name;
+            string locked = mine.units.First(u => u.level == 0 && u.name != newcomer && Model.Unit.GetTier(u.name, Lanes.Content.Parser) == Model.Unit.Tier.Champion).name;
+            Model.Unit.FindUnit(newcomer, mine).level = Model.Unit.FindUnit(newcomer, kept).level = 1;
+            string leaving = mine.armies[mine.currentArmy].heroes[1];
+
+            PanelEditTeam team = Open<PanelEditTeam>("PanelEditTeam");
+            Drag(Card(team, locked), Card(team, leaving));
+            Assert.False(Card(team, locked).isInTeam);
+            Drag(Card(team, newcomer), Card(team, leaving));
+            Assert.True(Card(team, newcomer).isInTeam);
+            Assert.False(Card(team, leaving).isInTeam);
+            team.gameObject.SetActive(false);
+
+            Assert.Equal(newcomer, mine.armies[mine.currentArmy].heroes[1]);
+            RunFrames(100, true, () => kept.armies[kept.currentArmy].heroes[1] == newcomer);
+
+            typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Host.Program.Start();
+            RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            List<string> heroes = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes;
+            Assert.Equal(newcomer, heroes[1]);
+            Assert.DoesNotContain(leaving, heroes);
+        }
+
+        [Fact]
+        public void HeroesTrainAndCollectAfterTheWaitOrWithGemsAbilitiesUpgradeAndAHeroAtTheTopLevelCannotTrain()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfileData mine = PlayerProfile.Instance.data;
+            PlayerProfileData kept = server.ProfileOf(mine.pub.id);
+            foreach (PlayerProfileData profile in new[] { mine, kept })
+            {
+                profile.materials.Add(new ServiceMessages.Material { id = "MAT_NATURE", quantity = 20 });
+                profile.units.Where(u => u.level > 0).ToList().ForEach(u => u.power_level = 1);
+            }
+            RunFrames(100, true, () => CurrentServerTime.Instance.now().Year > 2000);
+
+            CurrentHero.id = "Vee";
+            PanelProfileHeroManager panel = Open<PanelProfileHeroManager>("PanelProfileHero");
+            ContainerHeroLevel level = panel.GetComponentInChildren<ContainerHeroLevel>();
+            Assert.True(level.containerUpgrade.activeSelf);
+            UICamera.Click(level.buttonLevelup);
+            Assert.Equal("Vee", mine.unit_upgrade.unit);
+            Assert.True(level.buttonSpeedup.activeSelf);
+            RunFrames(100, true, () => kept.unit_upgrade != null);
+            Assert.Equal(0, kept.materials.Where(m => m.id == "MAT_NATURE").Sum(m => m.quantity));
+
+            RunFrames(20, true, () => false);
+            Assert.False(panel.popupUpgradeCompleted.activeSelf);
+            kept.unit_upgrade.started = mine.unit_upgrade.started = mine.unit_upgrade.started.AddSeconds(-300);
+            RunFrames(300, true, () => panel.popupUpgradeCompleted.activeSelf);
+            Assert.True(panel.popupUpgradeCompleted.activeSelf);
+            Assert.Equal(2, Model.Unit.FindUnit("Vee", PlayerProfile.Instance.data).level);
+            Assert.Equal(2, Model.Unit.FindUnit("Vee", kept).level);
+            Assert.Null(kept.unit_upgrade);
+
+            ContainerHeroPowerup ability = panel.GetComponentInChildren<ContainerHeroPowerup>();
+            int power = Model.Unit.FindUnit("Vee", PlayerProfile.Instance.data).power_level;
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                profile.materials.Add(new ServiceMessages.Material { id = "MAT_ARCANE", quantity = 30 });
+            }
+            UICamera.Click(ability.buttonLevelup);
+            Assert.Equal(power + 1, Model.Unit.FindUnit("Vee", PlayerProfile.Instance.data).power_level);
+            Assert.True(panel.popupAbilityUpgradeCompleted.activeSelf);
+            RunFrames(100, true, () => Model.Unit.FindUnit("Vee", kept).power_level == power + 1);
+            Assert.Equal(power + 1, Model.Unit.FindUnit("Vee", kept).power_level);
+
+            CurrentHero.id = "Knight";
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                profile.materials.Add(new ServiceMessages.Material { id = "MAT_WATER", quantity = 20 });
+                profile.gems = 100;
+            }
+            Messenger.Broadcast(MessengerEventsEnum.LOAD_HERO);
+            UICamera.Click(level.buttonLevelup);
+            RunFrames(100, true, () => kept.unit_upgrade != null);
+            int cost = Model.Unit.CostToFinishUpgrade(kept, Lanes.Content.Parser, System.DateTime.UtcNow);
+            Assert.InRange(cost, 1, 99);
+            UICamera.Click(level.buttonSpeedup);
+            RunFrames(100, true, () => Model.Unit.FindUnit("Knight", PlayerProfile.Instance.data).level == 2);
+            Assert.Equal(2, Model.Unit.FindUnit("Knight", PlayerProfile.Instance.data).level);
+            Assert.Null(kept.unit_upgrade);
+            Assert.InRange(kept.gems, 100 - cost - 1, 100 - cost);
+            Assert.Equal(kept.gems, PlayerProfile.Instance.data.gems);
+
+            int top = Lanes.Content.Globals.GetInt("MAX_UNIT_LEVEL");
+            Model.Unit.FindUnit("Vee", PlayerProfile.Instance.data).level = Model.Unit.FindUnit("Vee", kept).level = top;
+            CurrentHero.id = "Vee";
+            Messenger.Broadcast(MessengerEventsEnum.LOAD_HERO);
+            Assert.False(level.containerUpgrade.activeSelf);
+            Assert.True(level.max_level_panel.activeSelf);
+            Lanes.ClientSession.instance.Send(Model.Unit.UPGRADE, "Vee");
+            Lanes.ClientSession.instance.Send(Model.Unit.IS_UPGRADE_READY);
+            RunFrames(100, true, () => false);
+            Assert.Null(kept.unit_upgrade);
+            Assert.Equal(top, Model.Unit.FindUnit("Vee", kept).level);
+        }
+
+        [Fact]
+        public void ArmyRulesRefuseALockedHeroAndFillAMissingOneByTier()
+        {
+            Lanes.MetaContentParser content = Content();
+            PlayerProfileData profile = StartingProfile(content);
+            profile.armies = new List<Army> { new Army { heroes = new List<string> { "Merlin", "Knight", "Vee", "Druid", "Golem" } } };
+
+            ArmyUpdate locked = new ArmyUpdate { index = 0, heroes = new List<string> { "Merlin", "Berserker", "Vee", "Druid", "Golem" } };
+            Message m = Message.Create(Model.Army.UPDATE);
+            locked.Serialize(m);
+            Model.Army.OnArmyUpdate(m, profile, content);
+            Assert.Equal(new[] { "Merlin", "Knight", "Vee", "Druid", "Golem" }, profile.armies[0].heroes);
+
+            List<string> missing = Model.Army.lastArmyValidation(new List<string> { "Merlin", null, "Vee", "Druid", "Golem" }, profile, content);
+            Assert.Equal(new[] { "Merlin", "Knight", "Vee", "Druid", "Golem" }, missing);
+        }
+
+        [Fact]
+        public void SpeedUpCostsFewerGemsAsTheTrainingNearsItsEnd()
+        {
+            Lanes.MetaContentParser content = Content();
+            PlayerProfileData profile = StartingProfile(content);
+            System.DateTime start = new System.DateTime(2020, 1, 1);
+            profile.materials.Add(new ServiceMessages.Material { id = "MAT_NATURE", quantity = 20 });
+            Model.Unit.Upgrade("Vee", profile, content, start);
+
+            int[] costs = new[] { 0, 100, 250, 299, 300 }.Select(s => Model.Unit.CostToFinishUpgrade(profile, content, start.AddSeconds(s))).ToArray();
+            Assert.Equal(costs.OrderByDescending(c => c), costs);
+            Assert.True(costs[0] > costs[3]);
+            Assert.Equal(0, costs[4]);
+            Assert.Equal(0, profile.materials.Single().quantity);
+        }
+
+        [Fact]
+        public void BoxesGiveWhatTheirTableAllowsForUnlockedHeroesAndTheGuaranteedBoxItsHero()
+        {
+            Lanes.MetaContentParser content = Content();
+            PlayerProfileData profile = StartingProfile(content);
+            System.Random random = new System.Random(7);
+            Lanes.Box gold = content.boxes["BOX_GOLD"];
+            List<string> heroUnlocks = new List<string>();
+            for (int i = 0; i < 20; i++)
+            {
+                HashSet<string> unlocked = new HashSet<string>(profile.units.Where(u => u.level > 0).Select(u => content.unitsData[u.name].token_name));
+                profile.gachas.Add(new Gacha { type = "BOX_GOLD" });
+                GachaAnswer answer = Model.Gacha.OnGachaThrow(1, content, profile, random);
+                Assert.InRange(answer.rewards.Count(r => r.heroUnlocks.Count == 0), 1, gold.slots.Count);
+                Assert.All(answer.rewards.SelectMany(r => r.tokens), t => Assert.Contains(t.id, unlocked));
+                Assert.All(answer.rewards.SelectMany(r => r.materials), m => Assert.Contains(m.id, content.materials.Keys));
+                heroUnlocks.AddRange(answer.rewards.SelectMany(r => r.heroUnlocks));
+            }
+            Assert.Empty(profile.gachas);
+            Assert.Equal(content.unlockOrder.Where(r => r.throws > 0).Select(r => r.tokens[0]), heroUnlocks);
+            Assert.All(heroUnlocks, h => Assert.Equal(1, Model.Unit.FindUnit(h, profile).level));
+
+            profile.guaranteed_box = new GuaranteedGacha();
+            Model.Gacha.changeGuaranteedBox(profile, content);
+            Lanes.GuaranteedBox offer = content.guaranteedboxes[profile.guaranteed_box.id.ToString()];
+            profile.gems = offer.tiers[profile.guaranteed_box.tier].cost;
+            Model.Gacha.Purchase("SHOP_GUARANTEED", profile, content);
+            Assert.Equal(0, profile.gems);
+            Assert.Equal("Guaranteed", profile.gachas.Single().type);
+            int tokens = profile.tokens.Where(t => t.id == offer.token).Sum(t => t.quantity);
+            GachaAnswer guaranteed = Model.Gacha.OnGachaThrow(1, content, profile, random);
+            Assert.Contains(guaranteed.rewards.SelectMany(r => r.tokens), t => t.id == offer.token);
+            Assert.True(profile.tokens.Where(t => t.id == offer.token).Sum(t => t.quantity) > tokens);
+        }
+
+        static Lanes.MetaContentParser Content()
+        {
+            Lanes.MetaContentParser content = new Lanes.MetaContentParser();
+            content.ParseContent(System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Content", "metagamecontent.tsv")));
+            return content;
+        }
+
+        static PlayerProfileData StartingProfile(Lanes.MetaContentParser content)
+        {
+            PlayerProfileData profile = new PlayerProfileData { pub = new PublicProfile() };
+            Model.Sponsored.Validate(profile);
+            Model.Unit.ValidateProfileUnits(profile, content);
+            foreach (string name in new[] { "Merlin", "Knight", "Vee", "Druid", "Golem" })
+            {
+                Model.Unit.FindUnit(name, profile).level = 1;
+            }
+            return profile;
+        }
+
+        static T Open<T>(string name) where T : Component
+        {
+            T panel = SceneManager.GetActiveScene().GetRootGameObjects().First(g => g.name == name).GetComponent<T>();
+            panel.gameObject.SetActive(true);
+            RunFrames(5, true, () => false);
+            return panel;
+        }
+
+        static HeroCardManager Card(PanelEditTeam team, string hero)
+        {
+            return team.cardsPool.Select(c => c.GetComponent<HeroCardManager>()).First(c => c.heroName == hero);
+        }
+
+        static void Drag(HeroCardManager card, HeroCardManager onto)
+        {
+            card.gameObject.SendMessage("OnDragStart");
+            UICamera.hoveredObject = onto.gameObject;
+            card.gameObject.SendMessage("OnDragEnd");
+        }
+
+        static int Items(PlayerProfileData profile)
+        {
+            return profile.tokens.Sum(t => t.quantity) + profile.materials.Sum(t => t.quantity) + profile.gems;
+        }
+    }
+}

@@ -1,0 +1,194 @@
+using System.IO;
+using System.Linq;
+using InGame.Utils;
+using LanesServer;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class MenuTests : StartFixture
+    {
+        // The game is told it quits, as the host does at the end, so its connection doesn't outlive the test; the
+        // server is given a moment to finish the requests still on their way before its folder goes.
+        public override void Dispose()
+        {
+            PlayerPrefs.FilePath = null;
+            base.Dispose();
+        }
+
+        static T Find<T>() where T : Object
+        {
+            return Object.FindObjectOfType<T>();
+        }
+
+        static GameObject SettingsPanel()
+        {
+            return GameObject.Find("ButtonSettings").GetComponent<ButtonController>().targetPanel;
+        }
+
+        static GameObject Child(GameObject parent, string name)
+        {
+            return parent.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
+        }
+
+        static void Click(GameObject go)
+        {
+            go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        }
+
+        [Fact]
+        public void MainMenuOpensEachTabAndItsPanelsAndTheBackKeyClosesThem()
+        {
+            StartServer();
+            ReachMainMenu();
+
+            MenuHorizontalManager menu = Find<MenuHorizontalManager>();
+            for (int i = menu.panels.Length - 1; i >= 0; i--)
+            {
+                Click(menu.buttons[i].gameObject);
+                float target = -menu.panels[i].transform.localPosition.x;
+                RunFrames(300, false, () => Mathf.Abs(menu.scroll.transform.localPosition.x - target) < 0.5f);
+                Assert.Same(menu.panels[i], menu.grid.GetComponent<UICenterOnChild>().centeredObject);
+                Assert.Equal(target, menu.scroll.transform.localPosition.x, 0);
+            }
+
+            GameObject settings = SettingsPanel();
+            Click(GameObject.Find("ButtonSettings"));
+            Assert.True(settings.activeSelf);
+            PressBack();
+            Assert.False(settings.activeSelf);
+
+            DynamicPanelsController panels = DynamicPanelsController.Instance;
+            GameObject notice = panels.panelActionInProgress;
+            panels.showLoading();
+            Assert.True(notice.activeSelf && DynamicPanelsController.IsLoading);
+            Assert.Equal("Wait a moment...", notice.GetComponent<ActionInProgress>().label.text);
+            panels.hideLoading();
+            Assert.False(notice.activeSelf || DynamicPanelsController.IsLoading);
+            panels.showError("TID_LINK_FAILURE_HEADER", 0.5f, true);
+            Assert.Equal("Link failed", notice.GetComponent<ActionInProgress>().label.text);
+            RunFrames(100, false, () => !notice.activeSelf);
+            Assert.False(notice.activeSelf || DynamicPanelsController.IsLoading);
+
+            panels.showPanelNoGems();
+            RunFrames(2, false, () => false);
+            Assert.True(panels.panelNoGems.activeSelf);
+            Assert.Equal(500, panels.panelNoGems.GetComponent<UIPanel>().depth);
+            PressBack();
+            Assert.False(panels.panelNoGems.activeSelf);
+            Assert.Equal(0, panels.panelNoGems.GetComponent<UIPanel>().depth);
+        }
+
+        static void PressBack()
+        {
+            Input.Press(KeyCode.Escape);
+            RunFrames(1, false, () => false);
+            Input.Release(KeyCode.Escape);
+        }
+
+        [Fact]
+        public void SettingsChangeTheLanguageAndQualityAndMutedMusicStaysMutedAfterARestart()
+        {
+            GameServer server = StartServer();
+            string prefs = Path.Combine(data, "PlayerPrefs.txt");
+            PlayerPrefs.Load(prefs);
+            ReachMainMenu();
+
+            GameObject settings = SettingsPanel();
+            Click(GameObject.Find("ButtonSettings"));
+            PanelSettingsController panel = settings.GetComponent<PanelSettingsController>();
+            Assert.Equal("English", panel.LabelLanguage.text);
+            Assert.Equal("High", panel.qualityLevel.text);
+
+            Click(Child(settings, "Language_es"));
+            Assert.Equal("es", LocUtils.GetLanguage());
+            Assert.Equal("Español", panel.LabelLanguage.text);
+            Assert.Equal("Alta", panel.qualityLevel.text);
+            string device = AndroidDeviceId.generateDeviceUniqueIdentifier();
+            RunFrames(300, true, () => server.LanguageOf(device) == "es");
+            Assert.Equal("es", server.LanguageOf(device));
+
+            Click(panel.qualityLevelSelection[1]);
+            Assert.Equal(QualityManager.QualityLevel.Good, QualityManager.GetQualityLevel());
+            Assert.Equal((int)QualityManager.QualityLevel.Good, QualitySettings.GetQualityLevel());
+            Assert.Equal("Media", panel.qualityLevel.text);
+            Assert.True(panel.qualityLevelSelection[1].GetComponent<UIToggle>().value);
+
+            Assert.True(GameObject.Find("MenuMusic").GetComponent<AudioSource>().isPlaying);
+            Click(panel.MusicButton.gameObject);
+            Assert.Equal(0f, SoundSettings.GetMusicLevel());
+
+            EngineLoop.BroadcastToAll("OnApplicationQuit", null);
+            PlayerPrefs.Load(prefs);
+            Host.Program.Start();
+            RunFrames(600, true, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            Assert.Equal(0f, SoundSettings.GetMusicLevel());
+            Assert.False(GameObject.Find("MenuMusic").GetComponent<AudioSource>().isPlaying);
+            settings = SettingsPanel();
+            Click(GameObject.Find("ButtonSettings"));
+            Assert.True(settings.GetComponent<PanelSettingsController>().MusicButton.value);
+            Assert.Equal("es", LocUtils.GetLanguage());
+        }
+
+        [Fact]
+        public void AccountLinksThroughFacebookRateTheAppFollowsItsRuleAndACheatChangesTheProfile()
+        {
+            GameServer server = StartServer();
+            RuntimePlatform platform = Application.platform;
+            Application.platform = RuntimePlatform.Android;
+            int loads = 0;
+            System.Action loaded = () => loads++;
+            Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, loaded);
+            try
+            {
+                ReachMainMenu();
+                string id = PlayerProfile.Instance.data.pub.id;
+
+                Facebook.FB.AccountId = "fb-1001";
+                Facebook.FB.AccountName = "Ada";
+                Click(GameObject.Find("ButtonSettings"));
+                PanelSettingsController panel = SettingsPanel().GetComponent<PanelSettingsController>();
+                Click(panel.FacebookLogin);
+                Assert.Equal("Connected as Ada", panel.LabelFacebook.text);
+                AccountManager account = AccountManager.Instance;
+                RunFrames(300, true, () => account.gameObject.activeSelf);
+                Assert.True(account.panelAccountConfirmation.activeSelf);
+                Assert.Equal("Account linked", account.labelAccountHeader.text);
+                Assert.Equal(id, server.LinkedProfile("fb-1001"));
+
+                // The rule: the last battle won, not rated yet, and RATE_THE_APP_TIME passed since the last reminder.
+                GameObject popup = Find<RateTheApp>().popupRateMe;
+                SROptions.Current.RateTheApp();
+                System.DateTime reset = System.DateTime.Now;
+                RunFrames(300, true, () => (System.DateTime.Now - reset).TotalSeconds > 1.5);
+                int before = loads;
+                SROptions.Current.Apply();
+                RunFrames(300, true, () => loads > before);
+                Assert.False(popup.activeSelf);
+
+                PlayerProfile.Instance.data.pub.last_wins.Add(true);
+                SROptions.Current.Gems = 777;
+                SROptions.Current.Apply();
+                RunFrames(300, true, () => popup.activeSelf);
+                Assert.True(popup.activeSelf);
+                Assert.Equal(777, server.ProfileOf(id).gems);
+                Assert.Equal(777, PlayerProfile.Instance.data.gems);
+
+                Find<RateTheApp>().OnButtonAskLaterPressed();
+                Assert.False(popup.activeSelf);
+                before = loads;
+                SROptions.Current.Apply();
+                RunFrames(300, true, () => loads > before);
+                Assert.False(popup.activeSelf);
+            }
+            finally
+            {
+                Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, loaded);
+                Application.platform = platform;
+                Facebook.FB.AccountId = null;
+                Facebook.FB.AccountName = null;
+            }
+        }
+    }
+}

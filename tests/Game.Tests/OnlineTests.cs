@@ -1,0 +1,315 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using game;
+using Lanes;
+using Lanes.MiniJSON;
+using LanesNetwork;
+using LanesServer;
+using Messages;
+using ServiceMessages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using ConnectionProtocol = ExitGames.Client.Photon.ConnectionProtocol;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Battles over the Photon stand-in: this device through the game, another device through its own lobby session
+    /// and PhotonConnection.
+    /// </summary>
+    public class OnlineTests : StartFixture
+    {
+        PhotonServer photon;
+
+        public override void Dispose()
+        {
+            EngineLoop.BroadcastToAll("OnApplicationQuit", null);
+            if (photon != null) photon.Stop();
+            base.Dispose();
+        }
+
+        GameServer StartServers(string content = null)
+        {
+            GameServer server = StartServer(content);
+            photon = new PhotonServer(server);
+            photon.Start();
+            return server;
+        }
+
+        [Fact]
+        public void MatchMakingPairsTwoPlayersInOneRoomWhereEachGetsTheGameStartInfoAndSeesTheOthersDeploys()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            Assert.Equal(photon.Address, PhotonBaseClient.MasterAddress);
+            PlayerProfileData mine = PlayerProfile.Instance.data;
+            Device other = new Device(photon.Address, LoginDevice(server, "other-device"));
+            other.JoinMatchMaking();
+
+            // Past the first battles, which the game plays against a bot without asking for a match.
+            PlayerProfile.Instance.data.numBattles = 5;
+            PressPlay();
+            RunFrames(300, true, () => other.Service() && other.Received("MatchMakingAssignRoom") != null && SceneManager.GetActiveScene().name != "Main_Menu");
+
+            MatchMakingResponse assigned = new MatchMakingResponse();
+            assigned.ParseFromMessage(other.Received("MatchMakingAssignRoom"));
+            Assert.Equal(new[] { mine.pub.id, other.profile.pub.id }.OrderBy(id => id), assigned.profiles.Select(p => p.pub.id).OrderBy(id => id));
+            other.JoinBattle(assigned.roomId, assigned.config, Common.EGameMode.Casual);
+            RunFrames(600, true, () => other.Service() && other.Received("GameStartInfo") != null && GameManager.Instance != null && GameManager.Instance.gameInfo != null);
+
+            Assert.Equal(BattleScene(), SceneManager.GetActiveScene().name);
+            Assert.Equal(assigned.roomId, GameManager.Instance.GetComponent<PhotonGameClient>().ConnectedRoomId);
+            GameStartInfo theirs = new GameStartInfo();
+            theirs.ParseFromMessage(other.Received("GameStartInfo"));
+            foreach (GameStartInfo info in new[] { GameManager.Instance.gameInfo, theirs })
+            {
+                Assert.Equal(new[] { mine.pub.id, other.profile.pub.id }.OrderBy(id => id), info.playersConfig.Select(p => p.profile.id).OrderBy(id => id));
+            }
+            Assert.NotEqual(GameManager.Instance.GetPlayerTeam(), theirs.playersConfig.First(p => p.profile.id == other.profile.pub.id).connection.team);
+
+            other.connection.Send(Message.Create("GameDataAck"));
+            RunFrames(300, true, () => other.Service() && other.Received("GameStart") != null && GameManager.Instance.GetSimulation().GetFrame() > 0);
+            Message deploy = Message.Create("PlayerButtonClick");
+            new PlayerCommand { buttonId = Common.GameButton.SpawnUnit, key = (int)Common.UnitType.Unit1, laneId = 0 }.Serialize(deploy);
+            other.connection.Send(deploy);
+            Func<bool> enemyHero = () => GameManager.Instance.GetSimulation().GetObjectsByType(Common.GameObjectType.Unit, GameManager.Instance.GetEnemyTeam()).Any(u => u.unitType == Common.UnitType.Unit1);
+            RunFrames(300, true, () => other.Service() && enemyHero());
+            Assert.True(enemyHero());
+        }
+
+        [Fact]
+        public void APlayerWhoDropsAndComesBackIsRestoredToTheRunningBattle()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            Device other = new Device(photon.Address, LoginDevice(server, "other-device"));
+            BattleConfig config = new BattleConfig { sceneId = "castles" };
+            other.JoinBattle("Room1", config, Common.EGameMode.Challenge);
+            bool started = false, restored = false;
+            Action onStart = () => started = true, onRestore = () => restored = true;
+            Messenger.AddListener(MessengerEventsEnum.GAME_ON_GAME_START, onStart);
+            Messenger.AddListener(MessengerEventsEnum.GAME_ON_GAME_RESTORED, onRestore);
+            try
+            {
+                LaunchOnRoom("Room1", config);
+                RunFrames(600, true, () => other.Service() && other.Received("GameStartInfo") != null);
+                other.connection.Send(Message.Create("GameDataAck"));
+                RunFrames(600, true, () => other.Service() && started && GameManager.Instance.GetSimulation().GetFrame() > 60);
+                Assert.True(started);
+
+                PhotonGameClient client = GameManager.Instance.GetComponent<PhotonGameClient>();
+                client.Disconnect();
+                client.Reconnect(0);
+                RunFrames(300, true, () => other.Service() && restored);
+            }
+            finally
+            {
+                Messenger.RemoveListener(MessengerEventsEnum.GAME_ON_GAME_START, onStart);
+                Messenger.RemoveListener(MessengerEventsEnum.GAME_ON_GAME_RESTORED, onRestore);
+            }
+
+            Assert.True(restored);
+            Assert.Equal("Room1", GameManager.Instance.GetComponent<PhotonGameClient>().ConnectedRoomId);
+            Assert.True(GameManager.Instance.GetSimulation().GetFrame() > 60);
+            Assert.Equal(PlayerProfile.Instance.data.pub.id, other.Received("UserLeft").GetString(0));
+            Assert.False(GameManager.Instance.IsFinished);
+        }
+
+        [Fact]
+        public void APlayerWhoAsksForABotPlaysTheServersBotToTheEndAndTheServerKeepsTheResult()
+        {
+            string content = Path.Combine(data, "content");
+            Directory.CreateDirectory(content);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content")))
+            {
+                File.Copy(file, Path.Combine(content, Path.GetFileName(file)));
+            }
+            string core = Path.Combine(content, "content.tsv");
+            File.WriteAllText(core, File.ReadAllText(core).Replace("MAX_GAME_DURATION_SECONDS\t180", "MAX_GAME_DURATION_SECONDS\t10"));
+            GameServer server = StartServers(content);
+            ReachMainMenu();
+            string me = PlayerProfile.Instance.data.pub.id;
+            List<string> heroes = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes.ToList();
+            Func<string, int> timesUsed = hero => server.ProfileOf(me).units.Union(server.ProfileOf(me).totem_units).First(u => u.name == hero).times_used;
+            List<int> usedBefore = heroes.Select(timesUsed).ToList();
+            bool finished = false;
+            Action onFinished = () => finished = true;
+            Messenger.AddListener(MessengerEventsEnum.GAME_ON_FINISHED, onFinished);
+            try
+            {
+                PressPlay();
+                RunFrames(1500, true, () => finished);
+            }
+            finally
+            {
+                Messenger.RemoveListener(MessengerEventsEnum.GAME_ON_FINISHED, onFinished);
+            }
+
+            Assert.True(finished);
+            Assert.Contains(log, l => l.StartsWith("Launching fight on level") && l.Contains("RoomId=" + me + "@"));
+            Assert.Equal(2, GameManager.Instance.gameInfo.playersConfig.Count);
+            Assert.Equal(usedBefore.Select(n => n + 1), heroes.Select(timesUsed));
+        }
+
+        [Fact]
+        public void AChallengeTheFriendDeclinesStartsNoBattle()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            TurnTutorialOff();
+            string me = PlayerProfile.Instance.data.pub.id;
+            using (Lobby challenger = new Lobby(server, "challenger-device"))
+            {
+                challenger.Send(Message.Create("ChallengeRequest", me));
+                RunFrames(150, true, () => GameObject.Find("PanelFriendChallenge") != null);
+                GameObject asked = GameObject.Find("PanelFriendChallenge");
+                Assert.Equal("challenger-device", asked.GetComponentInChildren<UILabel>().text);
+
+                UICamera.Click(asked.transform.Find("ButtonDecline").gameObject);
+                Assert.Equal(me, challenger.Expect("ChallengeRequestRejected").GetString(0));
+                RunFrames(30, true, () => false);
+                challenger.Send(Message.Create("Ping"));
+                challenger.Expect("Received");
+
+                Assert.DoesNotContain(challenger.received, m => m.Type == "ChallengeAssignRoom");
+                Assert.False(asked.activeSelf);
+                Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+                Assert.False(FriendsChallengeManager.IsPlaying);
+            }
+        }
+
+        /// <summary>A player who has turned the tutorial off, in the main menu: the tutorial under way stops too.</summary>
+        static void TurnTutorialOff()
+        {
+            PlayerPrefs.SetString("tutorial", bool.FalseString);
+            Tutorial.Instance.enabled = false;
+        }
+
+        /// <summary>The war lobby's button that launches a casual battle.</summary>
+        static void PressPlay()
+        {
+            TurnTutorialOff();
+            UICamera.Click(GameObject.Find("Button Casual"));
+        }
+
+        /// <summary>Sends this device to a battle room, as a friend challenge's ChallengeAssignRoom does.</summary>
+        static void LaunchOnRoom(string roomId, BattleConfig config)
+        {
+            TurnTutorialOff();
+            GameManager.NextGameMode = Common.EGameMode.Challenge;
+            FightLauncher.LaunchOnRoom(roomId, string.Empty, config, false);
+        }
+
+        static string BattleScene()
+        {
+            return Content.Parser.scenes["castles"].scene;
+        }
+
+        static PlayerProfileData LoginDevice(GameServer server, string deviceId)
+        {
+            using (Lobby lobby = new Lobby(server, deviceId))
+            {
+                return lobby.profile;
+            }
+        }
+
+        /// <summary>Another device's lobby session: logged in as its start does, with the profile it got.</summary>
+        class Lobby : IDisposable
+        {
+            public readonly PlayerProfileData profile = new PlayerProfileData();
+            public readonly List<Message> received = new List<Message>();
+            readonly TcpClient client;
+            readonly Stream stream;
+
+            public Lobby(GameServer server, string deviceId)
+            {
+                client = new TcpClient("127.0.0.1", server.TcpPort);
+                stream = client.GetStream();
+                Dictionary<string, object> login = new Dictionary<string, object> { { "deviceId", deviceId }, { "username", deviceId }, { "language", "en" } };
+                Send(Message.Create("LoginExtended", Json.Serialize(login)));
+                Expect("LoginResponse");
+                Send(Message.Create(Model.Profile.REQUEST));
+                profile.ParseFromMessage(Expect(Model.Profile.LOADED));
+            }
+
+            public void Send(Message m)
+            {
+                MemoryStream wire = new MemoryStream();
+                new GameProtoSerializer().Serialize(wire, m.ToGameRequest());
+                Framing.Write(stream, wire.ToArray());
+            }
+
+            /// <summary>Reads until a message of that type comes, keeping all it read.</summary>
+            public Message Expect(string type)
+            {
+                while (true)
+                {
+                    GameReply reply = (GameReply)new GameProtoSerializer().Deserialize(new MemoryStream(Framing.Read(stream)), null, typeof(GameReply));
+                    received.Add(new Message(reply));
+                    if (reply.type == type) return received.Last();
+                }
+            }
+
+            public void Dispose()
+            {
+                client.Close();
+            }
+        }
+
+        /// <summary>Another device in the Photon rooms, through the game's own PhotonConnection.</summary>
+        class Device
+        {
+            public readonly PlayerProfileData profile;
+            public readonly PhotonConnection connection;
+            readonly List<Message> messages = new List<Message>();
+            string error;
+
+            public Device(string address, PlayerProfileData profile)
+            {
+                this.profile = profile;
+                connection = new PhotonConnection("lanes", "1", profile.pub.id, profile.pub.username, ConnectionProtocol.Tcp);
+                connection.SetMasterAddress(address);
+                connection.onMessage = messages.Add;
+            }
+
+            public void JoinMatchMaking()
+            {
+                Hashtable properties = new Hashtable { { "rank", profile.pub.rank }, { "elo", (int)profile.pub.elo }, { "level", 1 } };
+                Join("MatchMaking", properties, 255);
+            }
+
+            public void JoinBattle(string roomId, BattleConfig config, Common.EGameMode mode)
+            {
+                Hashtable properties = new Hashtable { { "gamemode", mode.ToString() }, { "TeamId", string.Empty } };
+                foreach (KeyValuePair<string, string> kv in config.SerializeAsStrings("cfg."))
+                {
+                    properties.Add(kv.Key, kv.Value);
+                }
+                Join(roomId, properties, 2);
+            }
+
+            void Join(string room, Hashtable properties, byte maxPlayers)
+            {
+                connection.CallConnect(() => connection.CreateJoinRoom(room, new List<string>(), properties, maxPlayers, () => { }, e => error = e), e => error = e);
+            }
+
+            /// <summary>Delivers what arrived; true unless an error came.</summary>
+            public bool Service()
+            {
+                connection.Service();
+                Assert.Null(error);
+                return true;
+            }
+
+            public Message Received(string type)
+            {
+                return messages.FirstOrDefault(m => m.Type == type);
+            }
+        }
+    }
+}

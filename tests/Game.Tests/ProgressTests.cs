@@ -1,0 +1,464 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Common;
+using game;
+using Lanes;
+using Lanes.MiniJSON;
+using LanesNetwork;
+using LanesServer;
+using Model;
+using ServiceMessages;
+using UnityEngine;
+using Xunit;
+using Achievement = ServiceMessages.Achievement;
+using BattleLog = ServiceMessages.BattleLog;
+using GameObject = UnityEngine.GameObject;
+using Message = ServiceMessages.Message;
+
+namespace Game.Tests
+{
+    /// <summary>The rules the progress menus rest on: quests, rank, season and the rewards that are taken once.</summary>
+    public class ProgressRuleTests : IDisposable
+    {
+        readonly MetaContentParser meta = new MetaContentParser();
+
+        public ProgressRuleTests()
+        {
+            string text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", "metagamecontent.tsv"));
+            meta.ParseContent(text);
+            // A completed stage is tracked through the client's Content: here it names no quests, so nothing is sent.
+            Lanes.Content.Invalidate();
+            Lanes.Content.LoadContent(text);
+            Lanes.Content.Parser.quests.Clear();
+        }
+
+        public void Dispose()
+        {
+            Lanes.Content.Invalidate();
+        }
+
+        PlayerProfileData NewProfile()
+        {
+            PlayerProfileData profile = new PlayerProfileData();
+            profile.pub = new PublicProfile { id = "player", username = "Player", rank = 25, elo = Rank.DEFAULT_ELO };
+            Model.Unit.ValidateProfileUnits(profile, meta);
+            foreach (string name in Model.Unit.StartingUnits(profile, meta).ToList())
+            {
+                Model.Unit.FindUnit(name, profile).level = 1;
+            }
+            Model.Army.CreateNew(profile, meta);
+            Rank.FillFirstTime(profile, meta);
+            Campaign.Validate(profile, meta);
+            Achievements.FillNew(profile, meta);
+            return profile;
+        }
+
+        QuestProgress Give(PlayerProfileData profile, string questId)
+        {
+            QuestProgress quest = Quests.CreateQuest(meta, questId, profile, new System.Random(1));
+            quest.timestamp = Quests.Now();
+            profile.quests.Add(quest);
+            return quest;
+        }
+
+        TriggerContext Battle(PlayerProfileData profile, bool win, params string[] units)
+        {
+            TriggerContext context = new TriggerContext { trigger = "win", value = win ? 1 : 0 };
+            foreach (string unit in units)
+            {
+                context.AddUnit(Model.Unit.FindUnit(unit, profile), TriggerContext.Team.Player, meta);
+            }
+            return context;
+        }
+
+        [Fact]
+        public void QuestsProgressByEachConditionKindTheContentUses()
+        {
+            PlayerProfileData profile = NewProfile();
+            QuestProgress win = Give(profile, "Q_WIN");
+            QuestProgress fire = Give(profile, "Q_FIRE");
+            QuestProgress kill = Give(profile, "Q_KILL");
+            QuestProgress train = Give(profile, "Q_TRAIN");
+            QuestProgress gift = Give(profile, "Q_GIFT");
+
+            // A battle's result: a win counts, a loss does not; the fire quest counts only a win with a fire unit.
+            Quests.OnTrigger(EGameMode.Ranked, profile, meta, Battle(profile, true, "Vee"));
+            Quests.OnTrigger(EGameMode.Ranked, profile, meta, Battle(profile, false, "FireDragon"));
+            Assert.True(win.stages[0].completed);
+            Assert.Equal(1, win.stages[1].conditions[0].value);
+            Assert.False(win.stages[1].completed);
+            Assert.Equal(0, fire.stages[0].conditions[0].value);
+            Quests.OnTrigger(EGameMode.Ranked, profile, meta, Battle(profile, true, "FireDragon"));
+            Quests.OnTrigger(EGameMode.Ranked, profile, meta, Battle(profile, true, "FireDragon", "Vee"));
+            Assert.True(fire.stages[0].completed);
+            Assert.True(win.stages[1].completed);
+
+            // Kills, as the simulation reports each one.
+            for (int i = 0; i < 10; i++)
+            {
+                TriggerContext context = new TriggerContext { trigger = "kill", value = 1 };
+                context.AddUnit(Model.Unit.FindUnit("Vee", profile), TriggerContext.Team.Player, meta);
+                Quests.OnTrigger(EGameMode.Ranked, profile, meta, context);
+            }
+            Assert.True(kill.stages[0].completed);
+            Assert.Equal(10, kill.stages[1].conditions[0].value);
+
+            // A unit upgraded to a level, and a gift sent, outside battles.
+            TriggerContext upgrade = new TriggerContext { trigger = "upgrade_level", value = 2 };
+            upgrade.contextValues.Add("Vee", 2);
+            upgrade.contextValues.Add("level", 2);
+            upgrade.contextValues.Add("auto_level", 0);
+            upgrade.contextValues.Add("power_level", 0);
+            upgrade.with = TriggerContext.UnitsFromProfile(profile, meta);
+            Quests.OnTrigger(EGameMode.None, profile, meta, upgrade);
+            Assert.True(train.stages[0].completed);
+            TriggerContext sent = new TriggerContext { trigger = "gift" };
+            sent.contextValues.Add("tokens", 1f);
+            Quests.OnTrigger(EGameMode.None, profile, meta, sent);
+            Assert.True(gift.stages[0].completed);
+
+            // Achievements follow the same conditions.
+            Achievements.OnTrigger(EGameMode.Ranked, profile, meta, Battle(profile, true, "Vee"));
+            Assert.True(profile.achievements.Single(a => a.id == "ACH_FIRST_WIN").completed);
+        }
+
+        [Fact]
+        public void RankStarsAndEloMoveOnAWinALossAndADraw()
+        {
+            RankedMode mode = new RankedMode();
+            PlayerProfileData profile = NewProfile();
+            profile.initial_season_rank = 25;
+            profile.stars = 2;
+            int gems = profile.gems;
+
+            mode.UpdateWinnerProfile(profile, meta, null, PlayerTeam.Red);
+            Assert.Equal(24, profile.pub.rank);
+            Assert.Equal(0, profile.stars);
+            Assert.True(profile.ranking_rewards[24].unlocked);
+            Assert.Equal(gems + meta.bundles["BATTLE_WIN"].gems, profile.gems);
+
+            mode.UpdateLoserProfile(profile, meta, null, PlayerTeam.Red);
+            Assert.Equal(25, profile.pub.rank);
+            Assert.Equal(2, profile.stars);
+
+            mode.UpdateDrawProfile(profile, meta, null, PlayerTeam.Red);
+            Assert.Equal(25, profile.pub.rank);
+            Assert.Equal(2, profile.stars);
+
+            // A loss never drops a rank into the league below.
+            profile.pub.rank = 20;
+            profile.stars = 0;
+            mode.UpdateLoserProfile(profile, meta, null, PlayerTeam.Red);
+            Assert.Equal(20, profile.pub.rank);
+            Assert.Equal(0, profile.stars);
+
+            double a, b;
+            Rank.ComputeELO(1200, 1200, 1, 0, out a, out b);
+            Assert.Equal(1216, a, 6);
+            Assert.Equal(1184, b, 6);
+            Rank.ComputeELO(1200, 1200, 0, 1, out a, out b);
+            Assert.Equal(1184, a, 6);
+            Assert.Equal(1216, b, 6);
+            Rank.ComputeELO(1300, 1100, 0.5, 0.5, out a, out b);
+            Assert.True(a < 1300 && b > 1100 && Math.Abs((a - 1300) + (b - 1100)) < 1e-9);
+            Rank.ComputeELO(1200, 1200, 0.5, 0.5, out a, out b);
+            Assert.Equal(1200, a, 6);
+
+            // ELO changes only for players in the elite rank.
+            PlayerProfileData elite = NewProfile();
+            elite.pub.rank = 0;
+            mode.UpdateELO(elite, profile);
+            Assert.Equal(1216, elite.pub.elo, 6);
+            Assert.Equal(Rank.DEFAULT_ELO, profile.pub.elo, 6);
+        }
+
+        [Fact]
+        public void SeasonRollsOverOnceWithTheRankRewardAndALowerRank()
+        {
+            PlayerProfileData profile = NewProfile();
+            int current = Season.Current(meta);
+            profile.season = current - 1;
+            profile.last_sucessful_login = DateTime.UtcNow;
+            profile.pub.rank = 12;
+            profile.stars = 2;
+            profile.pub.elo = 1500;
+            profile.pub.last_wins.Add(true);
+            profile.ranking_rewards[20].unlocked = true;
+            int gems = profile.gems;
+
+            Season.CheckSeason(profile, meta);
+            Assert.Equal(current, profile.season);
+            Assert.True(profile.new_season);
+            Assert.Equal(12, profile.last_season_rank);
+            Assert.Equal(15, profile.pub.rank);
+            Assert.Equal(0, profile.stars);
+            Assert.Equal(Rank.DEFAULT_ELO, profile.pub.elo);
+            Assert.Empty(profile.pub.last_wins);
+            Assert.Equal(15, profile.initial_season_rank);
+            Assert.False(profile.ranking_rewards[20].unlocked);
+            Assert.Equal(gems + meta.bundles["SEASON_REWARD_MID"].gems, profile.gems);
+            Assert.Single(profile.gachas);
+
+            Season.CheckSeason(profile, meta);
+            Assert.Equal(gems + meta.bundles["SEASON_REWARD_MID"].gems, profile.gems);
+            Assert.True(Season.RemainingSeconds(DateTime.UtcNow, meta) <= meta.Globals.GetFloat("SEASON_LENGTH_DAYS") * 86400);
+        }
+
+        [Fact]
+        public void RewardsAreTakenOnceAndSkippingWithoutGemsIsRefused()
+        {
+            PlayerProfileData profile = NewProfile();
+            Quests.FillFirstTime(profile, meta);
+            int gems = profile.gems;
+            Assert.True(Quests.CanClaim(profile, meta, 0));
+            Quests.Claim(profile, meta, 0);
+            int claimed = profile.gems;
+            Assert.True(claimed > gems);
+            Quests.Claim(profile, meta, 0);
+            Assert.Equal(claimed, profile.gems);
+
+            // The next mission comes after its time, or now for gems; without enough gems nothing changes.
+            DateTime now = DateTime.UtcNow;
+            Assert.False(Quests.CanGetNext(profile, meta, 0, now));
+            int cost = Quests.CostToGetNext(meta, 0, profile, now);
+            Assert.True(cost > 0);
+            profile.gems = cost - 1;
+            string stamp = profile.quests[0].timestamp;
+            Quests.PayToGetNext(meta, 0, profile, now);
+            Assert.Equal(cost - 1, profile.gems);
+            Assert.Equal(stamp, profile.quests[0].timestamp);
+            profile.gems = cost;
+            Quests.PayToGetNext(meta, 0, profile, now);
+            Assert.Equal(0, profile.gems);
+            Assert.True(Quests.CanGetNext(profile, meta, 0, now));
+            string first = profile.quests[0].id;
+            Quests.GetNext(profile, meta, 0);
+            Assert.False(profile.quests[0].locked);
+            Assert.NotEqual(first, profile.quests[0].id);
+
+            // An achievement, a campaign mission, a rank reward and a level-up reward.
+            Achievement achievement = profile.achievements[0];
+            achievement.completed = true;
+            gems = profile.gems;
+            Achievements.Claim(profile, meta, 0);
+            Achievements.Claim(profile, meta, 0);
+            Assert.Equal(gems + meta.achievements[achievement.id].reward.gems, profile.gems);
+
+            // The campaign mission fought and won in its mode is then claimed.
+            Assert.Equal(Campaign.Status.Fight, profile.campaignBattles[1].status);
+            GameMode campaign = GameModeFactory.Create(EGameMode.Campaign);
+            ContentParser core = new ContentParser(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", "content.tsv")));
+            campaign.CreateGameStartInfo(new System.Random(1), new BattleConfig { sceneId = "castles", campaignBattle = 1 }, new List<LanePlayer>(), core, meta);
+            campaign.UpdateWinnerProfile(profile, meta, null, PlayerTeam.Red);
+            Assert.Equal(Campaign.Status.Claim, profile.campaignBattles[1].status);
+            Assert.Equal(Campaign.Status.Fight, profile.campaignBattles[2].status);
+            gems = profile.gems;
+            Campaign.Claim("1", profile, meta);
+            Campaign.Claim("1", profile, meta);
+            Assert.Equal(Campaign.Status.Completed, profile.campaignBattles[1].status);
+            Assert.Equal(gems + meta.campaignPVE["1"].reward.gems, profile.gems);
+
+            profile.ranking_rewards[24].unlocked = true;
+            gems = profile.gems;
+            Assert.True(Rank.canClaimReward(profile, meta, 24));
+            Rank.ClaimReward(profile, meta, 24);
+            Assert.False(Rank.canClaimReward(profile, meta, 24));
+            Rank.ClaimReward(profile, meta, 24);
+            Assert.Equal(gems + meta.rankStars["24"].instant_reward.gems, profile.gems);
+
+            Model.Profile.Reward(new Bundle { xp = 60 }, profile, meta);
+            Assert.True(profile.xp_level_up);
+            gems = profile.gems;
+            Model.Profile.ClaimLevelUpReward(profile, meta);
+            Model.Profile.ClaimLevelUpReward(profile, meta);
+            Assert.False(profile.xp_level_up);
+            Assert.Equal(gems + meta.bundles["LEVEL_UP"].gems, profile.gems);
+        }
+    }
+
+    /// <summary>A new player's progress after the first battle, through the menus and the lobby stand-in's answers.</summary>
+    public class ProgressTests : StartFixture
+    {
+        readonly List<Message> game = new List<Message>();
+
+        Message GameWaits(string type, Func<Message, bool> match = null)
+        {
+            Message found = null;
+            RunFrames(300, true, () => (found = game.FirstOrDefault(m => m.Type == type && (match == null || match(m)))) != null);
+            Assert.True(found != null, "the game got no " + type);
+            game.Remove(found);
+            return found;
+        }
+
+        // The lobby answers in order: once the time it is asked for comes back, what was sent before is done.
+        void Sync()
+        {
+            ClientSession.instance.Send(Quests.NOW);
+            GameWaits(Quests.NOW);
+        }
+
+        static void Login(GameServer server, string deviceId)
+        {
+            bool answered = false;
+            AsynchronousClient client = new AsynchronousClient(server.TcpPort, bytes => answered = true, e => { });
+            string login = Json.Serialize(new Dictionary<string, object> { { "deviceId", deviceId }, { "username", "Rival" }, { "language", "en" } });
+            MemoryStream stream = new MemoryStream();
+            new GameProtoSerializer().Serialize(stream, Message.Create("LoginExtended", login).ToGameRequest());
+            client.StartClient(() => client.Send(stream.ToArray()));
+            RunFrames(300, true, () => answered);
+            client.ShutdownClient();
+        }
+
+        [Fact]
+        public void FirstBattlesResultMovesMissionsAndAchievementsWhoseRewardsAreTakenOnceThenRankingSeasonAndBattleLog()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            RunFrames(300, true, () => PlayerProfile.IsLoaded);
+            ClientSession.instance.OnMessage += game.Add;
+            string id = PlayerProfile.Instance.data.pub.id;
+            Func<PlayerProfileData> kept = () => server.ProfileOf(id);
+
+            // The tutorial battle's result, kept by the lobby: the first mission and achievement are done.
+            QuestProgress mission = kept().quests[0];
+            Assert.Equal("Q_WIN", mission.id);
+            Assert.True(mission.stages[0].completed);
+            Assert.Equal(1, mission.stages[1].conditions[0].value);
+            Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").completed);
+            Assert.Equal(6, kept().quests.Count(q => q != null));
+
+            // The mission's reward, claimed as the missions panel does; claimed again, nothing more.
+            int gems = kept().gems;
+            for (int i = 0; i < 2; i++)
+            {
+                ClientSession.instance.Send(Quests.CLAIM, 0);
+                Quests.Claim(PlayerProfile.Instance.data, Lanes.Content.Parser, 0);
+                Sync();
+                Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, kept().gems);
+            }
+            Assert.True(kept().quests[0].locked);
+
+            // Skipping the wait for the next mission costs more gems than the player has: refused.
+            string stamp = kept().quests[0].timestamp;
+            Assert.True(Quests.CostToGetNext(Lanes.Content.Parser, 0, kept(), DateTime.UtcNow) > kept().gems);
+            ClientSession.instance.Send(Quests.PAY_TO_GET_NEXT, 0);
+            ClientSession.instance.Send(Quests.GET_NEXT, 0);
+            Sync();
+            Assert.Equal(stamp, kept().quests[0].timestamp);
+            Assert.Equal("Q_WIN", kept().quests[0].id);
+
+            // The achievements panel: the first win's reward is claimed once.
+            GameObject panel = GameObject.Find("Achievements").transform.Find("PanelAchievements").gameObject;
+            panel.SetActive(true);
+            RunFrames(10, true, () => panel.GetComponentsInChildren<AchievementWidgetController>(true).Any());
+            AchievementWidgetController first = panel.GetComponentsInChildren<AchievementWidgetController>(true).Single(w => w.name == "Achievement_001");
+            gems = kept().gems;
+            first.Claim();
+            GameWaits(Model.Profile.LOADED);
+            first.Claim();
+            Sync();
+            Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").claimed);
+            Assert.Equal(gems + Lanes.Content.Achievements["ACH_FIRST_WIN"].reward.gems, kept().gems);
+
+            // The news feed's entry: its reward is taken when it is read, once; then it is no longer listed.
+            PopulateFeed feed = GameObject.Find("PanelFeeds").GetComponentsInChildren<PopulateFeed>(true).Single();
+            gems = kept().gems;
+            game.Clear();
+            feed.OpenURL();
+            Message feeds = GameWaits("FeedsRequest");
+            FeedList list = new FeedList();
+            list.ParseFromMessage(feeds);
+            Assert.Empty(list.feeds);
+            ClientSession.instance.Send("MarkAsRead", "FEED_WELCOME");
+            Sync();
+            Assert.Contains("FEED_WELCOME", kept().read_feeds);
+            Assert.Equal(gems + Lanes.Content.Feeds["FEED_WELCOME"].reward.gems, kept().gems);
+
+            // A campaign mission won and a rank reached: each reward is given once.
+            kept().campaignBattles[1].status = Campaign.Status.Claim;
+            kept().ranking_rewards[24].unlocked = true;
+            kept().initial_season_rank = 25;
+            gems = kept().gems;
+            ClientSession.instance.Send(Campaign.CLAIM, "1");
+            ClientSession.instance.Send(Campaign.CLAIM, "1");
+            ClientSession.instance.Send(Rank.CAN_CLAIM, 24);
+            Assert.True(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
+            ClientSession.instance.Send(Rank.CLAIM, 24);
+            ClientSession.instance.Send(Rank.CLAIM, 24);
+            ClientSession.instance.Send(Rank.CAN_CLAIM, 24);
+            Assert.False(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
+            Sync();
+            Assert.Equal(Campaign.Status.Completed, kept().campaignBattles[1].status);
+            Assert.Equal(gems + Lanes.Content.CampaignPVE["1"].reward.gems + Lanes.Content.RankStars["24"].instant_reward.gems, kept().gems);
+
+            // A level gained: the level-up popup shows and claims its reward, once.
+            foreach (PlayerProfileData p in new[] { kept(), PlayerProfile.Instance.data })
+            {
+                p.pub.xp = 60;
+                p.xp_level_up = true;
+                p.xp_level_up_nlevels = 1;
+            }
+            gems = kept().gems;
+            GameObject levelUp = GameObject.Find("LevelUp").transform.Find("PopupLevelUp").gameObject;
+            levelUp.SetActive(true);
+            Assert.True(levelUp.GetComponent<LevelUpXP>().panel_level_up.activeSelf);
+            Assert.Equal("2", levelUp.GetComponent<LevelUpXP>().value_new.text);
+            GameWaits(Model.Profile.LOADED);
+            ClientSession.instance.Send(Model.Profile.CLAIM_LEVEL_UP_REWARD);
+            Sync();
+            Assert.False(kept().xp_level_up);
+            Assert.Equal(gems + Lanes.Content.Bundles["LEVEL_UP"].gems, kept().gems);
+
+            // The leaderboard: the player among the profiles the lobby holds.
+            Login(server, "rival-device");
+            ClientSession.instance.Send(Season.RANKING, 1L, 10L);
+            RankingList ranking = new RankingList();
+            ranking.ParseFromMessage(GameWaits(Season.RANKING));
+            Assert.Equal(2, ranking.entries.Count);
+            GameObject top = GameObject.Find("Ranking").transform.Find("PanelTopRanking").gameObject;
+            top.SetActive(true);
+            Func<RankingSlot> mine = () => top.GetComponentsInChildren<RankingSlot>().FirstOrDefault(r => r.isPlayer);
+            RunFrames(300, true, () => mine() != null);
+            Assert.Equal(ranking.entries.Single(e => e.pub.id == id).ranking.ToString(), mine().position.text);
+            Assert.Equal(2, top.GetComponentsInChildren<RankingSlot>().Count(r => !r.Cleared));
+            top.SetActive(false);
+
+            // The battle log lists the battles the lobby has seen.
+            BattleLog battle = new BattleLog();
+            battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = id, name = "Player" } } });
+            battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = "rival", name = "Rival" } } });
+            server.RecordBattle(battle);
+            DynamicPanelsController.Instance.showPlayerBattleLog(id);
+            GameObject panelLog = DynamicPanelsController.Instance.panelBattleLog;
+            RunFrames(300, true, () => panelLog.GetComponentsInChildren<SlotBattleLog>(true).Any());
+            SlotBattleLog slot = panelLog.GetComponentsInChildren<SlotBattleLog>(true).Single();
+            Assert.Equal(1, slot.battleResult());
+            Assert.True(slot.base_victory.activeSelf);
+            Assert.Equal("Rival", slot.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text);
+            Assert.Equal("1", panelLog.GetComponent<PanelBattleLog>().victories.text);
+
+            // The season ends: its reward at the next check, then the end-of-season popups up to the new season's.
+            Assert.NotEqual(string.Empty, GameObject.Find("TimeToEndSeason").GetComponent<TimeToEndSeason>().label.text);
+            kept().season--;
+            kept().numBattles = 4;
+            kept().pub.rank = 12;
+            gems = kept().gems;
+            ClientSession.instance.Send(Model.Profile.CHECK_REWARD);
+            ClientSession.instance.Send(Model.Profile.REQUEST);
+            GameWaits(Model.Profile.LOADED);
+            Assert.True(PlayerProfile.Instance.data.new_season);
+            Assert.Equal(gems + Lanes.Content.Bundles["SEASON_REWARD_MID"].gems, PlayerProfile.Instance.data.gems);
+            Assert.Equal(15, PlayerProfile.Instance.data.pub.rank);
+            GameObject endSeason = GameObject.Find("EndSeason");
+            endSeason.SetActive(false);
+            endSeason.SetActive(true);
+            GameObject newSeason = endSeason.GetComponent<EndSeasonController>().popup_new_season;
+            RunFrames(3000, false, () => newSeason.activeSelf);
+            Assert.True(newSeason.activeSelf);
+            Sync();
+            Assert.False(kept().new_season);
+        }
+    }
+}

@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Common;
+using Lanes;
+using ServiceMessages;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using GameObject = UnityEngine.GameObject;
+
+namespace Game.Tests
+{
+    /// <summary>The battle scene's HUD, played through the player's taps, and the result screen.</summary>
+    public class ViewTests : IDisposable
+    {
+        readonly EGameMode nextGameMode = GameManager.NextGameMode;
+
+        public void Dispose()
+        {
+            GameManager.NextGameMode = nextGameMode;
+            EngineLoop.Reset();
+        }
+
+        static string ContentFile(string name)
+        {
+            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", name));
+        }
+
+        // The battle scene with a new player's first tutorial battle started on the device; the test taps instead of
+        // the host's stand-in player.
+        static GameManager StartBattle()
+        {
+            EngineLoop.Reset();
+            Lanes.Content.Invalidate();
+            Lanes.Content.LoadContent(ContentFile("metagamecontent.tsv"));
+            CoreContent.Invalidate();
+            CoreContent.LoadContent(ContentFile("content.tsv"));
+            MetaContentParser meta = Lanes.Content.Parser;
+            PlayerProfileData profile = new PlayerProfileData();
+            profile.pub = new PublicProfile { id = "player", username = "Player" };
+            Model.Sponsored.Validate(profile);
+            Model.Unit.ValidateProfileUnits(profile, meta);
+            foreach (string name in Model.Unit.StartingUnits(profile, meta).ToList())
+            {
+                Model.Unit.FindUnit(name, profile).level = 1;
+                if (meta.unitsData[name].category == Category.Invoker)
+                    Model.Unit.UnlockTotemUnits(name, profile, meta);
+            }
+            Model.Army.CreateNew(profile, meta);
+            Model.ResultScreenReward.Validate(profile);
+            GameObject persistent = new GameObject("PlayerProfile");
+            UnityEngine.Object.DontDestroyOnLoad(persistent);
+            typeof(PlayerProfile).GetProperty("data").SetValue(persistent.AddComponent<PlayerProfile>(), profile);
+            persistent.AddComponent<TrackingClient>();
+            GameManager.NextGameMode = EGameMode.Tutorial0;
+            GameManager.PlayAgainstBot = true;
+            PhotonGameClient.BattleConfig = new BattleConfig { sceneId = "Tutorial" };
+            Host.BattleScene.Register(() => { });
+            SceneManager.LoadScene(Host.BattleScene.Name);
+            EngineLoop.RunFrame();
+            UnityEngine.Object.Destroy(GameObject.Find("Player"));
+            RunFrames(300, () => Host.BattlePlayer.HeroButton(UnitType.Unit1) != null);
+            return GameManager.Instance;
+        }
+
+        static void RunFrames(int frames, Func<bool> until)
+        {
+            for (int i = 0; i < frames && !until(); i++)
+                EngineLoop.RunFrame();
+        }
+
+        static Common.GameObject Hero(GameManager game, UnitType unit)
+        {
+            return game.GetSimulation().GetObjectsByType(GameObjectType.Unit, game.GetPlayerTeam()).FirstOrDefault(o => o.unitType == unit);
+        }
+
+        [Fact]
+        public void HeroPickedOnTheHudIsDeployedOnTheTappedLane()
+        {
+            GameManager game = StartBattle();
+            Host.BattlePlayer.TapLane(1);
+            RunFrames(10, () => false);
+            Assert.NotNull(GameObject.Find("HeroesHint"));
+            Assert.Null(Hero(game, UnitType.Unit1));
+
+            Host.BattlePlayer.TapHero(UnitType.Unit1);
+            Host.BattlePlayer.TapLane(1);
+            RunFrames(10, () => Hero(game, UnitType.Unit1) != null);
+
+            Common.GameObject hero = Hero(game, UnitType.Unit1);
+            Assert.NotNull(hero);
+            Assert.Equal(1, Host.BattlePlayer.ViewLane(hero.lane));
+            Assert.Equal(1, UnityEngine.Object.FindObjectOfType<LaneSelectionController>().SelectedLane);
+            Assert.NotNull(CoreGame.GameUtils.FindUnityGameObject(hero.gameObjectId).GetComponent<MinionView>());
+            RunFrames(30, () => false);
+            Assert.Equal(hero.health / hero.Stats.hp, Host.BattlePlayer.HeroButton(UnitType.Unit1).GetComponentInChildren<UISlider>().value, 3);
+            UISlider leader = GameObject.Find("PlayerHealth").GetComponentInChildren<UISlider>();
+            Common.GameObject invoker = game.GetPlayerInvoker();
+            Assert.Equal(invoker.health / invoker.Stats.hp, leader.value, 3);
+        }
+
+        [Fact]
+        public void PowerupTappedWithTooLittleManaIsRefusedAndChangesNothing()
+        {
+            GameManager game = StartBattle();
+            Host.BattlePlayer.TapHero(UnitType.Unit1);
+            Host.BattlePlayer.TapLane(0);
+            RunFrames(10, () => Hero(game, UnitType.Unit1) != null);
+            Common.GameObject hero = Hero(game, UnitType.Unit1);
+            Simulation device = (Simulation)typeof(LocalGameClient).GetField("simulation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.GetComponent<LocalGameClient>());
+            foreach (Simulation simulation in new[] { device, game.GetSimulation() })
+            {
+                ManaComponent invokerMana = simulation.GetObjectsByType(GameObjectType.Invoker, game.GetPlayerTeam()).Single().ManaComponent;
+                invokerMana.DrainMana(invokerMana.Mana);
+            }
+            float mana = GameManager.GetMana(game.GetPlayerInvoker());
+            Assert.True(mana < GameManager.GetPowerupCost(hero));
+            List<string> events = new List<string>();
+            hero.OnEvent += (sender, e) => events.Add(e.type);
+
+            Host.BattlePlayer.TapHero(UnitType.Unit1);
+            Host.BattlePlayer.TapLane(Host.BattlePlayer.ViewLane(hero.lane));
+            RunFrames(5, () => false);
+
+            Assert.DoesNotContain("OnViewCharge", events);
+            Assert.False(hero.PowerupComponent.Attacking);
+            Assert.Equal(0f, game.GetPowerupCooldown(UnitType.Unit1));
+            Assert.True(GameManager.GetMana(game.GetPlayerInvoker()) >= mana);
+        }
+
+        [Fact]
+        public void SurrenderConfirmedInItsPopupEndsTheBattleAsADefeat()
+        {
+            GameManager game = StartBattle();
+            ResultScreen result = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+
+            UICamera.Click(GameObject.Find("Button Surrender"));
+            UICamera.Click(GameObject.Find("popup - surrender").GetComponent<Popup>().accept.gameObject);
+            RunFrames(300, () => result.resultContainer.activeSelf);
+
+            Assert.True(game.IsFinished);
+            Assert.Equal(game.GetEnemyTeam(), game.GameResult.winner);
+            Assert.True(result.matchResult.defeat.activeSelf);
+            Assert.False(result.matchResult.victory.activeSelf);
+        }
+
+        [Theory]
+        [InlineData(true, 1)]
+        [InlineData(false, 1)]
+        [InlineData(false, 0)]
+        public void ResultScreenShowsTheRankChangeOfModelRank(bool win, int stars)
+        {
+            GameManager game = StartBattle();
+            PlayerProfileData before = PlayerProfile.Instance.data;
+            before.pub.rank = 12;
+            before.stars = stars;
+            PlayerProfileData after = before.Copy();
+            if (win)
+                Model.Rank.AddStar(after, Lanes.Content.Parser);
+            else
+                Model.Rank.LoseStar(after, Lanes.Content.Parser);
+            GameManager.NextGameMode = EGameMode.Ranked;
+            typeof(GameManager).GetField("gameResult", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game,
+                new Messages.GameResult { winner = win ? game.GetPlayerTeam() : game.GetEnemyTeam(), profile = after });
+            ResultScreen result = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+
+            Messenger.Broadcast(MessengerEventsEnum.GAME_ON_FINISHED);
+            RunFrames(300, () => result.resultContainer.activeSelf);
+            Assert.Equal(win, result.matchResult.victory.activeSelf);
+            Assert.Equal(!win, result.matchResult.defeat.activeSelf);
+            result.OnContinueClick();
+            ResultScreen.BadgePageMessages messages = result.badgePageMessage;
+            GameObject expected = after.pub.rank > before.pub.rank ? messages.rankDown
+                : after.stars > before.stars ? messages.winRegular
+                : after.stars < before.stars ? messages.lost
+                : messages.lostNoTrophies;
+            RunFrames(300, () => expected.activeSelf);
+
+            Assert.True(expected.activeSelf);
+            Assert.True(result.rankContainer.activeSelf);
+            List<BadgeRanking> badges = result.gridBadges.GetComponentsInChildren<BadgeRanking>(true).ToList();
+            if (after.pub.rank == before.pub.rank)
+            {
+                Assert.Equal(Lanes.Content.RankStars[before.pub.rank.ToString()].stars, badges.Count);
+                Assert.Equal(Math.Max(0, after.stars - before.stars), badges.Count(b => b.Type == BadgeRanking.TypeEnum.Won));
+                Assert.Equal(Math.Max(0, before.stars - after.stars), badges.Count(b => b.Type == BadgeRanking.TypeEnum.Lost));
+            }
+        }
+    }
+}
