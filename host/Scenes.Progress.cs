@@ -7,7 +7,7 @@ namespace Host
         const string ProgressPrefabs = "ProgressMenus";
 
         /// <summary>
-        /// The menus that follow the player's progress: the news feed, the achievements panel (closed), the time left
+        /// The menus that follow the player's progress: the news feed, the missions and achievements panels (closed), the time left
         /// in the season, the end-of-season popups with their rewards and the new season's rank, and the level-up popup,
         /// battle log and season leaderboard (closed).
         /// </summary>
@@ -15,6 +15,7 @@ namespace Host
         {
             Resources.RegisterPrefabs(ProgressPrefabs, BuildProgressPrefab);
             BuildFeeds();
+            BuildMissions();
             BuildAchievements();
             BuildEndSeason();
             BuildLevelUp();
@@ -33,6 +34,17 @@ namespace Host
             feeds.grid = ProgressWidget<UIGrid>("Grid", panel);
             feeds.feedPrefab = Resources.Load<GameObject>(ProgressPrefabs + "/Feed");
             panel.SetActive(true);
+        }
+
+        static void BuildMissions()
+        {
+            GameObject panel = ProgressInactive("PanelMissions", new GameObject("Missions"));
+            PanelMissions missions = panel.AddComponent<PanelMissions>();
+            missions.grid = ProgressWidget<UIGrid>("Grid", panel);
+            missions.mission_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/Mission");
+            missions.popupSkipMission = ProgressInactive("PopupSkipMission", panel);
+            missions.newMissionLabel = ProgressInactive("NewMissionLabel", panel);
+            missions.barXP = ProgressInactive("BarXP", panel);
         }
 
         static void BuildAchievements()
@@ -166,6 +178,26 @@ namespace Host
                     feed.icon = ProgressWidget<UILabel>("Icon", prefab);
                     feed.title = ProgressWidget<UILabel>("Title", prefab);
                     feed.body = ProgressWidget<UILabel>("Body", prefab);
+                    break;
+                case "Mission":
+                    ContainerMissionController mission = prefab.AddComponent<ContainerMissionController>();
+                    mission.new_notification = ProgressChild("NewNotification", prefab);
+                    mission.buttonClaim = ProgressWidget<BoxCollider>("ButtonClaim", prefab).gameObject;
+                    mission.buttonClaim.AddComponent<UIButton>();
+                    mission.buttonNextMission = ProgressChild("ButtonNextMission", prefab);
+                    mission.container_paid_to_skip = ProgressChild("PaidToSkip", prefab);
+                    mission.next_mission_countdown = ProgressWidget<UILabel>("Countdown", mission.container_paid_to_skip);
+                    mission.cost_to_get_next = ProgressWidget<UILabel>("Cost", mission.container_paid_to_skip);
+                    mission.icon_gems = ProgressChild("IconGems", mission.container_paid_to_skip);
+                    mission.label_Completed = ProgressChild("LabelCompleted", prefab);
+                    mission.mission_info = ProgressWidget<UILabel>("Info", prefab);
+                    mission.header_mission_sprite = ProgressWidget<UI2DSprite>("Header", prefab);
+                    mission.amount_progress = ProgressWidget<UILabel>("Progress", prefab);
+                    mission.progress_completed = ProgressChild("ProgressCompleted", prefab);
+                    mission.mission_reward = ProgressWidget<UISprite>("Reward", prefab);
+                    mission.collectable_box = ProgressChild("CollectableBox", prefab);
+                    mission.collectable_box.AddComponent<GachaBoxCollecting>().box_sprite = ProgressWidget<UISprite>("Box", mission.collectable_box);
+                    mission.xp_value = ProgressChild("XP", prefab);
                     break;
                 case "SlotBattleLog":
                     SlotBattleLog slot = prefab.AddComponent<SlotBattleLog>();

@@ -398,6 +398,7 @@ namespace LanesServer
             profile.device_id = deviceId;
             profile.devices.Add(deviceId);
             profile.pub = new PublicProfile { id = Guid.NewGuid().ToString("N"), username = username };
+            profile.pub.usercode = profile.pub.id.Substring(0, 8).ToUpperInvariant();
             Model.Sponsored.Validate(profile);
             Model.Unit.ValidateProfileUnits(profile, metacontent);
             foreach (string name in Model.Unit.StartingUnits(profile, metacontent).ToList())

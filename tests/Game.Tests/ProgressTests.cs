@@ -23,10 +23,10 @@ namespace Game.Tests
     public class ProgressRuleTests : IDisposable
     {
         readonly MetaContentParser meta = new MetaContentParser();
+        readonly string text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", "metagamecontent.tsv"));
 
         public ProgressRuleTests()
         {
-            string text = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", "metagamecontent.tsv"));
             meta.ParseContent(text);
             // A completed stage is tracked through the client's Content: here it names no quests, so nothing is sent.
             Lanes.Content.Invalidate();
@@ -34,9 +34,11 @@ namespace Game.Tests
             Lanes.Content.Parser.quests.Clear();
         }
 
+        // The client's Content is left whole, as the downloader keeps it for the process.
         public void Dispose()
         {
             Lanes.Content.Invalidate();
+            Lanes.Content.LoadContent(text);
         }
 
         PlayerProfileData NewProfile()
@@ -329,22 +331,29 @@ namespace Game.Tests
             Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").completed);
             Assert.Equal(6, kept().quests.Count(q => q != null));
 
-            // The mission's reward, claimed as the missions panel does; claimed again, nothing more.
+            // The missions panel: the first mission's reward is claimed once; skipping the wait for the next one costs
+            // more gems than the player has, so the no-gems panel shows instead.
+            GameObject missions = GameObject.Find("Missions").transform.Find("PanelMissions").gameObject;
+            missions.SetActive(true);
+            RunFrames(100, true, () => missions.GetComponentsInChildren<ContainerMissionController>().Length == 3);
+            ContainerMissionController first = missions.GetComponentsInChildren<ContainerMissionController>().Single(c => c.currentMissionID == 0);
+            Assert.True(first.buttonClaim.activeSelf && first.buttonClaim.GetComponent<UIButton>().isEnabled);
             int gems = kept().gems;
-            for (int i = 0; i < 2; i++)
-            {
-                ClientSession.instance.Send(Quests.CLAIM, 0);
-                Quests.Claim(PlayerProfile.Instance.data, Lanes.Content.Parser, 0);
-                Sync();
-                Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, kept().gems);
-            }
+            first.Claim();
+            GameWaits(Model.Profile.LOADED);
+            RunFrames(10, true, () => false);
+            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, kept().gems);
             Assert.True(kept().quests[0].locked);
+            Assert.False(first.buttonClaim.activeSelf);
+            Assert.True(first.container_paid_to_skip.activeSelf);
+            ClientSession.instance.Send(Quests.CLAIM, 0);
+            Sync();
+            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, kept().gems);
 
-            // Skipping the wait for the next mission costs more gems than the player has: refused.
             string stamp = kept().quests[0].timestamp;
             Assert.True(Quests.CostToGetNext(Lanes.Content.Parser, 0, kept(), DateTime.UtcNow) > kept().gems);
-            ClientSession.instance.Send(Quests.PAY_TO_GET_NEXT, 0);
-            ClientSession.instance.Send(Quests.GET_NEXT, 0);
+            first.PayToSkip();
+            Assert.True(DynamicPanelsController.Instance.panelNoGems.activeSelf);
             Sync();
             Assert.Equal(stamp, kept().quests[0].timestamp);
             Assert.Equal("Q_WIN", kept().quests[0].id);
@@ -353,11 +362,11 @@ namespace Game.Tests
             GameObject panel = GameObject.Find("Achievements").transform.Find("PanelAchievements").gameObject;
             panel.SetActive(true);
             RunFrames(10, true, () => panel.GetComponentsInChildren<AchievementWidgetController>(true).Any());
-            AchievementWidgetController first = panel.GetComponentsInChildren<AchievementWidgetController>(true).Single(w => w.name == "Achievement_001");
+            AchievementWidgetController achievement = panel.GetComponentsInChildren<AchievementWidgetController>(true).Single(w => w.name == "Achievement_001");
             gems = kept().gems;
-            first.Claim();
+            achievement.Claim();
             GameWaits(Model.Profile.LOADED);
-            first.Claim();
+            achievement.Claim();
             Sync();
             Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").claimed);
             Assert.Equal(gems + Lanes.Content.Achievements["ACH_FIRST_WIN"].reward.gems, kept().gems);
