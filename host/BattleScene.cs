@@ -7,6 +7,8 @@ using UnityEngine.AI;
 using UnityEngine.SceneManagement;
 using LevelData = CoreGame.LevelData;
 
+using static Host.SceneObjects;
+
 namespace Host
 {
     /// <summary>
@@ -374,13 +376,6 @@ namespace Host
             return stat;
         }
 
-        static T Widget<T>(string name, GameObject parent) where T : Component
-        {
-            GameObject widget = new GameObject(name);
-            widget.transform.SetParent(parent.transform, false);
-            return widget.AddComponent<T>();
-        }
-
         static UIButton Button(string name, GameObject parent, EventDelegate.Callback onClick)
         {
             UIButton button = Widget<BoxCollider>(name, parent).gameObject.AddComponent<UIButton>();
@@ -389,18 +384,6 @@ namespace Host
                 EventDelegate.Add(button.onClick, onClick);
             }
             return button;
-        }
-
-        // A GameObject built inactive, so that its components wake once their references are set, as in a scene.
-        static GameObject Inactive(string name, GameObject parent)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            if (parent != null)
-            {
-                go.transform.SetParent(parent.transform, false);
-            }
-            return go;
         }
 
         static Transform Point(string name, GameObject parent, Vector3 position)

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+using static Host.SceneObjects;
+
 namespace Host
 {
     public static partial class Scenes
@@ -12,29 +14,29 @@ namespace Host
         /// </summary>
         static partial void BuildBattleLobby()
         {
-            GameObject lobby = BattleInactive("PanelWarLobby", GameObject.Find("PanelBattle"));
+            GameObject lobby = Inactive("PanelWarLobby", GameObject.Find("PanelBattle"));
             PanelWarLobbyManager manager = lobby.AddComponent<PanelWarLobbyManager>();
-            manager.rank = BattleChild("Rank", lobby).AddComponent<RankVisual>();
-            manager.rank.rank_sprite = BattleWidget<UISprite>("Sprite", manager.rank.gameObject);
-            manager.rank.rank_value = BattleWidget<UILabel>("Value", manager.rank.gameObject);
-            manager.rank.elo_value = BattleWidget<UILabel>("Elo", manager.rank.gameObject);
-            manager.panelCampaign = BattleInactive("PanelCampaign", lobby);
-            manager.friendsController = BattleInactive("PanelFriends", lobby);
-            BattleButton("Button Ranked", lobby, manager, "OnButtonRankedPressed");
-            BattleButton("Button Casual", lobby, null, null).gameObject.AddComponent<OnClickLaunchBattle>();
-            BattleButton("Button Challenge", lobby, manager, "OnButtonFriendsChallengePressed");
+            manager.rank = Child("Rank", lobby).AddComponent<RankVisual>();
+            manager.rank.rank_sprite = Widget<UISprite>("Sprite", manager.rank.gameObject);
+            manager.rank.rank_value = Widget<UILabel>("Value", manager.rank.gameObject);
+            manager.rank.elo_value = Widget<UILabel>("Elo", manager.rank.gameObject);
+            manager.panelCampaign = Inactive("PanelCampaign", lobby);
+            manager.friendsController = Inactive("PanelFriends", lobby);
+            Button("Button Ranked", lobby, manager, "OnButtonRankedPressed");
+            Button("Button Casual", lobby, null, null).gameObject.AddComponent<OnClickLaunchBattle>();
+            Button("Button Challenge", lobby, manager, "OnButtonFriendsChallengePressed");
 
-            manager.waitingOpponentPanel = BattleInactive("WaitingOpponentPanel", lobby);
+            manager.waitingOpponentPanel = Inactive("WaitingOpponentPanel", lobby);
             manager.waitingOpponentPanel.AddComponent(typeof(GameManager).Assembly.GetType("TimeOut"));
             FightLauncher launcher = manager.waitingOpponentPanel.AddComponent<FightLauncher>();
-            launcher.buttonsContainer = BattleChild("Buttons", manager.waitingOpponentPanel);
-            BattleButton("Button Bot", launcher.buttonsContainer, launcher, "PlayWithBot");
-            BattleButton("Button Cancel", launcher.buttonsContainer, launcher, "Cancel");
-            launcher.errorContainer = BattleChild("Error", manager.waitingOpponentPanel);
-            BattleButton("Button Close", launcher.errorContainer, launcher, "OnButtonCloseError");
+            launcher.buttonsContainer = Child("Buttons", manager.waitingOpponentPanel);
+            Button("Button Bot", launcher.buttonsContainer, launcher, "PlayWithBot");
+            Button("Button Cancel", launcher.buttonsContainer, launcher, "Cancel");
+            launcher.errorContainer = Child("Error", manager.waitingOpponentPanel);
+            Button("Button Close", launcher.errorContainer, launcher, "OnButtonCloseError");
 
-            GameObject levelUp = BattleInactive("XPController", null);
-            levelUp.AddComponent<XPController>().panelLevelUp = BattleInactive("PanelLevelUp", levelUp);
+            GameObject levelUp = Inactive("XPController", null);
+            levelUp.AddComponent<XPController>().panelLevelUp = Inactive("PanelLevelUp", levelUp);
             levelUp.SetActive(true);
 
             BuildChallenges(lobby, manager.friendsController);
@@ -43,83 +45,47 @@ namespace Host
 
         static void BuildChallenges(GameObject lobby, GameObject friends)
         {
-            GameObject root = BattleInactive("ChallengeClient", null);
+            GameObject root = Inactive("ChallengeClient", null);
             ChallengeClient challenges = root.AddComponent<ChallengeClient>();
             challenges.PanelWarLobby = lobby;
             challenges.PanelFriendsController = friends;
-            challenges.PanelChallengeNoFriends = BattleInactive("PanelChallengeNoFriends", root);
+            challenges.PanelChallengeNoFriends = Inactive("PanelChallengeNoFriends", root);
 
-            challenges.PanelFriendsChallenge = BattleInactive("PanelFriendsChallenge", root);
+            challenges.PanelFriendsChallenge = Inactive("PanelFriendsChallenge", root);
             GameObject panel = challenges.PanelFriendsChallenge;
             FriendsChallengeManager challenge = panel.AddComponent<FriendsChallengeManager>();
-            challenge.LabelWaiting = BattleWidget<UILabel>("LabelWaiting", panel);
-            challenge.LabelWaitingFriend = BattleWidget<UILabel>("LabelWaitingFriend", panel);
-            challenge.ButtonCancel = BattleButton("ButtonCancel", panel, challenge, "OnButtonCancelClick").gameObject;
-            challenge.TextFriendsOnline = BattleChild("TextFriendsOnline", panel);
-            challenge.LabelFriendsOnline = BattleWidget<UILabel>("LabelFriendsOnline", panel);
-            challenge.LabelFriendJoined = BattleChild("LabelFriendJoined", panel);
-            challenge.LabelFriendRejected = BattleChild("LabelFriendRejected", panel);
-            challenge.ButtonReady = BattleButton("ButtonReady", panel, challenge, "OnButtonReadyClick").gameObject;
-            challenge.LabelFriendName = BattleWidget<UILabel>("LabelFriendName", panel);
-            challenge.LabelFriendNotReady = BattleChild("LabelFriendNotReady", panel);
-            challenge.LabelFriendReady = BattleChild("LabelFriendReady", panel);
-            challenge.buttonPrevTeam = BattleButton("ButtonPrevTeam", panel, null, null);
+            challenge.LabelWaiting = Widget<UILabel>("LabelWaiting", panel);
+            challenge.LabelWaitingFriend = Widget<UILabel>("LabelWaitingFriend", panel);
+            challenge.ButtonCancel = Button("ButtonCancel", panel, challenge, "OnButtonCancelClick").gameObject;
+            challenge.TextFriendsOnline = Child("TextFriendsOnline", panel);
+            challenge.LabelFriendsOnline = Widget<UILabel>("LabelFriendsOnline", panel);
+            challenge.LabelFriendJoined = Child("LabelFriendJoined", panel);
+            challenge.LabelFriendRejected = Child("LabelFriendRejected", panel);
+            challenge.ButtonReady = Button("ButtonReady", panel, challenge, "OnButtonReadyClick").gameObject;
+            challenge.LabelFriendName = Widget<UILabel>("LabelFriendName", panel);
+            challenge.LabelFriendNotReady = Child("LabelFriendNotReady", panel);
+            challenge.LabelFriendReady = Child("LabelFriendReady", panel);
+            challenge.buttonPrevTeam = Button("ButtonPrevTeam", panel, null, null);
             challenge.buttonPrevTeam.gameObject.AddComponent<ChangeTeamButton>().direction = -1;
-            challenge.buttonNextTeam = BattleButton("ButtonNextTeam", panel, null, null);
+            challenge.buttonNextTeam = Button("ButtonNextTeam", panel, null, null);
             challenge.buttonNextTeam.gameObject.AddComponent<ChangeTeamButton>();
-            challenge.yourName = BattleWidget<UILabel>("LabelYourName", panel);
+            challenge.yourName = Widget<UILabel>("LabelYourName", panel);
 
-            challenges.PanelNotification = BattleInactive("PanelNotification", root);
+            challenges.PanelNotification = Inactive("PanelNotification", root);
             GameObject note = challenges.PanelNotification;
             NotificationController notification = note.AddComponent<NotificationController>();
-            notification.PanelFriendRequest = BattleInactive("PanelFriendRequest", note);
-            notification.LabelRequestUser = BattleWidget<UILabel>("LabelUser", notification.PanelFriendRequest);
-            notification.PanelFriendChallenge = BattleInactive("PanelFriendChallenge", note);
-            notification.LabelChallengeUser = BattleWidget<UILabel>("LabelUser", notification.PanelFriendChallenge);
-            BattleButton("ButtonAccept", notification.PanelFriendChallenge, notification, "OnButtonAcceptChallengeClick");
-            BattleButton("ButtonDecline", notification.PanelFriendChallenge, notification, "OnButtonCancelChallengeClick");
-            notification.PanelCoopChallenge = BattleInactive("PanelCoopChallenge", note);
-            notification.PanelOfflineChallenge = BattleInactive("PanelOfflineChallenge", note);
-            notification.LabelOfflineChallengeUser = BattleWidget<UILabel>("LabelUser", notification.PanelOfflineChallenge);
-            BattleButton("ButtonAccept", notification.PanelOfflineChallenge, notification, "OnButtonAcceptChallengeOfflineClick");
-            BattleButton("ButtonDecline", notification.PanelOfflineChallenge, notification, "OnButtonCancelChallengeOfflineClick");
+            notification.PanelFriendRequest = Inactive("PanelFriendRequest", note);
+            notification.LabelRequestUser = Widget<UILabel>("LabelUser", notification.PanelFriendRequest);
+            notification.PanelFriendChallenge = Inactive("PanelFriendChallenge", note);
+            notification.LabelChallengeUser = Widget<UILabel>("LabelUser", notification.PanelFriendChallenge);
+            Button("ButtonAccept", notification.PanelFriendChallenge, notification, "OnButtonAcceptChallengeClick");
+            Button("ButtonDecline", notification.PanelFriendChallenge, notification, "OnButtonCancelChallengeClick");
+            notification.PanelCoopChallenge = Inactive("PanelCoopChallenge", note);
+            notification.PanelOfflineChallenge = Inactive("PanelOfflineChallenge", note);
+            notification.LabelOfflineChallengeUser = Widget<UILabel>("LabelUser", notification.PanelOfflineChallenge);
+            Button("ButtonAccept", notification.PanelOfflineChallenge, notification, "OnButtonAcceptChallengeOfflineClick");
+            Button("ButtonDecline", notification.PanelOfflineChallenge, notification, "OnButtonCancelChallengeOfflineClick");
             root.SetActive(true);
-        }
-
-        static UIButton BattleButton(string name, GameObject parent, MonoBehaviour target, string method)
-        {
-            GameObject go = BattleChild(name, parent);
-            go.AddComponent<BoxCollider>();
-            UIButton button = go.AddComponent<UIButton>();
-            if (target != null)
-            {
-                button.onClick.Add(new EventDelegate(target, method));
-            }
-            return button;
-        }
-
-        static T BattleWidget<T>(string name, GameObject parent) where T : Component
-        {
-            return BattleChild(name, parent).AddComponent<T>();
-        }
-
-        static GameObject BattleChild(string name, GameObject parent)
-        {
-            GameObject child = new GameObject(name);
-            child.transform.SetParent(parent.transform, false);
-            return child;
-        }
-
-        // A GameObject built inactive, so that its components wake once their references are set, as in a scene.
-        static GameObject BattleInactive(string name, GameObject parent)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            if (parent != null)
-            {
-                go.transform.SetParent(parent.transform, false);
-            }
-            return go;
         }
     }
 }

@@ -1,5 +1,7 @@
 using UnityEngine;
 
+using static Host.SceneObjects;
+
 namespace Host
 {
     public static partial class Scenes
@@ -17,11 +19,11 @@ namespace Host
             new GameObject("GameServicesManager").AddComponent<GameServicesManager>();
             new GameObject("HelpShiftManager").AddComponent<HelpShiftManager>();
 
-            GameObject quality = NavInactive("QualityManager", null);
+            GameObject quality = Inactive("QualityManager", null);
             quality.AddComponent<QualityManager>().ranges = new QualityManager.QualityRange[0];
             quality.SetActive(true);
 
-            GameObject music = NavInactive("MenuMusic", null);
+            GameObject music = Inactive("MenuMusic", null);
             music.AddComponent<PlayAudioSource>().isMusic = true;
             music.SetActive(true);
 
@@ -30,24 +32,24 @@ namespace Host
             BuildSettings();
             BuildAccount();
 
-            GameObject rate = NavInactive("RateTheApp", null);
-            rate.AddComponent<RateTheApp>().popupRateMe = NavInactive("PopupRateMe", rate);
+            GameObject rate = Inactive("RateTheApp", null);
+            rate.AddComponent<RateTheApp>().popupRateMe = Inactive("PopupRateMe", rate);
             rate.SetActive(true);
         }
 
         static void BuildMenuTabs()
         {
-            GameObject menu = NavInactive("MenuHorizontal", null);
+            GameObject menu = Inactive("MenuHorizontal", null);
             MenuHorizontalManager manager = menu.AddComponent<MenuHorizontalManager>();
-            GameObject scroll = NavChild("Scroll", menu);
+            GameObject scroll = Child("Scroll", menu);
             manager.scroll = scroll.AddComponent<UIScrollView>();
-            manager.grid = NavChild("Grid", scroll);
+            manager.grid = Child("Grid", scroll);
             manager.grid.AddComponent<UICenterOnChild>();
             manager.panels = new GameObject[MenuTabs.Length];
             manager.buttons = new UIButton[MenuTabs.Length];
             for (int i = 0; i < MenuTabs.Length; i++)
             {
-                manager.panels[i] = NavChild("Panel" + MenuTabs[i], manager.grid);
+                manager.panels[i] = Child("Panel" + MenuTabs[i], manager.grid);
                 manager.panels[i].transform.localPosition = new Vector3(i * MenuTabWidth, 0f, 0f);
                 manager.buttons[i] = NavButton("Button" + MenuTabs[i], menu);
             }
@@ -60,16 +62,16 @@ namespace Host
         /// </summary>
         static void BuildDynamicPanels()
         {
-            GameObject root = NavInactive("DynamicPanels", null);
+            GameObject root = Inactive("DynamicPanels", null);
             DynamicPanelsController panels = root.AddComponent<DynamicPanelsController>();
-            panels.MasterFolder = NavChild("MasterFolder", root);
+            panels.MasterFolder = Child("MasterFolder", root);
 
-            panels.panelActionInProgress = NavStackedPanel("PanelActionInProgress", panels.MasterFolder);
+            panels.panelActionInProgress = StackedPanel("PanelActionInProgress", panels.MasterFolder);
             ActionInProgress action = panels.panelActionInProgress.AddComponent<ActionInProgress>();
             action.label = NavLabel("Label", panels.panelActionInProgress, string.Empty);
-            action.loadingIcon = NavChild("LoadingIcon", panels.panelActionInProgress);
+            action.loadingIcon = Child("LoadingIcon", panels.panelActionInProgress);
 
-            panels.panelNoGems = NavStackedPanel("PanelNoGems", panels.MasterFolder);
+            panels.panelNoGems = StackedPanel("PanelNoGems", panels.MasterFolder);
             UIButton close = NavButton("ButtonClose", panels.panelNoGems);
             ButtonController closer = close.gameObject.AddComponent<ButtonController>();
             closer.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
@@ -78,9 +80,10 @@ namespace Host
             root.SetActive(true);
         }
 
-        static GameObject NavStackedPanel(string name, GameObject parent)
+        /// <summary>A panel that DynamicPanelsController stacks: inactive until shown.</summary>
+        static GameObject StackedPanel(string name, GameObject parent)
         {
-            GameObject panel = NavInactive(name, parent);
+            GameObject panel = Inactive(name, parent);
             panel.AddComponent<UIPanel>();
             panel.AddComponent<PanelChangeDepth>();
             return panel;
@@ -90,7 +93,7 @@ namespace Host
         static void BuildSettings()
         {
             GameObject root = new GameObject("Settings");
-            GameObject panel = NavInactive("PanelSettings", root);
+            GameObject panel = Inactive("PanelSettings", root);
             PanelSettingsController settings = panel.AddComponent<PanelSettingsController>();
             settings.LabelVersion = NavLabel("LabelVersion", panel, string.Empty);
             settings.LabelUserId = NavLabel("LabelUserId", panel, string.Empty);
@@ -101,9 +104,9 @@ namespace Host
             settings.MusicButton = NavButton("ButtonMusic", panel, settings, "OnButtonMusicClick").gameObject.AddComponent<UIToggle>();
             settings.SoundButton = NavButton("ButtonSound", panel, settings, "OnButtonSoundClick").gameObject.AddComponent<UIToggle>();
 
-            GameObject languages = NavChild("Languages", panel);
+            GameObject languages = Child("Languages", panel);
             languages.AddComponent<UIScrollView>();
-            settings.languagesParent = NavChild("Grid", languages);
+            settings.languagesParent = Child("Grid", languages);
             settings.languagesParent.AddComponent<UIGrid>();
             NavLanguage("en", "English", settings.languagesParent);
             NavLanguage("es", "Español", settings.languagesParent);
@@ -133,7 +136,7 @@ namespace Host
             closer.targetPanel = panel;
             close.gameObject.AddComponent<ButtonBackAndroid>();
 
-            GameObject open = NavInactive("ButtonSettings", root);
+            GameObject open = Inactive("ButtonSettings", root);
             NavButton(open);
             ButtonController opener = open.AddComponent<ButtonController>();
             opener.targetPanel = panel;
@@ -143,11 +146,11 @@ namespace Host
         /// <summary>The account popup, which hides itself until the server answers a link.</summary>
         static void BuildAccount()
         {
-            GameObject popup = NavInactive("AccountManager", null);
+            GameObject popup = Inactive("AccountManager", null);
             AccountManager account = popup.AddComponent<AccountManager>();
-            account.panelChooseAccount = NavChild("PanelChooseAccount", popup);
-            account.panelAccountInformation = NavChild("PanelAccountInformation", popup);
-            account.panelAccountConfirmation = NavChild("PanelAccountConfirmation", popup);
+            account.panelChooseAccount = Child("PanelChooseAccount", popup);
+            account.panelAccountInformation = Child("PanelAccountInformation", popup);
+            account.panelAccountConfirmation = Child("PanelAccountConfirmation", popup);
             account.labelAccountHeader = NavLabel("LabelHeader", account.panelAccountConfirmation, string.Empty);
             account.labelAccountMessage = NavLabel("LabelMessage", account.panelAccountConfirmation, string.Empty);
             popup.SetActive(true);
@@ -161,24 +164,9 @@ namespace Host
             button.gameObject.AddComponent<LanguageSelector>().languageCode = code;
         }
 
-        static GameObject NavInactive(string name, GameObject parent)
-        {
-            GameObject go = new GameObject(name);
-            go.SetActive(false);
-            if (parent != null) go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
-        static GameObject NavChild(string name, GameObject parent)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.SetParent(parent.transform, false);
-            return go;
-        }
-
         static UILabel NavLabel(string name, GameObject parent, string text)
         {
-            UILabel label = NavChild(name, parent).AddComponent<UILabel>();
+            UILabel label = Child(name, parent).AddComponent<UILabel>();
             label.text = text;
             return label;
         }
@@ -191,7 +179,7 @@ namespace Host
 
         static UIButton NavButton(string name, GameObject parent)
         {
-            return NavButton(NavChild(name, parent));
+            return NavButton(Child(name, parent));
         }
 
         static UIButton NavButton(string name, GameObject parent, MonoBehaviour target, string method)

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
+using static Host.SceneObjects;
+
 namespace Host
 {
     public static partial class Scenes
@@ -29,63 +31,63 @@ namespace Host
 
         static void BuildUserProfile(GameObject social)
         {
-            GameObject panel = SocialChild("PanelUserProfile", social);
+            GameObject panel = Child("PanelUserProfile", social);
             panel.SetActive(false);
             UserProfileController profile = panel.AddComponent<UserProfileController>();
-            profile.rank = SocialChild("Rank", panel).AddComponent<RankVisual>();
-            profile.rank.rank_sprite = SocialChild("RankSprite", profile.gameObject).AddComponent<UISprite>();
-            profile.rank.rank_value = SocialChild("RankValue", profile.rank.gameObject).AddComponent<UILabel>();
-            profile.rank.elo_value = SocialChild("EloValue", profile.rank.gameObject).AddComponent<UILabel>();
-            profile.userIDLabel = SocialChild("UserId", panel).AddComponent<UILabel>();
-            profile.editableUserNameLabel = SocialChild("UserName", panel).AddComponent<UILabel>();
+            profile.rank = Child("Rank", panel).AddComponent<RankVisual>();
+            profile.rank.rank_sprite = Child("RankSprite", profile.gameObject).AddComponent<UISprite>();
+            profile.rank.rank_value = Child("RankValue", profile.rank.gameObject).AddComponent<UILabel>();
+            profile.rank.elo_value = Child("EloValue", profile.rank.gameObject).AddComponent<UILabel>();
+            profile.userIDLabel = Child("UserId", panel).AddComponent<UILabel>();
+            profile.editableUserNameLabel = Child("UserName", panel).AddComponent<UILabel>();
             profile.editableUserNameLabel.gameObject.AddComponent<UIInput>();
             profile.editableUserNameLabel.gameObject.AddComponent<BoxCollider>();
             profile.activeIfEditable = new List<GameObject>();
             profile.inactiveIfEditable = new List<GameObject>();
             profile.copiers = new List<CopyValuesFromObj>();
-            profile.PanelProfile = SocialChild("PanelProfile", panel);
-            profile.PanelStats = SocialChild("PanelStats", panel);
+            profile.PanelProfile = Child("PanelProfile", panel);
+            profile.PanelStats = Child("PanelStats", panel);
         }
 
         /// <summary>The friends menu: the list with its pages of requests, friends and blocked players, and its gift buttons.</summary>
         static void BuildFriends(GameObject social)
         {
-            GameObject root = SocialChild("Friends", social);
+            GameObject root = Child("Friends", social);
             root.SetActive(false);
             FriendsController friends = root.AddComponent<FriendsController>();
-            friends.panelFriends = SocialChild("PanelFriends", root);
-            friends.panelClan = SocialChild("PanelClan", root);
-            friends.panelSearch = SocialChild("PanelSearch", root);
-            friends.panelHelp = SocialChild("PanelHelp", root);
-            friends.friendsBtn = SocialChild("ButtonFriends", root).AddComponent<UIToggle>();
-            friends.searchBtn = SocialChild("ButtonSearch", root).AddComponent<UIToggle>();
+            friends.panelFriends = Child("PanelFriends", root);
+            friends.panelClan = Child("PanelClan", root);
+            friends.panelSearch = Child("PanelSearch", root);
+            friends.panelHelp = Child("PanelHelp", root);
+            friends.friendsBtn = Child("ButtonFriends", root).AddComponent<UIToggle>();
+            friends.searchBtn = Child("ButtonSearch", root).AddComponent<UIToggle>();
             PanelFriendsManager list = friends.panelFriends.AddComponent<PanelFriendsManager>();
-            list.table = SocialChild("Table", friends.panelFriends).AddComponent<UITable>();
+            list.table = Child("Table", friends.panelFriends).AddComponent<UITable>();
             list.scrollView = list.table.gameObject.AddComponent<UIScrollView>();
-            list.grid_request = SocialChild("GridRequests", list.table.gameObject);
-            list.grid_friends = SocialChild("GridFriends", list.table.gameObject);
-            list.grid_blocked = SocialChild("GridBlocked", list.table.gameObject);
+            list.grid_request = Child("GridRequests", list.table.gameObject);
+            list.grid_friends = Child("GridFriends", list.table.gameObject);
+            list.grid_blocked = Child("GridBlocked", list.table.gameObject);
             foreach (GameObject grid in new[] { list.grid_request, list.grid_friends, list.grid_blocked }) grid.AddComponent<UIGrid>();
-            list.request_label = SocialChild("LabelRequests", list.table.gameObject);
-            list.friends_label = SocialChild("LabelFriends", list.table.gameObject);
-            list.blocked_label = SocialChild("LabelBlocked", list.table.gameObject);
+            list.request_label = Child("LabelRequests", list.table.gameObject);
+            list.friends_label = Child("LabelFriends", list.table.gameObject);
+            list.blocked_label = Child("LabelBlocked", list.table.gameObject);
             list.rowPrefab = Resources.Load<GameObject>(SocialPrefabs + "/FriendSlot");
             list.slotLoadMore = Resources.Load<GameObject>(SocialPrefabs + "/SlotLoadMore");
-            list.panelFriends = SocialChild("PanelList", friends.panelFriends);
-            list.panelConfirmation = SocialChild("PanelConfirmation", friends.panelFriends);
-            list.labelRequestAccepted = SocialChild("LabelRequestAccepted", list.panelConfirmation);
-            list.labelFriendRemoved = SocialChild("LabelFriendRemoved", list.panelConfirmation);
-            list.labelFriendBlocked = SocialChild("LabelFriendBlocked", list.panelConfirmation);
-            list.labelFriendUnblocked = SocialChild("LabelFriendUnblocked", list.panelConfirmation);
-            list.labelGiftSent = SocialChild("LabelGiftSent", list.panelConfirmation);
-            list.buttonGiftRequest = SocialChild("ButtonGiftRequest", friends.panelFriends).AddComponent<UIButton>();
-            list.iconGiftRequest = SocialChild("IconGiftRequest", friends.panelFriends).AddComponent<UISprite>();
-            list.labelGiftRequest = SocialChild("LabelGiftRequest", friends.panelFriends).AddComponent<UILabel>();
-            list.labelGiftTimer = SocialChild("LabelGiftTimer", friends.panelFriends).AddComponent<UILabel>();
-            list.panelGiftsRequest = SocialChild("PanelGiftsRequest", friends.panelFriends);
-            list.panelGiftsCollect = SocialChild("PanelGiftsCollect", friends.panelFriends);
+            list.panelFriends = Child("PanelList", friends.panelFriends);
+            list.panelConfirmation = Child("PanelConfirmation", friends.panelFriends);
+            list.labelRequestAccepted = Child("LabelRequestAccepted", list.panelConfirmation);
+            list.labelFriendRemoved = Child("LabelFriendRemoved", list.panelConfirmation);
+            list.labelFriendBlocked = Child("LabelFriendBlocked", list.panelConfirmation);
+            list.labelFriendUnblocked = Child("LabelFriendUnblocked", list.panelConfirmation);
+            list.labelGiftSent = Child("LabelGiftSent", list.panelConfirmation);
+            list.buttonGiftRequest = Child("ButtonGiftRequest", friends.panelFriends).AddComponent<UIButton>();
+            list.iconGiftRequest = Child("IconGiftRequest", friends.panelFriends).AddComponent<UISprite>();
+            list.labelGiftRequest = Child("LabelGiftRequest", friends.panelFriends).AddComponent<UILabel>();
+            list.labelGiftTimer = Child("LabelGiftTimer", friends.panelFriends).AddComponent<UILabel>();
+            list.panelGiftsRequest = Child("PanelGiftsRequest", friends.panelFriends);
+            list.panelGiftsCollect = Child("PanelGiftsCollect", friends.panelFriends);
             PanelGiftsReceived received = list.panelGiftsCollect.AddComponent<PanelGiftsReceived>();
-            received.grid = SocialChild("Grid", list.panelGiftsCollect).AddComponent<UIGrid>();
+            received.grid = Child("Grid", list.panelGiftsCollect).AddComponent<UIGrid>();
             received.prefab = Resources.Load<GameObject>(SocialPrefabs + "/GiftReceived");
         }
 
@@ -101,7 +103,7 @@ namespace Host
                     prefab.AddComponent<GiftReceived>();
                     break;
                 case "HeroSlot":
-                    SocialChild("Avatar", prefab).AddComponent<UI2DSprite>();
+                    Child("Avatar", prefab).AddComponent<UI2DSprite>();
                     break;
             }
         }
@@ -110,34 +112,34 @@ namespace Host
         static void BuildClanEdit()
         {
             DynamicPanelsController panels = Object.FindObjectOfType<DynamicPanelsController>();
-            panels.confirmationPopup = SocialStackedPanel("ConfirmationPopup", panels.MasterFolder);
+            panels.confirmationPopup = StackedPanel("ConfirmationPopup", panels.MasterFolder);
             ConfirmationPopup popup = panels.confirmationPopup.AddComponent<ConfirmationPopup>();
-            popup.title = SocialChild("Title", popup.gameObject).AddComponent<UILabel>();
-            popup.text = SocialChild("Text", popup.gameObject).AddComponent<UILabel>();
-            GameObject panel = SocialStackedPanel("PanelClanEdit", panels.MasterFolder);
+            popup.title = Child("Title", popup.gameObject).AddComponent<UILabel>();
+            popup.text = Child("Text", popup.gameObject).AddComponent<UILabel>();
+            GameObject panel = StackedPanel("PanelClanEdit", panels.MasterFolder);
             panels.panelClanEdit = panel;
             ClanEditInfo edit = panel.AddComponent<ClanEditInfo>();
-            edit.containerEdit = SocialChild("ContainerEdit", panel);
-            edit.containerBanners = SocialChild("ContainerBanners", panel);
+            edit.containerEdit = Child("ContainerEdit", panel);
+            edit.containerBanners = Child("ContainerBanners", panel);
             edit.containerBanners.AddComponent<ClanEditBanner>().containerEdit = edit.containerEdit;
-            edit.containerFlags = SocialChild("ContainerFlags", panel);
-            edit.clan_name = SocialChild("ClanName", edit.containerEdit).AddComponent<UILabel>();
-            edit.clan_description = SocialChild("ClanDescription", edit.containerEdit);
+            edit.containerFlags = Child("ContainerFlags", panel);
+            edit.clan_name = Child("ClanName", edit.containerEdit).AddComponent<UILabel>();
+            edit.clan_description = Child("ClanDescription", edit.containerEdit);
             edit.clan_description.AddComponent<UILabel>();
             edit.clan_description.AddComponent<UIInput>();
-            edit.create_cost = SocialChild("CreateCost", edit.containerEdit).AddComponent<UILabel>();
-            edit.button_create = SocialChild("ButtonCreate", edit.containerEdit).AddComponent<UIButton>();
-            edit.button_update = SocialChild("ButtonUpdate", edit.containerEdit).AddComponent<UIButton>();
-            edit.clan_banner = SocialChild("ClanBanner", edit.containerEdit).AddComponent<ClanBanner>();
-            GameObject flag = SocialChild("ClanFlag", edit.containerEdit);
+            edit.create_cost = Child("CreateCost", edit.containerEdit).AddComponent<UILabel>();
+            edit.button_create = Child("ButtonCreate", edit.containerEdit).AddComponent<UIButton>();
+            edit.button_update = Child("ButtonUpdate", edit.containerEdit).AddComponent<UIButton>();
+            edit.clan_banner = Child("ClanBanner", edit.containerEdit).AddComponent<ClanBanner>();
+            GameObject flag = Child("ClanFlag", edit.containerEdit);
             edit.clan_flag = flag.AddComponent<CountryFlag>();
-            edit.clan_flag.flagIcon = SocialChild("Icon", flag).AddComponent<UISprite>();
-            edit.clan_flag.countryName = SocialChild("Name", flag).AddComponent<UILabel>();
-            edit.clan_flag.countryNameSide = SocialChild("NameSide", flag).AddComponent<UILabel>();
-            edit.clan_flag.countryName_selected = SocialChild("NameSelected", flag).AddComponent<UILabel>();
-            edit.clan_flag.countryNameSide_selected = SocialChild("NameSideSelected", flag).AddComponent<UILabel>();
-            edit.clan_flag.selected = SocialChild("Selected", flag);
-            edit.typeOfClan = new[] { SocialChild("Public", edit.containerEdit), SocialChild("Private", edit.containerEdit), SocialChild("Hidden", edit.containerEdit) };
+            edit.clan_flag.flagIcon = Child("Icon", flag).AddComponent<UISprite>();
+            edit.clan_flag.countryName = Child("Name", flag).AddComponent<UILabel>();
+            edit.clan_flag.countryNameSide = Child("NameSide", flag).AddComponent<UILabel>();
+            edit.clan_flag.countryName_selected = Child("NameSelected", flag).AddComponent<UILabel>();
+            edit.clan_flag.countryNameSide_selected = Child("NameSideSelected", flag).AddComponent<UILabel>();
+            edit.clan_flag.selected = Child("Selected", flag);
+            edit.typeOfClan = new[] { Child("Public", edit.containerEdit), Child("Private", edit.containerEdit), Child("Hidden", edit.containerEdit) };
         }
 
         /// <summary>
@@ -147,55 +149,39 @@ namespace Host
         static void BuildFriendProfile()
         {
             DynamicPanelsController panels = Object.FindObjectOfType<DynamicPanelsController>();
-            GameObject panel = SocialStackedPanel("PanelFriendProfile", panels.MasterFolder);
+            GameObject panel = StackedPanel("PanelFriendProfile", panels.MasterFolder);
             panels.panelFriendProfile = panel;
             FriendProfileManager profile = panel.AddComponent<FriendProfileManager>();
-            profile.buttons_grid = SocialChild("Buttons", panel).AddComponent<UIGrid>();
-            profile.ButtonUnfriend = SocialChild("ButtonUnfriend", profile.buttons_grid.gameObject);
-            profile.ButtonBlock = SocialChild("ButtonBlock", profile.buttons_grid.gameObject);
-            profile.ButtonChallenge = SocialChild("ButtonChallenge", profile.buttons_grid.gameObject);
+            profile.buttons_grid = Child("Buttons", panel).AddComponent<UIGrid>();
+            profile.ButtonUnfriend = Child("ButtonUnfriend", profile.buttons_grid.gameObject);
+            profile.ButtonBlock = Child("ButtonBlock", profile.buttons_grid.gameObject);
+            profile.ButtonChallenge = Child("ButtonChallenge", profile.buttons_grid.gameObject);
             profile.ButtonChallenge.AddComponent<UIButton>();
-            profile.ButtonChallengeDisabled = SocialChild("ButtonChallengeDisabled", profile.buttons_grid.gameObject);
-            profile.ButtonChallengeSent = SocialChild("ButtonChallengeSent", profile.buttons_grid.gameObject);
-            profile.ButtonAddFriend = SocialChild("ButtonAddFriend", profile.buttons_grid.gameObject);
+            profile.ButtonChallengeDisabled = Child("ButtonChallengeDisabled", profile.buttons_grid.gameObject);
+            profile.ButtonChallengeSent = Child("ButtonChallengeSent", profile.buttons_grid.gameObject);
+            profile.ButtonAddFriend = Child("ButtonAddFriend", profile.buttons_grid.gameObject);
             profile.ButtonAddFriend.AddComponent<AddFriend>();
-            profile.LabelChallenge = SocialChild("LabelChallenge", panel);
-            profile.ConnectionObject = SocialChild("Connection", panel);
-            profile.ImageOnline = SocialChild("ImageOnline", profile.ConnectionObject);
-            profile.ImageOffline = SocialChild("ImageOffline", profile.ConnectionObject);
-            profile.ImageBusy = SocialChild("ImageBusy", profile.ConnectionObject);
-            profile.Tooltip = SocialChild("Tooltip", panel);
-            profile.LabelOffline = SocialChild("LabelOffline", profile.Tooltip);
-            profile.LabelBusy = SocialChild("LabelBusy", profile.Tooltip);
-            profile.LabelNotificationSent = SocialChild("LabelNotificationSent", profile.Tooltip);
-            panel.AddComponent<FillProfileFields>().labelName = SocialChild("Name", panel).AddComponent<UILabel>();
+            profile.LabelChallenge = Child("LabelChallenge", panel);
+            profile.ConnectionObject = Child("Connection", panel);
+            profile.ImageOnline = Child("ImageOnline", profile.ConnectionObject);
+            profile.ImageOffline = Child("ImageOffline", profile.ConnectionObject);
+            profile.ImageBusy = Child("ImageBusy", profile.ConnectionObject);
+            profile.Tooltip = Child("Tooltip", panel);
+            profile.LabelOffline = Child("LabelOffline", profile.Tooltip);
+            profile.LabelBusy = Child("LabelBusy", profile.Tooltip);
+            profile.LabelNotificationSent = Child("LabelNotificationSent", profile.Tooltip);
+            panel.AddComponent<FillProfileFields>().labelName = Child("Name", panel).AddComponent<UILabel>();
             ListUnlockedHeroes heroes = panel.AddComponent<ListUnlockedHeroes>();
-            heroes.grid = SocialChild("Heroes", panel).AddComponent<UIGrid>();
+            heroes.grid = Child("Heroes", panel).AddComponent<UIGrid>();
             heroes.slot = Resources.Load<GameObject>(SocialPrefabs + "/HeroSlot");
             ClanInfoPlayerProfile clan = panel.AddComponent<ClanInfoPlayerProfile>();
-            clan.grid = SocialChild("Clan", panel).AddComponent<UIGrid>();
-            clan.clan_banner = SocialChild("ClanBanner", clan.grid.gameObject).AddComponent<ClanBannerButton>();
-            clan.clan_name = SocialChild("ClanName", clan.grid.gameObject).AddComponent<UILabel>();
-            clan.clan_role = SocialChild("ClanRole", clan.grid.gameObject).AddComponent<UILabel>();
-            clan.gridButtons = SocialChild("ClanButtons", panel).AddComponent<UIGrid>();
+            clan.grid = Child("Clan", panel).AddComponent<UIGrid>();
+            clan.clan_banner = Child("ClanBanner", clan.grid.gameObject).AddComponent<ClanBannerButton>();
+            clan.clan_name = Child("ClanName", clan.grid.gameObject).AddComponent<UILabel>();
+            clan.clan_role = Child("ClanRole", clan.grid.gameObject).AddComponent<UILabel>();
+            clan.gridButtons = Child("ClanButtons", panel).AddComponent<UIGrid>();
             string[] roleButtons = { "ButtonInvite", "ButtonPromote", "ButtonDemote", "ButtonKick", "ButtonAcceptRequest", "ButtonAcceptInvitation" };
-            clan.buttons = roleButtons.Select(b => SocialChild(b, clan.gridButtons.gameObject).AddComponent<UIButton>()).ToArray();
-        }
-
-        static GameObject SocialStackedPanel(string name, GameObject parent)
-        {
-            GameObject panel = SocialChild(name, parent);
-            panel.SetActive(false);
-            panel.AddComponent<UIPanel>();
-            panel.AddComponent<PanelChangeDepth>();
-            return panel;
-        }
-
-        static GameObject SocialChild(string name, GameObject parent)
-        {
-            GameObject go = new GameObject(name);
-            go.transform.parent = parent.transform;
-            return go;
+            clan.buttons = roleButtons.Select(b => Child(b, clan.gridButtons.gameObject).AddComponent<UIButton>()).ToArray();
         }
     }
 }

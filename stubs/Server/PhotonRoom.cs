@@ -274,44 +274,14 @@ namespace LanesServer
             }
         }
 
-        class Member : LanePlayer
+        class Member : LocalGameClient.LocalPlayer
         {
-            readonly int id;
-            PlayerTeam team;
-            readonly PlayerProfileData profile;
-            readonly EGameMode mode;
             public Peer peer;
             public bool acked;
 
-            public Member(int id, PlayerTeam team, PlayerProfileData profile, EGameMode mode)
+            public Member(int id, PlayerTeam team, PlayerProfileData profile, EGameMode mode) : base(id, team, profile, mode)
             {
-                this.id = id;
-                this.team = team;
-                this.profile = profile;
-                this.mode = mode;
             }
-
-            public int GetId() { return id; }
-
-            public string GetUserId() { return profile.pub.id; }
-
-            public PlayerTeam GetTeam() { return team; }
-
-            public void SetTeam(PlayerTeam playerTeam) { team = playerTeam; }
-
-            public Army GetArmy() { return profile.armies[profile.currentArmy]; }
-
-            public PlayerProfileData GetProfile() { return profile; }
-
-            public EGameMode GameMode() { return mode; }
-
-            public PlayerCommand GetCommand(Simulation simulation) { return null; }
-
-            public void Send(object message) { }
-
-            public void Send(string type, params object[] parameters) { }
-
-            public bool IsBot() { return false; }
         }
     }
 }

@@ -180,7 +180,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
             OnMessage(this, m);
     }
 
-    private class LocalPlayer : LanePlayer
+    public class LocalPlayer : LanePlayer
     {
         private readonly int id;
         private PlayerTeam team;
