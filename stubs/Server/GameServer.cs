@@ -399,6 +399,8 @@ namespace LanesServer
             profile.devices.Add(deviceId);
             profile.pub = new PublicProfile { id = Guid.NewGuid().ToString("N"), username = username };
             profile.pub.usercode = profile.pub.id.Substring(0, 8).ToUpperInvariant();
+            profile.pub.rank = Model.Rank.MAX_RANK;
+            profile.pub.elo = Model.Rank.DEFAULT_ELO;
             Model.Sponsored.Validate(profile);
             Model.Unit.ValidateProfileUnits(profile, metacontent);
             foreach (string name in Model.Unit.StartingUnits(profile, metacontent).ToList())

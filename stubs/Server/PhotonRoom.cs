@@ -32,6 +32,7 @@ namespace LanesServer
         LanePlayer bot;
         bool running;
         bool finished;
+        PlayerTeam surrendered = PlayerTeam.None;
         bool closed;
         float timeScale = 1.0f;
         int ticks;
@@ -146,6 +147,7 @@ namespace LanesServer
                     Broadcast(m);
                     break;
                 case "Surrender":
+                    surrendered = member.GetTeam();
                     Broadcast(Message.Create("Surrender", member.GetUserId()));
                     if (simulation != null && !finished)
                     {
@@ -263,6 +265,7 @@ namespace LanesServer
                     member.peer.Send(m);
                 }
             }
+            lobby.RecordBattle(BattleRecord(profiles));
             PhotonServer.Log("battle in " + Id + " finished, winner " + winner);
         }
 
@@ -272,6 +275,25 @@ namespace LanesServer
             {
                 member.peer.Send(m);
             }
+        }
+
+        /// <summary>The battle as the battle log lists it: each side's players, the stars it took, its invoker's fall, its surrender.</summary>
+        ServiceMessages.BattleLog BattleRecord(Dictionary<Member, PlayerProfileData> profiles)
+        {
+            ServiceMessages.BattleLog battle = new ServiceMessages.BattleLog();
+            foreach (PlayerTeam team in new[] { PlayerTeam.Red, PlayerTeam.Blue })
+            {
+                Common.GameObject invoker = simulation.GetObjectsByType(GameObjectType.Invoker).FirstOrDefault(o => o.team == team);
+                BattleLogTeam side = new BattleLogTeam { stars = invoker == null ? 0 : invoker.ScoreComponent.GetScore(), invokerDestroyed = invoker == null, hasRetreated = surrendered == team };
+                foreach (LanePlayer player in players.Where(p => p.GetTeam() == team))
+                {
+                    Member member = player as Member;
+                    PublicProfile pub = member != null ? profiles[member].pub : player.GetProfile().pub;
+                    side.players.Add(new BattleLogPlayer { uid = pub.id, name = pub.username, avatar = pub.avatar, rank = pub.rank, flag = pub.flag, army = player.GetArmy(), gameMode = mode.ToString() });
+                }
+                battle.teams.Add(side);
+            }
+            return battle;
         }
 
         class Member : LocalGameClient.LocalPlayer

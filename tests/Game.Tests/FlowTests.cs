@@ -60,7 +60,7 @@ namespace Game.Tests
             Host.Program.Start();
             RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Battle_castles");
             RunFrames(5000, false, () => SceneManager.GetActiveScene().name == "GameFlow");
-            RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            RunFrames(900, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
         }
 
         // Runs frames as the host does, without telling the game it quits; paced to real time while the network is

@@ -157,7 +157,7 @@ namespace Game.Tests
                 Assert.Equal("Account linked", account.labelAccountHeader.text);
                 Assert.Equal(id, server.LinkedProfile("fb-1001"));
 
-                // The rule: the last battle won, not rated yet, and RATE_THE_APP_TIME passed since the last reminder.
+                // The rule: the last battle won, rank 23 or better, not rated yet, and RATE_THE_APP_TIME passed since the last reminder.
                 GameObject popup = Find<RateTheApp>().popupRateMe;
                 SROptions.Current.RateTheApp();
                 System.DateTime reset = System.DateTime.Now;
@@ -168,6 +168,7 @@ namespace Game.Tests
                 Assert.False(popup.activeSelf);
 
                 PlayerProfile.Instance.data.pub.last_wins.Add(true);
+                PlayerProfile.Instance.data.pub.rank = 23;
                 SROptions.Current.Gems = 777;
                 SROptions.Current.Apply();
                 RunFrames(300, true, () => popup.activeSelf);

@@ -154,6 +154,15 @@ namespace Game.Tests
             Assert.Contains(log, l => l.StartsWith("Launching fight on level") && l.Contains("RoomId=" + me + "@"));
             Assert.Equal(2, GameManager.Instance.gameInfo.playersConfig.Count);
             Assert.Equal(usedBefore.Select(n => n + 1), heroes.Select(timesUsed));
+            using (Lobby other = new Lobby(server, "other-device"))
+            {
+                other.Send(Message.Create(Model.BattleLog.LIST, me));
+                BattleLogList battles = new BattleLogList();
+                battles.ParseFromMessage(other.Expect(Model.BattleLog.LIST_ANSWER));
+                ServiceMessages.BattleLog battle = battles.battles.Single();
+                Assert.Equal(me, battle.teams.SelectMany(t => t.players).First().uid);
+                Assert.Equal(2, battle.teams.Count(t => t.players.Count == 1));
+            }
         }
 
         [Fact]
