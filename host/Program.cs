@@ -10,10 +10,13 @@ namespace Host
     public static class Program
     {
         public const string FirstScene = "Splash";
-        const string Usage = "usage: Host [frames] [--server 127.0.0.1:PORT] [--data DIR]";
+        const string Usage = "usage: Host [frames] [--server 127.0.0.1:PORT] [--data DIR] [--play]";
 
         /// <summary>The lobby proxy's address (host:port) that the scenes' ClientSession asks.</summary>
         public static string Lobby { get; set; }
+
+        /// <summary>Whether the player presses the war lobby's casual PLAY button once the main menu is loaded.</summary>
+        public static bool Play { get; set; }
 
         public static int Main(string[] args)
         {
@@ -23,6 +26,7 @@ namespace Host
             {
                 if (args[i] == "--server" && i + 1 < args.Length) Lobby = args[++i];
                 else if (args[i] == "--data" && i + 1 < args.Length) data = args[++i];
+                else if (args[i] == "--play") Play = true;
                 else if (!int.TryParse(args[i], out frames))
                 {
                     Console.Error.WriteLine(Usage);

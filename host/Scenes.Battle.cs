@@ -35,6 +35,11 @@ namespace Host
             launcher.errorContainer = Child("Error", manager.waitingOpponentPanel);
             Button("Button Close", launcher.errorContainer, launcher, "OnButtonCloseError");
 
+            if (Program.Play)
+            {
+                new GameObject("MenuPlayer").AddComponent<MenuPlayer>();
+            }
+
             GameObject levelUp = Inactive("XPController", null);
             levelUp.AddComponent<XPController>().panelLevelUp = Inactive("PanelLevelUp", levelUp);
             levelUp.SetActive(true);
@@ -86,6 +91,22 @@ namespace Host
             Button("ButtonAccept", notification.PanelOfflineChallenge, notification, "OnButtonAcceptChallengeOfflineClick");
             Button("ButtonDecline", notification.PanelOfflineChallenge, notification, "OnButtonCancelChallengeOfflineClick");
             root.SetActive(true);
+        }
+    }
+
+    /// <summary>The player's tap on the war lobby's casual PLAY button, once the main menu has loaded the profile.</summary>
+    public class MenuPlayer : MonoBehaviour
+    {
+        public float delay = 2f;
+
+        void Update()
+        {
+            if (!PlayerProfile.IsLoaded || (delay -= Time.deltaTime) > 0f)
+            {
+                return;
+            }
+            UICamera.Click(GameObject.Find("Button Casual"));
+            Destroy(gameObject);
         }
     }
 }

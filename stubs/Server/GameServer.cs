@@ -402,6 +402,7 @@ namespace LanesServer
             profile.pub.rank = Model.Rank.MAX_RANK;
             profile.pub.elo = Model.Rank.DEFAULT_ELO;
             Model.Sponsored.Validate(profile);
+            Model.ResultScreenReward.Validate(profile);
             Model.Unit.ValidateProfileUnits(profile, metacontent);
             foreach (string name in Model.Unit.StartingUnits(profile, metacontent).ToList())
             {

@@ -14,6 +14,7 @@ namespace UnityEngine
             string text = message == null ? "Null" : message.ToString();
             string prefix = type == LogType.Log ? "" : type == LogType.Warning ? "[Warning] " : "[" + type + "] ";
             Console.WriteLine(prefix + text);
+            if (type == LogType.Exception && !string.IsNullOrEmpty(stackTrace)) Console.WriteLine(stackTrace);
             Application.Report(text, stackTrace ?? "", type);
         }
 
