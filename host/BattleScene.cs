@@ -21,6 +21,7 @@ namespace Host
         public const string Name = "Battle_castles";
         const float HalfLaneLength = 100f;
         const float LaneSpacing = 20f;
+        const int QuickChatMessages = 4;
 
         /// <summary>Registers the scene, built after what every scene holds (buildSession), and the prefabs.</summary>
         public static void Register(System.Action buildSession)
@@ -213,6 +214,13 @@ namespace Host
             surrenderButton.panelSurrenderPrefab = Resources.Load<GameObject>("HUD/PopupSurrender");
             surrender.SetActive(true);
 
+            GameObject chat = Inactive("Chat", game);
+            ChatManager chatManager = chat.AddComponent<ChatManager>();
+            chatManager.options = Inactive("Options", chat);
+            chatManager.userMessage = ChatBubble("UserMessage", chat);
+            chatManager.oppMessage = ChatBubble("OppMessage", chat);
+            chat.SetActive(true);
+
             GameObject feedback = Inactive("Feedback", game);
             FeedbackMessageHandler handler = feedback.AddComponent<FeedbackMessageHandler>();
             handler.HeroesHint = Inactive("HeroesHint", feedback);
@@ -384,6 +392,15 @@ namespace Host
                 EventDelegate.Add(button.onClick, onClick);
             }
             return button;
+        }
+
+        /// <summary>A quick-chat bubble holding one line per quick-chat message.</summary>
+        static ChatBubble ChatBubble(string name, GameObject parent)
+        {
+            ChatBubble bubble = Inactive(name, parent).AddComponent<ChatBubble>();
+            bubble.baseObj = Inactive("Base", bubble.gameObject);
+            bubble.messages = Enumerable.Range(0, QuickChatMessages).Select(i => Inactive("Message" + i, bubble.baseObj)).ToArray();
+            return bubble;
         }
 
         static Transform Point(string name, GameObject parent, Vector3 position)

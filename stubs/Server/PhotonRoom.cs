@@ -217,6 +217,13 @@ namespace LanesServer
             command.ParseFromMessage(m);
             command.playerId = from.GetId();
             command.frame = simulation.GetFrame();
+            if (command.buttonId == GameButton.Chat)
+            {
+                Message chat = Message.Create("ServerCreateCommand");
+                command.Serialize(chat);
+                Broadcast(chat);
+                return;
+            }
             simulation.InjectInput(command);
         }
 

@@ -132,6 +132,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void QuickChatSaidOnTheHudComesBackInThePlayersOwnBubble()
+        {
+            StartBattle();
+            ChatManager chat = UnityEngine.Object.FindObjectOfType<ChatManager>();
+            chat.ToggleOptions();
+            chat.Say(2);
+            RunFrames(5, () => false);
+
+            Assert.False(chat.options.activeSelf);
+            Assert.True(chat.userMessage.baseObj.activeSelf);
+            Assert.Equal(new[] { false, false, true, false }, chat.userMessage.messages.Select(m => m.activeSelf));
+            Assert.False(chat.oppMessage.gameObject.activeSelf);
+        }
+
+        [Fact]
         public void SurrenderConfirmedInItsPopupEndsTheBattleAsADefeat()
         {
             GameManager game = StartBattle();

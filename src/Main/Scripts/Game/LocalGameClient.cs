@@ -114,6 +114,13 @@ public class LocalGameClient : MonoBehaviour, GameClient
         command.ParseFromMessage(m);
         command.playerId = from.GetId();
         command.frame = simulation.GetFrame();
+        if (command.buttonId == GameButton.Chat)
+        {
+            Message chat = Message.Create("ServerCreateCommand");
+            command.Serialize(chat);
+            Reply(chat);
+            return;
+        }
         simulation.InjectInput(command);
     }
 
