@@ -107,7 +107,7 @@ namespace Game.Tests
             PlayerProfileData kept = server.ProfileOf(mine.pub.id);
             foreach (PlayerProfileData profile in new[] { mine, kept })
             {
-                profile.materials.Add(new ServiceMessages.Material { id = "MAT_NATURE", quantity = 20 });
+                profile.materials.Add(new ServiceMessages.Material { id = "NatureMat", quantity = 20 });
                 profile.units.Where(u => u.level > 0).ToList().ForEach(u => u.power_level = 1);
             }
             RunFrames(100, true, () => CurrentServerTime.Instance.now().Year > 2000);
@@ -120,7 +120,7 @@ namespace Game.Tests
             Assert.Equal("Vee", mine.unit_upgrade.unit);
             Assert.True(level.buttonSpeedup.activeSelf);
             RunFrames(100, true, () => kept.unit_upgrade != null);
-            Assert.Equal(0, kept.materials.Where(m => m.id == "MAT_NATURE").Sum(m => m.quantity));
+            Assert.Equal(0, kept.materials.Where(m => m.id == "NatureMat").Sum(m => m.quantity));
 
             RunFrames(20, true, () => false);
             Assert.False(panel.popupUpgradeCompleted.activeSelf);
@@ -146,7 +146,7 @@ namespace Game.Tests
             CurrentHero.id = "Knight";
             foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
             {
-                profile.materials.Add(new ServiceMessages.Material { id = "MAT_WATER", quantity = 20 });
+                profile.materials.Add(new ServiceMessages.Material { id = "WaterMat", quantity = 20 });
                 profile.gems = 100;
             }
             Messenger.Broadcast(MessengerEventsEnum.LOAD_HERO);
@@ -197,7 +197,7 @@ namespace Game.Tests
             Lanes.MetaContentParser content = Content();
             PlayerProfileData profile = StartingProfile(content);
             System.DateTime start = new System.DateTime(2020, 1, 1);
-            profile.materials.Add(new ServiceMessages.Material { id = "MAT_NATURE", quantity = 20 });
+            profile.materials.Add(new ServiceMessages.Material { id = "NatureMat", quantity = 20 });
             Model.Unit.Upgrade("Vee", profile, content, start);
 
             int[] costs = new[] { 0, 100, 250, 299, 300 }.Select(s => Model.Unit.CostToFinishUpgrade(profile, content, start.AddSeconds(s))).ToArray();
