@@ -1,3 +1,4 @@
+using Inventory;
 using UnityEngine;
 
 using static Host.SceneObjects;
@@ -10,8 +11,8 @@ namespace Host
 
         /// <summary>
         /// The menus where heroes are looked after and boxes and gems are bought: the team editor and its hero cards,
-        /// the box shop and its purchase popup, the gems store button and its popups, the gacha altar, and the ad and
-        /// in-app purchase managers they call.
+        /// the box shop and its purchase popup, the gems store button and its popups, the gacha altar, the inventory
+        /// with its wish list, and the ad and in-app purchase managers they call.
         /// </summary>
         static partial void BuildHeroMenus()
         {
@@ -37,6 +38,7 @@ namespace Host
             BuildEditTeam();
             BuildShop();
             BuildGacha();
+            BuildInventory();
         }
 
         static void BuildIAPPopups()
@@ -206,6 +208,42 @@ namespace Host
             }
         }
 
+        // The inventory's materials and tokens, each dragged onto the wish list to make it the wish.
+        static void BuildInventory()
+        {
+            GameObject panel = Inactive("PanelInventory", null);
+            StorageController storage = panel.AddComponent<StorageController>();
+            storage.grid = Widget<UIGrid>("Grid", panel).gameObject;
+            storage.materialItem = Resources.Load<GameObject>(HeroPrefabs + "/InventoryMaterial");
+            storage.tokenItem = Resources.Load<GameObject>(HeroPrefabs + "/InventoryToken");
+            storage.atlasBW = Widget<UIAtlas>("AtlasBW", panel);
+            storage.popupMatDescr = Inactive("PopupMaterial", panel);
+            PopUpItemDescr material = storage.popupMatDescr.AddComponent<PopUpItemDescr>();
+            material.item_type = PopUpItemDescr.item_types.MATERIAL;
+            material.title = Widget<UILabel>("Title", storage.popupMatDescr);
+            material.item_icon = Widget<UISprite>("Icon", storage.popupMatDescr);
+            material.label_value = Widget<UILabel>("Value", storage.popupMatDescr);
+            material.materialDescription = Widget<UILabel>("Description", storage.popupMatDescr);
+            storage.popupTokenDescr = Inactive("PopupToken", panel);
+            PopUpItemDescr token = storage.popupTokenDescr.AddComponent<PopUpItemDescr>();
+            token.title = Widget<UILabel>("Title", storage.popupTokenDescr);
+            token.item_icon = Widget<UISprite>("Icon", storage.popupTokenDescr);
+            token.label_value = Widget<UILabel>("Value", storage.popupTokenDescr);
+            token.heroes_sprites = new[] { Widget<UI2DSprite>("Hero", storage.popupTokenDescr) };
+            foreach (string element in new[] { "bg_Blue", "bg_Green", "bg_Red" })
+            {
+                Child(element, token.heroes_sprites[0].gameObject);
+            }
+
+            GameObject wishlist = Child("wishlist", panel);
+            wishlist.AddComponent<BoxCollider>();
+            WishController wish = wishlist.AddComponent<WishController>();
+            wish.materialGameObject = Child("Material", wishlist);
+            wish.materialSprite = Widget<UISprite>("Icon", wish.materialGameObject);
+            wish.tokenGameObject = Child("Token", wishlist);
+            wish.tokenSprite = Widget<UISprite>("Icon", wish.tokenGameObject);
+        }
+
         // The prefabs these menus instantiate: a hero card of the team editor and a box button of the shop.
         static void BuildHeroPrefab(GameObject prefab)
         {
@@ -265,6 +303,20 @@ namespace Host
                     button.guaranteed_avatar = Widget<UI2DSprite>("GuaranteedAvatar", button.guaranteed_skin);
                     button.Free = Widget<UILabel>("Free", prefab);
                     button.sparks = Child("Sparks", prefab);
+                    break;
+                case "InventoryMaterial":
+                    prefab.AddComponent<BoxCollider>();
+                    InventoryItem item = prefab.AddComponent<InventoryItem>();
+                    item.label = Widget<UILabel>("Quantity", prefab);
+                    item.sprite = Widget<UISprite>("Icon", prefab);
+                    prefab.AddComponent<DrawToWish>().destroyFromClone = new GameObject[0];
+                    break;
+                case "InventoryToken":
+                    prefab.AddComponent<BoxCollider>();
+                    InventoryToken token = prefab.AddComponent<InventoryToken>();
+                    token.label = Widget<UILabel>("Quantity", prefab);
+                    token.sprite = Widget<UISprite>("Icon", prefab);
+                    prefab.AddComponent<DrawToWish>().destroyFromClone = new GameObject[0];
                     break;
             }
         }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Inventory;
 using LanesServer;
 using ServiceMessages;
 using UnityEngine;
@@ -68,7 +69,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TeamChangedInTheEditorIsKeptAfterARestartAndALockedHeroCannotJoinIt()
+        public void TeamChangedInTheEditorAndTheWishSetInTheInventoryAreKeptAfterARestartAndALockedHeroCannotJoinIt()
         {
             GameServer server = StartServer();
             ReachMainMenu();
@@ -90,12 +91,21 @@ namespace Game.Tests
             Assert.Equal(newcomer, mine.armies[mine.currentArmy].heroes[1]);
             RunFrames(100, true, () => kept.armies[kept.currentArmy].heroes[1] == newcomer);
 
+            StorageController storage = Open<StorageController>("PanelInventory");
+            string fire = Lanes.Content.Materials["FireMat"].icon;
+            WishController wish = storage.GetComponentInChildren<WishController>();
+            Drag(storage.grid.GetComponentsInChildren<InventoryItem>().First(i => i.ItemName() == fire), wish);
+            Assert.True(wish.materialGameObject.activeSelf);
+            RunFrames(100, true, () => kept.pub.wish == fire);
+            Assert.Equal(fire, kept.pub.wish);
+
             typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Host.Program.Start();
             RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
             List<string> heroes = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes;
             Assert.Equal(newcomer, heroes[1]);
             Assert.DoesNotContain(leaving, heroes);
+            Assert.Equal(fire, PlayerProfile.Instance.data.pub.wish);
         }
 
         [Fact]
@@ -274,7 +284,7 @@ namespace Game.Tests
             return team.cardsPool.Select(c => c.GetComponent<HeroCardManager>()).First(c => c.heroName == hero);
         }
 
-        static void Drag(HeroCardManager card, HeroCardManager onto)
+        static void Drag(Component card, Component onto)
         {
             card.gameObject.SendMessage("OnDragStart");
             UICamera.hoveredObject = onto.gameObject;
