@@ -32,6 +32,7 @@ namespace Host
             }
             new GameObject("AdsController").AddComponent<AdsController>();
             new GameObject("IAPManager").AddComponent<IAPManager>();
+            new GameObject("SponsoredCheck").AddComponent<SponsoredCheck>();
             BuildIAPPopups();
             BuildGemsButton();
             BuildHeroProfile();
@@ -139,6 +140,27 @@ namespace Host
             abilityUp.onClick.Add(new EventDelegate(powerup.OnButtonUpgradePressed));
             powerup.buttonLevelup = abilityUp.gameObject;
             ability.SetActive(true);
+            BuildSponsoredProfile(manager.panelSponsoredProfile, level.stats_prefab);
+        }
+
+        // A sponsored hero's profile: its stats and ability, and the button that plays a video ad to try it.
+        static void BuildSponsoredProfile(GameObject panel, GameObject statsPrefab)
+        {
+            SponsoredHeroProfile profile = panel.AddComponent<SponsoredHeroProfile>();
+            profile.current_level = Widget<UILabel>("Level", panel);
+            profile.grid_stats = Widget<UIGrid>("GridStats", panel);
+            profile.stats_prefab = statsPrefab;
+            profile.powerup_icon = Widget<UITexture>("PowerupIcon", panel);
+            profile.title_powerup = Widget<UILabel>("PowerupTitle", panel);
+            profile.desc_powerup = Widget<UILabel>("PowerupDescription", panel);
+            profile.grid_powerup = Widget<UIGrid>("GridPowerup", panel);
+            SponsoredController sponsored = panel.AddComponent<SponsoredController>();
+            sponsored.buttonViewAd = Button("ButtonViewAd", panel, sponsored, "OnWatchVideoButtonClicked").gameObject;
+            sponsored.labelMessage = Widget<UILabel>("Message", panel);
+            sponsored.labelTimer = Widget<UILabel>("Timer", panel);
+            sponsored.labelLimitedTime = Child("LimitedTime", panel);
+            sponsored.labelAvailable = Child("Available", panel);
+            sponsored.labelTimerAvailable = Widget<UILabel>("TimerAvailable", sponsored.labelAvailable);
         }
 
         static void BuildEditTeam()

@@ -1,4 +1,4 @@
-// Stand-in for the lobby's hero services: training and upgrades, the battle team, the wish, gacha boxes, the box shop and the check of in-app purchase receipts.
+// Stand-in for the lobby's hero services: training and upgrades, the battle team, the wish, the sponsored heroes, gacha boxes, the box shop and the check of in-app purchase receipts.
 using System;
 using System.Collections.Generic;
 using Lanes;
@@ -66,6 +66,12 @@ namespace LanesServer
                     break;
                 case Model.Unit.UNIT_IS_NOT_NEW:
                     Model.Unit.UnitIsNotNew(m.GetString(0), profile);
+                    break;
+                case Model.Sponsored.GET_NEW_SPONSORED:
+                    Model.Sponsored.GetNewSponsoredHeroes(profile, metacontent);
+                    break;
+                case Model.Sponsored.SPONSORED_RESTORE:
+                    Model.Sponsored.SpnosoredHardReset(profile);
                     break;
                 case Model.Profile.SET_WISH:
                     profile.pub.wish = m.GetString(0);

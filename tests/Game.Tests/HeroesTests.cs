@@ -109,7 +109,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HeroesTrainAndCollectAfterTheWaitOrWithGemsAbilitiesUpgradeAndAHeroAtTheTopLevelCannotTrain()
+        public void HeroesTrainAndCollectAfterTheWaitOrWithGemsAbilitiesUpgradeAHeroAtTheTopLevelCannotTrainAndASponsoredOneIsNotTriedWithoutAnAd()
         {
             GameServer server = StartServer();
             ReachMainMenu();
@@ -182,6 +182,44 @@ namespace Game.Tests
             RunFrames(100, true, () => false);
             Assert.Null(kept.unit_upgrade);
             Assert.Equal(top, Model.Unit.FindUnit("Vee", kept).level);
+
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                profile.numBattles = 4;
+            }
+            GameObject check = Object.FindObjectOfType<SponsoredCheck>().gameObject;
+            check.SetActive(false);
+            check.SetActive(true);
+            RunFrames(300, true, () => PlayerProfile.Instance.data.sponsored.units.Count > 0);
+            Assert.Equal(kept.sponsored.units.Select(u => u.name), PlayerProfile.Instance.data.sponsored.units.Select(u => u.name));
+            string trial = kept.sponsored.units.First(u => Model.Unit.FindUnit(u.name, kept).level == 0).name;
+            panel.gameObject.SetActive(false);
+            CurrentHero.id = trial;
+            Application.platform = RuntimePlatform.Android;
+            try
+            {
+                Open<PanelProfileHeroManager>("PanelProfileHero");
+                SponsoredController sponsored = panel.panelSponsoredProfile.GetComponent<SponsoredController>();
+                Assert.True(panel.panelSponsoredProfile.activeSelf);
+                Assert.Equal("No video available", sponsored.labelMessage.text);
+                Assert.False(sponsored.buttonViewAd.GetComponent<UIButton>().isEnabled);
+                UICamera.Click(sponsored.buttonViewAd);
+                sponsored.OnWatchVideoButtonClicked();
+                RunFrames(20, true, () => false);
+                Assert.False(AdsController.IsPlaying);
+                Assert.False(sponsored.labelAvailable.activeSelf);
+                Assert.True(sponsored.buttonViewAd.activeSelf);
+            }
+            finally
+            {
+                Application.platform = RuntimePlatform.LinuxPlayer;
+            }
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                Assert.False(Model.Sponsored.CanEquip(profile, Lanes.Content.Parser, trial));
+                Assert.Equal(0, Model.Unit.FindUnit(trial, profile).level);
+                Assert.DoesNotContain(trial, profile.armies[profile.currentArmy].heroes);
+            }
         }
 
         [Fact]

@@ -132,7 +132,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AccountLinksThroughFacebookRateTheAppFollowsItsRuleAndACheatChangesTheProfile()
+        public void AccountLinksThroughFacebookAndGooglePlayRateTheAppFollowsItsRuleAndACheatChangesTheProfile()
         {
             GameServer server = StartServer();
             RuntimePlatform platform = Application.platform;
@@ -156,6 +156,14 @@ namespace Game.Tests
                 Assert.True(account.panelAccountConfirmation.activeSelf);
                 Assert.Equal("Account linked", account.labelAccountHeader.text);
                 Assert.Equal(id, server.LinkedProfile("fb-1001"));
+
+                account.OnPopupLinkAccountConfirmationClick();
+                GooglePlayGames.PlayGamesPlatform.AccountId = "g-2002";
+                GameServicesManager.instance.SignIn();
+                RunFrames(300, true, () => account.gameObject.activeSelf);
+                Assert.True(account.panelAccountConfirmation.activeSelf);
+                Assert.Equal("g-2002", PlayerProfile.Instance.data.gameservice_id);
+                Assert.Equal(id, server.LinkedProfile(AccountManager.GAMESERVICE_PREFIX_ID + "g-2002"));
 
                 // The rule: the last battle won, rank 23 or better, not rated yet, and RATE_THE_APP_TIME passed since the last reminder.
                 GameObject popup = Find<RateTheApp>().popupRateMe;
@@ -189,6 +197,7 @@ namespace Game.Tests
                 Application.platform = platform;
                 Facebook.FB.AccountId = null;
                 Facebook.FB.AccountName = null;
+                GooglePlayGames.PlayGamesPlatform.AccountId = null;
             }
         }
     }
