@@ -55,7 +55,7 @@ namespace Host
                 prefab.AddComponent<Animator>();
                 prefab.AddComponent<CapsuleCollider>();
                 prefab.AddComponent<NavMeshObstacle>();
-                prefab.AddComponent<TowerView>();
+                prefab.AddComponent<TowerView>().rotatePivot = Point("RotatePivot", prefab, Vector3.zero);
                 prefab.AddComponent<CharacterUI>().anchorPoint = Point("Anchor", prefab, Vector3.zero);
                 prefab.AddComponent<ModelConnection>();
             });
