@@ -23,13 +23,13 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
-        static string ContentFile(string name)
+        internal static string ContentFile(string name)
         {
             return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", name));
         }
 
         // A new player's profile, made as the server stand-in makes it.
-        static PlayerProfileData NewProfile(MetaContentParser meta)
+        internal static PlayerProfileData NewProfile(MetaContentParser meta)
         {
             PlayerProfileData profile = new PlayerProfileData();
             profile.pub = new PublicProfile { id = "player", username = "Player" };
@@ -43,6 +43,7 @@ namespace Game.Tests
             }
             Model.Army.CreateNew(profile, meta);
             Model.Campaign.Validate(profile, meta);
+            Model.ResultScreenReward.Validate(profile);
             return profile;
         }
 

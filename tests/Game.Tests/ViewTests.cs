@@ -24,33 +24,17 @@ namespace Game.Tests
             EngineLoop.Reset();
         }
 
-        static string ContentFile(string name)
-        {
-            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", name));
-        }
-
         // The battle scene with a new player's first tutorial battle started on the device; the test taps instead of
         // the host's stand-in player.
         static GameManager StartBattle()
         {
             EngineLoop.Reset();
             Lanes.Content.Invalidate();
-            Lanes.Content.LoadContent(ContentFile("metagamecontent.tsv"));
+            Lanes.Content.LoadContent(BattleTests.ContentFile("metagamecontent.tsv"));
             CoreContent.Invalidate();
-            CoreContent.LoadContent(ContentFile("content.tsv"));
+            CoreContent.LoadContent(BattleTests.ContentFile("content.tsv"));
             MetaContentParser meta = Lanes.Content.Parser;
-            PlayerProfileData profile = new PlayerProfileData();
-            profile.pub = new PublicProfile { id = "player", username = "Player" };
-            Model.Sponsored.Validate(profile);
-            Model.Unit.ValidateProfileUnits(profile, meta);
-            foreach (string name in Model.Unit.StartingUnits(profile, meta).ToList())
-            {
-                Model.Unit.FindUnit(name, profile).level = 1;
-                if (meta.unitsData[name].category == Category.Invoker)
-                    Model.Unit.UnlockTotemUnits(name, profile, meta);
-            }
-            Model.Army.CreateNew(profile, meta);
-            Model.ResultScreenReward.Validate(profile);
+            PlayerProfileData profile = BattleTests.NewProfile(meta);
             GameObject persistent = new GameObject("PlayerProfile");
             UnityEngine.Object.DontDestroyOnLoad(persistent);
             typeof(PlayerProfile).GetProperty("data").SetValue(persistent.AddComponent<PlayerProfile>(), profile);
