@@ -20,7 +20,7 @@ namespace Host
             manager.rank.rank_sprite = Widget<UISprite>("Sprite", manager.rank.gameObject);
             manager.rank.rank_value = Widget<UILabel>("Value", manager.rank.gameObject);
             manager.rank.elo_value = Widget<UILabel>("Elo", manager.rank.gameObject);
-            manager.panelCampaign = Inactive("PanelCampaign", lobby);
+            manager.panelCampaign = BuildCampaign(lobby);
             manager.friendsController = Inactive("PanelFriends", lobby);
             Button("Button Ranked", lobby, manager, "OnButtonRankedPressed");
             Button("Button Casual", lobby, null, null).gameObject.AddComponent<OnClickLaunchBattle>();

@@ -7,6 +7,7 @@ namespace Host
     public static partial class Scenes
     {
         const string ProgressPrefabs = "ProgressMenus";
+        const string CampaignPrefabs = "Campaign";
 
         /// <summary>
         /// The menus that follow the player's progress: the news feed, the missions and achievements panels (closed), the time left
@@ -16,6 +17,7 @@ namespace Host
         static partial void BuildProgressMenus()
         {
             Resources.RegisterPrefabs(ProgressPrefabs, BuildProgressPrefab);
+            Resources.RegisterPrefabs(CampaignPrefabs, BuildCampaignPrefab);
             BuildFeeds();
             BuildMissions();
             BuildAchievements();
@@ -158,6 +160,107 @@ namespace Host
             ranking.noEntries = Child("NoEntries", panel);
             ranking.notRanked = Child("NotRanked", panel);
             ranking.overlayedProfileParent = Child("OverlayedProfile", panel);
+        }
+
+        /// <summary>
+        /// The campaign map that the war lobby's PLAY opens while missions remain: the map's camera path with a marker per
+        /// mission, the panel (at the top, since it hides the war lobby and the menu) holding CampaignContainerPVE and its
+        /// close button, and the panel that receives a claimed reward.
+        /// </summary>
+        static GameObject BuildCampaign(GameObject lobby)
+        {
+            int missions = Lanes.Content.CampaignPVE.Count;
+            GameObject map = Inactive("WaypointManager", null);
+            map.tag = "WaypointManager";
+            map.AddComponent<SWS.WaypointManager>();
+            GameObject path = Child("camera_map", map);
+            path.AddComponent<SWS.PathManager>();
+            GameObject markers = Child("Missions", map);
+            for (int i = 0; i < missions; i++)
+            {
+                Child("P" + i, path).transform.position = new Vector3(0f, 10f, i * 10f);
+                Child("Mission" + i, markers).AddComponent<CampaignMissionMarker>().transform.position = new Vector3(0f, 0f, i * 10f);
+            }
+            map.SetActive(true);
+
+            GameObject panel = Inactive("PanelCampaign", null);
+            PanelCampaign campaign = panel.AddComponent<PanelCampaign>();
+            campaign.panelWarlobby = lobby;
+            campaign.panelMenuGlobal = GameObject.Find("MenuHorizontal");
+            CampaignContainerPVE container = Widget<CampaignContainerPVE>("CampaignContainerPVE", panel);
+            container.widgetsParent = Child("Widgets", container.gameObject).transform;
+            container.dot = Resources.Load<GameObject>(CampaignPrefabs + "/CampaignDot");
+            container.botInfo = Resources.Load<GameObject>(CampaignPrefabs + "/CampaignTeam");
+            container.prefabMapCameraController = Resources.Load<GameObject>(CampaignPrefabs + "/MapCamera");
+            container.headerInfo = Child("HeaderInfo", container.gameObject);
+            ButtonController close = Button("ButtonClose", panel, null, null).gameObject.AddComponent<ButtonController>();
+            close.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
+            close.targetPanel = panel;
+
+            DynamicPanelsController panels = Object.FindObjectOfType<DynamicPanelsController>();
+            panels.panelReceptorReward = StackedPanel("PanelReceptorReward", panels.MasterFolder);
+            ReceptorRewardController receptor = panels.panelReceptorReward.AddComponent<ReceptorRewardController>();
+            receptor.receptor_box = Child("ReceptorBox", panels.panelReceptorReward);
+            receptor.receptor_gems = Child("ReceptorGems", panels.panelReceptorReward);
+            receptor.boxCounter = Widget<UILabel>("BoxCounter", receptor.receptor_box);
+            receptor.gemsCounter = Widget<UILabel>("GemsCounter", receptor.receptor_gems);
+            return panel;
+        }
+
+        static void BuildCampaignPrefab(GameObject prefab)
+        {
+            switch (prefab.name)
+            {
+                case "MapCamera":
+                    prefab.AddComponent<Camera>();
+                    MapCameraSpring spring = prefab.AddComponent<MapCameraSpring>();
+                    int missions = Lanes.Content.CampaignPVE.Count;
+                    for (int i = 0; i < missions; i++)
+                    {
+                        spring.scrollAmounts.Add(missions > 1 ? i / (missions - 1f) : 0f);
+                    }
+                    prefab.AddComponent<MapCameraController>();
+                    break;
+                case "CampaignDot":
+                    CampaignSlotDot dot = prefab.AddComponent<CampaignSlotDot>();
+                    dot.buttons = new GameObject[4];
+                    for (int i = 0; i < dot.buttons.Length; i++)
+                    {
+                        dot.buttons[i] = Button(((Model.Campaign.Status)i).ToString(), prefab, dot, "Click").gameObject;
+                    }
+                    dot.hero = Child("Hero", prefab);
+                    dot.avatar = Widget<UISprite>("Avatar", dot.hero);
+                    dot.locker = Child("Locker", dot.hero);
+                    break;
+                case "CampaignTeam":
+                    CampaignSlotTeam team = prefab.AddComponent<CampaignSlotTeam>();
+                    team.left_arrow = Child("LeftArrow", prefab);
+                    team.right_arrow = Child("RightArrow", prefab);
+                    team.gridTeam = Widget<UIGrid>("GridTeam", prefab);
+                    for (int i = 0; i < 3; i++)
+                    {
+                        Widget<UI2DSprite>("Unit" + i, team.gridTeam.gameObject);
+                    }
+                    team.gridRewards = Widget<UIGrid>("GridRewards", prefab);
+                    team.rewardItems = new GameObject[3];
+                    for (int i = 0; i < team.rewardItems.Length; i++)
+                    {
+                        team.rewardItems[i] = ProgressRewardItem("Reward" + i, team.gridRewards.gameObject);
+                        Widget<UISprite>("token", team.rewardItems[i].transform.Find("icon").gameObject).gameObject.SetActive(false);
+                    }
+                    team.status = new GameObject[4];
+                    for (int i = 0; i < team.status.Length; i++)
+                    {
+                        team.status[i] = Child(((Model.Campaign.Status)i).ToString(), prefab);
+                    }
+                    Button("buttonFight", team.status[1], team, "FightButton");
+                    Button("buttonClaim", team.status[2], team, "ClaimButton");
+                    Button("buttonFight", team.status[3], team, "FightButton");
+                    Widget<UILabel>("Label", team.status[3]);
+                    Inactive("tutorial", team.status[3]);
+                    team.tooltip = Inactive("Tooltip", prefab);
+                    break;
+            }
         }
 
         static GameObject ProgressRewardItem(string name, GameObject parent)

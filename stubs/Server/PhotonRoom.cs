@@ -73,9 +73,9 @@ namespace LanesServer
             member.peer = peer;
             if (simulation == null)
             {
-                if (members.Count == maxPlayers)
+                if (members.Count == maxPlayers || mode == EGameMode.Campaign)
                 {
-                    CreateBattle(false);
+                    CreateBattle(mode == EGameMode.Campaign);
                 }
             }
             else if (!finished)
@@ -145,6 +145,13 @@ namespace LanesServer
                 case "DevelopmentSetTimeScale":
                     timeScale = m.GetFloat(0);
                     Broadcast(m);
+                    break;
+                case "DevelopmentKill":
+                    Common.GameObject killed = simulation == null || finished ? null : simulation.GetObjects().FirstOrDefault(o => o.gameObjectId == m.GetInt(0));
+                    if (killed != null)
+                    {
+                        GameUtils.OnUnitDied(new AttackContext(null, killed, simulation, new HitParams()));
+                    }
                     break;
                 case "Surrender":
                     surrendered = member.GetTeam();

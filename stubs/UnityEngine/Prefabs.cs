@@ -107,13 +107,26 @@ namespace UnityEngine
                         continue;
                     }
                     IList list = value as IList;
-                    if (list != null && f.FieldType.IsGenericType && typeof(Object).IsAssignableFrom(f.FieldType.GetGenericArguments()[0]))
+                    Type element = list != null && f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null;
+                    if (element != null && typeof(Object).IsAssignableFrom(element))
                     {
                         IList copy = (IList)Activator.CreateInstance(f.FieldType);
                         foreach (object item in list)
                         {
                             Object uo = item as Object;
                             copy.Add(uo != null && map.TryGetValue(uo, out mapped) ? mapped : item);
+                        }
+                        f.SetValue(target, copy);
+                    }
+                    else if (element != null && element.IsClass && element.IsDefined(typeof(SerializableAttribute), false))
+                    {
+                        // Serialized plain classes, such as a button's EventDelegates, are copied with the component.
+                        IList copy = (IList)Activator.CreateInstance(f.FieldType);
+                        foreach (object item in list)
+                        {
+                            object entry = item == null ? null : CloneShallow(item);
+                            if (entry != null) Remap(entry, map);
+                            copy.Add(entry);
                         }
                         f.SetValue(target, copy);
                     }

@@ -166,6 +166,44 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ACampaignMissionFoughtFromTheMapIsWonAgainstItsBotThenItsRewardIsClaimedOnce()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            TurnTutorialOff();
+            string me = PlayerProfile.Instance.data.pub.id;
+            Assert.Equal(Model.Campaign.Status.Fight, server.ProfileOf(me).campaignBattles[1].status);
+
+            UICamera.Click(OpenMission(1, Model.Campaign.Status.Fight, "buttonFight"));
+            Assert.Null(GameObject.Find("PanelWarLobby"));
+            RunFrames(600, true, () => GameManager.Instance != null && GameManager.Instance.GetSimulation() != null && GameManager.Instance.GetSimulation().GetFrame() > 10);
+            Assert.Equal(Common.EGameMode.Campaign, GameManager.NextGameMode);
+            Assert.Equal(Content.CampaignPVE["1"].botname, GameManager.Instance.gameInfo.playersConfig.Single(p => p.profile.id != me).profile.username);
+            SROptions.Current.WinMatch();
+            RunFrames(900, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            Assert.Equal(Model.Campaign.Status.Claim, server.ProfileOf(me).campaignBattles[1].status);
+            Assert.Equal(Model.Campaign.Status.Fight, server.ProfileOf(me).campaignBattles[2].status);
+
+            int gems = server.ProfileOf(me).gems;
+            GameObject claim = OpenMission(1, Model.Campaign.Status.Claim, "buttonClaim");
+            UICamera.Click(claim);
+            UICamera.Click(claim);
+            RunFrames(60, true, () => false);
+            Assert.Equal(Model.Campaign.Status.Completed, server.ProfileOf(me).campaignBattles[1].status);
+            Assert.Equal(gems + Content.CampaignPVE["1"].reward.gems, server.ProfileOf(me).gems);
+            Assert.Equal(gems + Content.CampaignPVE["1"].reward.gems, PlayerProfile.Instance.data.gems);
+        }
+
+        /// <summary>Opens the campaign map from the war lobby's PLAY; the button of a mission once the mission shows its status.</summary>
+        static GameObject OpenMission(int mission, Model.Campaign.Status status, string button)
+        {
+            UICamera.Click(GameObject.Find("Button Ranked"));
+            Func<GameObject> shown = () => UnityEngine.Object.FindObjectsOfType<CampaignSlotTeam>().Where(t => t.num == mission && t.status[(int)status].activeInHierarchy).Select(t => t.status[(int)status].transform.Find(button).gameObject).FirstOrDefault();
+            RunFrames(300, true, () => shown() != null);
+            return shown();
+        }
+
+        [Fact]
         public void AChallengeTheFriendDeclinesStartsNoBattle()
         {
             GameServer server = StartServers();
