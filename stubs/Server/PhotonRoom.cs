@@ -15,7 +15,6 @@ namespace LanesServer
     class PhotonRoom
     {
         const int BOT_ID = 100;
-        const int STATE_UPDATE_FRAMES = 25;
         const int PING_TICKS = 30;
 
         readonly GameServer lobby;
@@ -23,12 +22,8 @@ namespace LanesServer
         readonly BattleConfig config = new BattleConfig();
         readonly int maxPlayers;
         readonly List<Member> members = new List<Member>();
-        readonly List<PlayerCommand> commands = new List<PlayerCommand>();
         readonly Random random = new Random();
-        GameMode gameMode;
-        Simulation simulation;
-        List<LanePlayer> players;
-        GameStartInfo info;
+        LocalGameClient.Battle battle;
         LanePlayer bot;
         bool running;
         bool finished;
@@ -49,11 +44,11 @@ namespace LanesServer
         public string Id { get; private set; }
 
         /// <summary>Finished or closed, and no player is left connected.</summary>
-        public bool IsOver { get { return closed || (finished || simulation == null) && members.All(m => m.peer == null); } }
+        public bool IsOver { get { return closed || (finished || battle == null) && members.All(m => m.peer == null); } }
 
         public bool Accepts(string userId)
         {
-            return members.Any(m => m.GetUserId() == userId) || (simulation == null && members.Count < maxPlayers);
+            return members.Any(m => m.GetUserId() == userId) || (battle == null && members.Count < maxPlayers);
         }
 
         public int ActorNr(string userId)
@@ -71,7 +66,7 @@ namespace LanesServer
                 members.Add(member);
             }
             member.peer = peer;
-            if (simulation == null)
+            if (battle == null)
             {
                 if (members.Count == maxPlayers || mode == EGameMode.Campaign)
                 {
@@ -81,12 +76,12 @@ namespace LanesServer
             else if (!finished)
             {
                 GameStateRestore restore = new GameStateRestore();
-                restore.startInfo = info;
-                restore.state = simulation.GetGameState();
-                restore.commands.AddRange(commands);
+                restore.startInfo = battle.info;
+                restore.state = battle.simulation.GetGameState();
+                restore.commands.AddRange(battle.commands);
                 Message m = Message.Create("GameStateRestore");
                 restore.Serialize(m);
-                PhotonServer.Log(peer.userId + " restored to " + Id + " at frame " + simulation.GetFrame());
+                PhotonServer.Log(peer.userId + " restored to " + Id + " at frame " + battle.simulation.GetFrame());
                 peer.Send(m);
             }
         }
@@ -123,14 +118,14 @@ namespace LanesServer
             {
                 case "AskForDummyBot":
                 case "DevelopmentAskForBot":
-                    if (simulation == null)
+                    if (battle == null)
                     {
                         CreateBattle(true);
                     }
                     break;
                 case "GameDataAck":
                     member.acked = true;
-                    if (simulation != null && !running && !finished && members.All(p => p.acked))
+                    if (battle != null && !running && !finished && members.All(p => p.acked))
                     {
                         running = true;
                         Broadcast(Message.Create("GameStart"));
@@ -147,16 +142,16 @@ namespace LanesServer
                     Broadcast(m);
                     break;
                 case "DevelopmentKill":
-                    Common.GameObject killed = simulation == null || finished ? null : simulation.GetObjects().FirstOrDefault(o => o.gameObjectId == m.GetInt(0));
+                    Common.GameObject killed = battle == null || finished ? null : battle.simulation.GetObjects().FirstOrDefault(o => o.gameObjectId == m.GetInt(0));
                     if (killed != null)
                     {
-                        GameUtils.OnUnitDied(new AttackContext(null, killed, simulation, new HitParams()));
+                        GameUtils.OnUnitDied(new AttackContext(null, killed, battle.simulation, new HitParams()));
                     }
                     break;
                 case "Surrender":
                     surrendered = member.GetTeam();
                     Broadcast(Message.Create("Surrender", member.GetUserId()));
-                    if (simulation != null && !finished)
+                    if (battle != null && !finished)
                     {
                         Finish(member.GetTeam() == PlayerTeam.Red ? PlayerTeam.Blue : PlayerTeam.Red);
                     }
@@ -174,76 +169,34 @@ namespace LanesServer
             {
                 return;
             }
-            foreach (LanePlayer p in players)
+            if (battle.Step())
             {
-                simulation.InjectInput(p.GetCommand(simulation));
-            }
-            simulation.Step();
-            if (simulation.Finished())
-            {
-                Finish(simulation.GetWinner());
-            }
-            else if (simulation.GetFrame() % STATE_UPDATE_FRAMES == 0)
-            {
-                Message m = Message.Create("GameStateUpdate");
-                simulation.GetGameState().Serialize(m);
-                Broadcast(m);
+                Finish(battle.simulation.GetWinner());
             }
         }
 
         void CreateBattle(bool withBot)
         {
             MetaContentParser metaContent = lobby.MetaContent;
-            gameMode = GameModeFactory.Create(mode);
-            players = members.Cast<LanePlayer>().ToList();
+            GameMode gameMode = GameModeFactory.Create(mode);
+            List<LanePlayer> players = members.Cast<LanePlayer>().ToList();
             if (withBot)
             {
                 bool victim = Bot.ShouldFightAgainstVictimBot(members[0].GetProfile(), metaContent);
                 bot = gameMode.CreateBot(metaContent, BOT_ID, random.Next(), PlayerTeam.Blue, players.ToArray(), victim, config);
                 players.Add(bot);
             }
-            info = gameMode.CreateGameStartInfo(random, config, players, lobby.CoreContent, metaContent);
-            simulation = new Simulation(info, gameMode, random.Next());
-            simulation.IsAuthority = true;
-            simulation.OnEvent += OnSimulationEvent;
-            simulation.Start();
             PhotonServer.Log("battle in " + Id + ": " + mode + " on " + config.sceneId + " between " + string.Join(", ", players.Select(p => p.GetUserId())));
 
-            Message m = Message.Create("GameStartInfo");
-            info.Serialize(m);
-            Broadcast(m);
+            battle = new LocalGameClient.Battle(gameMode, config, players, random, lobby.CoreContent, metaContent, Broadcast);
         }
 
         void InjectCommand(Message m, LanePlayer from)
         {
-            if (simulation == null || from == null || finished)
+            if (battle != null && !finished)
             {
-                return;
+                battle.InjectCommand(m, from);
             }
-            PlayerCommand command = new PlayerCommand();
-            command.ParseFromMessage(m);
-            command.playerId = from.GetId();
-            command.frame = simulation.GetFrame();
-            if (command.buttonId == GameButton.Chat)
-            {
-                Message chat = Message.Create("ServerCreateCommand");
-                command.Serialize(chat);
-                Broadcast(chat);
-                return;
-            }
-            simulation.InjectInput(command);
-        }
-
-        void OnSimulationEvent(object sender, SimulationEvent e)
-        {
-            if (e.serverCommand == null)
-            {
-                return;
-            }
-            commands.Add(e.serverCommand);
-            Message m = Message.Create("ServerCreateCommand");
-            e.serverCommand.Serialize(m);
-            Broadcast(m);
         }
 
         void Finish(PlayerTeam winner)
@@ -256,27 +209,16 @@ namespace LanesServer
             Member lost = members.FirstOrDefault(p => winner != PlayerTeam.None && p.GetTeam() != winner);
             if (won != null && lost != null)
             {
-                gameMode.UpdateELO(profiles[won], profiles[lost]);
+                battle.gameMode.UpdateELO(profiles[won], profiles[lost]);
             }
             foreach (Member member in members)
             {
                 PlayerProfileData profile = profiles[member];
-                if (winner == member.GetTeam())
-                    gameMode.UpdateWinnerProfile(profile, metaContent, simulation, member.GetTeam());
-                else if (winner == PlayerTeam.None)
-                    gameMode.UpdateDrawProfile(profile, metaContent, simulation, member.GetTeam());
-                else
-                    gameMode.UpdateLoserProfile(profile, metaContent, simulation, member.GetTeam());
+                battle.UpdateProfile(profile, member.GetTeam(), winner, metaContent);
                 lobby.SaveProfile(profile);
-
-                GameResult result = new GameResult();
-                result.winner = winner;
-                result.profile = profile;
-                Message m = Message.Create("GameFinished");
-                result.Serialize(m);
                 if (member.peer != null)
                 {
-                    member.peer.Send(m);
+                    member.peer.Send(LocalGameClient.Battle.GameFinished(winner, profile));
                 }
             }
             lobby.RecordBattle(BattleRecord(profiles));
@@ -294,20 +236,20 @@ namespace LanesServer
         /// <summary>The battle as the battle log lists it: each side's players, the stars it took, its invoker's fall, its surrender.</summary>
         ServiceMessages.BattleLog BattleRecord(Dictionary<Member, PlayerProfileData> profiles)
         {
-            ServiceMessages.BattleLog battle = new ServiceMessages.BattleLog();
+            ServiceMessages.BattleLog record = new ServiceMessages.BattleLog();
             foreach (PlayerTeam team in new[] { PlayerTeam.Red, PlayerTeam.Blue })
             {
-                Common.GameObject invoker = simulation.GetObjectsByType(GameObjectType.Invoker).FirstOrDefault(o => o.team == team);
+                Common.GameObject invoker = battle.simulation.GetObjectsByType(GameObjectType.Invoker).FirstOrDefault(o => o.team == team);
                 BattleLogTeam side = new BattleLogTeam { stars = invoker == null ? 0 : invoker.ScoreComponent.GetScore(), invokerDestroyed = invoker == null, hasRetreated = surrendered == team };
-                foreach (LanePlayer player in players.Where(p => p.GetTeam() == team))
+                foreach (LanePlayer player in battle.players.Where(p => p.GetTeam() == team))
                 {
                     Member member = player as Member;
                     PublicProfile pub = member != null ? profiles[member].pub : player.GetProfile().pub;
                     side.players.Add(new BattleLogPlayer { uid = pub.id, name = pub.username, avatar = pub.avatar, rank = pub.rank, flag = pub.flag, army = player.GetArmy(), gameMode = mode.ToString() });
                 }
-                battle.teams.Add(side);
+                record.teams.Add(side);
             }
-            return battle;
+            return record;
         }
 
         class Member : LocalGameClient.LocalPlayer

@@ -123,7 +123,7 @@ namespace Game.Tests
             }
             Assert.Equal("GameStartInfo", received.Single().Type);
             client.Send("GameDataAck");
-            Simulation simulation = (Simulation)typeof(LocalGameClient).GetField("simulation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client);
+            Simulation simulation = ((LocalGameClient.Battle)typeof(LocalGameClient).GetField("battle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client)).simulation;
 
             for (int i = 0; i < 3000 && !received.Any(m => m.Type == "GameFinished"); i++)
                 EngineLoop.RunFrame();

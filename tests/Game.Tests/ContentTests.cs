@@ -40,7 +40,7 @@ namespace Game.Tests
             foreach (string name in army.Concat(meta.campaignPVE["2"].team.Select(u => u.hero)))
             {
                 Assert.NotNull(content.units[name].active);
-                Assert.NotEmpty(meta.upgrades.Values.Where(u => u.unit_id == name));
+                Assert.Contains(meta.upgrades.Values, u => u.unit_id == name);
             }
             Messages.UnitDescription vee = content.units["Vee"];
             Assert.Equal(GameObjectType.Unit, vee.type);

@@ -192,6 +192,14 @@ namespace Game.Tests
             Assert.Equal(Model.Campaign.Status.Completed, server.ProfileOf(me).campaignBattles[1].status);
             Assert.Equal(gems + Content.CampaignPVE["1"].reward.gems, server.ProfileOf(me).gems);
             Assert.Equal(gems + Content.CampaignPVE["1"].reward.gems, PlayerProfile.Instance.data.gems);
+
+            // With every mission completed, PLAY opens the championship's matchmaking instead of the map.
+            PlayerProfile.Instance.data.campaignBattles.ForEach(b => b.status = Model.Campaign.Status.Completed);
+            UICamera.Click(GameObject.Find("PanelCampaign").transform.Find("ButtonClose").gameObject);
+            UICamera.Click(GameObject.Find("Button Ranked"));
+            Assert.Null(GameObject.Find("PanelCampaign"));
+            Assert.Equal(Common.EGameMode.Ranked, GameManager.NextGameMode);
+            Assert.NotNull(GameObject.Find("WaitingOpponentPanel"));
         }
 
         /// <summary>Opens the campaign map from the war lobby's PLAY; the button of a mission once the mission shows its status.</summary>

@@ -94,7 +94,7 @@ namespace Game.Tests
             Host.BattlePlayer.TapLane(0);
             RunFrames(10, () => Hero(game, UnitType.Unit1) != null);
             Common.GameObject hero = Hero(game, UnitType.Unit1);
-            Simulation device = (Simulation)typeof(LocalGameClient).GetField("simulation", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.GetComponent<LocalGameClient>());
+            Simulation device = ((LocalGameClient.Battle)typeof(LocalGameClient).GetField("battle", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game.GetComponent<LocalGameClient>())).simulation;
             foreach (Simulation simulation in new[] { device, game.GetSimulation() })
             {
                 ManaComponent invokerMana = simulation.GetObjectsByType(GameObjectType.Invoker, game.GetPlayerTeam()).Single().ManaComponent;

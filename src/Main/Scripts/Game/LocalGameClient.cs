@@ -13,15 +13,12 @@ public class LocalGameClient : MonoBehaviour, GameClient
 {
     private const int PLAYER_ID = 1;
     private const int BOT_ID = 2;
-    private const int STATE_UPDATE_FRAMES = 25;
 
     public event MessageHandler OnMessage;
 
-    private GameMode gameMode;
-    private Simulation simulation;
+    private Battle battle;
     private LanePlayer player;
     private LanePlayer bot;
-    private List<LanePlayer> players;
     private bool running;
     private float timeScale = 1.0f;
 
@@ -38,7 +35,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
     public void Disconnect()
     {
         running = false;
-        simulation = null;
+        battle = null;
     }
 
     public void Send(string type, params object[] parameters)
@@ -55,17 +52,19 @@ public class LocalGameClient : MonoBehaviour, GameClient
                 CreateBattle();
                 break;
             case "GameDataAck":
-                if (simulation != null && !running)
+                if (battle != null && !running)
                 {
                     running = true;
                     Reply(Message.Create("GameStart"));
                 }
                 break;
             case "PlayerButtonClick":
-                InjectCommand(m, player);
+                if (battle != null)
+                    battle.InjectCommand(m, player);
                 break;
             case "BotButtonClick":
-                InjectCommand(m, bot);
+                if (battle != null)
+                    battle.InjectCommand(m, bot);
                 break;
             case "DevelopmentSetTimeScale":
                 timeScale = m.GetFloat(0);
@@ -81,47 +80,18 @@ public class LocalGameClient : MonoBehaviour, GameClient
 
     private void CreateBattle()
     {
-        if (simulation != null)
+        if (battle != null)
             return;
 
         MetaContentParser metaContent = Content.Parser;
         BattleConfig battleConfig = PhotonGameClient.BattleConfig;
         System.Random random = new System.Random();
 
-        gameMode = GameModeFactory.Create(GameManager.NextGameMode);
+        GameMode gameMode = GameModeFactory.Create(GameManager.NextGameMode);
         player = new LocalPlayer(PLAYER_ID, PlayerTeam.Red, PlayerProfile.Instance.data, gameMode.Mode);
         bool victim = Bot.ShouldFightAgainstVictimBot(player.GetProfile(), metaContent);
         bot = gameMode.CreateBot(metaContent, BOT_ID, random.Next(), PlayerTeam.Blue, new[] { player }, victim, battleConfig);
-        players = new List<LanePlayer> { player, bot };
-
-        GameStartInfo info = gameMode.CreateGameStartInfo(random, battleConfig, players, CoreContent.ContentParser, metaContent);
-        simulation = new Simulation(info, gameMode, random.Next());
-        simulation.IsAuthority = true;
-        simulation.OnEvent += OnSimulationEvent;
-        simulation.Start();
-
-        Message m = Message.Create("GameStartInfo");
-        info.Serialize(m);
-        Reply(m);
-    }
-
-    private void InjectCommand(Message m, LanePlayer from)
-    {
-        if (simulation == null || from == null)
-            return;
-
-        PlayerCommand command = new PlayerCommand();
-        command.ParseFromMessage(m);
-        command.playerId = from.GetId();
-        command.frame = simulation.GetFrame();
-        if (command.buttonId == GameButton.Chat)
-        {
-            Message chat = Message.Create("ServerCreateCommand");
-            command.Serialize(chat);
-            Reply(chat);
-            return;
-        }
-        simulation.InjectInput(command);
+        battle = new Battle(gameMode, battleConfig, new List<LanePlayer> { player, bot }, random, CoreContent.ContentParser, metaContent, Reply);
     }
 
     private void FixedUpdate()
@@ -129,32 +99,8 @@ public class LocalGameClient : MonoBehaviour, GameClient
         if (!running || timeScale <= 0.0f)
             return;
 
-        foreach (LanePlayer p in players)
-        {
-            simulation.InjectInput(p.GetCommand(simulation));
-        }
-        simulation.Step();
-
-        if (simulation.Finished())
-        {
-            Finish(simulation.GetWinner());
-        }
-        else if (simulation.GetFrame() % STATE_UPDATE_FRAMES == 0)
-        {
-            Message m = Message.Create("GameStateUpdate");
-            simulation.GetGameState().Serialize(m);
-            Reply(m);
-        }
-    }
-
-    private void OnSimulationEvent(object sender, SimulationEvent e)
-    {
-        if (e.serverCommand == null)
-            return;
-
-        Message m = Message.Create("ServerCreateCommand");
-        e.serverCommand.Serialize(m);
-        Reply(m);
+        if (battle.Step())
+            Finish(battle.simulation.GetWinner());
     }
 
     private void Finish(PlayerTeam winner)
@@ -162,29 +108,121 @@ public class LocalGameClient : MonoBehaviour, GameClient
         running = false;
 
         PlayerProfileData profile = player.GetProfile();
-        MetaContentParser metaContent = Content.Parser;
-        if (winner == player.GetTeam())
-            gameMode.UpdateWinnerProfile(profile, metaContent, simulation, player.GetTeam());
-        else if (winner == PlayerTeam.None)
-            gameMode.UpdateDrawProfile(profile, metaContent, simulation, player.GetTeam());
-        else
-            gameMode.UpdateLoserProfile(profile, metaContent, simulation, player.GetTeam());
+        battle.UpdateProfile(profile, player.GetTeam(), winner, Content.Parser);
 
         if (ClientSession.instance != null)
             PlayerProfile.Instance.Save();
 
-        GameResult result = new GameResult();
-        result.winner = winner;
-        result.profile = profile;
-        Message m = Message.Create("GameFinished");
-        result.Serialize(m);
-        Reply(m);
+        Reply(Battle.GameFinished(winner, profile));
     }
 
     private void Reply(Message m)
     {
         if (OnMessage != null)
             OnMessage(this, m);
+    }
+
+    /// <summary>
+    /// The server's part of one battle, as the game server plays it: the simulation with the game's rules, the
+    /// players' commands (a chat message echoed to all), the state sent every few frames and the profiles' update.
+    /// </summary>
+    public class Battle
+    {
+        private const int STATE_UPDATE_FRAMES = 25;
+
+        public readonly GameMode gameMode;
+        public readonly GameStartInfo info;
+        public readonly Simulation simulation;
+        public readonly List<LanePlayer> players;
+        public readonly List<PlayerCommand> commands = new List<PlayerCommand>();
+        private readonly Action<Message> send;
+
+        public Battle(GameMode gameMode, BattleConfig battleConfig, List<LanePlayer> players, System.Random random, ContentParser content, MetaContentParser metaContent, Action<Message> send)
+        {
+            this.gameMode = gameMode;
+            this.players = players;
+            this.send = send;
+            info = gameMode.CreateGameStartInfo(random, battleConfig, players, content, metaContent);
+            simulation = new Simulation(info, gameMode, random.Next());
+            simulation.IsAuthority = true;
+            simulation.OnEvent += OnSimulationEvent;
+            simulation.Start();
+
+            Message m = Message.Create("GameStartInfo");
+            info.Serialize(m);
+            send(m);
+        }
+
+        public void InjectCommand(Message m, LanePlayer from)
+        {
+            if (from == null)
+                return;
+
+            PlayerCommand command = new PlayerCommand();
+            command.ParseFromMessage(m);
+            command.playerId = from.GetId();
+            command.frame = simulation.GetFrame();
+            if (command.buttonId == GameButton.Chat)
+            {
+                Message chat = Message.Create("ServerCreateCommand");
+                command.Serialize(chat);
+                send(chat);
+                return;
+            }
+            simulation.InjectInput(command);
+        }
+
+        /// <summary>Plays one frame; true once the battle is over.</summary>
+        public bool Step()
+        {
+            foreach (LanePlayer p in players)
+            {
+                simulation.InjectInput(p.GetCommand(simulation));
+            }
+            simulation.Step();
+
+            if (simulation.Finished())
+                return true;
+
+            if (simulation.GetFrame() % STATE_UPDATE_FRAMES == 0)
+            {
+                Message m = Message.Create("GameStateUpdate");
+                simulation.GetGameState().Serialize(m);
+                send(m);
+            }
+            return false;
+        }
+
+        public void UpdateProfile(PlayerProfileData profile, PlayerTeam team, PlayerTeam winner, MetaContentParser metaContent)
+        {
+            if (winner == team)
+                gameMode.UpdateWinnerProfile(profile, metaContent, simulation, team);
+            else if (winner == PlayerTeam.None)
+                gameMode.UpdateDrawProfile(profile, metaContent, simulation, team);
+            else
+                gameMode.UpdateLoserProfile(profile, metaContent, simulation, team);
+        }
+
+        public static Message GameFinished(PlayerTeam winner, PlayerProfileData profile)
+        {
+            GameResult result = new GameResult();
+            result.winner = winner;
+            result.profile = profile;
+            Message m = Message.Create("GameFinished");
+            result.Serialize(m);
+            return m;
+        }
+
+        private void OnSimulationEvent(object sender, SimulationEvent e)
+        {
+            if (e.serverCommand == null)
+                return;
+
+            commands.Add(e.serverCommand);
+            Message m = Message.Create("ServerCreateCommand");
+            e.serverCommand.Serialize(m);
+            send(m);
+        }
     }
 
     public class LocalPlayer : LanePlayer
