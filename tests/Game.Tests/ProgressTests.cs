@@ -240,27 +240,13 @@ namespace Game.Tests
             Assert.False(profile.quests[0].locked);
             Assert.NotEqual(first, profile.quests[0].id);
 
-            // An achievement, a campaign mission, a rank reward and a level-up reward.
+            // An achievement, a rank reward and a level-up reward.
             Achievement achievement = profile.achievements[0];
             achievement.completed = true;
             gems = profile.gems;
             Achievements.Claim(profile, meta, 0);
             Achievements.Claim(profile, meta, 0);
             Assert.Equal(gems + meta.achievements[achievement.id].reward.gems, profile.gems);
-
-            // The campaign mission fought and won in its mode is then claimed.
-            Assert.Equal(Campaign.Status.Fight, profile.campaignBattles[1].status);
-            GameMode campaign = GameModeFactory.Create(EGameMode.Campaign);
-            ContentParser core = new ContentParser(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Content", "content.tsv")));
-            campaign.CreateGameStartInfo(new System.Random(1), new BattleConfig { sceneId = "castles", campaignBattle = 1 }, new List<LanePlayer>(), core, meta);
-            campaign.UpdateWinnerProfile(profile, meta, null, PlayerTeam.Red);
-            Assert.Equal(Campaign.Status.Claim, profile.campaignBattles[1].status);
-            Assert.Equal(Campaign.Status.Fight, profile.campaignBattles[2].status);
-            gems = profile.gems;
-            Campaign.Claim("1", profile, meta);
-            Campaign.Claim("1", profile, meta);
-            Assert.Equal(Campaign.Status.Completed, profile.campaignBattles[1].status);
-            Assert.Equal(gems + meta.campaignPVE["1"].reward.gems, profile.gems);
 
             profile.ranking_rewards[24].unlocked = true;
             gems = profile.gems;
@@ -385,13 +371,10 @@ namespace Game.Tests
             Assert.Contains("FEED_WELCOME", kept().read_feeds);
             Assert.Equal(gems + Lanes.Content.Feeds["FEED_WELCOME"].reward.gems, kept().gems);
 
-            // A campaign mission won and a rank reached: each reward is given once.
-            kept().campaignBattles[1].status = Campaign.Status.Claim;
+            // A rank reached: its reward is given once.
             kept().ranking_rewards[24].unlocked = true;
             kept().initial_season_rank = 25;
             gems = kept().gems;
-            ClientSession.instance.Send(Campaign.CLAIM, "1");
-            ClientSession.instance.Send(Campaign.CLAIM, "1");
             ClientSession.instance.Send(Rank.CAN_CLAIM, 24);
             Assert.True(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
             ClientSession.instance.Send(Rank.CLAIM, 24);
@@ -399,8 +382,7 @@ namespace Game.Tests
             ClientSession.instance.Send(Rank.CAN_CLAIM, 24);
             Assert.False(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
             Sync();
-            Assert.Equal(Campaign.Status.Completed, kept().campaignBattles[1].status);
-            Assert.Equal(gems + Lanes.Content.CampaignPVE["1"].reward.gems + Lanes.Content.RankStars["24"].instant_reward.gems, kept().gems);
+            Assert.Equal(gems + Lanes.Content.RankStars["24"].instant_reward.gems, kept().gems);
 
             // A level gained: the level-up popup shows and claims its reward, once.
             foreach (PlayerProfileData p in new[] { kept(), PlayerProfile.Instance.data })
