@@ -100,9 +100,7 @@ namespace Host
             level.cost_value = Widget<UILabel>("Cost", level.containerUpgrade);
             level.token_icon = Widget<UISprite>("TokenIcon", level.containerUpgrade);
             level.upgradeTime = Widget<UILabel>("UpgradeTime", level.containerUpgrade);
-            UIButton levelUp = Widget<BoxCollider>("ButtonLevelUp", level.containerUpgrade).gameObject.AddComponent<UIButton>();
-            levelUp.onClick.Add(new EventDelegate(level.OnButtonUpgradePressed));
-            level.buttonLevelup = levelUp.gameObject;
+            level.buttonLevelup = Button("ButtonLevelUp", level.containerUpgrade, level, "OnButtonUpgradePressed").gameObject;
             level.buttonSpeedup = Inactive("ButtonSpeedUp", panel);
             level.buttonSpeedup.AddComponent<BoxCollider>();
             level.buttonSpeedup.AddComponent<UIButton>().onClick.Add(new EventDelegate(level.OnButtonSpeedUpPressed));
@@ -136,9 +134,7 @@ namespace Host
             powerup.bar_fill = Widget<UISprite>("Fill", powerup.content_bar);
             powerup.cost_value = Widget<UILabel>("Cost", powerup.containerUpgrade);
             powerup.material_icon = Widget<UISprite>("MaterialIcon", powerup.containerUpgrade);
-            UIButton abilityUp = Widget<BoxCollider>("ButtonLevelUp", powerup.containerUpgrade).gameObject.AddComponent<UIButton>();
-            abilityUp.onClick.Add(new EventDelegate(powerup.OnButtonUpgradePressed));
-            powerup.buttonLevelup = abilityUp.gameObject;
+            powerup.buttonLevelup = Button("ButtonLevelUp", powerup.containerUpgrade, powerup, "OnButtonUpgradePressed").gameObject;
             ability.SetActive(true);
             BuildSponsoredProfile(manager.panelSponsoredProfile, level.stats_prefab);
         }
@@ -193,7 +189,7 @@ namespace Host
             shop.shopItemCtrl.title = Widget<UILabel>("Title", popup);
             shop.shopItemCtrl.description = Widget<UILabel>("Description", popup);
             shop.shopItemCtrl.cost = Widget<UILabel>("Cost", popup);
-            Widget<BoxCollider>("ButtonBuy", popup).gameObject.AddComponent<UIButton>().onClick.Add(new EventDelegate(shop.shopItemCtrl.OnButtonBuy));
+            Button("ButtonBuy", popup, shop.shopItemCtrl, "OnButtonBuy");
         }
 
         static void BuildGacha()

@@ -51,7 +51,7 @@ namespace Host
             {
                 manager.panels[i] = Child("Panel" + MenuTabs[i], manager.grid);
                 manager.panels[i].transform.localPosition = new Vector3(i * MenuTabWidth, 0f, 0f);
-                manager.buttons[i] = NavButton("Button" + MenuTabs[i], menu);
+                manager.buttons[i] = Button("Button" + MenuTabs[i], menu, null, null);
             }
             menu.SetActive(true);
         }
@@ -72,7 +72,7 @@ namespace Host
             action.loadingIcon = Child("LoadingIcon", panels.panelActionInProgress);
 
             panels.panelNoGems = StackedPanel("PanelNoGems", panels.MasterFolder);
-            UIButton close = NavButton("ButtonClose", panels.panelNoGems);
+            UIButton close = Button("ButtonClose", panels.panelNoGems, null, null);
             ButtonController closer = close.gameObject.AddComponent<ButtonController>();
             closer.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
             closer.targetPanel = panels.panelNoGems;
@@ -100,9 +100,9 @@ namespace Host
             settings.LabelCompany = NavLabel("LabelCompany", panel, string.Empty);
             settings.LabelLanguage = NavLabel("LabelLanguage", panel, string.Empty);
             settings.LabelFacebook = NavLabel("LabelFacebook", panel, string.Empty);
-            settings.FacebookLogin = NavButton("ButtonFacebook", panel, settings, "OnButtonFacebookClick").gameObject;
-            settings.MusicButton = NavButton("ButtonMusic", panel, settings, "OnButtonMusicClick").gameObject.AddComponent<UIToggle>();
-            settings.SoundButton = NavButton("ButtonSound", panel, settings, "OnButtonSoundClick").gameObject.AddComponent<UIToggle>();
+            settings.FacebookLogin = Button("ButtonFacebook", panel, settings, "OnButtonFacebookClick").gameObject;
+            settings.MusicButton = Button("ButtonMusic", panel, settings, "OnButtonMusicClick").gameObject.AddComponent<UIToggle>();
+            settings.SoundButton = Button("ButtonSound", panel, settings, "OnButtonSoundClick").gameObject.AddComponent<UIToggle>();
 
             GameObject languages = Child("Languages", panel);
             languages.AddComponent<UIScrollView>();
@@ -116,7 +116,7 @@ namespace Host
             QualityManager.QualityLevel[] levels = { QualityManager.QualityLevel.High, QualityManager.QualityLevel.Good };
             for (int i = 0; i < levels.Length; i++)
             {
-                GameObject selector = NavButton("Quality" + levels[i], panel).gameObject;
+                GameObject selector = Button("Quality" + levels[i], panel, null, null).gameObject;
                 selector.AddComponent<UIToggle>().group = 2;
                 selector.AddComponent<QualitySelector>().level = levels[i];
                 settings.qualityLevelSelection[i] = selector;
@@ -125,12 +125,12 @@ namespace Host
             settings.facebook = new PanelSettingsController.ButtonData { enable = true };
             settings.youtube = new PanelSettingsController.ButtonData();
             settings.twitter = new PanelSettingsController.ButtonData();
-            settings.faq = new PanelSettingsController.LinkButtonData { button = NavButton("ButtonFAQ", panel, settings, "OnButtonFAQClick") };
+            settings.faq = new PanelSettingsController.LinkButtonData { button = Button("ButtonFAQ", panel, settings, "OnButtonFAQClick") };
             settings.credits = new PanelSettingsController.LinkButtonData();
             settings.support = new PanelSettingsController.LinkButtonData();
             settings.privacy = new PanelSettingsController.LinkButtonData();
 
-            UIButton close = NavButton("ButtonClose", panel);
+            UIButton close = Button("ButtonClose", panel, null, null);
             ButtonController closer = close.gameObject.AddComponent<ButtonController>();
             closer.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
             closer.targetPanel = panel;
@@ -158,7 +158,7 @@ namespace Host
 
         static void NavLanguage(string code, string name, GameObject parent)
         {
-            UIButton button = NavButton("Language_" + code, parent);
+            UIButton button = Button("Language_" + code, parent, null, null);
             button.gameObject.AddComponent<UILabel>().text = name;
             button.gameObject.AddComponent<UIToggle>().group = 1;
             button.gameObject.AddComponent<LanguageSelector>().languageCode = code;
@@ -175,18 +175,6 @@ namespace Host
         {
             go.AddComponent<BoxCollider>();
             return go.AddComponent<UIButton>();
-        }
-
-        static UIButton NavButton(string name, GameObject parent)
-        {
-            return NavButton(Child(name, parent));
-        }
-
-        static UIButton NavButton(string name, GameObject parent, MonoBehaviour target, string method)
-        {
-            UIButton button = NavButton(name, parent);
-            button.onClick.Add(new EventDelegate(target, method));
-            return button;
         }
     }
 }
