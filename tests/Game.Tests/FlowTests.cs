@@ -63,6 +63,18 @@ namespace Game.Tests
             RunFrames(900, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
         }
 
+        /// <summary>The lobby's messages that reach the game, where a test listens to them.</summary>
+        protected readonly List<Message> game = new List<Message>();
+
+        protected Message GameWaits(string type, Func<Message, bool> match = null)
+        {
+            Message found = null;
+            RunFrames(300, true, () => (found = game.FirstOrDefault(m => m.Type == type && (match == null || match(m)))) != null);
+            Assert.True(found != null, "the game got no " + type);
+            game.Remove(found);
+            return found;
+        }
+
         // Runs frames as the host does, without telling the game it quits; paced to real time while the network is
         // waited on, at full speed through a battle played on the device.
         protected static void RunFrames(int frames, bool paced, Func<bool> until)

@@ -269,17 +269,6 @@ namespace Game.Tests
     /// <summary>A new player's progress after the first battle, through the menus and the lobby stand-in's answers.</summary>
     public class ProgressTests : StartFixture
     {
-        readonly List<Message> game = new List<Message>();
-
-        Message GameWaits(string type, Func<Message, bool> match = null)
-        {
-            Message found = null;
-            RunFrames(300, true, () => (found = game.FirstOrDefault(m => m.Type == type && (match == null || match(m)))) != null);
-            Assert.True(found != null, "the game got no " + type);
-            game.Remove(found);
-            return found;
-        }
-
         // The lobby answers in order: once the time it is asked for comes back, what was sent before is done.
         void Sync()
         {

@@ -78,17 +78,6 @@ namespace Game.Tests
             }
         }
 
-        readonly List<Message> game = new List<Message>();
-
-        Message GameWaits(string type, Func<Message, bool> match = null)
-        {
-            Message found = null;
-            RunFrames(300, true, () => (found = game.FirstOrDefault(m => m.Type == type && (match == null || match(m)))) != null);
-            Assert.True(found != null, "the game got no " + type);
-            game.Remove(found);
-            return found;
-        }
-
         void Until(Func<bool> condition)
         {
             RunFrames(300, true, condition);
