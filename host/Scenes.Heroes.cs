@@ -34,7 +34,7 @@ namespace Host
             new GameObject("IAPManager").AddComponent<IAPManager>();
             new GameObject("SponsoredCheck").AddComponent<SponsoredCheck>();
             BuildIAPPopups();
-            BuildGemsButton();
+            BuildGemsButtons();
             BuildHeroProfile();
             BuildEditTeam();
             BuildShop();
@@ -55,6 +55,15 @@ namespace Host
             popups.clanReward = Inactive("ClanReward", popups.succed);
             popups.clanBanner = Widget<ClanBanner>("ClanBanner", popups.clanReward);
             root.SetActive(true);
+        }
+
+        // One gems button for each SKU of the content; IAPManager fills them in once the store knows the products.
+        static void BuildGemsButtons()
+        {
+            for (int i = 0; i < Lanes.Content.SKUs.Count; i++)
+            {
+                BuildGemsButton();
+            }
         }
 
         static void BuildGemsButton()

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using Lanes;
 using ServiceMessages;
 using UnityEngine;
@@ -36,6 +37,10 @@ public class IAPManager : MonoBehaviour, IStoreListener
     public void OnInitialized(IStoreController controller, IExtensionProvider extensions)
     {
         this.controller = controller;
+        var skus = new List<string>(Content.SKUs.Keys);
+        var buttons = FindObjectsOfType<ShopGemsButton>();
+        for (int i = 0; i < buttons.Length && i < skus.Count; i++)
+            buttons[i].Initialize(skus[i]);
     }
 
     public void OnInitializeFailed(InitializationFailureReason error)

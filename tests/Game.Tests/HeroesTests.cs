@@ -58,7 +58,7 @@ namespace Game.Tests
             int before = mine.gems;
             ShopGemsButton gems = Object.FindObjectOfType<ShopGemsButton>();
             IAPpopups popups = Object.FindObjectOfType<IAPpopups>();
-            gems.Initialize("GEMS_SMALL");
+            Assert.Equal(Lanes.Content.Bundles[Lanes.Content.SKUs["GEMS_SMALL"].items].gems.ToString(), gems.label_amount.text);
             UICamera.Click(gems.gameObject);
             RunFrames(100, true, () => popups.fail.activeSelf);
             Assert.True(popups.fail.activeSelf);
