@@ -386,7 +386,7 @@ namespace Host
 
         static UIButton Button(string name, GameObject parent, EventDelegate.Callback onClick)
         {
-            UIButton button = Widget<BoxCollider>(name, parent).gameObject.AddComponent<UIButton>();
+            UIButton button = SceneObjects.Button(name, parent, null, null);
             if (onClick != null)
             {
                 EventDelegate.Add(button.onClick, onClick);
