@@ -108,25 +108,29 @@ namespace UnityEngine
                     }
                     IList list = value as IList;
                     Type element = list != null && f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : null;
-                    if (element != null && typeof(Object).IsAssignableFrom(element))
+                    bool objects = element != null && typeof(Object).IsAssignableFrom(element);
+                    // Serialized plain classes, such as a button's EventDelegates, are copied with the component.
+                    bool serialized = element != null && element.IsClass && element.IsDefined(typeof(SerializableAttribute), false);
+                    if (objects || serialized)
                     {
                         IList copy = (IList)Activator.CreateInstance(f.FieldType);
                         foreach (object item in list)
                         {
                             Object uo = item as Object;
-                            copy.Add(uo != null && map.TryGetValue(uo, out mapped) ? mapped : item);
-                        }
-                        f.SetValue(target, copy);
-                    }
-                    else if (element != null && element.IsClass && element.IsDefined(typeof(SerializableAttribute), false))
-                    {
-                        // Serialized plain classes, such as a button's EventDelegates, are copied with the component.
-                        IList copy = (IList)Activator.CreateInstance(f.FieldType);
-                        foreach (object item in list)
-                        {
-                            object entry = item == null ? null : CloneShallow(item);
-                            if (entry != null) Remap(entry, map);
-                            copy.Add(entry);
+                            if (uo != null && map.TryGetValue(uo, out mapped))
+                            {
+                                copy.Add(mapped);
+                            }
+                            else if (serialized && item != null)
+                            {
+                                object entry = CloneShallow(item);
+                                Remap(entry, map);
+                                copy.Add(entry);
+                            }
+                            else
+                            {
+                                copy.Add(item);
+                            }
                         }
                         f.SetValue(target, copy);
                     }
