@@ -14,7 +14,7 @@ namespace Host
         /// </summary>
         static partial void BuildBattleLobby()
         {
-            GameObject lobby = Inactive("PanelWarLobby", GameObject.Find("PanelBattle"));
+            GameObject lobby = Inactive("PanelWarLobby", TabPanel("Battle"));
             PanelWarLobbyManager manager = lobby.AddComponent<PanelWarLobbyManager>();
             manager.rank = Child("Rank", lobby).AddComponent<RankVisual>();
             manager.rank.rank_sprite = Widget<UISprite>("Sprite", manager.rank.gameObject);

@@ -37,8 +37,7 @@ namespace Host
             BuildGemsButtons();
             BuildHeroProfile();
             BuildEditTeam();
-            BuildShop();
-            BuildGacha();
+            BuildShop(BuildGacha());
             BuildInventory();
         }
 
@@ -84,6 +83,7 @@ namespace Host
         static void BuildHeroProfile()
         {
             GameObject root = Inactive("PanelProfileHero", null);
+            header.panelProfileHero = root;
             PanelProfileHeroManager manager = root.AddComponent<PanelProfileHeroManager>();
             manager.panelHeader = Child("Header", root);
             manager.panelLocked = Inactive("PanelLocked", root);
@@ -170,7 +170,7 @@ namespace Host
 
         static void BuildEditTeam()
         {
-            GameObject panel = Inactive("PanelEditTeam", null);
+            GameObject panel = Inactive("PanelEditTeam", TabPanel("Heroes"));
             PanelEditTeam team = panel.AddComponent<PanelEditTeam>();
             team.Container_Height = Widget<UIWidget>("ContainerHeight", panel);
             team.HeroCardPrefab = Resources.Load<GameObject>(HeroPrefabs + "/HeroCard");
@@ -181,17 +181,20 @@ namespace Host
             team.grid_titans = Widget<UIGrid>("Line Titans", team.table.gameObject);
             team.teamSlots = Child("TeamSlots", panel);
             team.grid_team = Widget<UIGrid>("GridTeam", team.teamSlots);
+            panel.SetActive(true);
         }
 
-        static void BuildShop()
+        // The box shop in the Shop tab; its altar button opens the gacha panel, which the header's back button leaves.
+        static void BuildShop(GameObject altar)
         {
-            GameObject panel = Inactive("PanelShop", null);
+            GameObject panel = Inactive("Shop", TabPanel("Shop"));
             ShopController shop = panel.AddComponent<ShopController>();
             shop.ScrollTabs = Widget<UIScrollView>("ScrollTabs", panel);
             shop.grid_items = Widget<UIGrid>("GridItems", shop.ScrollTabs.gameObject);
             shop.gridGems = Child("GridGems", shop.ScrollTabs.gameObject).transform;
             shop.shop_button_prefab = Resources.Load<GameObject>(HeroPrefabs + "/ShopButton");
-            shop.panelAltar = Child("PanelAltar", panel);
+            shop.panelAltar = altar;
+            Button("ButtonAltar", panel, shop, "OnButtonGoToAltar");
             GameObject popup = Child("ShopItemPopup", panel);
             shop.shopItemCtrl = popup.AddComponent<ShopItemCtrl>();
             shop.shopItemCtrl.box_icon = Widget<UISprite>("BoxIcon", popup);
@@ -199,9 +202,10 @@ namespace Host
             shop.shopItemCtrl.description = Widget<UILabel>("Description", popup);
             shop.shopItemCtrl.cost = Widget<UILabel>("Cost", popup);
             Button("ButtonBuy", popup, shop.shopItemCtrl, "OnButtonBuy");
+            panel.SetActive(true);
         }
 
-        static void BuildGacha()
+        static GameObject BuildGacha()
         {
             GameObject panel = Inactive("PanelGatcha", null);
             GameObject altar = Child("Gatcha3D", panel);
@@ -233,12 +237,14 @@ namespace Host
             {
                 gacha.rewardAnchors[i] = Child("RewardAnchor" + i, panel).transform;
             }
+            return panel;
         }
 
         // The inventory's materials and tokens, each dragged onto the wish list to make it the wish.
         static void BuildInventory()
         {
             GameObject panel = Inactive("PanelInventory", null);
+            HeaderButton("Button Inventory", panel);
             StorageController storage = panel.AddComponent<StorageController>();
             storage.grid = Widget<UIGrid>("Grid", panel).gameObject;
             storage.materialItem = Resources.Load<GameObject>(HeroPrefabs + "/InventoryMaterial");

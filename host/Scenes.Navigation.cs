@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 using static Host.SceneObjects;
@@ -8,6 +9,9 @@ namespace Host
     {
         public static readonly string[] MenuTabs = { "Shop", "Heroes", "Battle", "Clans", "Ranking" };
         const float MenuTabWidth = 1024f;
+
+        static PanelHeaderManager header;
+        static MenuHorizontalManager menuTabs;
 
         /// <summary>
         /// The main menu's navigation: the tabs of the horizontal menu, the settings panel and its button, the
@@ -28,6 +32,7 @@ namespace Host
             music.SetActive(true);
 
             BuildMenuTabs();
+            BuildHeader();
             BuildDynamicPanels();
             BuildSettings();
             BuildAccount();
@@ -37,10 +42,11 @@ namespace Host
             rate.SetActive(true);
         }
 
+        /// <summary>The tabbed menu, whose panels hold the menus; the header opens it once the profile is loaded.</summary>
         static void BuildMenuTabs()
         {
             GameObject menu = Inactive("MenuHorizontal", null);
-            MenuHorizontalManager manager = menu.AddComponent<MenuHorizontalManager>();
+            MenuHorizontalManager manager = menuTabs = menu.AddComponent<MenuHorizontalManager>();
             GameObject scroll = Child("Scroll", menu);
             manager.scroll = scroll.AddComponent<UIScrollView>();
             manager.grid = Child("Grid", scroll);
@@ -53,7 +59,38 @@ namespace Host
                 manager.panels[i].transform.localPosition = new Vector3(i * MenuTabWidth, 0f, 0f);
                 manager.buttons[i] = Button("Button" + MenuTabs[i], menu, null, null);
             }
-            menu.SetActive(true);
+        }
+
+        /// <summary>
+        /// The main menu's header (PanelHeaderManager): its first button opens the tabbed menu, the others the menus that
+        /// the scene builders add (HeaderButton); its back button returns to the panel that another one was opened from.
+        /// It wakes once every menu is built.
+        /// </summary>
+        static void BuildHeader()
+        {
+            GameObject root = Inactive("PanelHeader", null);
+            header = root.AddComponent<PanelHeaderManager>();
+            header.backButton = Button("ButtonBack", root, header, "OnBackButtonPressed").gameObject;
+            header.moreOptions = Inactive("MoreOptions", root).AddComponent<MoreOptions>();
+            Button("ButtonMoreOptions", root, null, null).gameObject.AddComponent<ButtonController>().targetPanel = header.moreOptions.gameObject;
+            HeaderButton("Button War Lobby", menuTabs.gameObject);
+        }
+
+        /// <summary>A button of the header that opens panel, closing the header's other panels.</summary>
+        static UIButton HeaderButton(string name, GameObject panel)
+        {
+            UIButton button = Button(name, header.gameObject, null, null);
+            EventDelegate select = new EventDelegate(header, "SetButtonSelected");
+            select.parameters[0].value = name;
+            button.onClick.Add(select);
+            header.buttons = header.buttons.Concat(new[] { new PanelHeaderManager.HeaderButton { button = button.gameObject, panel = panel } }).ToArray();
+            return button;
+        }
+
+        /// <summary>The panel of the tabbed menu that holds the menu of tab.</summary>
+        static GameObject TabPanel(string tab)
+        {
+            return menuTabs.panels[System.Array.IndexOf(MenuTabs, tab)];
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace Host
             GameObject panel = Inactive("PanelCampaign", null);
             PanelCampaign campaign = panel.AddComponent<PanelCampaign>();
             campaign.panelWarlobby = lobby;
-            campaign.panelMenuGlobal = GameObject.Find("MenuHorizontal");
+            campaign.panelMenuGlobal = menuTabs.gameObject;
             CampaignContainerPVE container = Widget<CampaignContainerPVE>("CampaignContainerPVE", panel);
             container.widgetsParent = Child("Widgets", container.gameObject).transform;
             container.dot = Resources.Load<GameObject>(CampaignPrefabs + "/CampaignDot");

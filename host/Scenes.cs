@@ -36,6 +36,7 @@ namespace Host
             BuildProgressMenus();
             BuildSocialMenus();
             BuildBattleLobby();
+            header.gameObject.SetActive(true);
         }
 
         static partial void BuildNavigation();

@@ -75,6 +75,16 @@ namespace Game.Tests
             return found;
         }
 
+        /// <summary>A player's tap on what the screen shows under that name or path, and the frames the menu takes to answer.</summary>
+        protected static GameObject Tap(string name)
+        {
+            GameObject go = GameObject.Find(name);
+            Assert.True(go != null, name + " is not on the screen");
+            UICamera.Click(go);
+            RunFrames(5, true, () => false);
+            return go;
+        }
+
         // Runs frames as the host does, without telling the game it quits; paced to real time while the network is
         // waited on, at full speed through a battle played on the device.
         protected static void RunFrames(int frames, bool paced, Func<bool> until)

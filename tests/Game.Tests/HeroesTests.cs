@@ -22,7 +22,8 @@ namespace Game.Tests
             PlayerProfileData kept = server.ProfileOf(mine.pub.id);
             int boxes = mine.gachas.Count;
 
-            ShopController shop = Open<ShopController>("PanelShop");
+            Tap("ButtonShop");
+            ShopController shop = Object.FindObjectOfType<ShopController>();
             ShopButtonCtrl silver = shop.GetComponentsInChildren<ShopButtonCtrl>().First(b => b.id == "SHOP_SILVER");
             GameObject buy = shop.shopItemCtrl.transform.Find("ButtonBuy").gameObject;
             mine.gems = kept.gems = 10;
@@ -41,7 +42,8 @@ namespace Game.Tests
             Assert.Equal("BOX_SILVER", mine.gachas.Last().type);
             Assert.Equal(boxes + 1, kept.gachas.Count);
 
-            GachaController gacha = Open<GachaController>("PanelGatcha");
+            Tap("ButtonAltar");
+            GachaController gacha = Object.FindObjectOfType<GachaController>();
             int items = Items(mine);
             GameObject box = gacha.gatchaBoxDragDrop.gameObject;
             box.SendMessage("OnDragStart");
@@ -80,18 +82,19 @@ namespace Game.Tests
             Model.Unit.FindUnit(newcomer, mine).level = Model.Unit.FindUnit(newcomer, kept).level = 1;
             string leaving = mine.armies[mine.currentArmy].heroes[1];
 
-            PanelEditTeam team = Open<PanelEditTeam>("PanelEditTeam");
+            Tap("ButtonHeroes");
+            PanelEditTeam team = Object.FindObjectOfType<PanelEditTeam>();
             Drag(Card(team, locked), Card(team, leaving));
             Assert.False(Card(team, locked).isInTeam);
             Drag(Card(team, newcomer), Card(team, leaving));
             Assert.True(Card(team, newcomer).isInTeam);
             Assert.False(Card(team, leaving).isInTeam);
-            team.gameObject.SetActive(false);
 
+            Tap("Button Inventory");
             Assert.Equal(newcomer, mine.armies[mine.currentArmy].heroes[1]);
             RunFrames(100, true, () => kept.armies[kept.currentArmy].heroes[1] == newcomer);
 
-            StorageController storage = Open<StorageController>("PanelInventory");
+            StorageController storage = Object.FindObjectOfType<StorageController>();
             string fire = Lanes.Content.Materials["FireMat"].icon;
             WishController wish = storage.GetComponentInChildren<WishController>();
             Drag(storage.grid.GetComponentsInChildren<InventoryItem>().First(i => i.ItemName() == fire), wish);
@@ -122,8 +125,8 @@ namespace Game.Tests
             }
             RunFrames(100, true, () => CurrentServerTime.Instance.now().Year > 2000);
 
-            CurrentHero.id = "Vee";
-            PanelProfileHeroManager panel = Open<PanelProfileHeroManager>("PanelProfileHero");
+            Tap("ButtonHeroes");
+            PanelProfileHeroManager panel = OpenProfile("Vee");
             ContainerHeroLevel level = panel.GetComponentInChildren<ContainerHeroLevel>();
             Assert.True(level.containerUpgrade.activeSelf);
             UICamera.Click(level.buttonLevelup);
@@ -153,13 +156,12 @@ namespace Game.Tests
             RunFrames(100, true, () => Model.Unit.FindUnit("Vee", kept).power_level == power + 1);
             Assert.Equal(power + 1, Model.Unit.FindUnit("Vee", kept).power_level);
 
-            CurrentHero.id = "Knight";
             foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
             {
                 profile.materials.Add(new ServiceMessages.Material { id = "WaterMat", quantity = 20 });
                 profile.gems = 100;
             }
-            Messenger.Broadcast(MessengerEventsEnum.LOAD_HERO);
+            OpenProfile("Knight");
             UICamera.Click(level.buttonLevelup);
             RunFrames(100, true, () => kept.unit_upgrade != null);
             int cost = Model.Unit.CostToFinishUpgrade(kept, Lanes.Content.Parser, System.DateTime.UtcNow);
@@ -173,8 +175,7 @@ namespace Game.Tests
 
             int top = Lanes.Content.Globals.GetInt("MAX_UNIT_LEVEL");
             Model.Unit.FindUnit("Vee", PlayerProfile.Instance.data).level = Model.Unit.FindUnit("Vee", kept).level = top;
-            CurrentHero.id = "Vee";
-            Messenger.Broadcast(MessengerEventsEnum.LOAD_HERO);
+            OpenProfile("Vee");
             Assert.False(level.containerUpgrade.activeSelf);
             Assert.True(level.max_level_panel.activeSelf);
             Lanes.ClientSession.instance.Send(Model.Unit.UPGRADE, "Vee");
@@ -193,12 +194,10 @@ namespace Game.Tests
             RunFrames(300, true, () => PlayerProfile.Instance.data.sponsored.units.Count > 0);
             Assert.Equal(kept.sponsored.units.Select(u => u.name), PlayerProfile.Instance.data.sponsored.units.Select(u => u.name));
             string trial = kept.sponsored.units.First(u => Model.Unit.FindUnit(u.name, kept).level == 0).name;
-            panel.gameObject.SetActive(false);
-            CurrentHero.id = trial;
             Application.platform = RuntimePlatform.Android;
             try
             {
-                Open<PanelProfileHeroManager>("PanelProfileHero");
+                OpenProfile(trial);
                 SponsoredController sponsored = panel.panelSponsoredProfile.GetComponent<SponsoredController>();
                 Assert.True(panel.panelSponsoredProfile.activeSelf);
                 Assert.Equal("No video available", sponsored.labelMessage.text);
@@ -309,12 +308,16 @@ namespace Game.Tests
             return profile;
         }
 
-        static T Open<T>(string name) where T : Component
+        // The hero's card tapped in the team editor, after the header's back button when a profile is open.
+        static PanelProfileHeroManager OpenProfile(string hero)
         {
-            T panel = SceneManager.GetActiveScene().GetRootGameObjects().First(g => g.name == name).GetComponent<T>();
-            panel.gameObject.SetActive(true);
+            if (GameObject.Find("PanelHeader/ButtonBack") != null)
+            {
+                Tap("PanelHeader/ButtonBack");
+            }
+            UICamera.Click(Card(Object.FindObjectOfType<PanelEditTeam>(), hero).gameObject);
             RunFrames(5, true, () => false);
-            return panel;
+            return Object.FindObjectOfType<PanelProfileHeroManager>();
         }
 
         static HeroCardManager Card(PanelEditTeam team, string hero)

@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The main menu's header: each of its buttons opens one panel of the menu; a panel opened from another one shows
-/// the back button, which returns to that one. The menu loaded after a battle opens the panel in forcePanelToLoad.
+/// the back button, which returns to that one. Once the profile is loaded the first button's panel opens, or after a
+/// battle the panel in forcePanelToLoad.
 /// </summary>
 public class PanelHeaderManager : MonoBehaviour
 {
@@ -39,11 +40,11 @@ public class PanelHeaderManager : MonoBehaviour
 
     void Start()
     {
-        if (forcePanelToLoad == PanelTypes.WARLOBBY)
+        Messenger.AddListener(MessengerEventsEnum.PROFILE_LOADED, ProfileLoaded);
+        if (PlayerProfile.IsLoaded)
         {
-            SetButtonSelected("Button War Lobby");
+            ProfileLoaded();
         }
-        forcePanelToLoad = PanelTypes.NONE;
     }
 
     void OnDestroy()
@@ -52,6 +53,18 @@ public class PanelHeaderManager : MonoBehaviour
         {
             instance = null;
         }
+        if (currentPanel == null)
+        {
+            Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, ProfileLoaded);
+        }
+    }
+
+    // The menus read the profile as they open: the first panel opens once it is loaded.
+    void ProfileLoaded()
+    {
+        Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, ProfileLoaded);
+        SetButtonSelected(forcePanelToLoad == PanelTypes.WARLOBBY ? "Button War Lobby" : buttons[0].button.name);
+        forcePanelToLoad = PanelTypes.NONE;
     }
 
     public void SetButtonSelected(string buttonName)
