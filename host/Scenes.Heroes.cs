@@ -146,6 +146,38 @@ namespace Host
             powerup.buttonLevelup = Button("ButtonLevelUp", powerup.containerUpgrade, powerup, "OnButtonUpgradePressed").gameObject;
             ability.SetActive(true);
             BuildSponsoredProfile(manager.panelSponsoredProfile, level.stats_prefab);
+            BuildLockedProfile(manager.panelLocked);
+        }
+
+        // A locked hero's profile: its name, rarity and token, the token that unlocks it, and its icons.
+        static void BuildLockedProfile(GameObject panel)
+        {
+            PanelHeroLocked locked = panel.AddComponent<PanelHeroLocked>();
+            locked.unit_name = Widget<UILabel>("Name", panel);
+            locked.rarity = Widget<UILabel>("Rarity", panel);
+            locked.token_icon = Widget<UISprite>("TokenIcon", panel);
+            locked.body_req_parent = Widget<UILabel>("Requirement", panel).gameObject;
+            locked.navigationInfoButton = Child("ButtonInfo", panel);
+            locked.scrollViewIcons = Inactive("Icons", panel);
+            locked.scrollViewIcons.AddComponent<UIScrollView>();
+            FillGridIconsDescHero icons = locked.scrollViewIcons.AddComponent<FillGridIconsDescHero>();
+            icons.gridIcons = Widget<UIGrid>("Grid", locked.scrollViewIcons);
+            icons.element = HeroIcon("Element", icons.gridIcons.gameObject);
+            icons.category = HeroIcon("Category", icons.gridIcons.gameObject);
+            icons.magic = HeroIcon("Magic", icons.gridIcons.gameObject);
+            icons.antimagic = HeroIcon("AntiMagic", icons.gridIcons.gameObject);
+            icons.piercing = HeroIcon("Piercing", icons.gridIcons.gameObject);
+            icons.powerup = HeroIcon("Powerup", icons.gridIcons.gameObject);
+            Widget<UITexture>("Icon", icons.powerup);
+            icons.powerup_base = Child("Base", icons.powerup);
+            icons.auto = HeroIcon("Auto", icons.gridIcons.gameObject);
+        }
+
+        static GameObject HeroIcon(string name, GameObject parent)
+        {
+            GameObject icon = Widget<UISprite>(name, parent).gameObject;
+            Widget<UILabel>("Label", icon);
+            return icon;
         }
 
         // A sponsored hero's profile: its stats and ability, and the button that plays a video ad to try it.

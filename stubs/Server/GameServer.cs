@@ -406,7 +406,8 @@ namespace LanesServer
             Model.Unit.ValidateProfileUnits(profile, metacontent);
             foreach (string name in Model.Unit.StartingUnits(profile, metacontent).ToList())
             {
-                Model.Unit.FindUnit(name, profile).level = 1;
+                ServiceMessages.Unit unit = Model.Unit.FindUnit(name, profile);
+                unit.level = unit.power_level = unit.auto_level = 1;
                 if (metacontent.unitsData[name].category == Common.Category.Invoker)
                 {
                     Model.Unit.UnlockTotemUnits(name, profile, metacontent);

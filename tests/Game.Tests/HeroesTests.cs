@@ -84,6 +84,7 @@ namespace Game.Tests
 
             Tap("ButtonHeroes");
             PanelEditTeam team = Object.FindObjectOfType<PanelEditTeam>();
+            Assert.DoesNotContain(team.cardsPool, c => Lanes.Content.UnitsData[c.name].disabled);
             Drag(Card(team, locked), Card(team, leaving));
             Assert.False(Card(team, locked).isInTeam);
             Drag(Card(team, newcomer), Card(team, leaving));
@@ -121,12 +122,18 @@ namespace Game.Tests
             foreach (PlayerProfileData profile in new[] { mine, kept })
             {
                 profile.materials.Add(new ServiceMessages.Material { id = "NatureMat", quantity = 20 });
-                profile.units.Where(u => u.level > 0).ToList().ForEach(u => u.power_level = 1);
             }
             RunFrames(100, true, () => CurrentServerTime.Instance.now().Year > 2000);
 
             Tap("ButtonHeroes");
-            PanelProfileHeroManager panel = OpenProfile("Vee");
+            string locked = mine.units.First(u => u.level == 0 && !Model.Sponsored.IsSponsored(mine, Lanes.Content.Parser, u.name)).name;
+            PanelProfileHeroManager panel = OpenProfile(locked);
+            Assert.True(panel.panelLocked.activeSelf);
+            Assert.False(panel.panelProfileHero.activeSelf);
+            Assert.EndsWith(InGame.Utils.LocUtils.Localize(Lanes.Content.UnitsData[locked].name), panel.panelLocked.GetComponent<PanelHeroLocked>().unit_name.text);
+
+            OpenProfile("Vee");
+            Assert.True(panel.panelProfileHero.activeSelf);
             ContainerHeroLevel level = panel.GetComponentInChildren<ContainerHeroLevel>();
             Assert.True(level.containerUpgrade.activeSelf);
             UICamera.Click(level.buttonLevelup);
@@ -219,6 +226,30 @@ namespace Game.Tests
                 Assert.Equal(0, Model.Unit.FindUnit(trial, profile).level);
                 Assert.DoesNotContain(trial, profile.armies[profile.currentArmy].heroes);
             }
+        }
+
+        [Fact]
+        public void ATotemsMinionsAreUpgradedFromItsProfile()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfileData kept = server.ProfileOf(PlayerProfile.Instance.data.pub.id);
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                Model.Unit.FindUnit("Merlin", profile).level = 2;
+                profile.materials.AddRange(Model.Unit.FindUpgrade("Merlin", profile, Lanes.Content.Parser).auto_cost.materials.Select(m => new ServiceMessages.Material { id = m.id, quantity = m.quantity }));
+            }
+
+            Tap("ButtonHeroes");
+            PanelProfileHeroManager panel = OpenProfile("Vee");
+            OpenProfile("Merlin");
+            ContainerHeroPowerup minions = panel.GetComponentInChildren<ContainerHeroPowerup>();
+            Assert.Equal("1", minions.current_level.text);
+            UICamera.Click(minions.buttonLevelup);
+            RunFrames(100, true, () => Model.Unit.FindUnit("Goblin", kept, true).level == 2);
+            Assert.Equal(2, Model.Unit.FindUnit("Goblin", kept, true).level);
+            Assert.Equal(2, Model.Unit.FindUnit("Merlin", kept).auto_level);
+            Assert.Equal("2", minions.current_level.text);
         }
 
         [Fact]
