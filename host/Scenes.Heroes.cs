@@ -307,9 +307,35 @@ namespace Host
             wish.materialSprite = Widget<UISprite>("Icon", wish.materialGameObject);
             wish.tokenGameObject = Child("Token", wishlist);
             wish.tokenSprite = Widget<UISprite>("Icon", wish.tokenGameObject);
+            BuildStickers(panel);
         }
 
-        // The prefabs these menus instantiate: a hero card of the team editor and a box button of the shop.
+        // The inventory's album of hero cards by tier, each card opening its hero's profile.
+        static void BuildStickers(GameObject inventory)
+        {
+            GameObject album = Inactive("Stickers", inventory);
+            StickersController stickers = album.AddComponent<StickersController>();
+            stickers.cardPrefab = Resources.Load<GameObject>(HeroPrefabs + "/StickerCard");
+            stickers.scrollView = Widget<UIScrollView>("Scroll", album);
+            stickers.table = Widget<UITable>("Table", stickers.scrollView.gameObject);
+            stickers.invokers = StickerLine("Line Totems", stickers.table.gameObject);
+            stickers.heroes = StickerLine("Line Heroes", stickers.table.gameObject);
+            stickers.titans = StickerLine("Line Titans", stickers.table.gameObject);
+            album.SetActive(true);
+        }
+
+        static UnitCategoryData StickerLine(string name, GameObject parent)
+        {
+            GameObject line = Child(name, parent);
+            return new UnitCategoryData
+            {
+                grid = Widget<UIGrid>("Grid", line).gameObject,
+                amount = new CurrentMaxLabel { current = Widget<UILabel>("Current", line), max = Widget<UILabel>("Max", line) }
+            };
+        }
+
+        // The prefabs these menus instantiate: a hero card of the team editor and of the album, a box button of the shop
+        // and the inventory's piles.
         static void BuildHeroPrefab(GameObject prefab)
         {
             switch (prefab.name)
@@ -339,6 +365,21 @@ namespace Host
                     card.card_background = HeroChildren("Background", 2, prefab);
                     card.frame_rarity = HeroChildren("Frame", 4, prefab);
                     card.sponsored_background = HeroChildren("Sponsored", 3, prefab);
+                    break;
+                case "StickerCard":
+                    prefab.AddComponent<BoxCollider>();
+                    CardController sticker = prefab.AddComponent<CardController>();
+                    sticker.avatar = Widget<UISprite>("Avatar", prefab);
+                    sticker.locked = Child("Locked", prefab);
+                    sticker.notification = Child("Notification", prefab);
+                    sticker.new_notification = Child("New", prefab);
+                    sticker.readyEffect = Child("Ready", prefab);
+                    sticker.colors = HeroChildren("Color", 4, prefab);
+                    sticker.labelMaxLevel = Widget<UILabel>("MaxLevel", prefab);
+                    sticker.levelValue = Widget<UILabel>("Level", prefab);
+                    sticker.bar_fill = Widget<UISprite>("Fill", prefab);
+                    sticker.atlasBW = Widget<UIAtlas>("AtlasBW", prefab);
+                    sticker.atlasColor = Widget<UIAtlas>("AtlasColor", prefab);
                     break;
                 case "HeroStat":
                     prefab.AddComponent<UILabel>();

@@ -220,7 +220,7 @@ namespace ServiceMessages
 				b.gems += o.gems;
 			});
 			b.tokens = b.tokens.GroupBy(t => t.id).Select(g => new ServiceMessages.Token{id=g.Key, quantity=g.Sum(t=>t.quantity)}).ToList();
-			b.materials = b.materials.GroupBy(m => m.id).Select(g => new ServiceMessages.Material{id=g.Key, quantity=g.Sum(m=>m.quantity)}).ToList();
+			b.materials = b.materials.GroupBy(m => m.id).Select(g => new ServiceMessages.Material{id=g.Key, element=g.First().element, icon=g.First().icon, tid_name=g.First().tid_name, text_long=g.First().text_long, quantity=g.Sum(m=>m.quantity)}).ToList();
 			b.heroUnlocks = b.heroUnlocks.Distinct().ToList();
 			b.avatars = b.avatars.Distinct().ToList();
 			return b;

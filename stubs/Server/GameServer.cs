@@ -406,8 +406,7 @@ namespace LanesServer
             Model.Unit.ValidateProfileUnits(profile, metacontent);
             foreach (string name in Model.Unit.StartingUnits(profile, metacontent).ToList())
             {
-                ServiceMessages.Unit unit = Model.Unit.FindUnit(name, profile);
-                unit.level = unit.power_level = unit.auto_level = 1;
+                Model.Unit.FindUnit(name, profile).level = 1;
                 if (metacontent.unitsData[name].category == Common.Category.Invoker)
                 {
                     Model.Unit.UnlockTotemUnits(name, profile, metacontent);

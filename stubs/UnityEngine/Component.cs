@@ -87,7 +87,7 @@ namespace UnityEngine
         internal void Activate()
         {
             if (!awoken) EngineLoop.Awaken(this);
-            else if (enabled) EngineLoop.Enable(this);
+            else if (enabled && !onEnableCalled) EngineLoop.Enable(this);
         }
 
         internal void Deactivate()

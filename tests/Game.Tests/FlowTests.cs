@@ -61,6 +61,13 @@ namespace Game.Tests
             RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Battle_castles");
             RunFrames(5000, false, () => SceneManager.GetActiveScene().name == "GameFlow");
             RunFrames(900, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            // The server has kept what the game sent on the way (the tutorial's save) once it answers a flush.
+            bool flushed = false;
+            Lanes.ClientSession.Callback flush = m => flushed |= m.Type == Model.Profile.FLUSH;
+            Lanes.ClientSession.instance.OnMessage += flush;
+            Lanes.ClientSession.instance.Send(Model.Profile.FLUSH);
+            RunFrames(300, true, () => flushed);
+            Lanes.ClientSession.instance.OnMessage -= flush;
         }
 
         /// <summary>The lobby's messages that reach the game, where a test listens to them.</summary>

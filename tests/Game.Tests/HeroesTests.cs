@@ -79,7 +79,8 @@ namespace Game.Tests
             PlayerProfileData kept = server.ProfileOf(mine.pub.id);
             string newcomer = mine.units.First(u => u.level == 0 && Model.Unit.GetTier(u.name, Lanes.Content.Parser) == Model.Unit.Tier.Champion).name;
             string locked = mine.units.First(u => u.level == 0 && u.name != newcomer && Model.Unit.GetTier(u.name, Lanes.Content.Parser) == Model.Unit.Tier.Champion).name;
-            Model.Unit.FindUnit(newcomer, mine).level = Model.Unit.FindUnit(newcomer, kept).level = 1;
+            Model.Unit.UnlockUnit(newcomer, mine, Lanes.Content.Parser);
+            Model.Unit.UnlockUnit(newcomer, kept, Lanes.Content.Parser);
             string leaving = mine.armies[mine.currentArmy].heroes[1];
 
             Tap("ButtonHeroes");
@@ -102,6 +103,14 @@ namespace Game.Tests
             Assert.True(wish.materialGameObject.activeSelf);
             RunFrames(100, true, () => kept.pub.wish == fire);
             Assert.Equal(fire, kept.pub.wish);
+
+            UICamera.Click(storage.grid.GetComponentsInChildren<InventoryToken>().First(t => t.tokenName == "Vee").gameObject);
+            Assert.True(storage.popupTokenDescr.activeSelf);
+            Assert.True(storage.popupTokenDescr.GetComponent<PopUpItemDescr>().heroes_sprites[0].gameObject.activeSelf);
+            UICamera.Click(storage.GetComponentsInChildren<CardController>().First(c => c.name == "card_" + newcomer).gameObject);
+            Assert.Equal(newcomer, Object.FindObjectOfType<PanelProfileHeroManager>().hero.name);
+            Tap("PanelHeader/ButtonBack");
+            Assert.True(storage.gameObject.activeInHierarchy);
 
             typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Host.Program.Start();
@@ -300,7 +309,7 @@ namespace Game.Tests
                 GachaAnswer answer = Model.Gacha.OnGachaThrow(1, content, profile, random);
                 Assert.InRange(answer.rewards.Count(r => r.heroUnlocks.Count == 0), 1, gold.slots.Count);
                 Assert.All(answer.rewards.SelectMany(r => r.tokens), t => Assert.Contains(t.id, unlocked));
-                Assert.All(answer.rewards.SelectMany(r => r.materials), m => Assert.Contains(m.id, content.materials.Keys));
+                Assert.All(answer.rewards.SelectMany(r => r.materials), m => Assert.Equal(content.materials[m.id].icon, m.icon));
                 heroUnlocks.AddRange(answer.rewards.SelectMany(r => r.heroUnlocks));
             }
             Assert.Empty(profile.gachas);

@@ -36,13 +36,13 @@ public class FillGridIconsDescHero : MonoBehaviour {
 		UnitDescription unitDesc = CoreContent.Units[CurrentHero.id];
 		
 		magic.SetActive(unitDesc.stats.magic_dps > 0);
-		magic.GetComponentInChildren<UILabel>().text = LocUtils.Localize("TID_TOOLTIP_MAGIC_DAMAGE");
+		magic.GetComponentInChildren<UILabel>(true).text = LocUtils.Localize("TID_TOOLTIP_MAGIC_DAMAGE");
 		
 		antimagic.SetActive(unitDesc.stats.magic_resistance > 0);
-		antimagic.GetComponentInChildren<UILabel>().text = LocUtils.Localize("TID_TOOLTIP_MAGICRES");
+		antimagic.GetComponentInChildren<UILabel>(true).text = LocUtils.Localize("TID_TOOLTIP_MAGICRES");
 		
 		piercing.SetActive(unitDesc.stats.hitParams.shield_piercing);
-		piercing.GetComponentInChildren<UILabel>().text = LocUtils.Localize("TID_TOOLTIP_PIERCING");
+		piercing.GetComponentInChildren<UILabel>(true).text = LocUtils.Localize("TID_TOOLTIP_PIERCING");
 
 
 		bool isTotem = (Lanes.Content.UnitsData [CurrentHero.id].category == Common.Category.Invoker);

@@ -69,6 +69,7 @@ public class PanelHeaderManager : MonoBehaviour
 
     public void SetButtonSelected(string buttonName)
     {
+        OnBackButtonPressed();
         foreach (HeaderButton header in buttons)
         {
             bool selected = header.button.name == buttonName;

@@ -13,7 +13,7 @@ namespace Model
             foreach (var data in content.unitsData.Values)
             {
                 if (data.disabled || data.category == Category.Minion || data.category == Category.Tower || owned.Contains(data.id)) continue;
-                profile.units.Add(new ServiceMessages.Unit { name = data.id });
+                profile.units.Add(new ServiceMessages.Unit { name = data.id, power_level = 1, auto_level = 1 });
             }
 
             foreach (var totem in profile.units.Where(u => content.unitsData[u.name].category == Category.Invoker).ToList())
