@@ -38,10 +38,16 @@ namespace Host
                 GameObject agent = Point("Agent", prefab, Vector3.zero).gameObject;
                 agent.AddComponent<NavMeshAgent>();
                 agent.AddComponent<NavMeshObstacle>();
-                prefab.AddComponent<MinionView>();
+                prefab.AddComponent<MinionView>().materials = new Material[0];
                 prefab.AddComponent<CharacterUI>().anchorPoint = Point("Anchor", prefab, Vector3.zero);
                 prefab.AddComponent<HintViewer>();
                 prefab.AddComponent<ModelConnection>();
+                CharacterEffects effects = prefab.AddComponent<CharacterEffects>();
+                effects.regular = new AttackData();
+                effects.powerup1 = new AttackData();
+                effects.automatic = new AttackData();
+                effects.chainPowerup1 = new System.Collections.Generic.List<AttackData>();
+                Point("Body", prefab, Vector3.zero).gameObject.AddComponent<SkinnedMeshRenderer>();
             });
             Resources.RegisterPrefabs("Characters_UIs", prefab =>
             {

@@ -1,3 +1,4 @@
+using System.Linq;
 using Inventory;
 using UnityEngine;
 
@@ -34,10 +35,10 @@ namespace Host
             new GameObject("IAPManager").AddComponent<IAPManager>();
             new GameObject("SponsoredCheck").AddComponent<SponsoredCheck>();
             BuildIAPPopups();
-            BuildGemsButtons();
             BuildHeroProfile();
             BuildEditTeam();
             BuildShop(BuildGacha());
+            BuildMenuCamera();
             BuildInventory();
         }
 
@@ -56,18 +57,19 @@ namespace Host
             root.SetActive(true);
         }
 
-        // One gems button for each SKU of the content; IAPManager fills them in once the store knows the products.
-        static void BuildGemsButtons()
+        // One gems button for each SKU of the content, in the shop's gems grid; IAPManager fills them in once the store
+        // knows the products.
+        static void BuildGemsButtons(Transform grid)
         {
             for (int i = 0; i < Lanes.Content.SKUs.Count; i++)
             {
-                BuildGemsButton();
+                BuildGemsButton(grid.gameObject);
             }
         }
 
-        static void BuildGemsButton()
+        static void BuildGemsButton(GameObject grid)
         {
-            GameObject button = Inactive("ShopGemsButton", null);
+            GameObject button = Inactive("ShopGemsButton", grid);
             button.AddComponent<BoxCollider>();
             ShopGemsButton gems = button.AddComponent<ShopGemsButton>();
             gems.icon_gems = Widget<UISprite>("IconGems", button);
@@ -224,6 +226,7 @@ namespace Host
             shop.ScrollTabs = Widget<UIScrollView>("ScrollTabs", panel);
             shop.grid_items = Widget<UIGrid>("GridItems", shop.ScrollTabs.gameObject);
             shop.gridGems = Child("GridGems", shop.ScrollTabs.gameObject).transform;
+            BuildGemsButtons(shop.gridGems);
             shop.shop_button_prefab = Resources.Load<GameObject>(HeroPrefabs + "/ShopButton");
             shop.panelAltar = altar;
             Button("ButtonAltar", panel, shop, "OnButtonGoToAltar");
@@ -263,6 +266,12 @@ namespace Host
             }
             gacha.tap_to_continue = Inactive("TapToContinue", panel);
             gacha.panelNewHeroUnlocked = Inactive("PanelNewHeroUnlocked", panel);
+            Button("ButtonViewNow", gacha.panelNewHeroUnlocked, gacha, "HeroUnlockViewNow");
+            Button("ButtonViewLater", gacha.panelNewHeroUnlocked, gacha, "HeroUnlockViewLater");
+            TweenAlpha received = Widget<TweenAlpha>("RewardsAway", panel);
+            received.tweenGroup = 39;
+            received.enabled = false;
+            received.onFinished.Add(new EventDelegate(gacha, "TokensReceived"));
             gacha.rewardHeroUnlockAnchor = Child("RewardHeroUnlockAnchor", panel).transform;
             gacha.rewardAnchors = new Transform[6];
             for (int i = 0; i < gacha.rewardAnchors.Length; i++)
@@ -270,6 +279,25 @@ namespace Host
                 gacha.rewardAnchors[i] = Child("RewardAnchor" + i, panel).transform;
             }
             return panel;
+        }
+
+        // The 3D camera of the menus, with the places it looks at and where the heroes stand.
+        static void BuildMenuCamera()
+        {
+            GameObject root = Inactive("MainMenuCamera", null);
+            root.AddComponent<Camera>();
+            MainMenuCamera camera = root.AddComponent<MainMenuCamera>();
+            camera.dummyHeroProfile = Child("DummyHeroProfile", root).transform;
+            camera.dummyWarLobby = Child("DummyWarLobby", root).transform;
+            camera.dummyGatcha = Child("DummyGatcha", root).transform;
+            camera.dummyNull = Child("DummyNull", root).transform;
+            camera.placeHolderHero = Child("PlaceHolderHero", root).transform;
+            camera.warLobbyHeroPositions = HeroChildren("WarLobbyHero", 5, root).Select(g => g.transform).ToArray();
+            foreach (Transform position in camera.warLobbyHeroPositions)
+            {
+                Child("neon_char_profile", position.gameObject);
+            }
+            root.SetActive(true);
         }
 
         // The inventory's materials and tokens, each dragged onto the wish list to make it the wish.

@@ -19,7 +19,7 @@ public class IAPManager : MonoBehaviour, IStoreListener
 
     IEnumerator Start()
     {
-        while (!Content.Downloaded)
+        while (!Content.Downloaded || !PlayerProfile.IsLoaded)
             yield return null;
 
         var builder = ConfigurationBuilder.Instance(StandardPurchasingModule.Instance());

@@ -18,11 +18,18 @@ public class ShopItemCtrl : MonoBehaviour {
 		this.button = button;
 
 		var item = Content.Shop[id];
+		if (cost) cost.text = item.type == ShopItem.Type.time ? string.Empty : Cost(item).ToString();
+		if (item.type == ShopItem.Type.guaranteed) {
+			var guaranteed = PlayerProfile.Instance.data.guaranteed_box;
+			var offer = Content.GuaranteedBoxes[guaranteed.id.ToString()];
+			if (box_icon) box_icon.spriteName = offer.images[guaranteed.image];
+			if (title) title.text = LocUtils.Localize(offer.box_name);
+			return;
+		}
 		var box = Content.Boxes[item.box_id];
 		if (box_icon) box_icon.spriteName = box.image;
 		if (title) title.text = LocUtils.Localize(box.box_name);
 		if (description) description.text = LocUtils.Localize(box.description);
-		if (cost) cost.text = item.type == ShopItem.Type.time ? string.Empty : Cost(item).ToString();
 	}
 
 	public static int Cost(ShopItem item) {

@@ -1,4 +1,4 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that knows the products it is given, prices none, and answers every purchase with an unpaid receipt unless a test has called PayNextPurchase.
+// Stand-in for Unity IAP (UnityEngine.Purchasing): a store that knows the products it is given, prices each at $0.01 as Unity's fake store does, and answers every purchase with an unpaid receipt unless a test has called PayNextPurchase.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -106,7 +106,7 @@ namespace UnityEngine.Purchasing
             StandInStore store = new StandInStore(listener);
             foreach (ProductDefinition definition in builder.products)
             {
-                store.products.all.Add(new Product { definition = definition, metadata = new ProductMetadata { localizedPriceString = string.Empty, isoCurrencyCode = string.Empty } });
+                store.products.all.Add(new Product { definition = definition, metadata = new ProductMetadata { localizedPriceString = "$0.01", isoCurrencyCode = "USD" } });
             }
             listener.OnInitialized(store, store);
         }

@@ -27,7 +27,11 @@ namespace UnityEngine
         public static void LogError(object message) { Write(LogType.Error, message, null); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
-        public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message, exception.StackTrace); }
+        public static void LogException(Exception exception)
+        {
+            Exception inner = exception.InnerException;
+            Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + (inner != null ? " ---> " + inner.GetType().Name + ": " + inner.Message : string.Empty), exception.StackTrace + (inner != null ? "\n--- inner:\n" + inner.StackTrace : string.Empty));
+        }
         public static void LogException(Exception exception, Object context) { LogException(exception); }
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", null); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message, null); }

@@ -317,6 +317,7 @@ namespace UnityEngine
             GameObject go = obj as GameObject;
             if (go != null)
             {
+                DisableAll(go);
                 foreach (Transform t in go.transform.SelfAndDescendants().Reverse().ToList())
                 {
                     foreach (Component c in t.gameObject.components.ToList()) DestroyComponent(c);
@@ -349,12 +350,20 @@ namespace UnityEngine
             c.OnDestroyObject();
         }
 
+        // As in Unity, what is destroyed together is disabled before any of it is destroyed, so OnDisable still reaches the rest.
+        static void DisableAll(GameObject root)
+        {
+            foreach (MonoBehaviour mb in root.transform.SelfAndDescendants().SelectMany(t => t.gameObject.components.OfType<MonoBehaviour>()).ToList())
+            {
+                if (!mb.destroyed && mb.onEnableCalled) Disable(mb);
+            }
+        }
+
         internal static void DestroyScene()
         {
-            foreach (GameObject root in SceneObjects().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToList())
-            {
-                DestroyNow(root);
-            }
+            List<GameObject> roots = SceneObjects().Where(g => g.transform.parent == null && !g.dontDestroyOnLoad).ToList();
+            roots.ForEach(DisableAll);
+            roots.ForEach(DestroyNow);
         }
 
         #endregion

@@ -26,6 +26,10 @@ namespace Game.Tests
             ShopController shop = Object.FindObjectOfType<ShopController>();
             ShopButtonCtrl silver = shop.GetComponentsInChildren<ShopButtonCtrl>().First(b => b.id == "SHOP_SILVER");
             GameObject buy = shop.shopItemCtrl.transform.Find("ButtonBuy").gameObject;
+            Assert.Contains(shop.GetComponentsInChildren<ShopButtonCtrl>(), b => b.id == "SHOP_OFFER");
+            UICamera.Click(shop.GetComponentsInChildren<ShopButtonCtrl>().First(b => b.id == "SHOP_GUARANTEED").gameObject);
+            Assert.True(shop.shopItemCtrl.gameObject.activeSelf);
+            Assert.Equal(Lanes.Content.GuaranteedBoxes[mine.guaranteed_box.id.ToString()].tiers[mine.guaranteed_box.tier].cost.ToString(), shop.shopItemCtrl.cost.text);
             mine.gems = kept.gems = 10;
             UICamera.Click(silver.gameObject);
             UICamera.Click(buy);
@@ -34,31 +38,49 @@ namespace Game.Tests
             Assert.False(shop.shopItemCtrl.gameObject.activeSelf);
 
             mine.gems = kept.gems = 100;
-            UICamera.Click(silver.gameObject);
-            UICamera.Click(buy);
-            RunFrames(100, true, () => kept.gachas.Count > boxes);
+            for (int i = 1; i <= 2; i++)
+            {
+                UICamera.Click(silver.gameObject);
+                UICamera.Click(buy);
+                RunFrames(100, true, () => kept.gachas.Count == boxes + i);
+            }
             Assert.False(shop.shopItemCtrl.gameObject.activeSelf);
-            Assert.Equal(new[] { 50, 50 }, new[] { mine.gems, kept.gems });
+            Assert.Equal(new[] { 0, 0 }, new[] { mine.gems, kept.gems });
             Assert.Equal("BOX_SILVER", mine.gachas.Last().type);
-            Assert.Equal(boxes + 1, kept.gachas.Count);
+            Assert.Equal(boxes + 2, kept.gachas.Count);
 
+            // The second box of a new player unlocks a hero (the content's unlock order), shown on the altar.
             Tap("ButtonAltar");
             GachaController gacha = Object.FindObjectOfType<GachaController>();
             int items = Items(mine);
-            GameObject box = gacha.gatchaBoxDragDrop.gameObject;
-            box.SendMessage("OnDragStart");
-            UICamera.hoveredObject = gacha.endpos_collider.gameObject;
-            box.SendMessage("OnDragEnd");
-            RunFrames(300, true, () => gacha.RewardsReady);
-            Assert.True(gacha.RewardsReady);
-            Assert.Equal(boxes, mine.gachas.Count);
-            Assert.Equal(boxes, kept.gachas.Count);
+            for (int i = 1; i <= 2; i++)
+            {
+                GameObject box = gacha.gatchaBoxDragDrop.gameObject;
+                box.SendMessage("OnDragStart");
+                UICamera.hoveredObject = gacha.endpos_collider.gameObject;
+                box.SendMessage("OnDragEnd");
+                RunFrames(300, true, () => gacha.RewardsReady);
+                Assert.True(gacha.RewardsReady);
+                Assert.Equal(boxes + 2 - i, kept.gachas.Count);
+                // The menu asks for the profile once a box's rewards are taken: the game's own copy is read anew.
+                mine = PlayerProfile.Instance.data;
+                Assert.Equal(Items(kept), Items(mine));
+                Assert.Equal(kept.tokens.Select(t => t.id + t.quantity), mine.tokens.Select(t => t.id + t.quantity));
+                if (i == 1) UICamera.Click(gacha.gameObject);
+            }
             Assert.True(Items(mine) > items);
-            Assert.Equal(Items(kept), Items(mine));
-            Assert.Equal(kept.tokens.Select(t => t.id + t.quantity), mine.tokens.Select(t => t.id + t.quantity));
+            string unlocked = Lanes.Content.UnlockOrder.First(r => r.throws == 2).tokens[0];
+            Assert.Equal(1, Model.Unit.FindUnit(unlocked, mine).level);
+            Assert.True(gacha.panelNewHeroUnlocked.activeSelf);
+            Tap("ButtonViewNow");
+            Assert.Equal(unlocked, Object.FindObjectOfType<PanelProfileHeroManager>().hero.name);
+            Tap("PanelHeader/ButtonBack");
+            Assert.True(gacha.gameObject.activeInHierarchy);
 
+            Tap("PanelHeader/ButtonBack");
             int before = mine.gems;
-            ShopGemsButton gems = Object.FindObjectOfType<ShopGemsButton>();
+            ShopGemsButton gems = shop.gridGems.GetComponentsInChildren<ShopGemsButton>().First();
+            Assert.Equal("$0.01 USD", gems.label_cost.text);
             IAPpopups popups = Object.FindObjectOfType<IAPpopups>();
             Assert.Equal(Lanes.Content.Bundles[Lanes.Content.SKUs["GEMS_SMALL"].items].gems.ToString(), gems.label_amount.text);
             UICamera.Click(gems.gameObject);

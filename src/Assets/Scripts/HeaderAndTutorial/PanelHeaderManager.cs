@@ -1,9 +1,10 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
 /// The main menu's header: each of its buttons opens one panel of the menu; a panel opened from another one shows
-/// the back button, which returns to that one. Once the profile is loaded the first button's panel opens, or after a
+/// the back button, which returns to that one, and so on back to the header's panel. Once the profile is loaded the first button's panel opens, or after a
 /// battle the panel in forcePanelToLoad.
 /// </summary>
 public class PanelHeaderManager : MonoBehaviour
@@ -31,7 +32,7 @@ public class PanelHeaderManager : MonoBehaviour
     public bool bClickableUnit = true;
 
     private GameObject currentPanel;
-    private GameObject backTarget;
+    private readonly Stack<GameObject> backTargets = new Stack<GameObject>();
 
     void Awake()
     {
@@ -69,7 +70,10 @@ public class PanelHeaderManager : MonoBehaviour
 
     public void SetButtonSelected(string buttonName)
     {
-        OnBackButtonPressed();
+        while (backTargets.Count > 0)
+        {
+            OnBackButtonPressed();
+        }
         foreach (HeaderButton header in buttons)
         {
             bool selected = header.button.name == buttonName;
@@ -84,24 +88,37 @@ public class PanelHeaderManager : MonoBehaviour
 
     public void SetCurrentPanel(GameObject panel, GameObject from)
     {
-        if (from != null)
+        if (from != null && from != panel)
         {
             from.SetActive(false);
+            backTargets.Push(from);
         }
         panel.SetActive(true);
         currentPanel = panel;
-        SetBackButtonTarget(from);
+        backButton.SetActive(backTargets.Count > 0);
     }
 
+    // The panel that the back button returns to from the current one; none clears the way back.
     public void SetBackButtonTarget(GameObject target)
     {
-        backTarget = target;
-        backButton.SetActive(target != null);
+        if (target == null)
+        {
+            backTargets.Clear();
+        }
+        else
+        {
+            if (backTargets.Count > 0)
+            {
+                backTargets.Pop();
+            }
+            backTargets.Push(target);
+        }
+        backButton.SetActive(backTargets.Count > 0);
     }
 
     public void OnBackButtonPressed()
     {
-        if (backTarget == null)
+        if (backTargets.Count == 0)
         {
             return;
         }
@@ -109,9 +126,9 @@ public class PanelHeaderManager : MonoBehaviour
         {
             currentPanel.SetActive(false);
         }
-        currentPanel = backTarget;
+        currentPanel = backTargets.Pop();
         currentPanel.SetActive(true);
-        SetBackButtonTarget(null);
+        backButton.SetActive(backTargets.Count > 0);
     }
 
     public void HeroButtonClicked(string heroName, bool showProfile, bool showInfo)

@@ -729,8 +729,9 @@ public class GachaController : MonoBehaviour
 
     public void HeroUnlockViewNow()
     {
+        string hero = heroUnlock;
         Advance();
-        PanelHeaderManager.instance.HeroButtonClicked(heroUnlock,true,false);
+        PanelHeaderManager.instance.HeroButtonClicked(hero,true,false);
         panelNewHeroUnlocked.SetActive(false);
     }
 
