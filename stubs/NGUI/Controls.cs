@@ -1,4 +1,4 @@
-// Stand-in for NGUI's controls (UIToggle, UIInput, UISlider, UITextList, TypewriterEffect): they keep their value and update their label.
+// Stand-in for NGUI's controls (UIToggle, UIInput, UISlider, UITextList, TypewriterEffect): they keep their value and update their label; an input tells what is typed and submitted.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -41,12 +41,39 @@ public class UIToggle : MonoBehaviour
 
 public class UIInput : MonoBehaviour
 {
+    public static UIInput current;
+
+    public UILabel label;
+    public List<EventDelegate> onSubmit = new List<EventDelegate>();
+    public List<EventDelegate> onChange = new List<EventDelegate>();
+
     string mValue = "";
 
+    // What is typed shows on the label and is told to onChange.
     public string value
     {
         get { return mValue; }
-        set { mValue = value ?? ""; }
+        set
+        {
+            string text = value ?? "";
+            if (mValue == text) return;
+            mValue = text;
+            if (label != null) label.text = text;
+            Execute(onChange);
+        }
+    }
+
+    // The keyboard's Enter (or Done) while the field is on the screen.
+    public void Submit()
+    {
+        if (NGUITools.GetActive(this)) Execute(onSubmit);
+    }
+
+    void Execute(List<EventDelegate> list)
+    {
+        current = this;
+        EventDelegate.Execute(list);
+        current = null;
     }
 
     public bool isSelected
