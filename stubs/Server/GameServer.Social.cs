@@ -81,12 +81,13 @@ namespace LanesServer
                     Send(c, ok ? Message.Create("FriendsRequestAnswer", true) : Message.Create("FriendsRequestAnswer", false, "invalid_request"));
                     break;
                 case "FriendsAcceptRequest":
-                    if (Set(friendRequests, me).Remove(id))
+                    bool accepted = Set(friendRequests, me).Remove(id);
+                    if (accepted)
                     {
                         Befriend(me, id);
                         Push(other, Message.Create("FriendsRefresh"));
                     }
-                    Send(c, Message.Create("FriendsAcceptRequestAnswer", true));
+                    Send(c, accepted ? Message.Create("FriendsAcceptRequestAnswer", true) : Message.Create("FriendsAcceptRequestAnswer", false, "invalid_request"));
                     break;
                 case "FriendsDeclineRequest":
                     Set(friendRequests, me).Remove(id);
@@ -98,17 +99,14 @@ namespace LanesServer
                     Send(c, Message.Create("FriendsUnfriendAnswer", true));
                     break;
                 case "FriendsBlock":
-                    if (m.GetBoolean(1))
+                    bool block = m.GetBoolean(1);
+                    bool done = other != null && other != player && (block ? Set(blocked, me).Add(id) : Set(blocked, me).Remove(id));
+                    if (done)
                     {
-                        Unfriend(me, id);
-                        Set(blocked, me).Add(id);
+                        if (block) Unfriend(me, id); else Befriend(me, id);
+                        Push(other, Message.Create("FriendsRefresh"));
                     }
-                    else if (Set(blocked, me).Remove(id))
-                    {
-                        Befriend(me, id);
-                    }
-                    Push(other, Message.Create("FriendsRefresh"));
-                    Send(c, Message.Create("FriendsBlock", true));
+                    Send(c, done ? Message.Create("FriendsBlock", true) : Message.Create("FriendsBlock", false, "invalid_request"));
                     break;
                 default:
                     return false;
@@ -519,11 +517,12 @@ namespace LanesServer
             return string.IsNullOrEmpty(pub.usercode) ? pub.id.Substring(0, 8).ToUpperInvariant() : pub.usercode;
         }
 
-        /// <summary>A player's public profile as others see it, with its friend code and whether it is online.</summary>
+        /// <summary>A player's public profile as others see it, with its friend code, its unlocked heroes and whether it is online.</summary>
         PublicProfile Pub(Player player)
         {
             PublicProfile pub = player.profile.pub;
             pub.usercode = CodeOf(pub);
+            pub.unlocked_heroes = player.profile.units.Where(u => u.level > 0).Select(u => u.name).ToList();
             pub.is_online = ConnectionOf(player) != null;
             return pub;
         }

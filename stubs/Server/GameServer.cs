@@ -397,7 +397,7 @@ namespace LanesServer
             PlayerProfileData profile = new PlayerProfileData();
             profile.device_id = deviceId;
             profile.devices.Add(deviceId);
-            profile.pub = new PublicProfile { id = Guid.NewGuid().ToString("N"), username = username };
+            profile.pub = new PublicProfile { id = Guid.NewGuid().ToString("N"), username = username, flag = "NO_FLAG" };
             profile.pub.usercode = profile.pub.id.Substring(0, 8).ToUpperInvariant();
             profile.pub.rank = Model.Rank.MAX_RANK;
             profile.pub.elo = Model.Rank.DEFAULT_ELO;
