@@ -332,6 +332,7 @@ namespace Host
                     ranked.highlight = Child("Highlight", prefab);
                     ranked.loading = Child("Loading", prefab);
                     ranked.button = Widget<UIButton>("Button", prefab);
+                    ranked.button.gameObject.AddComponent<BoxCollider>();
                     break;
                 case "Achievement":
                     prefab.AddComponent<UIWidget>();

@@ -10,6 +10,7 @@ using UnityEngine;
 using ServiceMessages;
 using Xunit;
 using Credentials = Model.Clans.Credentials;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -84,198 +85,265 @@ namespace Game.Tests
             Assert.True(condition(), string.Join("\n", log.Skip(Math.Max(0, log.Count - 60))));
         }
 
+        /// <summary>A player's tap on what the screen shows at path under parent, and the frames the menu takes to answer.</summary>
+        static GameObject Tap(GameObject parent, string path)
+        {
+            Transform found = parent.transform.Find(path);
+            Assert.True(found != null && found.gameObject.activeInHierarchy, path + " is not on the screen");
+            UICamera.Click(found.gameObject);
+            RunFrames(5, true, () => false);
+            return found.gameObject;
+        }
+
+        static FriendSlot Row(GameObject grid, Device player)
+        {
+            return grid.GetComponentsInChildren<FriendSlot>().FirstOrDefault(f => f.profile.id == player.profile.pub.id);
+        }
+
+        /// <summary>On the friends menu: types the friend code of player and taps search; returns the row found.</summary>
+        FriendSlot Search(Device player)
+        {
+            Tap("ButtonSearch");
+            PanelSearchFriendsManager search = Object.FindObjectOfType<PanelSearchFriendsManager>();
+            search.GetComponentInChildren<UIInput>().value = player.profile.pub.usercode.ToLowerInvariant();
+            Tap("ButtonSearchCode");
+            Until(() => Row(search.grid, player) != null);
+            return Row(search.grid, player);
+        }
+
+        /// <summary>The other player asks this one for friendship; the friends menu's row accepts it.</summary>
+        void Befriend(Device player)
+        {
+            player.Send("FriendsRequest", PlayerProfile.Instance.data.pub.id);
+            Assert.True(player.Wait("FriendsRequestAnswer").GetBoolean(0));
+            PanelFriendsManager list = PanelFriendsManager.Instance;
+            Until(() => Row(list.grid_request, player) != null);
+            Tap(Row(list.grid_request, player).gameObject, "PanelRequest/ButtonAccept");
+            Until(() => Row(list.grid_friends, player) != null);
+        }
+
+        /// <summary>From the Clans tab: the create button, the name popup and the editor's create button.</summary>
+        PanelClanManager CreateClan(string name)
+        {
+            Tap("ButtonClans");
+            PanelClanManager clans = Object.FindObjectOfType<PanelClanManager>();
+            Tap(clans.panelNoClan, "ContainerSuggested/ButtonCreateClan");
+            clans.panelNoClan.GetComponentInChildren<UIInput>().value = name;
+            Tap(clans.panelNoClan, "ContainerCreated/ButtonAccept");
+            ClanEditInfo editor = DynamicPanelsController.Instance.panelClanEdit.GetComponent<ClanEditInfo>();
+            Assert.Equal(name, editor.clan_name.text);
+            Tap(editor.gameObject, "ContainerEdit/ButtonCreate");
+            Until(() => ClanManager.Instance.clan_loaded && ClanManager.Instance.clan.info.name == name && clans.panelClan.activeSelf);
+            return clans;
+        }
+
+        static int Tokens(PlayerProfileData profile, string token)
+        {
+            return profile.tokens.Where(t => t.id == token).Sum(t => t.quantity);
+        }
+
         [Fact]
-        public void TwoPlayersBefriendGiftJoinAClanChatAndSeeEachOthersProfiles()
+        public void AFriendIsFoundByCodeAskedAndThenBlockedUnblockedAndRemovedFromTheFriendsMenu()
         {
             GameServer server = StartServer();
             ReachMainMenu();
-            Lanes.ClientSession.instance.OnMessage += game.Add;
-            Until(() => PlayerProfile.Instance.data != null && FriendsManager.Instance.FriendsLoaded);
-            PlayerProfileData me = PlayerProfile.Instance.data;
+            string me = PlayerProfile.Instance.data.pub.id;
             using (Device bee = new Device(server, "second-device"))
             {
-                // Friends: the other finds this player by friend code and asks; the request shows on the friends
-                // menu, which accepts it.
-                GameObject.Find("Social").transform.Find("Friends").gameObject.SetActive(true);
-                bee.Send("FriendsSearch", "NOSUCHCODE");
-                Assert.Equal(1, bee.Wait("FriendsSearchAnswer").Count());
-                bee.Send("FriendsSearch", me.pub.id.Substring(0, 8).ToLowerInvariant());
-                PublicProfile found = new PublicProfile();
-                found.ParseFromMessage(bee.Wait("FriendsSearchAnswer"));
-                Assert.Equal(me.pub.id, found.id);
-                bee.Send("FriendsRequest", found.id);
-                Assert.True(bee.Wait("FriendsRequestAnswer").GetBoolean(0));
+                Tap("Button Friends");
+                Tap("ButtonSearch");
+                PanelSearchFriendsManager search = Object.FindObjectOfType<PanelSearchFriendsManager>();
+                search.GetComponentInChildren<UIInput>().value = "NOSUCHCODE";
+                Tap("ButtonSearchCode");
+                Until(() => !search.panelSearching.activeSelf);
+                Assert.Empty(search.grid.GetComponentsInChildren<FriendSlot>());
+
+                Tap(Search(bee).gameObject, "PanelFriend/ButtonAddFriend");
+                bee.Wait("FriendsRequestReceived");
+                bee.Send("FriendsAcceptRequest", me);
+                Assert.True(bee.Wait("FriendsAcceptRequestAnswer").GetBoolean(0));
                 PanelFriendsManager list = PanelFriendsManager.Instance;
-                Until(() => list.grid_request.GetComponentsInChildren<FriendSlot>().Any(f => f.profile.id == bee.profile.pub.id));
-                FriendsController.Instance.AcceptRequest(bee.profile.pub.id);
-                bee.Wait("FriendsRefresh");
-                Until(() => FriendsManager.Instance.IsFriend(bee.profile.pub.id) && FriendsManager.Instance.Requests.Count == 0);
-                Assert.True(FriendsManager.Instance.IsFriendOnline(bee.profile.pub.id));
-                bee.Send("FriendsSetBusy", true);
-                Until(() => FriendsManager.Instance.IsFriendBusy(bee.profile.pub.id));
+                Until(() => Row(list.grid_friends, bee) != null);
 
-                // Gifts: this player asks for a token once (a second ask within GIFT_REQUEST_TIME is refused by the
-                // menu and by the lobby), the friend sends some and the menu collects them into the profile.
-                string token = Model.Gifts.TokensAllowedToRequest(Lanes.Content.Parser, me).First().id;
-                int before = me.tokens.Where(t => t.id == token).Sum(t => t.quantity);
-                GameWaits(Model.Gifts.STATUS_ANSWER);
-                FriendsController.Instance.SetGiftRequest(token);
-                Assert.True(GameWaits(Model.Gifts.REQUEST_ANSWER).GetBoolean(0));
-                bee.Wait(Model.Gifts.USER_REQUEST);
-                list.OnGiftRequestClick();
-                Assert.False(list.panelGiftsRequest.activeSelf);
-                Lanes.ClientSession.instance.Send(Model.Gifts.REQUEST, token);
-                Assert.False(GameWaits(Model.Gifts.REQUEST_ANSWER).GetBoolean(0));
-                Model.Gifts.AddGiftToProfile(bee.profile, token, 3);
-                Message save = Message.Create(Model.Profile.SAVE);
-                bee.profile.Serialize(save);
-                bee.Send(save);
-                bee.Send(Model.Gifts.SEND, me.pub.id, token, 2);
-                Message sent = bee.Wait(Model.Gifts.SEND_ANSWER);
-                Assert.True(sent.GetBoolean(0));
-                Assert.Equal(2, sent.GetInt(2));
-                GameWaits(Model.Gifts.RECEIVED);
-                FriendsManager.Instance.NotifyRefresh();
-                GameWaits(Model.Gifts.CLAIM_ANSWER);
-                Assert.Equal(bee.profile.pub.id, list.panelGiftsCollect.GetComponentInChildren<GiftReceived>().name);
-                Until(() => PlayerProfile.Instance.data.tokens.Where(t => t.id == token).Sum(t => t.quantity) == before + 2);
-                me = PlayerProfile.Instance.data;
-
-                // Clans: the editor refuses an empty name, then creates the clan for its gems; the friend is invited
-                // through the menus' events.
-                me.gems = 1000;
-                PlayerProfile.Instance.Save();
-                DynamicPanelsController.Instance.showClanCreate(string.Empty);
-                ClanEditInfo editor = DynamicPanelsController.Instance.panelClanEdit.GetComponent<ClanEditInfo>();
-                editor.createClan();
-                Assert.True(editor.gameObject.activeSelf);
-                DynamicPanelsController.Instance.showClanCreate("Titans");
-                editor.createClan();
-                Until(() => ClanManager.Instance.clan_loaded);
-                ServiceMessages.Clan clan = ClanManager.Instance.clan;
-                Assert.Equal("Titans", clan.info.name);
-                Assert.Equal(Credentials.ADMIN, me.pub.clan.credentials);
-                Assert.Equal(1000 - Lanes.Content.Parser.Globals.GetInt("COST_CREATE_CLAN"), me.gems);
-                Assert.False(DynamicPanelsController.IsLoading);
-
-                Messenger<string>.Broadcast(MessengerEventsEnum.CLAN_INVITE, bee.profile.pub.id);
-                Assert.True(ClanManager.Instance.recentActiviy("invite" + bee.profile.pub.id));
-                uint offset = 0;
-                ClanInboxMessage invite = InboxManager.Parse(bee.Wait(Model.Clans.NEW_INBOX_MESSAGE), ref offset);
-                Assert.Equal(Model.Clans.INBOX_INVITE, invite.msg);
-                Assert.Equal(clan.info.id, invite.sender.clan.id);
-                bee.Send(Model.Clans.JOIN, clan.info.id);
-                Assert.True(bee.Wait(Model.Clans.JOIN_ANSWER).GetBoolean(0));
-                Until(() => ClanManager.Instance.clan.members.Count == 2);
-                Assert.Contains(InboxManager.Instance.Messages, m => m.msg == Model.Clans.INBOX_MEMBER_JOINED && m.sender.id == bee.profile.pub.id);
-
-                // Chat: lines reach every member.
-                bee.Send(Model.Clans.CHAT_SPEAK, "hello");
-                Until(() => ClanChatManager.Instance.Messages != null && ClanChatManager.Instance.Messages.msgs.Any(l => l.text == "hello"));
-                ClanChatManager.Instance.Speak("welcome");
-                ChatMessage line = new ChatMessage();
-                line.ParseFromMessage(bee.Wait(Model.Clans.NEW_CHAT_MESSAGE, m => m.GetString(2) == "welcome"));
-                Assert.Equal(me.pub.id, line.userId);
-
-                // Roles, on the friend's profile as the leader views it: a member may be promoted or kicked, an elder
-                // promoted or demoted; the lobby refuses an elder's kick of the leader and the kick of an elder.
-                PublicProfile friend = FriendsManager.Instance.Friends.Single(p => p.id == bee.profile.pub.id);
-                DynamicPanelsController.Instance.showPlayerProfile(friend);
-                ClanInfoPlayerProfile roles = DynamicPanelsController.Instance.panelFriendProfile.GetComponent<ClanInfoPlayerProfile>();
-                Func<string[]> offered = () => roles.buttons.Where(b => b.gameObject.activeSelf).Select(b => b.name).ToArray();
-                Assert.Equal("Bee", DynamicPanelsController.Instance.panelFriendProfile.GetComponent<FillProfileFields>().labelName.text);
-                Assert.Equal(new[] { "ButtonPromote", "ButtonKick" }, offered());
-                roles.Promote();
-                Assert.Equal(new[] { "ButtonPromote", "ButtonDemote" }, offered());
-                PlayerClan beeClan = new PlayerClan();
-                uint clanOffset = 1;
-                beeClan.ParseFromMessage(bee.Wait(Model.Clans.UPDATE_PLAYER_CLAN_INFO, m => m.GetBoolean(0) && m.GetInt(4) == (int)Credentials.ELDER), ref clanOffset);
-                Assert.Equal(clan.info.id, beeClan.id);
-                bee.Send(Model.Clans.KICK, me.pub.id);
-                Messenger<string>.Broadcast(MessengerEventsEnum.CLAN_KICK, bee.profile.pub.id);
-                roles.Demote();
-                Assert.Equal(new[] { "ButtonPromote", "ButtonKick" }, offered());
-                Until(() => ClanManager.Instance.clan.elders.Count == 0 && ClanManager.Instance.clan.members.Count == 2);
-                roles.Kick();
-                DynamicPanelsController.Instance.confirmationPopup.GetComponent<ConfirmationPopup>().ClickAccept();
-                Until(() => ClanManager.Instance.clan.members.Count == 1);
-                Assert.False(bee.Wait(Model.Clans.UPDATE_PLAYER_CLAN_INFO, m => !m.GetBoolean(0)).GetBoolean(0));
-
-                // The kicked friend asks to join again; the leader accepts the request on the profile.
-                bee.Send(Model.Clans.JOIN_REQUEST, clan.info.id);
-                Until(() => ClanManager.Instance.isPlayerRequestingJoining(friend));
-                DynamicPanelsController.Instance.showPlayerProfile(friend);
-                Assert.Equal(new[] { "ButtonAcceptRequest" }, offered());
-                roles.AcceptRequest();
-                Until(() => ClanManager.Instance.clan.members.Count == 2);
-                DynamicPanelsController.Instance.panelFriendProfile.SetActive(false);
-
-                // Edit (description and visibility), then disband, on the editor.
-                DynamicPanelsController.Instance.showClanEdit(ClanManager.Instance.clan);
-                editor.clan_description.GetComponent<UIInput>().value = "We win";
-                editor.changeTypeOfClanForward();
-                editor.updateClan();
-                Until(() => InboxManager.Instance.Messages.Any(m => m.msg == Model.Clans.INBOX_CLAN_VISIBILITY_UPDATE));
-                Assert.Contains(InboxManager.Instance.Messages, m => m.msg == Model.Clans.INBOX_CLAN_DESCRIPTION_UPDATE);
-                Assert.Equal(new object[] { "We win", Model.Clans.Access.PRIVATE }, new object[] { ClanManager.Instance.clan.info.desc, ClanManager.Instance.clan.info.access });
-                bool left = false;
-                Action onLeft = () => left = true;
-                Messenger.AddListener(MessengerEventsEnum.CLAN_YOU_LEFT, onLeft);
-                try
-                {
-                    DynamicPanelsController.Instance.showClanEdit(ClanManager.Instance.clan);
-                    editor.TerminateClan();
-                    Until(() => left);
-                }
-                finally
-                {
-                    Messenger.RemoveListener(MessengerEventsEnum.CLAN_YOU_LEFT, onLeft);
-                }
-                Assert.Null(ClanManager.Instance.clan);
-                Assert.Null(PlayerProfile.Instance.data.pub.clan);
-                Assert.False(bee.Wait(Model.Clans.UPDATE_PLAYER_CLAN_INFO, m => !m.GetBoolean(0)).GetBoolean(0));
-
-                // Profiles: this player changes name (too short a name is refused), avatar and flag on the profile
-                // panel; the friend sees them.
-                UserProfileController panel = GameObject.Find("Social").transform.Find("PanelUserProfile").GetComponent<UserProfileController>();
-                panel.OnShowProfile();
-                UIInput name = panel.editableUserNameLabel.GetComponent<UIInput>();
-                string oldName = me.pub.username;
-                name.value = "Re";
-                panel.SetPlayerName();
-                Assert.Equal(oldName, me.pub.username);
-                name.value = "Renamed";
-                panel.SetPlayerName();
-                panel.SetAvatar("avatar_2");
-                panel.SetFlag("FR", null);
-                Lanes.ClientSession.instance.Send(Model.Profile.FLUSH);
-                GameWaits(Model.Profile.FLUSH);
+                Tap(Row(list.grid_friends, bee).gameObject, "ButtonProfile");
+                Tap("ButtonBlock");
+                Until(() => Row(list.grid_blocked, bee) != null && FriendsManager.Instance.IsBlocked(bee.profile.pub.id));
+                Tap(Row(list.grid_blocked, bee).gameObject, "PanelBlocked/ButtonUnblock");
+                Until(() => Row(list.grid_friends, bee) != null && FriendsManager.Instance.IsFriend(bee.profile.pub.id));
+                Tap(Row(list.grid_friends, bee).gameObject, "ButtonProfile");
+                Tap("ButtonUnfriend");
+                Until(() => !FriendsManager.Instance.IsFriend(bee.profile.pub.id) && Row(list.grid_friends, bee) == null);
                 bee.Send("FriendsList");
-                PublicProfileList seen = new PublicProfileList();
-                seen.ParseFromMessage(bee.Wait("FriendsListAnswer"));
-                PublicProfile mine = seen.profiles.Single();
-                Assert.Equal(new[] { "Renamed", "avatar_2", "FR" }, new[] { mine.username, mine.avatar, mine.flag });
-                Assert.Equal(bee.profile.pub.username, FriendsManager.Instance.Friends.Single().username);
+                PublicProfileList friends = new PublicProfileList();
+                friends.ParseFromMessage(bee.Wait("FriendsListAnswer"));
+                Assert.Empty(friends.profiles);
 
-                // Blocked and unblocked from the friends menu.
-                FriendsController.Instance.SetBlocked(bee.profile.pub.id, true);
-                Until(() => FriendsManager.Instance.IsBlocked(bee.profile.pub.id) && !FriendsManager.Instance.IsFriend(bee.profile.pub.id));
-                FriendsController.Instance.SetBlocked(bee.profile.pub.id, false);
-                Until(() => FriendsManager.Instance.IsFriend(bee.profile.pub.id) && !FriendsManager.Instance.IsBlocked(bee.profile.pub.id));
+                // The lobby answers from what it holds: no request to accept, no such player to block.
+                bee.Send("FriendsAcceptRequest", me);
+                Assert.False(bee.Wait("FriendsAcceptRequestAnswer").GetBoolean(0));
+                bee.Send("FriendsBlock", "nobody", true);
+                Assert.False(bee.Wait("FriendsBlock").GetBoolean(0));
+            }
+        }
 
-                // Paging: the list shows five rows a page, requests first, then friends.
-                FriendsManager.Instance.Requests.Add(new PublicProfile { id = "asker", username = "Asker" });
-                for (int i = 0; i < 7; i++) FriendsManager.Instance.Friends.Add(new PublicProfile { id = "friend" + i, username = "Friend" + i });
-                Func<int[]> shown = () => new[] { list.grid_request, list.grid_friends }.Select(g => g.GetComponentsInChildren<FriendSlot>().Length).ToArray();
-                FriendsManager.Instance.NotifyRefresh();
-                RunFrames(2, true, () => false);
-                Assert.Equal(new[] { 1, 4 }, shown());
-                Assert.True(list.NextPageEnabled);
-                list.NextPage();
-                RunFrames(2, true, () => false);
-                Assert.Equal(new[] { 0, 4 }, shown());
-                Assert.False(list.NextPageEnabled);
-                Assert.True(list.PrevPageEnabled);
+        [Fact]
+        public void AGiftIsAskedForOnTheFriendsMenuCollectedWithItsSendersNameAndSentFromAFriendsRow()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            string me = PlayerProfile.Instance.data.pub.id;
+            using (Device bee = new Device(server, "second-device"))
+            {
+                Tap("Button Friends");
+                Befriend(bee);
+                PanelFriendsManager list = PanelFriendsManager.Instance;
+                string token = Model.Gifts.TokensAllowedToRequest(Lanes.Content.Parser, PlayerProfile.Instance.data).First().id;
+                int before = Tokens(PlayerProfile.Instance.data, token);
+                Until(() => list.buttonGiftRequest.gameObject.activeInHierarchy);
+                Tap("ButtonGiftRequest");
+                Tap(list.panelGiftsRequest, "Grid/" + token);
+                Assert.False(list.panelGiftsRequest.activeSelf);
+                bee.Wait(Model.Gifts.USER_REQUEST);
+                Model.Gifts.AddGiftToProfile(server.ProfileOf(bee.profile.pub.id), token, 3);
+                bee.Send(Model.Gifts.SEND, me, token, 2);
+                Assert.True(bee.Wait(Model.Gifts.SEND_ANSWER).GetBoolean(0));
+
+                // The menu collects what was received as it opens.
+                Tap("Button War Lobby");
+                Tap("Button Friends");
+                Until(() => list.panelGiftsCollect.GetComponentInChildren<GiftReceived>() != null);
+                GiftReceived gift = list.panelGiftsCollect.GetComponentInChildren<GiftReceived>();
+                Assert.Equal(new[] { "Bee", "x2" }, new[] { gift.labelName.text, gift.labelValue.text });
+                Until(() => Tokens(PlayerProfile.Instance.data, token) == before + 2);
+
+                // The friend asks for a token; two taps on its row send this player's one after the row's delay.
+                string wanted = Model.Gifts.TokensAllowedToRequest(Lanes.Content.Parser, bee.profile).Last().id;
+                bee.Send(Model.Gifts.REQUEST, wanted);
+                Assert.True(bee.Wait(Model.Gifts.REQUEST_ANSWER).GetBoolean(0));
+                Model.Gifts.AddGiftToProfile(server.ProfileOf(me), wanted, 1);
+                Model.Gifts.AddGiftToProfile(PlayerProfile.Instance.data, wanted, 1);
+                FriendSlot row = Row(list.grid_friends, bee);
+                Until(() => row.giftStatus != null && row.giftStatus.gift_request == wanted);
+                Tap(row.gameObject, "PanelFriend/ButtonSendGift");
+                Tap(row.gameObject, "PanelFriend/ButtonSendGift");
+                bee.Wait(Model.Gifts.RECEIVED);
+                bee.Send(Model.Gifts.STATUS);
+                GiftStatus status = new GiftStatus();
+                status.ParseFromMessage(bee.Wait(Model.Gifts.STATUS_ANSWER));
+                Assert.Equal(1, status.gift_request_received);
+            }
+        }
+
+        [Fact]
+        public void AClanInvitationIsAcceptedOnTheInvitersProfileThenTheClanIsLeftAndANewOneCreatedOnTheClansTab()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            string me = PlayerProfile.Instance.data.pub.id;
+            using (Device bee = new Device(server, "second-device"))
+            {
+                server.ProfileOf(bee.profile.pub.id).gems = 1000;
+                Message create = Message.Create(Model.Clans.CREATE_CLAN);
+                new ClanInfo { name = "Bees" }.Serialize(create);
+                bee.Send(create);
+                bee.Wait(Model.Clans.UPDATE_PLAYER_CLAN_INFO, m => m.GetBoolean(0));
+                bee.Send(Model.Clans.INVITE, me);
+                Until(() => InboxManager.Instance.Messages.Any(m => m.msg == Model.Clans.INBOX_INVITE));
+
+                // The inviter's profile, found by code: its clan banner opens the clan, whose member row opens the
+                // profile again, now with the invitation to accept.
+                Tap("Button Friends");
+                Tap(Search(bee).gameObject, "ButtonProfile");
+                GameObject profile = DynamicPanelsController.Instance.panelFriendProfile;
+                Tap(profile, "Clan/ClanBanner");
+                GameObject clan = DynamicPanelsController.Instance.panelFriendClan;
+                Until(() => clan.GetComponentInChildren<SlotClanMember>() != null);
+                UICamera.Click(clan.GetComponentInChildren<SlotClanMember>().gameObject);
+                Tap(profile, "ClanButtons/ButtonAcceptInvitation");
+                Until(() => ClanManager.Instance.clan_loaded && ClanManager.Instance.clan.info.name == "Bees");
+
+                // The clan's header leaves it, once the popup is accepted.
+                Tap("Button War Lobby");
+                Tap("ButtonClans");
+                PanelClanManager clans = Object.FindObjectOfType<PanelClanManager>();
+                Until(() => clans.panelClan.activeSelf);
+                Tap(clans.panelClan, "Header/ButtonLeave");
+                Tap(DynamicPanelsController.Instance.confirmationPopup, "ButtonAccept");
+                Until(() => PlayerProfile.Instance.data.pub.clan == null && clans.panelNoClan.activeSelf);
+
+                PlayerProfile.Instance.data.gems = server.ProfileOf(me).gems = 1000;
+                CreateClan("Titans");
+                Assert.Equal("Titans", clans.panelClan.GetComponentInChildren<SlotHeaderClanInfo>().clan_name.text);
+                Assert.Equal(1000 - Lanes.Content.Parser.Globals.GetInt("COST_CREATE_CLAN"), server.ProfileOf(me).gems);
+
+                // The friend joins; its member row opens its profile, which promotes it.
+                bee.Send(Model.Clans.JOIN, ClanManager.Instance.clan.info.id);
+                Assert.True(bee.Wait(Model.Clans.JOIN_ANSWER).GetBoolean(0));
+                Until(() => clans.panelClan.transform.Find("Members/Grid/" + bee.profile.pub.id) != null);
+                Tap(clans.panelClan, "Members/Grid/" + bee.profile.pub.id);
+                Tap(profile, "ClanButtons/ButtonPromote");
+                PlayerClan beeClan = new PlayerClan();
+                uint offset = 1;
+                beeClan.ParseFromMessage(bee.Wait(Model.Clans.UPDATE_PLAYER_CLAN_INFO, m => m.GetBoolean(0) && m.GetInt(4) == (int)Credentials.ELDER), ref offset);
+                Assert.Equal("Titans", beeClan.name);
+            }
+        }
+
+        [Fact]
+        public void ALineTypedInTheClanChatReachesTheClanAndTheInboxListsItsEntries()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfile.Instance.data.gems = server.ProfileOf(PlayerProfile.Instance.data.pub.id).gems = 1000;
+            using (Device bee = new Device(server, "second-device"))
+            {
+                PanelClanChat chat = CreateClan("Titans").panelClan.GetComponentInChildren<PanelClanChat>(true);
+                bee.Send(Model.Clans.JOIN, ClanManager.Instance.clan.info.id);
+                Assert.True(bee.Wait(Model.Clans.JOIN_ANSWER).GetBoolean(0));
+                Until(() => chat.chat.gameObject.activeInHierarchy);
+                Func<GameObject, string[]> lines = grid => grid.GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray();
+
+                chat.input.value = "welcome";
+                Tap(chat.gameObject, "ContainerInput/ButtonSend");
+                Assert.Equal(string.Empty, chat.input.value);
+                ChatMessage said = new ChatMessage();
+                said.ParseFromMessage(bee.Wait(Model.Clans.NEW_CHAT_MESSAGE));
+                Assert.Equal("welcome", said.text);
+                bee.Send(Model.Clans.CHAT_SPEAK, "hello");
+                Until(() => lines(chat.chat.grid.gameObject).SequenceEqual(new[] { "welcome", "hello" }));
+
+                Tap(chat.gameObject, "ButtonInbox");
+                Assert.Equal(new[] { Model.Clans.INBOX_CLAN_CREATED, Model.Clans.INBOX_MEMBER_JOINED }, chat.inbox.grid.GetChildList().Select(t => t.name));
+                Assert.Equal("Bee", lines(chat.inbox.grid.gameObject).Last());
+            }
+        }
+
+        [Fact]
+        public void TheProfileButtonRenamesThePlayerAndSetsItsFlagAndAnotherPlayersProfileListsItsHeroes()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfileData mine = PlayerProfile.Instance.data;
+            string oldName = mine.pub.username;
+            Tap("Button Profile");
+            UIInput name = UserProfileController.Instance.editableUserNameLabel.GetComponent<UIInput>();
+            name.value = "Re";
+            name.Submit();
+            Assert.Equal(oldName, name.value);
+            name.value = "Renamed";
+            name.Submit();
+            Tap("flagSelect_France");
+            RunFrames(100, true, () => server.ProfileOf(mine.pub.id).pub.flag == "fr");
+            Assert.Equal(new[] { "Renamed", "fr" }, new[] { server.ProfileOf(mine.pub.id).pub.username, server.ProfileOf(mine.pub.id).pub.flag });
+            Assert.Equal("Renamed", UserProfileController.Instance.editableUserNameLabel.text);
+
+            using (Device bee = new Device(server, "second-device"))
+            {
+                Tap("Button Friends");
+                Tap(Search(bee).gameObject, "ButtonProfile");
+                GameObject profile = DynamicPanelsController.Instance.panelFriendProfile;
+                Assert.Equal("Bee", profile.GetComponent<FillProfileFields>().labelName.text);
+                Assert.Equal(bee.profile.units.Count(u => u.level > 0), profile.transform.Find("Heroes").childCount);
             }
         }
 

@@ -231,6 +231,6 @@ public class ClanInfoPlayerProfile : MonoBehaviour {
     {
         this.buttons[(int)type.AcceptInvitation].isEnabled = false;
         Debug.Log("accepting invitation of user profileID " + friendProfile.id);
-        Messenger<ServiceMessages.PublicProfile>.Broadcast(MessengerEventsEnum.CLAN_ACCEPT_INVITATION, friendProfile);
+        Messenger<ServiceMessages.Clan>.Broadcast(MessengerEventsEnum.CLAN_ACCEPT_INVITATION, DynamicPanelsController.Instance.playerClan);
     }
 }
