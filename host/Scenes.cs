@@ -2,6 +2,8 @@ using Lanes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
+using static Host.SceneObjects;
+
 namespace Host
 {
     public static partial class Scenes
@@ -26,11 +28,13 @@ namespace Host
             new GameObject("TrackingClient").AddComponent<TrackingClient>();
             new GameObject("GameServicesManager").AddComponent<GameServicesManager>();
             new GameObject("GameFlow").AddComponent<GameFlow>();
+            BuildErrorPanel();
         }
 
         static void BuildMainMenu()
         {
             BuildSession();
+            BuildErrorPanel();
             BuildNavigation();
             BuildHeroMenus();
             BuildProgressMenus();
@@ -44,6 +48,21 @@ namespace Host
         static partial void BuildProgressMenus();
         static partial void BuildSocialMenus();
         static partial void BuildBattleLobby();
+
+        /// <summary>
+        /// The popup that shows the session's errors and notices (Hud_ErrorPanel), closed until one comes; its
+        /// Restart button restarts the session, or opens the store's page when the game is too old.
+        /// </summary>
+        static void BuildErrorPanel()
+        {
+            GameObject errors = Inactive("ErrorPanel", null);
+            Hud_ErrorPanel panel = errors.AddComponent<Hud_ErrorPanel>();
+            panel.errorTitle = Widget<UILabel>("Title", errors);
+            panel.errorLabel = Widget<UILabel>("Text", errors);
+            panel.restartButton = Button("Restart", errors, panel, "OnRestartClick");
+            panel.labelButton = Widget<UILabel>("Label", panel.restartButton.gameObject);
+            errors.SetActive(true);
+        }
 
         /// <summary>
         /// The lobby session and the profile that every scene after Splash holds; the session asks the lobby proxy

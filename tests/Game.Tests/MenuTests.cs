@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using InGame.Utils;
 using LanesServer;
 using UnityEngine;
@@ -35,6 +36,47 @@ namespace Game.Tests
         static void Click(GameObject go)
         {
             go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+        }
+
+        // The title of the error popup when it shows, else null.
+        static string ErrorTitle()
+        {
+            GameObject title = GameObject.Find("ErrorPanel/Title");
+            return title == null || title.GetComponent<UILabel>().text == string.Empty ? null : title.GetComponent<UILabel>().text;
+        }
+
+        [Fact]
+        public void AnOldVersionIsToldInTheShippedTextsBeforeAnyDownloadAndRestartOpensTheStore()
+        {
+            GameServer server = StartServer();
+            server.LoginVersion = "1.3";
+            typeof(LocUtils).GetField("parser", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Host.Program.Start();
+            RunFrames(300, true, () => ErrorTitle() != null);
+
+            Assert.False(LocUtils.Downloaded);
+            Assert.Equal("GameFlow", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal("Update required", ErrorTitle());
+            Tap("ErrorPanel/Restart");
+            RunFrames(300, true, () => Application.lastOpenedURL == "market://details?id=com.example.lanes");
+            Assert.Equal("market://details?id=com.example.lanes", Application.lastOpenedURL);
+        }
+
+        [Fact]
+        public void ALostConnectionInTheMainMenuIsToldAndRestartLogsInAgain()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            string id = PlayerProfile.Instance.data.pub.id;
+
+            server.Stop();
+            RunFrames(300, true, () => ErrorTitle() != null);
+            Assert.Equal("No connection", ErrorTitle());
+            StartServer();
+            Tap("ErrorPanel/Restart");
+            RunFrames(600, true, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            Assert.Equal("Main_Menu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+            Assert.Equal(id, PlayerProfile.Instance.data.pub.id);
         }
 
         [Fact]

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Lanes;
 
@@ -20,6 +22,7 @@ namespace InGame.Utils
         };
 
         static LocalizationParser parser;
+        static LocalizationParser shipped;
 
         public static bool Downloaded
         {
@@ -50,11 +53,22 @@ namespace InGame.Utils
             PlayerPrefs.SetString(LanguagePref, language);
         }
 
+        /// <summary>
+        /// The downloaded table, or until it comes the one the game ships with (Content/localization.tsv).
+        /// </summary>
+        static LocalizationParser Table
+        {
+            get
+            {
+                if (parser == null && shipped == null)
+                    shipped = new LocalizationParser(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Content", "localization.tsv")));
+                return parser ?? shipped;
+            }
+        }
+
         public static bool HasKey(string tid)
         {
-            if (parser == null)
-                return false;
-            Dictionary<string, string> strings = parser.GetDictionary(GetLanguage());
+            Dictionary<string, string> strings = Table.GetDictionary(GetLanguage());
             return strings != null && strings.ContainsKey(tid);
         }
 
@@ -64,9 +78,9 @@ namespace InGame.Utils
         /// </summary>
         public static string Localize(this string tid, params object[] args)
         {
-            string text = parser == null ? tid : parser.Localize(tid, GetLanguage());
-            if (text == tid && parser != null)
-                text = parser.Localize(tid, DefaultLanguage);
+            string text = Table.Localize(tid, GetLanguage());
+            if (text == tid)
+                text = Table.Localize(tid, DefaultLanguage);
             return args.Length == 0 ? text : string.Format(text, args);
         }
     }
