@@ -36,6 +36,7 @@ namespace Host
             BuildDynamicPanels();
             BuildSettings();
             BuildAccount();
+            BuildExitPopup();
 
             GameObject rate = Inactive("RateTheApp", null);
             rate.AddComponent<RateTheApp>().popupRateMe = Inactive("PopupRateMe", rate);
@@ -191,6 +192,25 @@ namespace Host
             account.labelAccountHeader = NavLabel("LabelHeader", account.panelAccountConfirmation, string.Empty);
             account.labelAccountMessage = NavLabel("LabelMessage", account.panelAccountConfirmation, string.Empty);
             popup.SetActive(true);
+        }
+
+        /// <summary>
+        /// The exit popup (PopUpExit), which the back key opens when no panel takes it: its content, closed, with
+        /// the quit button and the stay button, which the back key presses while it shows.
+        /// </summary>
+        static void BuildExitPopup()
+        {
+            GameObject root = Inactive("PopUpExit", null);
+            root.AddComponent<ButtonBackAndroid>();
+            GameObject content = Inactive("Content", root);
+            Popup popup = root.AddComponent<Popup>();
+            popup.accept = Button("ButtonQuit", content, root.AddComponent<PopUpExit>(), "OnButtonAcceptPressed");
+            popup.cancel = Button("ButtonStay", content, null, null);
+            ButtonController stay = popup.cancel.gameObject.AddComponent<ButtonController>();
+            stay.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
+            stay.targetPanel = content;
+            popup.cancel.gameObject.AddComponent<ButtonBackAndroid>();
+            root.SetActive(true);
         }
 
         static void NavLanguage(string code, string name, GameObject parent)

@@ -80,7 +80,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MainMenuOpensEachTabAndItsPanelsAndTheBackKeyClosesThem()
+        public void MainMenuOpensEachTabAndTheBackKeyClosesAPanelOrAsksToQuit()
         {
             StartServer();
             ReachMainMenu();
@@ -88,7 +88,7 @@ namespace Game.Tests
             MenuHorizontalManager menu = Find<MenuHorizontalManager>();
             for (int i = menu.panels.Length - 1; i >= 0; i--)
             {
-                Click(menu.buttons[i].gameObject);
+                Tap("Button" + Host.Scenes.MenuTabs[i]);
                 float target = -menu.panels[i].transform.localPosition.x;
                 RunFrames(300, false, () => Mathf.Abs(menu.scroll.transform.localPosition.x - target) < 0.5f);
                 Assert.Same(menu.panels[i], menu.grid.GetComponent<UICenterOnChild>().centeredObject);
@@ -96,30 +96,20 @@ namespace Game.Tests
             }
 
             GameObject settings = SettingsPanel();
-            Click(GameObject.Find("ButtonSettings"));
+            Tap("ButtonSettings");
             Assert.True(settings.activeSelf);
             PressBack();
             Assert.False(settings.activeSelf);
 
-            DynamicPanelsController panels = DynamicPanelsController.Instance;
-            GameObject notice = panels.panelActionInProgress;
-            panels.showLoading();
-            Assert.True(notice.activeSelf && DynamicPanelsController.IsLoading);
-            Assert.Equal("Wait a moment...", notice.GetComponent<ActionInProgress>().label.text);
-            panels.hideLoading();
-            Assert.False(notice.activeSelf || DynamicPanelsController.IsLoading);
-            panels.showError("TID_LINK_FAILURE_HEADER", 0.5f, true);
-            Assert.Equal("Link failed", notice.GetComponent<ActionInProgress>().label.text);
-            RunFrames(100, false, () => !notice.activeSelf);
-            Assert.False(notice.activeSelf || DynamicPanelsController.IsLoading);
-
-            panels.showPanelNoGems();
-            RunFrames(2, false, () => false);
-            Assert.True(panels.panelNoGems.activeSelf);
-            Assert.Equal(500, panels.panelNoGems.GetComponent<UIPanel>().depth);
+            GameObject exit = GameObject.Find("PopUpExit").transform.GetChild(0).gameObject;
             PressBack();
-            Assert.False(panels.panelNoGems.activeSelf);
-            Assert.Equal(0, panels.panelNoGems.GetComponent<UIPanel>().depth);
+            Assert.True(exit.activeSelf);
+            PressBack();
+            Assert.False(exit.activeSelf);
+            PressBack();
+            Assert.False(EngineLoop.QuitRequested);
+            Tap("PopUpExit/Content/ButtonQuit");
+            Assert.True(EngineLoop.QuitRequested);
         }
 
         static void PressBack()

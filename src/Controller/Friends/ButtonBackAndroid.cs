@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The device's back key clicks the button of the most recently enabled ButtonBackAndroid, once per press.
+// The device's back key clicks the button of the most recently enabled ButtonBackAndroid, once per press; one that
+// stands on no button (the main menu's own, under every panel) hands the key on to BACK_BUTTON_CLICKED's listeners.
 public class ButtonBackAndroid : MonoBehaviour
 {
     static readonly List<ButtonBackAndroid> enabledButtons = new List<ButtonBackAndroid>();
@@ -25,6 +26,11 @@ public class ButtonBackAndroid : MonoBehaviour
             return;
         }
         handledFrame = Time.frameCount;
+        if (GetComponent<UIButton>() == null)
+        {
+            Messenger.Broadcast(MessengerEventsEnum.BACK_BUTTON_CLICKED);
+            return;
+        }
         gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
     }
 }
