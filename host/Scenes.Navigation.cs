@@ -39,7 +39,11 @@ namespace Host
             BuildExitPopup();
 
             GameObject rate = Inactive("RateTheApp", null);
-            rate.AddComponent<RateTheApp>().popupRateMe = Inactive("PopupRateMe", rate);
+            RateTheApp rating = rate.AddComponent<RateTheApp>();
+            rating.popupRateMe = Inactive("PopupRateMe", rate);
+            Button("ButtonRate", rating.popupRateMe, rating, "OnButtonRatePressed");
+            Button("ButtonAskLater", rating.popupRateMe, rating, "OnButtonAskLaterPressed");
+            Button("ButtonNever", rating.popupRateMe, rating, "OnButtonNeverPressed");
             rate.SetActive(true);
         }
 
@@ -181,17 +185,37 @@ namespace Host
             open.SetActive(true);
         }
 
-        /// <summary>The account popup, which hides itself until the server answers a link.</summary>
+        /// <summary>
+        /// The account popup, which hides itself until the server answers a link: the choice between this device's
+        /// account and the one the sign-in is linked to, with both accounts' fields, and the confirmation.
+        /// </summary>
         static void BuildAccount()
         {
             GameObject popup = Inactive("AccountManager", null);
             AccountManager account = popup.AddComponent<AccountManager>();
             account.panelChooseAccount = Child("PanelChooseAccount", popup);
+            account.curAccount = AccountFields("CurrentAccount", account.panelChooseAccount);
+            account.linkAccount = AccountFields("LinkedAccount", account.panelChooseAccount);
+            Button("ButtonLinkedAccount", account.panelChooseAccount, account, "OnButtonLinkAccountConfirmationClick");
+            Button("ButtonCurrentAccount", account.panelChooseAccount, account, "OnButtonLinkAccountCurrentClick");
+            Button("ButtonCancel", account.panelChooseAccount, account, "OnButtonLinkAccountCancelClick");
             account.panelAccountInformation = Child("PanelAccountInformation", popup);
+            Button("ButtonOk", account.panelAccountInformation, account, "OnButtonLinkAccountInformationClick");
             account.panelAccountConfirmation = Child("PanelAccountConfirmation", popup);
             account.labelAccountHeader = NavLabel("LabelHeader", account.panelAccountConfirmation, string.Empty);
             account.labelAccountMessage = NavLabel("LabelMessage", account.panelAccountConfirmation, string.Empty);
+            Button("ButtonOk", account.panelAccountConfirmation, account, "OnPopupLinkAccountConfirmationClick");
             popup.SetActive(true);
+        }
+
+        static FillProfileFields AccountFields(string name, GameObject parent)
+        {
+            FillProfileFields fields = Child(name, parent).AddComponent<FillProfileFields>();
+            fields.labelName = NavLabel("LabelName", fields.gameObject, string.Empty);
+            fields.labelRank = NavLabel("LabelRank", fields.gameObject, string.Empty);
+            fields.labelGems = NavLabel("LabelGems", fields.gameObject, string.Empty);
+            fields.labelTimestamp = NavLabel("LabelTimestamp", fields.gameObject, string.Empty);
+            return fields;
         }
 
         /// <summary>

@@ -1,5 +1,5 @@
-// Stand-in for the lobby server's account linking: a Facebook or Google Play id names one profile, which a device can link to or move to.
-using System.Collections.Generic;
+// Stand-in for the lobby server's account services and the debug panel's requests: a Facebook or Google Play id names one profile, which a device can link to, move to or leave; a profile can be reset and given a new guaranteed box.
+using System.IO;
 using System.Linq;
 using ServiceMessages;
 
@@ -7,8 +7,6 @@ namespace LanesServer
 {
     public partial class GameServer
     {
-        readonly Dictionary<string, string> socialLinks = new Dictionary<string, string>();
-
         /// <summary>The language the client last told the server (ProfileSetLanguage).</summary>
         public string LanguageOf(string deviceId)
         {
@@ -19,11 +17,24 @@ namespace LanesServer
         /// <summary>The public id of the profile a Facebook or Google Play id is linked to; null if none.</summary>
         public string LinkedProfile(string socialId)
         {
+            Player player = LinkedPlayer(socialId);
+            return player == null ? null : player.profile.pub.id;
+        }
+
+        // The links are kept with the profiles, a line "social id, tab, device of the profile" each; the last one counts.
+        string LinksPath
+        {
+            get { return Path.Combine(dataFolder, "profiles", "links.tsv"); }
+        }
+
+        Player LinkedPlayer(string socialId)
+        {
+            string device;
             lock (sync)
             {
-                string id;
-                return socialLinks.TryGetValue(socialId, out id) ? id : null;
+                device = socialId == null || !File.Exists(LinksPath) ? null : File.ReadLines(LinksPath).Select(l => l.Split('\t')).Where(l => l[0] == socialId).Select(l => l[1]).LastOrDefault();
             }
+            return device == null ? null : Find(device);
         }
 
         partial void HandleMenu(Connection c, Player player, Message m, ref bool handled)
@@ -37,6 +48,21 @@ namespace LanesServer
                     Link(m.GetString(0), player);
                     Send(c, Message.Create("AccountUpdateSocialIdAnswer"));
                     break;
+                case "AccountLinkRestore":
+                    if (player.profile.device_id != c.deviceId)
+                    {
+                        player.profile.devices.Remove(c.deviceId);
+                        Store(player.profile.device_id, player);
+                        Create(c.deviceId, player.profile.pub.username, player.language);
+                    }
+                    break;
+                case Model.Profile.RESET:
+                    Create(c.deviceId, player.profile.pub.username, player.language);
+                    break;
+                case Model.Gacha.GUARANTEED:
+                    Model.Gacha.changeGuaranteedBox(player.profile, metacontent, false);
+                    Store(c.deviceId, player);
+                    break;
                 default:
                     return;
             }
@@ -45,11 +71,10 @@ namespace LanesServer
 
         void LinkSocial(Connection c, Player player, string socialId, bool force)
         {
-            Player linked;
-            lock (sync)
+            Player linked = LinkedPlayer(socialId);
+            if (linked != null && linked.profile.pub.id == player.profile.pub.id)
             {
-                string id = LinkedProfile(socialId);
-                linked = players.Values.FirstOrDefault(p => p != player && p.profile.pub.id == id);
+                linked = null;
             }
             if (linked == null)
             {
@@ -81,7 +106,8 @@ namespace LanesServer
         {
             lock (sync)
             {
-                socialLinks[socialId] = player.profile.pub.id;
+                Directory.CreateDirectory(Path.GetDirectoryName(LinksPath));
+                File.AppendAllText(LinksPath, socialId + "\t" + player.profile.device_id + "\n");
             }
             Log("social id " + socialId + " linked to " + player.profile.pub.id);
         }

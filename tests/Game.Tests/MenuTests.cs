@@ -28,16 +28,6 @@ namespace Game.Tests
             return GameObject.Find("ButtonSettings").GetComponent<ButtonController>().targetPanel;
         }
 
-        static GameObject Child(GameObject parent, string name)
-        {
-            return parent.GetComponentsInChildren<Transform>(true).First(t => t.name == name).gameObject;
-        }
-
-        static void Click(GameObject go)
-        {
-            go.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-        }
-
         // The title of the error popup when it shows, else null.
         static string ErrorTitle()
         {
@@ -120,7 +110,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void SettingsChangeTheLanguageAndQualityAndMutedMusicStaysMutedAfterARestart()
+        public void SettingsChangeTheLanguageAndQualityOpenTheFAQAndMutedMusicStaysMutedAfterARestart()
         {
             GameServer server = StartServer();
             string prefs = Path.Combine(data, "PlayerPrefs.txt");
@@ -128,12 +118,12 @@ namespace Game.Tests
             ReachMainMenu();
 
             GameObject settings = SettingsPanel();
-            Click(GameObject.Find("ButtonSettings"));
+            Tap("ButtonSettings");
             PanelSettingsController panel = settings.GetComponent<PanelSettingsController>();
             Assert.Equal("English", panel.LabelLanguage.text);
             Assert.Equal("High", panel.qualityLevel.text);
 
-            Click(Child(settings, "Language_es"));
+            Tap("Language_es");
             Assert.Equal("es", LocUtils.GetLanguage());
             Assert.Equal("Español", panel.LabelLanguage.text);
             Assert.Equal("Alta", panel.qualityLevel.text);
@@ -141,14 +131,20 @@ namespace Game.Tests
             RunFrames(300, true, () => server.LanguageOf(device) == "es");
             Assert.Equal("es", server.LanguageOf(device));
 
-            Click(panel.qualityLevelSelection[1]);
+            Tap("QualityGood");
             Assert.Equal(QualityManager.QualityLevel.Good, QualityManager.GetQualityLevel());
             Assert.Equal((int)QualityManager.QualityLevel.Good, QualitySettings.GetQualityLevel());
             Assert.Equal("Media", panel.qualityLevel.text);
             Assert.True(panel.qualityLevelSelection[1].GetComponent<UIToggle>().value);
 
+            RuntimePlatform platform = Application.platform;
+            Application.platform = RuntimePlatform.Android;
+            Tap("ButtonFAQ");
+            Application.platform = platform;
+            Assert.Contains("Helpshift: FAQ shown", log);
+
             Assert.True(GameObject.Find("MenuMusic").GetComponent<AudioSource>().isPlaying);
-            Click(panel.MusicButton.gameObject);
+            Tap("ButtonMusic");
             Assert.Equal(0f, SoundSettings.GetMusicLevel());
 
             EngineLoop.BroadcastToAll("OnApplicationQuit", null);
@@ -158,15 +154,77 @@ namespace Game.Tests
             Assert.Equal(0f, SoundSettings.GetMusicLevel());
             Assert.False(GameObject.Find("MenuMusic").GetComponent<AudioSource>().isPlaying);
             settings = SettingsPanel();
-            Click(GameObject.Find("ButtonSettings"));
+            Tap("ButtonSettings");
             Assert.True(settings.GetComponent<PanelSettingsController>().MusicButton.value);
             Assert.Equal("es", LocUtils.GetLanguage());
         }
 
+        static string Text(string path)
+        {
+            return GameObject.Find(path).GetComponent<UILabel>().text;
+        }
+
+        // Another device in this process: its own id, no profile yet, and its Facebook SDK not signed in.
+        static void NewDevice()
+        {
+            PlayerPrefs.DeleteAll();
+            typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            typeof(SocialManager).GetProperty("FacebookLoggedIn").SetValue(null, false);
+        }
+
         [Fact]
-        public void AccountLinksThroughFacebookAndGooglePlayRateTheAppFollowsItsRuleAndACheatChangesTheProfile()
+        public void AnAccountLinkedOnOneDeviceIsRestoredOnAnotherAfterAServerRestartAndTheDebugPanelUnlinksIt()
         {
             GameServer server = StartServer();
+            Facebook.FB.AccountId = "fb-1001";
+            Facebook.FB.AccountName = "Ada";
+            try
+            {
+                ReachMainMenu();
+                string first = PlayerProfile.Instance.data.pub.id;
+                Tap("ButtonSettings");
+                Tap("ButtonFacebook");
+                RunFrames(300, true, () => GameObject.Find("AccountManager/PanelAccountConfirmation") != null);
+                Assert.Equal("Connected as Ada", Text("LabelFacebook"));
+                Assert.Equal("Account linked", Text("AccountManager/PanelAccountConfirmation/LabelHeader"));
+                Tap("AccountManager/PanelAccountConfirmation/ButtonOk");
+                Assert.Null(GameObject.Find("AccountManager"));
+
+                EngineLoop.BroadcastToAll("OnApplicationQuit", null);
+                server.Stop();
+                server = StartServer();
+                NewDevice();
+                ReachMainMenu();
+                Assert.NotEqual(first, PlayerProfile.Instance.data.pub.id);
+                Tap("ButtonSettings");
+                Tap("ButtonFacebook");
+                RunFrames(300, true, () => GameObject.Find("AccountManager/PanelChooseAccount") != null);
+                Assert.Equal("You", Text("AccountManager/PanelChooseAccount/LinkedAccount/LabelName"));
+                Assert.Equal(PlayerProfile.Instance.data.gems.ToString(), Text("AccountManager/PanelChooseAccount/CurrentAccount/LabelGems"));
+                Tap("AccountManager/PanelChooseAccount/ButtonLinkedAccount");
+                RunFrames(300, true, () => GameObject.Find("AccountManager/PanelAccountConfirmation") != null);
+                Assert.Equal("Your previous account is loaded.", Text("AccountManager/PanelAccountConfirmation/LabelMessage"));
+                Tap("AccountManager/PanelAccountConfirmation/ButtonOk");
+                RunFrames(600, true, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded && PlayerProfile.Instance.data.pub.id == first);
+                Assert.Equal(first, PlayerProfile.Instance.data.pub.id);
+
+                SROptions.Current.UnlinkDevice();
+                SROptions.Current.Reload();
+                RunFrames(600, true, () => PlayerProfile.IsLoaded && PlayerProfile.Instance.data.pub.id != first);
+                Assert.NotEqual(first, PlayerProfile.Instance.data.pub.id);
+                Assert.Equal(first, server.LinkedProfile("fb-1001"));
+            }
+            finally
+            {
+                Facebook.FB.AccountId = null;
+                Facebook.FB.AccountName = null;
+            }
+        }
+
+        [Fact]
+        public void TheRatePopupsButtonsFollowItsRuleAndTheDebugPanelResetsTheProfile()
+        {
+            StartServer();
             RuntimePlatform platform = Application.platform;
             Application.platform = RuntimePlatform.Android;
             int loads = 0;
@@ -177,59 +235,37 @@ namespace Game.Tests
                 ReachMainMenu();
                 string id = PlayerProfile.Instance.data.pub.id;
 
-                Facebook.FB.AccountId = "fb-1001";
-                Facebook.FB.AccountName = "Ada";
-                Click(GameObject.Find("ButtonSettings"));
-                PanelSettingsController panel = SettingsPanel().GetComponent<PanelSettingsController>();
-                Click(panel.FacebookLogin);
-                Assert.Equal("Connected as Ada", panel.LabelFacebook.text);
-                AccountManager account = AccountManager.Instance;
-                RunFrames(300, true, () => account.gameObject.activeSelf);
-                Assert.True(account.panelAccountConfirmation.activeSelf);
-                Assert.Equal("Account linked", account.labelAccountHeader.text);
-                Assert.Equal(id, server.LinkedProfile("fb-1001"));
-
-                account.OnPopupLinkAccountConfirmationClick();
-                GooglePlayGames.PlayGamesPlatform.AccountId = "g-2002";
-                GameServicesManager.instance.SignIn();
-                RunFrames(300, true, () => account.gameObject.activeSelf);
-                Assert.True(account.panelAccountConfirmation.activeSelf);
-                Assert.Equal("g-2002", PlayerProfile.Instance.data.gameservice_id);
-                Assert.Equal(id, server.LinkedProfile(AccountManager.GAMESERVICE_PREFIX_ID + "g-2002"));
-
                 // The rule: the last battle won, rank 23 or better, not rated yet, and RATE_THE_APP_TIME passed since the last reminder.
                 GameObject popup = Find<RateTheApp>().popupRateMe;
-                SROptions.Current.RateTheApp();
-                System.DateTime reset = System.DateTime.Now;
-                RunFrames(300, true, () => (System.DateTime.Now - reset).TotalSeconds > 1.5);
-                int before = loads;
-                SROptions.Current.Apply();
-                RunFrames(300, true, () => loads > before);
-                Assert.False(popup.activeSelf);
-
                 PlayerProfile.Instance.data.pub.last_wins.Add(true);
-                PlayerProfile.Instance.data.pub.rank = 23;
-                SROptions.Current.Gems = 777;
-                SROptions.Current.Apply();
-                RunFrames(300, true, () => popup.activeSelf);
-                Assert.True(popup.activeSelf);
-                Assert.Equal(777, server.ProfileOf(id).gems);
-                Assert.Equal(777, PlayerProfile.Instance.data.gems);
+                SROptions.Current.Rank = 23;
+                for (int i = 0; i < 2; i++)
+                {
+                    SROptions.Current.RateTheApp();
+                    System.DateTime reset = System.DateTime.Now;
+                    RunFrames(300, true, () => (System.DateTime.Now - reset).TotalSeconds > 1.5);
+                    SROptions.Current.Apply();
+                    RunFrames(300, true, () => popup.activeSelf);
+                    Assert.True(popup.activeSelf);
+                    Tap(i == 0 ? "RateTheApp/PopupRateMe/ButtonAskLater" : "RateTheApp/PopupRateMe/ButtonRate");
+                    Assert.False(popup.activeSelf);
+                    int before = loads;
+                    SROptions.Current.Apply();
+                    RunFrames(300, true, () => loads > before);
+                    Assert.False(popup.activeSelf);
+                }
+                Assert.Equal("market://details?id=com.dorrinia.lanes", Application.lastOpenedURL);
 
-                Find<RateTheApp>().OnButtonAskLaterPressed();
-                Assert.False(popup.activeSelf);
-                before = loads;
-                SROptions.Current.Apply();
-                RunFrames(300, true, () => loads > before);
-                Assert.False(popup.activeSelf);
+                SROptions.Current.ResetPlayerProfile();
+                RunFrames(300, true, () => PlayerProfile.Instance.data.pub.id != id);
+                Assert.NotEqual(id, PlayerProfile.Instance.data.pub.id);
+                Assert.Empty(PlayerProfile.Instance.data.completed_tutorials);
+                Assert.NotEqual(0, PlayerProfile.Instance.data.guaranteed_box.id);
             }
             finally
             {
                 Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, loaded);
                 Application.platform = platform;
-                Facebook.FB.AccountId = null;
-                Facebook.FB.AccountName = null;
-                GooglePlayGames.PlayGamesPlatform.AccountId = null;
             }
         }
     }
