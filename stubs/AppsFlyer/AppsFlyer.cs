@@ -11,6 +11,6 @@ public static class AppsFlyer
 
     public static void trackRichEvent(string eventName, Dictionary<string, string> eventValues)
     {
-        Debug.Log("AppsFlyer: " + eventName);
+        Debug.Log("AppsFlyer: " + eventName + " " + string.Join(", ", eventValues));
     }
 }

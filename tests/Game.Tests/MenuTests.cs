@@ -268,5 +268,16 @@ namespace Game.Tests
                 Application.platform = platform;
             }
         }
+
+        [Fact]
+        public void AFirstRunIsTrackedByBothAnalytics()
+        {
+            StartServer();
+            ReachMainMenu();
+            string id = PlayerProfile.Instance.data.pub.id;
+            Assert.Contains("AppsFlyer: user " + id, log);
+            Assert.Contains("AppsFlyer: af_login ", log);
+            Assert.Contains(log, l => l.StartsWith("Omniata: finish_combat " + id) && l.Contains("[victory, win]"));
+        }
     }
 }
