@@ -40,6 +40,7 @@ namespace Host
             BuildProgressMenus();
             BuildSocialMenus();
             BuildBattleLobby();
+            BuildMenuBanner();
             header.gameObject.SetActive(true);
         }
 
@@ -62,6 +63,20 @@ namespace Host
             panel.restartButton = Button("Restart", errors, panel, "OnRestartClick");
             panel.labelButton = Widget<UILabel>("Label", panel.restartButton.gameObject);
             errors.SetActive(true);
+        }
+
+        /// <summary>
+        /// The main menu's banner: a placeholder that the content bundle the globals name in DLC_MENU_BANNER replaces
+        /// (DLCReplacePrefab), once downloaded.
+        /// </summary>
+        static void BuildMenuBanner()
+        {
+            GameObject root = new GameObject("MenuBanner");
+            GameObject dlc = Inactive("DLC", root);
+            Assets.Scripts.Menus.DLCReplacePrefab replace = dlc.AddComponent<Assets.Scripts.Menus.DLCReplacePrefab>();
+            replace.replace = Child("Banner", root);
+            replace.rowName = "DLC_MENU_BANNER";
+            dlc.SetActive(true);
         }
 
         /// <summary>

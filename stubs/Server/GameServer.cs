@@ -196,6 +196,17 @@ namespace LanesServer
             {
                 Log("HTTP content " + path[1]);
             }
+            else if (path[0] == "AssetBundles")
+            {
+                string bundle = Path.Combine(contentFolder, string.Join("/", path));
+                if (!File.Exists(bundle))
+                {
+                    context.Response.StatusCode = 404;
+                    return;
+                }
+                Log("HTTP asset bundle " + bundle);
+                body = File.ReadAllBytes(bundle);
+            }
             else if (path.Length == 2)
             {
                 Log("HTTP lobby proxy for " + path[0] + " " + path[1]);

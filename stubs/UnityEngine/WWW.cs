@@ -1,6 +1,7 @@
 // Stand-in for Unity's WWW: a real HTTP request made with HttpClient to 127.0.0.1, finished when the reply has arrived; other addresses answer as an offline device would.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -103,20 +104,36 @@ namespace UnityEngine
         public Texture2D texture { get { return new Texture2D(1, 1); } }
 
         public void LoadImageIntoTexture(Texture2D tex) { }
-        public AssetBundle assetBundle { get { return isDone && errorText == null ? new AssetBundle { name = url } : null; } }
+        public AssetBundle assetBundle { get { return isDone && errorText == null ? new AssetBundle(url, Encoding.UTF8.GetString(body)) : null; } }
 
         public void Dispose() { }
     }
 
+    /// <summary>
+    /// A content bundle, read from its file: a line "asset name, tab, type" (GameObject, Material, ...) each; its
+    /// assets load as placeholders of their type.
+    /// </summary>
     public class AssetBundle : Object
     {
-        public string[] GetAllAssetNames() { return new string[0]; }
+        readonly Dictionary<string, Type> assets = new Dictionary<string, Type>();
 
-        public Object LoadAsset(string name) { return Resources.Load(name); }
+        internal AssetBundle(string url, string lines)
+        {
+            name = url;
+            foreach (string line in lines.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] asset = line.Trim().Split('\t');
+                assets[asset[0]] = typeof(Object).Assembly.GetType("UnityEngine." + asset[1]);
+            }
+        }
 
-        public T LoadAsset<T>(string name) where T : Object { return Resources.Load<T>(name); }
+        public string[] GetAllAssetNames() { return assets.Keys.ToArray(); }
 
-        public Object LoadAsset(string name, System.Type type) { return Resources.Load(name, type); }
+        public Object LoadAsset(string name) { return assets.ContainsKey(name) ? Resources.Load(this.name + "/" + name, assets[name]) : null; }
+
+        public T LoadAsset<T>(string name) where T : Object { return LoadAsset(name) as T; }
+
+        public Object LoadAsset(string name, System.Type type) { return LoadAsset(name); }
 
         public void Unload(bool unloadAllLoadedObjects) { }
     }

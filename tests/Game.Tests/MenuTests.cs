@@ -279,5 +279,31 @@ namespace Game.Tests
             Assert.Contains("AppsFlyer: af_login ", log);
             Assert.Contains(log, l => l.StartsWith("Omniata: finish_combat " + id) && l.Contains("[victory, win]"));
         }
+
+        [Fact]
+        public void TheMenuBannerIsReplacedByTheBundleTheServerServesAndAMissingBundleLeavesItWithoutAThrow()
+        {
+            StartServer();
+            ReachMainMenu();
+            RunFrames(100, true, () => GameObject.Find("MenuBanner/Banner") == null);
+            Assert.Null(GameObject.Find("MenuBanner/Banner"));
+            Assert.NotNull(GameObject.Find("MenuBanner/menu_banner(Clone)"));
+
+            string content = Path.Combine(data, "content");
+            Directory.CreateDirectory(content);
+            foreach (string file in Directory.GetFiles(Path.Combine(System.AppContext.BaseDirectory, "Content")))
+            {
+                File.Copy(file, Path.Combine(content, Path.GetFileName(file)));
+            }
+            EngineLoop.BroadcastToAll("OnApplicationQuit", null);
+            StartServer(content);
+            Host.Program.Start();
+            log.Clear();
+            RunFrames(600, true, () => log.Any(l => l.StartsWith("AssetBundleManager : can't download")));
+            Assert.Contains(log, l => l.EndsWith("/AssetBundles/menu_banner : 404 Not Found"));
+            RunFrames(10, true, () => false);
+            Assert.NotNull(GameObject.Find("MenuBanner/Banner"));
+            Assert.DoesNotContain(log, l => l.Contains("Exception:"));
+        }
     }
 }

@@ -20,9 +20,11 @@ public static class AssetBundleManager
 		return url + "@" + version;
 	}
 
+	/// <summary>Where the bundles are served: the content host, reached as the session reaches the lobby proxy.</summary>
 	public static string HomeURL()
 	{
-		return "file://" + Application.persistentDataPath + "/AssetBundles/";
+		Lanes.ClientSession session = Lanes.ClientSession.instance;
+		return "http://" + (session.localhost ? "127.0.0.1" : session.useCustomIP ? session.customIP : Lanes.Globals.MasterServerIP) + "/AssetBundles/";
 	}
 
 	public static AssetBundle getAssetBundle(string url, int version)

@@ -48,6 +48,7 @@ namespace Assets.Scripts.Menus {
 		}
 
 		void ApplyBundle(AssetBundle ab) {
+			if (ab == null) return;
 			AssetBundleManager.Acquire (url, Version);
 
 			GameObject go = null;
