@@ -45,6 +45,7 @@ namespace Host
             levelUp.SetActive(true);
 
             BuildChallenges(lobby, manager.friendsController);
+            BuildCoop(lobby);
             lobby.SetActive(true);
         }
 

@@ -48,6 +48,7 @@ public class CoopManager : MonoBehaviour
 
     public void OnButtonReady()
     {
+        TeamMateFinderClient.instance.GetComponent<TeamLobbyClient>().Send("TeamLobbyReady");
         button_ready.SetActive(false);
     }
 
@@ -131,6 +132,7 @@ public class CoopManager : MonoBehaviour
         {
             m.Add(hero);
         }
+        TeamMateFinderClient.instance.GetComponent<TeamLobbyClient>().Send(m);
     }
 
     public void TeamSelected(List<string> heroes)
@@ -144,6 +146,7 @@ public class CoopManager : MonoBehaviour
 
     public void OnSubmit()
     {
+        TeamMateFinderClient.instance.GetComponent<TeamLobbyClient>().Send("TeamLobbyChat", uiInput.value);
         AddEntryToChat(uiInput.value, PlayerProfile.Instance.data.pub.username);
     }
 

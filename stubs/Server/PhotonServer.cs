@@ -27,6 +27,7 @@ namespace LanesServer
         readonly Dictionary<string, PhotonRoom> rooms = new Dictionary<string, PhotonRoom>();
         readonly List<Peer> waiting = new List<Peer>();
         readonly Random random = new Random();
+        readonly PhotonTeamLobby teams;
         TcpListener tcp;
         volatile bool running;
 
@@ -64,6 +65,7 @@ namespace LanesServer
         public PhotonServer(GameServer lobby)
         {
             this.lobby = lobby;
+            teams = new PhotonTeamLobby(lobby);
         }
 
         /// <summary>host:port, as the LoginResponse's gameURLs gives it.</summary>
@@ -143,6 +145,7 @@ namespace LanesServer
             lock (sync)
             {
                 waiting.Remove(peer);
+                teams.Leave(peer);
                 if (peer.room != null)
                 {
                     peer.room.Leave(peer);
@@ -180,6 +183,10 @@ namespace LanesServer
                     {
                         peer.room.Receive(peer, Message.Create(content));
                     }
+                    else
+                    {
+                        teams.Relay(peer, Message.Create(content));
+                    }
                     break;
             }
         }
@@ -195,7 +202,7 @@ namespace LanesServer
                 return;
             }
             PhotonRoom room = null;
-            if (name != MatchMakingRoom)
+            if (name != MatchMakingRoom && name != WarLobby.TeamLobbyClient.Room)
             {
                 if (!rooms.TryGetValue(name, out room))
                 {
@@ -217,7 +224,11 @@ namespace LanesServer
             joined.Parameters[ParameterCode.ActorNr] = peer.actorNr;
             peer.Send(joined);
             Log(peer.userId + " joined " + name);
-            if (room == null)
+            if (name == WarLobby.TeamLobbyClient.Room)
+            {
+                teams.Join(peer);
+            }
+            else if (room == null)
             {
                 waiting.Add(peer);
                 Match();

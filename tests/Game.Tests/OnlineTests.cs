@@ -238,6 +238,44 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void ARandomTeamMateIsFoundInTheWarLobbyAndTheTwoSeeEachOthersNameTeamReadyAndChat()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            Device mate = new Device(photon.Address, LoginDevice(server, "mate-device"));
+            mate.JoinTeamLobby();
+            Tap("ButtonBattle");
+            Tap("Button Coop");
+            Tap("Button Coop Random");
+            Func<string, string, string> text = (name, child) => GameObject.Find(name).transform.Find(child).GetComponent<UILabel>().text;
+            RunFrames(300, true, () => mate.Service() && mate.Received("TeamLobbyTeamSelected") != null && text("PanelCoop", "LabelMateName") != string.Empty);
+
+            Assert.Equal("mate-device", text("PanelCoop", "LabelMateName"));
+            PublicProfile mine = new PublicProfile();
+            mine.ParseFromMessage(mate.Received("TeamLobbyPlayerJoin"));
+            Assert.Equal(PlayerProfile.Instance.data.pub.id, mine.id);
+            Assert.Equal(PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes, Enumerable.Range(0, 5).Select(i => mate.Received("TeamLobbyTeamSelected").GetString((uint)i)));
+            List<string> team = mate.profile.armies[mate.profile.currentArmy].heroes;
+            mate.connection.Send(Message.Create("TeamLobbyTeamSelected", team.Cast<object>().ToArray()));
+            mate.connection.Send(Message.Create("TeamLobbyReady"));
+            mate.connection.Send(Message.Create("TeamLobbyChat", "hello"));
+            RunFrames(300, true, () => mate.Service() && GameObject.Find("LabelReady") != null && text("CoopChat", "Label") != string.Empty);
+            Assert.Equal(team.Select(h => InGame.Utils.LocUtils.Localize(Content.UnitsData[h].name)), Enumerable.Range(0, 5).Select(i => text("MateTeam", "Slot" + i + "/Name")));
+            Assert.Equal("[AAFFFF]mate-device: [FFFFFF]hello", text("CoopChat", "Label"));
+
+            Tap("Button Ready");
+            GameObject.Find("CoopChatInput").GetComponent<UIInput>().value = "hi";
+            Tap("Button Send");
+            RunFrames(300, true, () => mate.Service() && mate.Received("TeamLobbyChat") != null);
+            Assert.NotNull(mate.Received("TeamLobbyReady"));
+            Assert.Equal("hi", mate.Received("TeamLobbyChat").GetString(0));
+
+            Tap("Button Cancel");
+            RunFrames(300, true, () => mate.Service() && mate.Received("TeamLobbyPlayerLeft") != null);
+            Assert.NotNull(mate.Received("TeamLobbyPlayerLeft"));
+        }
+
         /// <summary>A player who has turned the tutorial off, in the main menu: the tutorial under way stops too.</summary>
         static void TurnTutorialOff()
         {
@@ -336,6 +374,11 @@ namespace Game.Tests
             {
                 Hashtable properties = new Hashtable { { "rank", profile.pub.rank }, { "elo", (int)profile.pub.elo }, { "level", 1 } };
                 Join("MatchMaking", properties, 255);
+            }
+
+            public void JoinTeamLobby()
+            {
+                Join(WarLobby.TeamLobbyClient.Room, new Hashtable(), 2);
             }
 
             public void JoinBattle(string roomId, BattleConfig config, Common.EGameMode mode)

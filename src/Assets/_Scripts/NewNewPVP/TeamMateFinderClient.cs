@@ -23,12 +23,12 @@ namespace WarLobby
 		
 		public void Connect()
 		{
-
+			GetComponent<TeamLobbyClient>().Connect();
 		}
 		
 		public void Cancel()
 		{
-			
+			GetComponent<TeamLobbyClient>().Leave();
 		}
 	}
 }
