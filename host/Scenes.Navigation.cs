@@ -225,7 +225,7 @@ namespace Host
         static void BuildExitPopup()
         {
             GameObject root = Inactive("PopUpExit", null);
-            root.AddComponent<ButtonBackAndroid>();
+            root.AddComponent<ButtonBackAndroid>().handOn = true;
             GameObject content = Inactive("Content", root);
             Popup popup = root.AddComponent<Popup>();
             popup.accept = Button("ButtonQuit", content, root.AddComponent<PopUpExit>(), "OnButtonAcceptPressed");

@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using UnityEngine;
 
 // The device's back key clicks the button of the most recently enabled ButtonBackAndroid, once per press; one that
-// stands on no button (the main menu's own, under every panel) hands the key on to BACK_BUTTON_CLICKED's listeners.
+// hands the key on (the main menu's own, under every panel) tells BACK_BUTTON_CLICKED's listeners instead.
 public class ButtonBackAndroid : MonoBehaviour
 {
     static readonly List<ButtonBackAndroid> enabledButtons = new List<ButtonBackAndroid>();
     static int handledFrame = -1;
+
+    public bool handOn;
 
     void OnEnable()
     {
@@ -26,7 +28,7 @@ public class ButtonBackAndroid : MonoBehaviour
             return;
         }
         handledFrame = Time.frameCount;
-        if (GetComponent<UIButton>() == null)
+        if (handOn)
         {
             Messenger.Broadcast(MessengerEventsEnum.BACK_BUTTON_CLICKED);
             return;
