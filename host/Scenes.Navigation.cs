@@ -36,9 +36,14 @@ namespace Host
             BuildDynamicPanels();
             BuildSettings();
             BuildAccount();
+            BuildExitPopup();
 
             GameObject rate = Inactive("RateTheApp", null);
-            rate.AddComponent<RateTheApp>().popupRateMe = Inactive("PopupRateMe", rate);
+            RateTheApp rating = rate.AddComponent<RateTheApp>();
+            rating.popupRateMe = Inactive("PopupRateMe", rate);
+            Button("ButtonRate", rating.popupRateMe, rating, "OnButtonRatePressed");
+            Button("ButtonAskLater", rating.popupRateMe, rating, "OnButtonAskLaterPressed");
+            Button("ButtonNever", rating.popupRateMe, rating, "OnButtonNeverPressed");
             rate.SetActive(true);
         }
 
@@ -180,17 +185,56 @@ namespace Host
             open.SetActive(true);
         }
 
-        /// <summary>The account popup, which hides itself until the server answers a link.</summary>
+        /// <summary>
+        /// The account popup, which hides itself until the server answers a link: the choice between this device's
+        /// account and the one the sign-in is linked to, with both accounts' fields, and the confirmation.
+        /// </summary>
         static void BuildAccount()
         {
             GameObject popup = Inactive("AccountManager", null);
             AccountManager account = popup.AddComponent<AccountManager>();
             account.panelChooseAccount = Child("PanelChooseAccount", popup);
+            account.curAccount = AccountFields("CurrentAccount", account.panelChooseAccount);
+            account.linkAccount = AccountFields("LinkedAccount", account.panelChooseAccount);
+            Button("ButtonLinkedAccount", account.panelChooseAccount, account, "OnButtonLinkAccountConfirmationClick");
+            Button("ButtonCurrentAccount", account.panelChooseAccount, account, "OnButtonLinkAccountCurrentClick");
+            Button("ButtonCancel", account.panelChooseAccount, account, "OnButtonLinkAccountCancelClick");
             account.panelAccountInformation = Child("PanelAccountInformation", popup);
+            Button("ButtonOk", account.panelAccountInformation, account, "OnButtonLinkAccountInformationClick");
             account.panelAccountConfirmation = Child("PanelAccountConfirmation", popup);
             account.labelAccountHeader = NavLabel("LabelHeader", account.panelAccountConfirmation, string.Empty);
             account.labelAccountMessage = NavLabel("LabelMessage", account.panelAccountConfirmation, string.Empty);
+            Button("ButtonOk", account.panelAccountConfirmation, account, "OnPopupLinkAccountConfirmationClick");
             popup.SetActive(true);
+        }
+
+        static FillProfileFields AccountFields(string name, GameObject parent)
+        {
+            FillProfileFields fields = Child(name, parent).AddComponent<FillProfileFields>();
+            fields.labelName = NavLabel("LabelName", fields.gameObject, string.Empty);
+            fields.labelRank = NavLabel("LabelRank", fields.gameObject, string.Empty);
+            fields.labelGems = NavLabel("LabelGems", fields.gameObject, string.Empty);
+            fields.labelTimestamp = NavLabel("LabelTimestamp", fields.gameObject, string.Empty);
+            return fields;
+        }
+
+        /// <summary>
+        /// The exit popup (PopUpExit), which the back key opens when no panel takes it: its content, closed, with
+        /// the quit button and the stay button, which the back key presses while it shows.
+        /// </summary>
+        static void BuildExitPopup()
+        {
+            GameObject root = Inactive("PopUpExit", null);
+            root.AddComponent<ButtonBackAndroid>().handOn = true;
+            GameObject content = Inactive("Content", root);
+            Popup popup = root.AddComponent<Popup>();
+            popup.accept = Button("ButtonQuit", content, root.AddComponent<PopUpExit>(), "OnButtonAcceptPressed");
+            popup.cancel = Button("ButtonStay", content, null, null);
+            ButtonController stay = popup.cancel.gameObject.AddComponent<ButtonController>();
+            stay.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
+            stay.targetPanel = content;
+            popup.cancel.gameObject.AddComponent<ButtonBackAndroid>();
+            root.SetActive(true);
         }
 
         static void NavLanguage(string code, string name, GameObject parent)
