@@ -10,7 +10,7 @@ namespace Host
         const string CampaignPrefabs = "Campaign";
 
         /// <summary>
-        /// The menus that follow the player's progress: the news feed, the missions and achievements panels (closed), the time left
+        /// The menus that follow the player's progress: the news feed, the missions panel that the header opens, the achievements panel (closed), the time left
         /// in the season, the end-of-season popups with their rewards and the new season's rank, and the level-up popup,
         /// battle log and season leaderboard (closed).
         /// </summary>
@@ -47,8 +47,10 @@ namespace Host
             missions.grid = Widget<UIGrid>("Grid", panel);
             missions.mission_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/Mission");
             missions.popupSkipMission = Inactive("PopupSkipMission", panel);
+            Button("ButtonConfirm", missions.popupSkipMission, missions, "ProceedSkip");
             missions.newMissionLabel = Inactive("NewMissionLabel", panel);
             missions.barXP = Inactive("BarXP", panel);
+            HeaderButton("Button Missions", panel);
         }
 
         static void BuildAchievements()
@@ -287,10 +289,9 @@ namespace Host
                 case "Mission":
                     ContainerMissionController mission = prefab.AddComponent<ContainerMissionController>();
                     mission.new_notification = Child("NewNotification", prefab);
-                    mission.buttonClaim = Widget<BoxCollider>("ButtonClaim", prefab).gameObject;
-                    mission.buttonClaim.AddComponent<UIButton>();
-                    mission.buttonNextMission = Child("ButtonNextMission", prefab);
-                    mission.container_paid_to_skip = Child("PaidToSkip", prefab);
+                    mission.buttonClaim = Button("ButtonClaim", prefab, mission, "Claim").gameObject;
+                    mission.buttonNextMission = Button("ButtonNextMission", prefab, mission, "ConfirmSkip").gameObject;
+                    mission.container_paid_to_skip = Button("PaidToSkip", prefab, mission, "PayToSkip").gameObject;
                     mission.next_mission_countdown = Widget<UILabel>("Countdown", mission.container_paid_to_skip);
                     mission.cost_to_get_next = Widget<UILabel>("Cost", mission.container_paid_to_skip);
                     mission.icon_gems = Child("IconGems", mission.container_paid_to_skip);

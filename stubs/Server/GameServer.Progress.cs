@@ -126,7 +126,17 @@ namespace LanesServer
                     return;
             }
             handled = true;
-            if (changed)
+            if (profile.quests.Contains(null))
+            {
+                // A profile cannot hold an empty quest slot: the change that left one is dropped for the one last stored.
+                Log(m.Type + " left a quest slot empty; the stored profile is kept");
+                lock (sync)
+                {
+                    players.Remove(c.deviceId);
+                }
+                Find(c.deviceId);
+            }
+            else if (changed)
             {
                 Store(c.deviceId, player);
             }

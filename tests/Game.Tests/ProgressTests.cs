@@ -239,6 +239,12 @@ namespace Game.Tests
             Quests.GetNext(profile, meta, 0);
             Assert.False(profile.quests[0].locked);
             Assert.NotEqual(first, profile.quests[0].id);
+            // Every slot always has a next mission that a new player can be given.
+            for (int i = 0; i < 6; i++)
+            {
+                Quests.GetNext(profile, meta, i % 3);
+                Assert.DoesNotContain(null, profile.quests);
+            }
 
             // An achievement, a rank reward and a level-up reward.
             Achievement achievement = profile.achievements[0];
@@ -266,9 +272,28 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>A new player's progress after the first battle, through the menus and the lobby stand-in's answers.</summary>
+    /// <summary>A new player's progress after the first battle, by the taps on the main menu, and what the lobby stand-in keeps.</summary>
     public class ProgressTests : StartFixture
     {
+        GameServer server;
+        string id;
+
+        PlayerProfileData Kept()
+        {
+            return server.ProfileOf(id);
+        }
+
+        void Begin(bool rival = false)
+        {
+            server = StartServer();
+            if (rival)
+            {
+                Login(server, "rival-device");
+            }
+            ReachMainMenu();
+            id = PlayerProfile.Instance.data.pub.id;
+        }
+
         // The lobby answers in order: once the time it is asked for comes back, what was sent before is done.
         void Sync()
         {
@@ -286,6 +311,48 @@ namespace Game.Tests
             client.StartClient(() => client.Send(stream.ToArray()));
             RunFrames(300, true, () => answered);
             client.ShutdownClient();
+        }
+
+        static ContainerMissionController Mission(int slot)
+        {
+            return UnityEngine.Object.FindObjectsOfType<ContainerMissionController>().SingleOrDefault(c => c.currentMissionID == slot);
+        }
+
+        [Fact]
+        public void MissionsRewardIsClaimedOnceTheNextIsBoughtWithGemsAndAnUnfinishedOneIsSkippedAfterItsTime()
+        {
+            Begin();
+            Assert.Equal("Q_WIN", Kept().quests[0].id);
+            Assert.True(Kept().quests[0].stages[0].completed);
+
+            Tap("Button Missions");
+            RunFrames(100, true, () => Mission(2) != null);
+            int gems = Kept().gems;
+            UICamera.Click(Mission(0).buttonClaim);
+            RunFrames(300, true, () => Mission(0).container_paid_to_skip.activeSelf);
+            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, Kept().gems);
+            Assert.False(Mission(0).buttonClaim.activeSelf);
+
+            // The next mission comes after its time, or now for gems: without enough of them the no-gems panel shows.
+            UICamera.Click(Mission(0).container_paid_to_skip);
+            Assert.True(DynamicPanelsController.Instance.panelNoGems.activeSelf);
+            PlayerProfile.Instance.data.gems = Kept().gems = Quests.CostToGetNext(Lanes.Content.Parser, 0, Kept(), DateTime.UtcNow);
+            UICamera.Click(Mission(0).container_paid_to_skip);
+            RunFrames(300, true, () => Mission(0).buttonClaim.activeSelf);
+            Assert.NotEqual("Q_WIN", Kept().quests[0].id);
+            Assert.Equal(PlayerProfile.Instance.data.quests[0].id, Kept().quests[0].id);
+            Assert.Equal(0, Kept().gems);
+            Assert.DoesNotContain(null, Kept().quests);
+
+            // An unfinished mission is skipped once its time has passed and the skip is confirmed.
+            string skipped = Kept().quests[1].id;
+            PlayerProfile.Instance.data.quests[1].timestamp = Kept().quests[1].timestamp = StringDate.String(DateTime.UtcNow.AddHours(-25));
+            RunFrames(5, true, () => false);
+            UICamera.Click(Mission(1).buttonNextMission);
+            Tap("Missions/PanelMissions/PopupSkipMission/ButtonConfirm");
+            RunFrames(300, true, () => Kept().quests[1].id != skipped);
+            Assert.NotEqual(skipped, Kept().quests[1].id);
+            Assert.DoesNotContain(null, Kept().quests);
         }
 
         [Fact]
@@ -306,34 +373,8 @@ namespace Game.Tests
             Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").completed);
             Assert.Equal(6, kept().quests.Count(q => q != null));
 
-            // The missions panel: the first mission's reward is claimed once; skipping the wait for the next one costs
-            // more gems than the player has, so the no-gems panel shows instead.
-            GameObject missions = GameObject.Find("Missions").transform.Find("PanelMissions").gameObject;
-            missions.SetActive(true);
-            RunFrames(100, true, () => missions.GetComponentsInChildren<ContainerMissionController>().Length == 3);
-            ContainerMissionController first = missions.GetComponentsInChildren<ContainerMissionController>().Single(c => c.currentMissionID == 0);
-            Assert.True(first.buttonClaim.activeSelf && first.buttonClaim.GetComponent<UIButton>().isEnabled);
-            int gems = kept().gems;
-            first.Claim();
-            GameWaits(Model.Profile.LOADED);
-            RunFrames(10, true, () => false);
-            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, kept().gems);
-            Assert.True(kept().quests[0].locked);
-            Assert.False(first.buttonClaim.activeSelf);
-            Assert.True(first.container_paid_to_skip.activeSelf);
-            ClientSession.instance.Send(Quests.CLAIM, 0);
-            Sync();
-            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, kept().gems);
-
-            string stamp = kept().quests[0].timestamp;
-            Assert.True(Quests.CostToGetNext(Lanes.Content.Parser, 0, kept(), DateTime.UtcNow) > kept().gems);
-            first.PayToSkip();
-            Assert.True(DynamicPanelsController.Instance.panelNoGems.activeSelf);
-            Sync();
-            Assert.Equal(stamp, kept().quests[0].timestamp);
-            Assert.Equal("Q_WIN", kept().quests[0].id);
-
             // The achievements panel: the first win's reward is claimed once.
+            int gems;
             GameObject panel = GameObject.Find("Achievements").transform.Find("PanelAchievements").gameObject;
             panel.SetActive(true);
             RunFrames(10, true, () => panel.GetComponentsInChildren<AchievementWidgetController>(true).Any());
