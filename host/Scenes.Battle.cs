@@ -41,7 +41,7 @@ namespace Host
             }
 
             GameObject levelUp = Inactive("XPController", null);
-            levelUp.AddComponent<XPController>().panelLevelUp = Inactive("PanelLevelUp", levelUp);
+            levelUp.AddComponent<XPController>().panelLevelUp = popupLevelUp;
             levelUp.SetActive(true);
 
             BuildChallenges(lobby, manager.friendsController);

@@ -9,17 +9,19 @@ namespace Host
         const string ProgressPrefabs = "ProgressMenus";
         const string CampaignPrefabs = "Campaign";
 
+        static GameObject popupLevelUp;
+
         /// <summary>
-        /// The menus that follow the player's progress: the news feed, the missions panel that the header opens, the achievements panel (closed), the time left
-        /// in the season, the end-of-season popups with their rewards and the new season's rank, and the level-up popup,
-        /// battle log and season leaderboard (closed).
+        /// The menus that follow the player's progress: the news feed, the header's XP bar, the missions and achievements panels
+        /// that the header opens, the time left in the season, the end-of-season popups with their rewards and the new season's
+        /// rank, and the level-up popup (XPController's panelLevelUp), battle log and season leaderboard (closed).
         /// </summary>
         static partial void BuildProgressMenus()
         {
             Resources.RegisterPrefabs(ProgressPrefabs, BuildProgressPrefab);
             Resources.RegisterPrefabs(CampaignPrefabs, BuildCampaignPrefab);
             BuildFeeds();
-            BuildMissions();
+            BuildMissions(BuildXPBar());
             BuildAchievements();
             BuildEndSeason();
             BuildLevelUp();
@@ -40,7 +42,19 @@ namespace Host
             panel.SetActive(true);
         }
 
-        static void BuildMissions()
+        static GameObject BuildXPBar()
+        {
+            GameObject bar = Inactive("BarXP", header.gameObject);
+            XPcontroller xp = bar.AddComponent<XPcontroller>();
+            xp.xp_level = Widget<UILabel>("Level", bar);
+            xp.xp_points = Widget<UILabel>("Points", bar);
+            xp.xp_points_max = Widget<UILabel>("PointsMax", bar);
+            xp.bar_fill = Widget<UISprite>("Fill", bar);
+            bar.SetActive(true);
+            return bar;
+        }
+
+        static void BuildMissions(GameObject barXP)
         {
             GameObject panel = Inactive("PanelMissions", new GameObject("Missions"));
             PanelMissions missions = panel.AddComponent<PanelMissions>();
@@ -49,7 +63,7 @@ namespace Host
             missions.popupSkipMission = Inactive("PopupSkipMission", panel);
             Button("ButtonConfirm", missions.popupSkipMission, missions, "ProceedSkip");
             missions.newMissionLabel = Inactive("NewMissionLabel", panel);
-            missions.barXP = Inactive("BarXP", panel);
+            missions.barXP = barXP;
             HeaderButton("Button Missions", panel);
         }
 
@@ -64,6 +78,7 @@ namespace Host
             achievements.ChallengeNotification = Widget<UILabel>("ChallengeNotification", panel).gameObject;
             achievements.AvatarNotification = Widget<UILabel>("AvatarNotification", panel).gameObject;
             achievements.ButtonGameServicesOff = new GameObject[0];
+            HeaderButton("Button Achievements", panel);
         }
 
         static void BuildEndSeason()
@@ -109,7 +124,7 @@ namespace Host
 
         static void BuildLevelUp()
         {
-            GameObject popup = Inactive("PopupLevelUp", new GameObject("LevelUp"));
+            GameObject popup = popupLevelUp = Inactive("PopupLevelUp", new GameObject("LevelUp"));
             LevelUpXP levelUp = popup.AddComponent<LevelUpXP>();
             levelUp.panel_level_up = Inactive("PanelLevelUp", popup);
             GachaNotificationPanelLevelUp notification = levelUp.panel_level_up.AddComponent<GachaNotificationPanelLevelUp>();
@@ -128,6 +143,9 @@ namespace Host
             levelUp.nextArenaTexture = Widget<UITexture>("Texture", levelUp.nextArenaPanel);
             levelUp.nextArenaName = Widget<UILabel>("Name", levelUp.nextArenaPanel);
             levelUp.unlock_at = Widget<UILabel>("UnlockAt", levelUp.nextArenaPanel);
+            ButtonController close = Button("ButtonContinue", popup, null, null).gameObject.AddComponent<ButtonController>();
+            close.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
+            close.targetPanel = popup;
         }
 
         // The battle log opens in the stack of DynamicPanelsController, as its panelBattleLog.
@@ -285,6 +303,7 @@ namespace Host
                     feed.icon = Widget<UILabel>("Icon", prefab);
                     feed.title = Widget<UILabel>("Title", prefab);
                     feed.body = Widget<UILabel>("Body", prefab);
+                    Button("Button", prefab, feed, "OpenURL");
                     break;
                 case "Mission":
                     ContainerMissionController mission = prefab.AddComponent<ContainerMissionController>();
@@ -347,7 +366,7 @@ namespace Host
                     widget.rewardAmount = Widget<UILabel>("RewardAmount", prefab);
                     widget.avatar = Child("Avatar", prefab);
                     widget.inProgress = Child("InProgress", prefab);
-                    widget.claimButton = Child("ButtonClaim", prefab);
+                    widget.claimButton = Button("ButtonClaim", prefab, widget, "Claim").gameObject;
                     widget.completed = Child("Completed", prefab);
                     widget.info = Child("Info", prefab);
                     widget.reward = Child("Reward", prefab);

@@ -356,6 +356,59 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void FirstWinsAchievementIsClaimedOnce()
+        {
+            Begin();
+            Func<AchievementWidgetController> first = () => UnityEngine.Object.FindObjectsOfType<AchievementWidgetController>().SingleOrDefault(w => w.name == "Achievement_001");
+            Tap("Button Achievements");
+            RunFrames(10, true, () => first() != null);
+            int gems = Kept().gems;
+            UICamera.Click(first().claimButton);
+            RunFrames(300, true, () => !first().claimButton.activeSelf);
+            Assert.True(Kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").claimed);
+            Assert.Equal(gems + Lanes.Content.Achievements["ACH_FIRST_WIN"].reward.gems, Kept().gems);
+            Assert.Equal(Kept().gems, PlayerProfile.Instance.data.gems);
+        }
+
+        [Fact]
+        public void LevelGainedShowsTheLevelUpPopupInTheWarLobbyWhichTakesItsRewardOnce()
+        {
+            Begin();
+            Kept().pub.xp = Lanes.Content.Parser.xp["1"].xp - Lanes.Content.Bundles["QUEST_SMALL"].xp;
+            int gems = Kept().gems;
+            Tap("Button Missions");
+            Assert.Equal("1", UnityEngine.Object.FindObjectOfType<XPcontroller>().xp_level.text);
+            RunFrames(100, true, () => Mission(0) != null);
+            UICamera.Click(Mission(0).buttonClaim);
+            RunFrames(300, true, () => PlayerProfile.Instance.data.xp_level_up);
+
+            Tap("Button War Lobby");
+            GameObject popup = XPController.Instance.panelLevelUp;
+            Assert.True(popup.activeSelf);
+            Assert.Equal("2", popup.GetComponent<LevelUpXP>().value_new.text);
+            RunFrames(300, true, () => !Kept().xp_level_up);
+            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems + Lanes.Content.Bundles["LEVEL_UP"].gems, Kept().gems);
+            Tap("LevelUp/PopupLevelUp/ButtonContinue");
+            Assert.False(popup.activeSelf);
+            Tap("Button Missions");
+            Tap("Button War Lobby");
+            Assert.False(popup.activeSelf);
+        }
+
+        [Fact]
+        public void NewsFeedsRowGivesItsRewardOnceWhenTappedAndIsThenNoLongerListed()
+        {
+            Begin();
+            int gems = Kept().gems;
+            UICamera.Click(UnityEngine.Object.FindObjectOfType<PopulateFeed>().transform.Find("Button").gameObject);
+            RunFrames(300, true, () => UnityEngine.Object.FindObjectOfType<PopulateFeed>() == null);
+            Assert.Contains("FEED_WELCOME", Kept().read_feeds);
+            Assert.Equal(gems + Lanes.Content.Feeds["FEED_WELCOME"].reward.gems, Kept().gems);
+            Assert.Equal(Kept().gems, PlayerProfile.Instance.data.gems);
+            Assert.DoesNotContain(log, l => l.StartsWith("Coroutine couldn't be started"));
+        }
+
+        [Fact]
         public void FirstBattlesResultMovesMissionsAndAchievementsWhoseRewardsAreTakenOnceThenRankingSeasonAndBattleLog()
         {
             GameServer server = StartServer();
@@ -373,34 +426,7 @@ namespace Game.Tests
             Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").completed);
             Assert.Equal(6, kept().quests.Count(q => q != null));
 
-            // The achievements panel: the first win's reward is claimed once.
             int gems;
-            GameObject panel = GameObject.Find("Achievements").transform.Find("PanelAchievements").gameObject;
-            panel.SetActive(true);
-            RunFrames(10, true, () => panel.GetComponentsInChildren<AchievementWidgetController>(true).Any());
-            AchievementWidgetController achievement = panel.GetComponentsInChildren<AchievementWidgetController>(true).Single(w => w.name == "Achievement_001");
-            gems = kept().gems;
-            achievement.Claim();
-            GameWaits(Model.Profile.LOADED);
-            achievement.Claim();
-            Sync();
-            Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").claimed);
-            Assert.Equal(gems + Lanes.Content.Achievements["ACH_FIRST_WIN"].reward.gems, kept().gems);
-
-            // The news feed's entry: its reward is taken when it is read, once; then it is no longer listed.
-            PopulateFeed feed = GameObject.Find("PanelFeeds").GetComponentsInChildren<PopulateFeed>(true).Single();
-            gems = kept().gems;
-            game.Clear();
-            feed.OpenURL();
-            Message feeds = GameWaits("FeedsRequest");
-            FeedList list = new FeedList();
-            list.ParseFromMessage(feeds);
-            Assert.Empty(list.feeds);
-            ClientSession.instance.Send("MarkAsRead", "FEED_WELCOME");
-            Sync();
-            Assert.Contains("FEED_WELCOME", kept().read_feeds);
-            Assert.Equal(gems + Lanes.Content.Feeds["FEED_WELCOME"].reward.gems, kept().gems);
-
             // A rank reached: its reward is given once.
             kept().ranking_rewards[24].unlocked = true;
             kept().initial_season_rank = 25;
@@ -413,24 +439,6 @@ namespace Game.Tests
             Assert.False(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
             Sync();
             Assert.Equal(gems + Lanes.Content.RankStars["24"].instant_reward.gems, kept().gems);
-
-            // A level gained: the level-up popup shows and claims its reward, once.
-            foreach (PlayerProfileData p in new[] { kept(), PlayerProfile.Instance.data })
-            {
-                p.pub.xp = 60;
-                p.xp_level_up = true;
-                p.xp_level_up_nlevels = 1;
-            }
-            gems = kept().gems;
-            GameObject levelUp = GameObject.Find("LevelUp").transform.Find("PopupLevelUp").gameObject;
-            levelUp.SetActive(true);
-            Assert.True(levelUp.GetComponent<LevelUpXP>().panel_level_up.activeSelf);
-            Assert.Equal("2", levelUp.GetComponent<LevelUpXP>().value_new.text);
-            GameWaits(Model.Profile.LOADED);
-            ClientSession.instance.Send(Model.Profile.CLAIM_LEVEL_UP_REWARD);
-            Sync();
-            Assert.False(kept().xp_level_up);
-            Assert.Equal(gems + Lanes.Content.Bundles["LEVEL_UP"].gems, kept().gems);
 
             // The leaderboard: the player among the profiles the lobby holds.
             Login(server, "rival-device");
