@@ -1,3 +1,4 @@
+using Assets.Scripts.Menus.PanelControllers.Ranking;
 using UnityEngine;
 
 using static Host.SceneObjects;
@@ -14,7 +15,8 @@ namespace Host
         /// <summary>
         /// The menus that follow the player's progress: the news feed, the header's XP bar, the missions and achievements panels
         /// that the header opens, the time left in the season, the end-of-season popups with their rewards and the new season's
-        /// rank, and the level-up popup (XPController's panelLevelUp), battle log and season leaderboard (closed).
+        /// rank, the level-up popup (XPController's panelLevelUp) and battle log (closed), and in the Ranking tab the season
+        /// leaderboard and the ranks with their rewards.
         /// </summary>
         static partial void BuildProgressMenus()
         {
@@ -27,6 +29,7 @@ namespace Host
             BuildLevelUp();
             BuildBattleLog();
             BuildTopRanking();
+            BuildRanks();
 
             GameObject time = Inactive("TimeToEndSeason", null);
             time.AddComponent<TimeToEndSeason>().label = Widget<UILabel>("Label", time);
@@ -168,7 +171,7 @@ namespace Host
 
         static void BuildTopRanking()
         {
-            GameObject panel = Inactive("PanelTopRanking", new GameObject("Ranking"));
+            GameObject panel = Inactive("PanelTopRanking", TabPanel("Ranking"));
             TopRanking ranking = panel.AddComponent<TopRanking>();
             ranking.useOverlayPlayerProfile = false;
             ranking.slotPrefab = Resources.Load<GameObject>(ProgressPrefabs + "/RankingSlot");
@@ -180,6 +183,58 @@ namespace Host
             ranking.noEntries = Child("NoEntries", panel);
             ranking.notRanked = Child("NotRanked", panel);
             ranking.overlayedProfileParent = Child("OverlayedProfile", panel);
+            panel.SetActive(true);
+        }
+
+        /// <summary>
+        /// The ranks of the season in the Ranking tab: a badge per rank with the player's friends on it, centred on the player's
+        /// rank, and the rewards of the centred rank (RankingReward), whose instant reward is claimed once it is reached; and the
+        /// list of ranks with the player's highlighted.
+        /// </summary>
+        static void BuildRanks()
+        {
+            GameObject panel = Inactive("PanelFriendsRanking", TabPanel("Ranking"));
+            PanelFriendsRanking ranks = panel.AddComponent<PanelFriendsRanking>();
+            ranks.scrollView = Child("Scroll", panel);
+            ranks.scrollView.AddComponent<UIPanel>();
+            ranks.scrollView.AddComponent<UIScrollView>();
+            ranks.grid = Widget<UIGrid>("Grid", ranks.scrollView).gameObject;
+            ranks.grid.AddComponent<UICenterOnChild>();
+            ranks.badge_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/Badge");
+            ranks.badge_elite_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/BadgeElite");
+            ranks.rank_selected = Child("RankSelected", panel);
+            ranks.rewards = Child("Rewards", panel);
+
+            RankingReward reward = ranks.rewards.AddComponent<RankingReward>();
+            reward.grid = Widget<UIGrid>("Grid", ranks.rewards).gameObject;
+            reward.instant_reward_panel = Child("InstantReward", reward.grid);
+            reward.instant_reward_label = Widget<UILabel>("Label", reward.instant_reward_panel);
+            reward.box_icon = Child("Box", reward.instant_reward_panel);
+            reward.box_icon_sprite = reward.box_icon.AddComponent<UISprite>();
+            reward.claim_button = Button("ButtonClaim", reward.instant_reward_panel, reward, "ClaimOnClick");
+            reward.claimed_notification = Child("Claimed", reward.instant_reward_panel);
+            reward.collectable_box = Child("CollectableBox", reward.instant_reward_panel);
+            reward.collectable_box.AddComponent<GachaBoxCollecting>().box_sprite = Widget<UISprite>("Box", reward.collectable_box);
+            reward.season_reward_panel = Child("SeasonReward", reward.grid);
+            reward.season_reward_label = Widget<UILabel>("Label", reward.season_reward_panel);
+            reward.grid_season_reward = Widget<UIGrid>("Grid", reward.season_reward_panel);
+            reward.item_1 = ProgressRewardItem("Item1", reward.grid_season_reward.gameObject);
+            reward.item_2 = ProgressRewardItem("Item2", reward.grid_season_reward.gameObject);
+            reward.item_3 = ProgressRewardItem("Item3", reward.grid_season_reward.gameObject);
+            reward.globalNotification = Widget<UILabel>("Notification", ranks.rewards);
+            reward.containerHUDFooter = Child("HUDFooter", ranks.rewards);
+            reward.gemsFX = Child("GemsFX", ranks.rewards);
+            panel.SetActive(true);
+
+            GameObject list = Inactive("FriendsRanking", TabPanel("Ranking"));
+            FriendsRanking rows = list.AddComponent<FriendsRanking>();
+            GameObject scroll = Child("Scroll", list);
+            scroll.AddComponent<UIPanel>();
+            scroll.AddComponent<UIScrollView>();
+            rows.grid = Widget<UIGrid>("Grid", scroll).gameObject;
+            rows.grid.AddComponent<UICenterOnChild>();
+            rows.rowPrefab = Resources.Load<GameObject>(ProgressPrefabs + "/FriendRankingRow");
+            list.SetActive(true);
         }
 
         /// <summary>
@@ -351,7 +406,46 @@ namespace Host
                     ranked.prevPosition = Widget<UILabel>("PrevPosition", prefab);
                     ranked.highlight = Child("Highlight", prefab);
                     ranked.loading = Child("Loading", prefab);
-                    ranked.button = Widget<UIButton>("Button", prefab);
+                    ranked.button = Button("Button", prefab, null, null);
+                    break;
+                case "Badge":
+                    prefab.AddComponent<BoxCollider>();
+                    BadgeLogic badge = prefab.AddComponent<BadgeLogic>();
+                    badge.label = Widget<UILabel>("Label", prefab);
+                    badge.grid = Widget<UIGrid>("Stars", prefab);
+                    badge.badge_star_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/BadgeStar");
+                    badge.friends_grid = Child("Friends", prefab);
+                    badge.friends_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/RankFriends");
+                    badge.myRankSelection = Child("MyRank", prefab);
+                    badge.flag = Widget<UISprite>("Flag", prefab).gameObject;
+                    badge.notification = Child("Notification", prefab);
+                    break;
+                case "BadgeElite":
+                    prefab.AddComponent<BoxCollider>();
+                    BadgeEliteLogic elite = prefab.AddComponent<BadgeEliteLogic>();
+                    elite.label = Widget<UILabel>("Label", prefab);
+                    elite.friends_grid = Child("Friends", prefab);
+                    elite.friends_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/RankFriends");
+                    elite.myRankSelection = Child("MyRank", prefab);
+                    elite.flag = Widget<UISprite>("Flag", prefab).gameObject;
+                    break;
+                case "BadgeStar":
+                    Inactive("won", prefab);
+                    break;
+                case "RankFriends":
+                    AnimationFriendsController friends = prefab.AddComponent<AnimationFriendsController>();
+                    friends.friendname = Widget<UILabel>("Name", prefab);
+                    friends.friend1 = Widget<AnimationFriendsLogic>("Friends1", prefab).gameObject;
+                    friends.friend2 = Widget<AnimationFriendsLogic>("Friends2", prefab).gameObject;
+                    friends.friend3 = Widget<AnimationFriendsLogic>("Friends3", prefab).gameObject;
+                    friends.friend4 = Widget<AnimationFriendsLogic>("Friends4", prefab).gameObject;
+                    friends.friend5 = Widget<AnimationFriendsLogic>("Friends5", prefab).gameObject;
+                    break;
+                case "FriendRankingRow":
+                    FriendRankingRow row = prefab.AddComponent<FriendRankingRow>();
+                    row.rank = Widget<UILabel>("Rank", prefab);
+                    row.rankSprite = Widget<UISprite>("RankSprite", prefab);
+                    row.highlight = Child("Highlight", prefab);
                     break;
                 case "Achievement":
                     prefab.AddComponent<UIWidget>();

@@ -170,6 +170,7 @@ namespace Host
             profile.LabelOffline = Child("LabelOffline", profile.Tooltip);
             profile.LabelBusy = Child("LabelBusy", profile.Tooltip);
             profile.LabelNotificationSent = Child("LabelNotificationSent", profile.Tooltip);
+            Button("ButtonBattleLog", panel, profile, "OnButtonClickBattleLog");
             panel.AddComponent<FillProfileFields>().labelName = Child("Name", panel).AddComponent<UILabel>();
             ListUnlockedHeroes heroes = panel.AddComponent<ListUnlockedHeroes>();
             heroes.grid = Child("Heroes", panel).AddComponent<UIGrid>();

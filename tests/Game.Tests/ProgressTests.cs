@@ -396,6 +396,60 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RankingTabListsTheSeasonsPlayersAndARankReachedGivesItsRewardOnce()
+        {
+            Begin(true);
+            Tap("ButtonRanking");
+            TopRanking top = UnityEngine.Object.FindObjectOfType<TopRanking>();
+            RunFrames(300, true, () => top.GetComponentsInChildren<RankingSlot>().Count(r => !r.Cleared) == 2);
+            Assert.Equal(new[] { PlayerProfile.Instance.data.pub.username, "Rival" }.OrderBy(n => n), top.GetComponentsInChildren<RankingSlot>().Where(r => !r.Cleared).Select(r => r.profile.labelName.text).OrderBy(n => n));
+
+            RankingReward reward = UnityEngine.Object.FindObjectOfType<RankingReward>();
+            foreach (PlayerProfileData p in new[] { Kept(), PlayerProfile.Instance.data })
+            {
+                p.ranking_rewards[24].unlocked = true;
+            }
+            Tap("Badge24");
+            RunFrames(100, true, () => reward.instant_reward_panel.activeSelf);
+            Assert.True(reward.claim_button.isEnabled);
+            int gems = Kept().gems;
+            int boxes = Kept().gachas.Count;
+            UICamera.Click(reward.claim_button.gameObject);
+            RunFrames(300, true, () => Kept().ranking_rewards[24].claimed);
+            Assert.False(reward.claim_button.gameObject.activeSelf);
+            Assert.Equal(gems + Lanes.Content.RankStars["24"].instant_reward.gems, Kept().gems);
+            Assert.Equal(boxes + 1, Kept().gachas.Count);
+            Assert.Equal(Kept().gachas.Count, PlayerProfile.Instance.data.gachas.Count);
+        }
+
+        [Fact]
+        public void RivalsRowInTheRankingOpensTheirProfileWhoseBattleLogListsTheirBattles()
+        {
+            Begin(true);
+            ClientSession.instance.OnMessage += game.Add;
+            ClientSession.instance.Send(Season.RANKING, 1L, 10L);
+            RankingList ranking = new RankingList();
+            ranking.ParseFromMessage(GameWaits(Season.RANKING));
+            string rival = ranking.entries.Single(e => e.pub.id != id).pub.id;
+            BattleLog battle = new BattleLog();
+            battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = rival, name = "Rival" } } });
+            battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = id, name = "Player" } } });
+            server.RecordBattle(battle);
+
+            Tap("ButtonRanking");
+            Func<RankingSlot> row = () => UnityEngine.Object.FindObjectsOfType<RankingSlot>().FirstOrDefault(r => !r.Cleared && !r.isPlayer);
+            RunFrames(300, true, () => row() != null);
+            UICamera.Click(row().button.gameObject);
+            Tap("DynamicPanels/MasterFolder/PanelFriendProfile/ButtonBattleLog");
+            GameObject panel = DynamicPanelsController.Instance.panelBattleLog;
+            RunFrames(300, true, () => panel.GetComponentsInChildren<SlotBattleLog>().Any());
+            SlotBattleLog slot = panel.GetComponentsInChildren<SlotBattleLog>().Single();
+            Assert.True(slot.base_victory.activeSelf);
+            Assert.Equal("Player", slot.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text);
+            Assert.Equal("1", panel.GetComponent<PanelBattleLog>().victories.text);
+        }
+
+        [Fact]
         public void NewsFeedsRowGivesItsRewardOnceWhenTappedAndIsThenNoLongerListed()
         {
             Begin();
@@ -427,47 +481,6 @@ namespace Game.Tests
             Assert.Equal(6, kept().quests.Count(q => q != null));
 
             int gems;
-            // A rank reached: its reward is given once.
-            kept().ranking_rewards[24].unlocked = true;
-            kept().initial_season_rank = 25;
-            gems = kept().gems;
-            ClientSession.instance.Send(Rank.CAN_CLAIM, 24);
-            Assert.True(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
-            ClientSession.instance.Send(Rank.CLAIM, 24);
-            ClientSession.instance.Send(Rank.CLAIM, 24);
-            ClientSession.instance.Send(Rank.CAN_CLAIM, 24);
-            Assert.False(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
-            Sync();
-            Assert.Equal(gems + Lanes.Content.RankStars["24"].instant_reward.gems, kept().gems);
-
-            // The leaderboard: the player among the profiles the lobby holds.
-            Login(server, "rival-device");
-            ClientSession.instance.Send(Season.RANKING, 1L, 10L);
-            RankingList ranking = new RankingList();
-            ranking.ParseFromMessage(GameWaits(Season.RANKING));
-            Assert.Equal(2, ranking.entries.Count);
-            GameObject top = GameObject.Find("Ranking").transform.Find("PanelTopRanking").gameObject;
-            top.SetActive(true);
-            Func<RankingSlot> mine = () => top.GetComponentsInChildren<RankingSlot>().FirstOrDefault(r => r.isPlayer);
-            RunFrames(300, true, () => mine() != null);
-            Assert.Equal(ranking.entries.Single(e => e.pub.id == id).ranking.ToString(), mine().position.text);
-            Assert.Equal(2, top.GetComponentsInChildren<RankingSlot>().Count(r => !r.Cleared));
-            top.SetActive(false);
-
-            // The battle log lists the battles the lobby has seen.
-            BattleLog battle = new BattleLog();
-            battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = id, name = "Player" } } });
-            battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = "rival", name = "Rival" } } });
-            server.RecordBattle(battle);
-            DynamicPanelsController.Instance.showPlayerBattleLog(id);
-            GameObject panelLog = DynamicPanelsController.Instance.panelBattleLog;
-            RunFrames(300, true, () => panelLog.GetComponentsInChildren<SlotBattleLog>(true).Any());
-            SlotBattleLog slot = panelLog.GetComponentsInChildren<SlotBattleLog>(true).Single();
-            Assert.Equal(1, slot.battleResult());
-            Assert.True(slot.base_victory.activeSelf);
-            Assert.Equal("Rival", slot.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text);
-            Assert.Equal("1", panelLog.GetComponent<PanelBattleLog>().victories.text);
-
             // The season ends: its reward at the next check, then the end-of-season popups up to the new season's.
             Assert.NotEqual(string.Empty, GameObject.Find("TimeToEndSeason").GetComponent<TimeToEndSeason>().label.text);
             kept().season--;
