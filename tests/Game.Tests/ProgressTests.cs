@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Common;
 using game;
 using Lanes;
@@ -11,6 +12,7 @@ using LanesServer;
 using Model;
 using ServiceMessages;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Achievement = ServiceMessages.Achievement;
 using BattleLog = ServiceMessages.BattleLog;
@@ -294,13 +296,6 @@ namespace Game.Tests
             id = PlayerProfile.Instance.data.pub.id;
         }
 
-        // The lobby answers in order: once the time it is asked for comes back, what was sent before is done.
-        void Sync()
-        {
-            ClientSession.instance.Send(Quests.NOW);
-            GameWaits(Quests.NOW);
-        }
-
         static void Login(GameServer server, string deviceId)
         {
             bool answered = false;
@@ -440,7 +435,7 @@ namespace Game.Tests
             Func<RankingSlot> row = () => UnityEngine.Object.FindObjectsOfType<RankingSlot>().FirstOrDefault(r => !r.Cleared && !r.isPlayer);
             RunFrames(300, true, () => row() != null);
             UICamera.Click(row().button.gameObject);
-            Tap("DynamicPanels/MasterFolder/PanelFriendProfile/ButtonBattleLog");
+            Tap("ButtonBattleLog");
             GameObject panel = DynamicPanelsController.Instance.panelBattleLog;
             RunFrames(300, true, () => panel.GetComponentsInChildren<SlotBattleLog>().Any());
             SlotBattleLog slot = panel.GetComponentsInChildren<SlotBattleLog>().Single();
@@ -463,44 +458,25 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void FirstBattlesResultMovesMissionsAndAchievementsWhoseRewardsAreTakenOnceThenRankingSeasonAndBattleLog()
+        public void SeasonsEndGivesItsRewardAtTheNextStartWithTheEndOfSeasonPopupsUpToTheNewSeasons()
         {
-            GameServer server = StartServer();
-            ReachMainMenu();
-            RunFrames(300, true, () => PlayerProfile.IsLoaded);
-            ClientSession.instance.OnMessage += game.Add;
-            string id = PlayerProfile.Instance.data.pub.id;
-            Func<PlayerProfileData> kept = () => server.ProfileOf(id);
-
-            // The tutorial battle's result, kept by the lobby: the first mission and achievement are done.
-            QuestProgress mission = kept().quests[0];
-            Assert.Equal("Q_WIN", mission.id);
-            Assert.True(mission.stages[0].completed);
-            Assert.Equal(1, mission.stages[1].conditions[0].value);
-            Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").completed);
-            Assert.Equal(6, kept().quests.Count(q => q != null));
-
-            int gems;
-            // The season ends: its reward at the next check, then the end-of-season popups up to the new season's.
+            Begin();
             Assert.NotEqual(string.Empty, GameObject.Find("TimeToEndSeason").GetComponent<TimeToEndSeason>().label.text);
-            kept().season--;
-            kept().numBattles = 4;
-            kept().pub.rank = 12;
-            gems = kept().gems;
-            ClientSession.instance.Send(Model.Profile.CHECK_REWARD);
-            ClientSession.instance.Send(Model.Profile.REQUEST);
-            GameWaits(Model.Profile.LOADED);
-            Assert.True(PlayerProfile.Instance.data.new_season);
+            Kept().season--;
+            Kept().numBattles = 4;
+            Kept().pub.rank = 12;
+            int gems = Kept().gems;
+
+            typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Host.Program.Start();
+            RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
             Assert.Equal(gems + Lanes.Content.Bundles["SEASON_REWARD_MID"].gems, PlayerProfile.Instance.data.gems);
             Assert.Equal(15, PlayerProfile.Instance.data.pub.rank);
-            GameObject endSeason = GameObject.Find("EndSeason");
-            endSeason.SetActive(false);
-            endSeason.SetActive(true);
-            GameObject newSeason = endSeason.GetComponent<EndSeasonController>().popup_new_season;
+            GameObject newSeason = GameObject.Find("EndSeason").GetComponent<EndSeasonController>().popup_new_season;
             RunFrames(3000, false, () => newSeason.activeSelf);
             Assert.True(newSeason.activeSelf);
-            Sync();
-            Assert.False(kept().new_season);
+            RunFrames(300, true, () => !Kept().new_season);
+            Assert.False(Kept().new_season);
         }
     }
 }
