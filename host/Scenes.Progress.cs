@@ -1,3 +1,4 @@
+using Assets.Scripts.Menus.PanelControllers.Ranking;
 using UnityEngine;
 
 using static Host.SceneObjects;
@@ -9,22 +10,26 @@ namespace Host
         const string ProgressPrefabs = "ProgressMenus";
         const string CampaignPrefabs = "Campaign";
 
+        static GameObject popupLevelUp;
+
         /// <summary>
-        /// The menus that follow the player's progress: the news feed, the missions and achievements panels (closed), the time left
-        /// in the season, the end-of-season popups with their rewards and the new season's rank, and the level-up popup,
-        /// battle log and season leaderboard (closed).
+        /// The menus that follow the player's progress: the news feed, the header's XP bar, the missions and achievements panels
+        /// that the header opens, the time left in the season, the end-of-season popups with their rewards and the new season's
+        /// rank, the level-up popup (XPController's panelLevelUp) and battle log (closed), and in the Ranking tab the season
+        /// leaderboard and the ranks with their rewards.
         /// </summary>
         static partial void BuildProgressMenus()
         {
             Resources.RegisterPrefabs(ProgressPrefabs, BuildProgressPrefab);
             Resources.RegisterPrefabs(CampaignPrefabs, BuildCampaignPrefab);
             BuildFeeds();
-            BuildMissions();
+            BuildMissions(BuildXPBar());
             BuildAchievements();
             BuildEndSeason();
             BuildLevelUp();
             BuildBattleLog();
             BuildTopRanking();
+            BuildRanks();
 
             GameObject time = Inactive("TimeToEndSeason", null);
             time.AddComponent<TimeToEndSeason>().label = Widget<UILabel>("Label", time);
@@ -40,15 +45,29 @@ namespace Host
             panel.SetActive(true);
         }
 
-        static void BuildMissions()
+        static GameObject BuildXPBar()
+        {
+            GameObject bar = Inactive("BarXP", header.gameObject);
+            XPcontroller xp = bar.AddComponent<XPcontroller>();
+            xp.xp_level = Widget<UILabel>("Level", bar);
+            xp.xp_points = Widget<UILabel>("Points", bar);
+            xp.xp_points_max = Widget<UILabel>("PointsMax", bar);
+            xp.bar_fill = Widget<UISprite>("Fill", bar);
+            bar.SetActive(true);
+            return bar;
+        }
+
+        static void BuildMissions(GameObject barXP)
         {
             GameObject panel = Inactive("PanelMissions", new GameObject("Missions"));
             PanelMissions missions = panel.AddComponent<PanelMissions>();
             missions.grid = Widget<UIGrid>("Grid", panel);
             missions.mission_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/Mission");
             missions.popupSkipMission = Inactive("PopupSkipMission", panel);
+            Button("ButtonConfirm", missions.popupSkipMission, missions, "ProceedSkip");
             missions.newMissionLabel = Inactive("NewMissionLabel", panel);
-            missions.barXP = Inactive("BarXP", panel);
+            missions.barXP = barXP;
+            HeaderButton("Button Missions", panel);
         }
 
         static void BuildAchievements()
@@ -62,6 +81,7 @@ namespace Host
             achievements.ChallengeNotification = Widget<UILabel>("ChallengeNotification", panel).gameObject;
             achievements.AvatarNotification = Widget<UILabel>("AvatarNotification", panel).gameObject;
             achievements.ButtonGameServicesOff = new GameObject[0];
+            HeaderButton("Button Achievements", panel);
         }
 
         static void BuildEndSeason()
@@ -107,7 +127,7 @@ namespace Host
 
         static void BuildLevelUp()
         {
-            GameObject popup = Inactive("PopupLevelUp", new GameObject("LevelUp"));
+            GameObject popup = popupLevelUp = Inactive("PopupLevelUp", new GameObject("LevelUp"));
             LevelUpXP levelUp = popup.AddComponent<LevelUpXP>();
             levelUp.panel_level_up = Inactive("PanelLevelUp", popup);
             GachaNotificationPanelLevelUp notification = levelUp.panel_level_up.AddComponent<GachaNotificationPanelLevelUp>();
@@ -126,6 +146,9 @@ namespace Host
             levelUp.nextArenaTexture = Widget<UITexture>("Texture", levelUp.nextArenaPanel);
             levelUp.nextArenaName = Widget<UILabel>("Name", levelUp.nextArenaPanel);
             levelUp.unlock_at = Widget<UILabel>("UnlockAt", levelUp.nextArenaPanel);
+            ButtonController close = Button("ButtonContinue", popup, null, null).gameObject.AddComponent<ButtonController>();
+            close.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
+            close.targetPanel = popup;
         }
 
         // The battle log opens in the stack of DynamicPanelsController, as its panelBattleLog.
@@ -148,7 +171,7 @@ namespace Host
 
         static void BuildTopRanking()
         {
-            GameObject panel = Inactive("PanelTopRanking", new GameObject("Ranking"));
+            GameObject panel = Inactive("PanelTopRanking", TabPanel("Ranking"));
             TopRanking ranking = panel.AddComponent<TopRanking>();
             ranking.useOverlayPlayerProfile = false;
             ranking.slotPrefab = Resources.Load<GameObject>(ProgressPrefabs + "/RankingSlot");
@@ -160,6 +183,58 @@ namespace Host
             ranking.noEntries = Child("NoEntries", panel);
             ranking.notRanked = Child("NotRanked", panel);
             ranking.overlayedProfileParent = Child("OverlayedProfile", panel);
+            panel.SetActive(true);
+        }
+
+        /// <summary>
+        /// The ranks of the season in the Ranking tab: a badge per rank with the player's friends on it, centred on the player's
+        /// rank, and the rewards of the centred rank (RankingReward), whose instant reward is claimed once it is reached; and the
+        /// list of ranks with the player's highlighted.
+        /// </summary>
+        static void BuildRanks()
+        {
+            GameObject panel = Inactive("PanelFriendsRanking", TabPanel("Ranking"));
+            PanelFriendsRanking ranks = panel.AddComponent<PanelFriendsRanking>();
+            ranks.scrollView = Child("Scroll", panel);
+            ranks.scrollView.AddComponent<UIPanel>();
+            ranks.scrollView.AddComponent<UIScrollView>();
+            ranks.grid = Widget<UIGrid>("Grid", ranks.scrollView).gameObject;
+            ranks.grid.AddComponent<UICenterOnChild>();
+            ranks.badge_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/Badge");
+            ranks.badge_elite_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/BadgeElite");
+            ranks.rank_selected = Child("RankSelected", panel);
+            ranks.rewards = Child("Rewards", panel);
+
+            RankingReward reward = ranks.rewards.AddComponent<RankingReward>();
+            reward.grid = Widget<UIGrid>("Grid", ranks.rewards).gameObject;
+            reward.instant_reward_panel = Child("InstantReward", reward.grid);
+            reward.instant_reward_label = Widget<UILabel>("Label", reward.instant_reward_panel);
+            reward.box_icon = Child("Box", reward.instant_reward_panel);
+            reward.box_icon_sprite = reward.box_icon.AddComponent<UISprite>();
+            reward.claim_button = Button("ButtonClaim", reward.instant_reward_panel, reward, "ClaimOnClick");
+            reward.claimed_notification = Child("Claimed", reward.instant_reward_panel);
+            reward.collectable_box = Child("CollectableBox", reward.instant_reward_panel);
+            reward.collectable_box.AddComponent<GachaBoxCollecting>().box_sprite = Widget<UISprite>("Box", reward.collectable_box);
+            reward.season_reward_panel = Child("SeasonReward", reward.grid);
+            reward.season_reward_label = Widget<UILabel>("Label", reward.season_reward_panel);
+            reward.grid_season_reward = Widget<UIGrid>("Grid", reward.season_reward_panel);
+            reward.item_1 = ProgressRewardItem("Item1", reward.grid_season_reward.gameObject);
+            reward.item_2 = ProgressRewardItem("Item2", reward.grid_season_reward.gameObject);
+            reward.item_3 = ProgressRewardItem("Item3", reward.grid_season_reward.gameObject);
+            reward.globalNotification = Widget<UILabel>("Notification", ranks.rewards);
+            reward.containerHUDFooter = Child("HUDFooter", ranks.rewards);
+            reward.gemsFX = Child("GemsFX", ranks.rewards);
+            panel.SetActive(true);
+
+            GameObject list = Inactive("FriendsRanking", TabPanel("Ranking"));
+            FriendsRanking rows = list.AddComponent<FriendsRanking>();
+            GameObject scroll = Child("Scroll", list);
+            scroll.AddComponent<UIPanel>();
+            scroll.AddComponent<UIScrollView>();
+            rows.grid = Widget<UIGrid>("Grid", scroll).gameObject;
+            rows.grid.AddComponent<UICenterOnChild>();
+            rows.rowPrefab = Resources.Load<GameObject>(ProgressPrefabs + "/FriendRankingRow");
+            list.SetActive(true);
         }
 
         /// <summary>
@@ -283,14 +358,14 @@ namespace Host
                     feed.icon = Widget<UILabel>("Icon", prefab);
                     feed.title = Widget<UILabel>("Title", prefab);
                     feed.body = Widget<UILabel>("Body", prefab);
+                    Button("Button", prefab, feed, "OpenURL");
                     break;
                 case "Mission":
                     ContainerMissionController mission = prefab.AddComponent<ContainerMissionController>();
                     mission.new_notification = Child("NewNotification", prefab);
-                    mission.buttonClaim = Widget<BoxCollider>("ButtonClaim", prefab).gameObject;
-                    mission.buttonClaim.AddComponent<UIButton>();
-                    mission.buttonNextMission = Child("ButtonNextMission", prefab);
-                    mission.container_paid_to_skip = Child("PaidToSkip", prefab);
+                    mission.buttonClaim = Button("ButtonClaim", prefab, mission, "Claim").gameObject;
+                    mission.buttonNextMission = Button("ButtonNextMission", prefab, mission, "ConfirmSkip").gameObject;
+                    mission.container_paid_to_skip = Button("PaidToSkip", prefab, mission, "PayToSkip").gameObject;
                     mission.next_mission_countdown = Widget<UILabel>("Countdown", mission.container_paid_to_skip);
                     mission.cost_to_get_next = Widget<UILabel>("Cost", mission.container_paid_to_skip);
                     mission.icon_gems = Child("IconGems", mission.container_paid_to_skip);
@@ -331,8 +406,46 @@ namespace Host
                     ranked.prevPosition = Widget<UILabel>("PrevPosition", prefab);
                     ranked.highlight = Child("Highlight", prefab);
                     ranked.loading = Child("Loading", prefab);
-                    ranked.button = Widget<UIButton>("Button", prefab);
-                    ranked.button.gameObject.AddComponent<BoxCollider>();
+                    ranked.button = Button("Button", prefab, null, null);
+                    break;
+                case "Badge":
+                    prefab.AddComponent<BoxCollider>();
+                    BadgeLogic badge = prefab.AddComponent<BadgeLogic>();
+                    badge.label = Widget<UILabel>("Label", prefab);
+                    badge.grid = Widget<UIGrid>("Stars", prefab);
+                    badge.badge_star_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/BadgeStar");
+                    badge.friends_grid = Child("Friends", prefab);
+                    badge.friends_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/RankFriends");
+                    badge.myRankSelection = Child("MyRank", prefab);
+                    badge.flag = Widget<UISprite>("Flag", prefab).gameObject;
+                    badge.notification = Child("Notification", prefab);
+                    break;
+                case "BadgeElite":
+                    prefab.AddComponent<BoxCollider>();
+                    BadgeEliteLogic elite = prefab.AddComponent<BadgeEliteLogic>();
+                    elite.label = Widget<UILabel>("Label", prefab);
+                    elite.friends_grid = Child("Friends", prefab);
+                    elite.friends_prefab = Resources.Load<GameObject>(ProgressPrefabs + "/RankFriends");
+                    elite.myRankSelection = Child("MyRank", prefab);
+                    elite.flag = Widget<UISprite>("Flag", prefab).gameObject;
+                    break;
+                case "BadgeStar":
+                    Inactive("won", prefab);
+                    break;
+                case "RankFriends":
+                    AnimationFriendsController friends = prefab.AddComponent<AnimationFriendsController>();
+                    friends.friendname = Widget<UILabel>("Name", prefab);
+                    friends.friend1 = Widget<AnimationFriendsLogic>("Friends1", prefab).gameObject;
+                    friends.friend2 = Widget<AnimationFriendsLogic>("Friends2", prefab).gameObject;
+                    friends.friend3 = Widget<AnimationFriendsLogic>("Friends3", prefab).gameObject;
+                    friends.friend4 = Widget<AnimationFriendsLogic>("Friends4", prefab).gameObject;
+                    friends.friend5 = Widget<AnimationFriendsLogic>("Friends5", prefab).gameObject;
+                    break;
+                case "FriendRankingRow":
+                    FriendRankingRow row = prefab.AddComponent<FriendRankingRow>();
+                    row.rank = Widget<UILabel>("Rank", prefab);
+                    row.rankSprite = Widget<UISprite>("RankSprite", prefab);
+                    row.highlight = Child("Highlight", prefab);
                     break;
                 case "Achievement":
                     prefab.AddComponent<UIWidget>();
@@ -347,7 +460,7 @@ namespace Host
                     widget.rewardAmount = Widget<UILabel>("RewardAmount", prefab);
                     widget.avatar = Child("Avatar", prefab);
                     widget.inProgress = Child("InProgress", prefab);
-                    widget.claimButton = Child("ButtonClaim", prefab);
+                    widget.claimButton = Button("ButtonClaim", prefab, widget, "Claim").gameObject;
                     widget.completed = Child("Completed", prefab);
                     widget.info = Child("Info", prefab);
                     widget.reward = Child("Reward", prefab);

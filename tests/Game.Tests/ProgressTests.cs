@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Common;
 using game;
 using Lanes;
@@ -11,6 +12,7 @@ using LanesServer;
 using Model;
 using ServiceMessages;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Achievement = ServiceMessages.Achievement;
 using BattleLog = ServiceMessages.BattleLog;
@@ -239,6 +241,12 @@ namespace Game.Tests
             Quests.GetNext(profile, meta, 0);
             Assert.False(profile.quests[0].locked);
             Assert.NotEqual(first, profile.quests[0].id);
+            // Every slot always has a next mission that a new player can be given.
+            for (int i = 0; i < 6; i++)
+            {
+                Quests.GetNext(profile, meta, i % 3);
+                Assert.DoesNotContain(null, profile.quests);
+            }
 
             // An achievement, a rank reward and a level-up reward.
             Achievement achievement = profile.achievements[0];
@@ -266,14 +274,26 @@ namespace Game.Tests
         }
     }
 
-    /// <summary>A new player's progress after the first battle, through the menus and the lobby stand-in's answers.</summary>
+    /// <summary>A new player's progress after the first battle, by the taps on the main menu, and what the lobby stand-in keeps.</summary>
     public class ProgressTests : StartFixture
     {
-        // The lobby answers in order: once the time it is asked for comes back, what was sent before is done.
-        void Sync()
+        GameServer server;
+        string id;
+
+        PlayerProfileData Kept()
         {
-            ClientSession.instance.Send(Quests.NOW);
-            GameWaits(Quests.NOW);
+            return server.ProfileOf(id);
+        }
+
+        void Begin(bool rival = false)
+        {
+            server = StartServer();
+            if (rival)
+            {
+                Login(server, "rival-device");
+            }
+            ReachMainMenu();
+            id = PlayerProfile.Instance.data.pub.id;
         }
 
         static void Login(GameServer server, string deviceId)
@@ -288,157 +308,175 @@ namespace Game.Tests
             client.ShutdownClient();
         }
 
-        [Fact]
-        public void FirstBattlesResultMovesMissionsAndAchievementsWhoseRewardsAreTakenOnceThenRankingSeasonAndBattleLog()
+        static ContainerMissionController Mission(int slot)
         {
-            GameServer server = StartServer();
-            ReachMainMenu();
-            RunFrames(300, true, () => PlayerProfile.IsLoaded);
-            ClientSession.instance.OnMessage += game.Add;
-            string id = PlayerProfile.Instance.data.pub.id;
-            Func<PlayerProfileData> kept = () => server.ProfileOf(id);
+            return UnityEngine.Object.FindObjectsOfType<ContainerMissionController>().SingleOrDefault(c => c.currentMissionID == slot);
+        }
 
-            // The tutorial battle's result, kept by the lobby: the first mission and achievement are done.
-            QuestProgress mission = kept().quests[0];
-            Assert.Equal("Q_WIN", mission.id);
-            Assert.True(mission.stages[0].completed);
-            Assert.Equal(1, mission.stages[1].conditions[0].value);
-            Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").completed);
-            Assert.Equal(6, kept().quests.Count(q => q != null));
+        [Fact]
+        public void MissionsRewardIsClaimedOnceTheNextIsBoughtWithGemsAndAnUnfinishedOneIsSkippedAfterItsTime()
+        {
+            Begin();
+            Assert.Equal("Q_WIN", Kept().quests[0].id);
+            Assert.True(Kept().quests[0].stages[0].completed);
 
-            // The missions panel: the first mission's reward is claimed once; skipping the wait for the next one costs
-            // more gems than the player has, so the no-gems panel shows instead.
-            GameObject missions = GameObject.Find("Missions").transform.Find("PanelMissions").gameObject;
-            missions.SetActive(true);
-            RunFrames(100, true, () => missions.GetComponentsInChildren<ContainerMissionController>().Length == 3);
-            ContainerMissionController first = missions.GetComponentsInChildren<ContainerMissionController>().Single(c => c.currentMissionID == 0);
-            Assert.True(first.buttonClaim.activeSelf && first.buttonClaim.GetComponent<UIButton>().isEnabled);
-            int gems = kept().gems;
-            first.Claim();
-            GameWaits(Model.Profile.LOADED);
-            RunFrames(10, true, () => false);
-            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, kept().gems);
-            Assert.True(kept().quests[0].locked);
-            Assert.False(first.buttonClaim.activeSelf);
-            Assert.True(first.container_paid_to_skip.activeSelf);
-            ClientSession.instance.Send(Quests.CLAIM, 0);
-            Sync();
-            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, kept().gems);
+            Tap("Button Missions");
+            RunFrames(100, true, () => Mission(2) != null);
+            int gems = Kept().gems;
+            UICamera.Click(Mission(0).buttonClaim);
+            RunFrames(300, true, () => Mission(0).container_paid_to_skip.activeSelf);
+            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems, Kept().gems);
+            Assert.False(Mission(0).buttonClaim.activeSelf);
 
-            string stamp = kept().quests[0].timestamp;
-            Assert.True(Quests.CostToGetNext(Lanes.Content.Parser, 0, kept(), DateTime.UtcNow) > kept().gems);
-            first.PayToSkip();
+            // The next mission comes after its time, or now for gems: without enough of them the no-gems panel shows.
+            UICamera.Click(Mission(0).container_paid_to_skip);
             Assert.True(DynamicPanelsController.Instance.panelNoGems.activeSelf);
-            Sync();
-            Assert.Equal(stamp, kept().quests[0].timestamp);
-            Assert.Equal("Q_WIN", kept().quests[0].id);
+            PlayerProfile.Instance.data.gems = Kept().gems = Quests.CostToGetNext(Lanes.Content.Parser, 0, Kept(), DateTime.UtcNow);
+            UICamera.Click(Mission(0).container_paid_to_skip);
+            RunFrames(300, true, () => Mission(0).buttonClaim.activeSelf);
+            Assert.NotEqual("Q_WIN", Kept().quests[0].id);
+            Assert.Equal(PlayerProfile.Instance.data.quests[0].id, Kept().quests[0].id);
+            Assert.Equal(0, Kept().gems);
+            Assert.DoesNotContain(null, Kept().quests);
 
-            // The achievements panel: the first win's reward is claimed once.
-            GameObject panel = GameObject.Find("Achievements").transform.Find("PanelAchievements").gameObject;
-            panel.SetActive(true);
-            RunFrames(10, true, () => panel.GetComponentsInChildren<AchievementWidgetController>(true).Any());
-            AchievementWidgetController achievement = panel.GetComponentsInChildren<AchievementWidgetController>(true).Single(w => w.name == "Achievement_001");
-            gems = kept().gems;
-            achievement.Claim();
-            GameWaits(Model.Profile.LOADED);
-            achievement.Claim();
-            Sync();
-            Assert.True(kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").claimed);
-            Assert.Equal(gems + Lanes.Content.Achievements["ACH_FIRST_WIN"].reward.gems, kept().gems);
+            // An unfinished mission is skipped once its time has passed and the skip is confirmed.
+            string skipped = Kept().quests[1].id;
+            PlayerProfile.Instance.data.quests[1].timestamp = Kept().quests[1].timestamp = StringDate.String(DateTime.UtcNow.AddHours(-25));
+            RunFrames(5, true, () => false);
+            UICamera.Click(Mission(1).buttonNextMission);
+            Tap("Missions/PanelMissions/PopupSkipMission/ButtonConfirm");
+            RunFrames(300, true, () => Kept().quests[1].id != skipped);
+            Assert.NotEqual(skipped, Kept().quests[1].id);
+            Assert.DoesNotContain(null, Kept().quests);
+        }
 
-            // The news feed's entry: its reward is taken when it is read, once; then it is no longer listed.
-            PopulateFeed feed = GameObject.Find("PanelFeeds").GetComponentsInChildren<PopulateFeed>(true).Single();
-            gems = kept().gems;
-            game.Clear();
-            feed.OpenURL();
-            Message feeds = GameWaits("FeedsRequest");
-            FeedList list = new FeedList();
-            list.ParseFromMessage(feeds);
-            Assert.Empty(list.feeds);
-            ClientSession.instance.Send("MarkAsRead", "FEED_WELCOME");
-            Sync();
-            Assert.Contains("FEED_WELCOME", kept().read_feeds);
-            Assert.Equal(gems + Lanes.Content.Feeds["FEED_WELCOME"].reward.gems, kept().gems);
+        [Fact]
+        public void FirstWinsAchievementIsClaimedOnce()
+        {
+            Begin();
+            Func<AchievementWidgetController> first = () => UnityEngine.Object.FindObjectsOfType<AchievementWidgetController>().SingleOrDefault(w => w.name == "Achievement_001");
+            Tap("Button Achievements");
+            RunFrames(10, true, () => first() != null);
+            int gems = Kept().gems;
+            UICamera.Click(first().claimButton);
+            RunFrames(300, true, () => !first().claimButton.activeSelf);
+            Assert.True(Kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").claimed);
+            Assert.Equal(gems + Lanes.Content.Achievements["ACH_FIRST_WIN"].reward.gems, Kept().gems);
+            Assert.Equal(Kept().gems, PlayerProfile.Instance.data.gems);
+        }
 
-            // A rank reached: its reward is given once.
-            kept().ranking_rewards[24].unlocked = true;
-            kept().initial_season_rank = 25;
-            gems = kept().gems;
-            ClientSession.instance.Send(Rank.CAN_CLAIM, 24);
-            Assert.True(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
-            ClientSession.instance.Send(Rank.CLAIM, 24);
-            ClientSession.instance.Send(Rank.CLAIM, 24);
-            ClientSession.instance.Send(Rank.CAN_CLAIM, 24);
-            Assert.False(GameWaits(Rank.CAN_CLAIM).GetBoolean(1));
-            Sync();
-            Assert.Equal(gems + Lanes.Content.RankStars["24"].instant_reward.gems, kept().gems);
+        [Fact]
+        public void LevelGainedShowsTheLevelUpPopupInTheWarLobbyWhichTakesItsRewardOnce()
+        {
+            Begin();
+            Kept().pub.xp = Lanes.Content.Parser.xp["1"].xp - Lanes.Content.Bundles["QUEST_SMALL"].xp;
+            int gems = Kept().gems;
+            Tap("Button Missions");
+            Assert.Equal("1", UnityEngine.Object.FindObjectOfType<XPcontroller>().xp_level.text);
+            RunFrames(100, true, () => Mission(0) != null);
+            UICamera.Click(Mission(0).buttonClaim);
+            RunFrames(300, true, () => PlayerProfile.Instance.data.xp_level_up);
 
-            // A level gained: the level-up popup shows and claims its reward, once.
-            foreach (PlayerProfileData p in new[] { kept(), PlayerProfile.Instance.data })
+            Tap("Button War Lobby");
+            GameObject popup = XPController.Instance.panelLevelUp;
+            Assert.True(popup.activeSelf);
+            Assert.Equal("2", popup.GetComponent<LevelUpXP>().value_new.text);
+            RunFrames(300, true, () => !Kept().xp_level_up);
+            Assert.Equal(gems + Lanes.Content.Bundles["QUEST_SMALL"].gems + Lanes.Content.Bundles["LEVEL_UP"].gems, Kept().gems);
+            Tap("LevelUp/PopupLevelUp/ButtonContinue");
+            Assert.False(popup.activeSelf);
+            Tap("Button Missions");
+            Tap("Button War Lobby");
+            Assert.False(popup.activeSelf);
+        }
+
+        [Fact]
+        public void RankingTabListsTheSeasonsPlayersAndARankReachedGivesItsRewardOnce()
+        {
+            Begin(true);
+            Tap("ButtonRanking");
+            TopRanking top = UnityEngine.Object.FindObjectOfType<TopRanking>();
+            RunFrames(300, true, () => top.GetComponentsInChildren<RankingSlot>().Count(r => !r.Cleared) == 2);
+            Assert.Equal(new[] { PlayerProfile.Instance.data.pub.username, "Rival" }.OrderBy(n => n), top.GetComponentsInChildren<RankingSlot>().Where(r => !r.Cleared).Select(r => r.profile.labelName.text).OrderBy(n => n));
+
+            RankingReward reward = UnityEngine.Object.FindObjectOfType<RankingReward>();
+            foreach (PlayerProfileData p in new[] { Kept(), PlayerProfile.Instance.data })
             {
-                p.pub.xp = 60;
-                p.xp_level_up = true;
-                p.xp_level_up_nlevels = 1;
+                p.ranking_rewards[24].unlocked = true;
             }
-            gems = kept().gems;
-            GameObject levelUp = GameObject.Find("LevelUp").transform.Find("PopupLevelUp").gameObject;
-            levelUp.SetActive(true);
-            Assert.True(levelUp.GetComponent<LevelUpXP>().panel_level_up.activeSelf);
-            Assert.Equal("2", levelUp.GetComponent<LevelUpXP>().value_new.text);
-            GameWaits(Model.Profile.LOADED);
-            ClientSession.instance.Send(Model.Profile.CLAIM_LEVEL_UP_REWARD);
-            Sync();
-            Assert.False(kept().xp_level_up);
-            Assert.Equal(gems + Lanes.Content.Bundles["LEVEL_UP"].gems, kept().gems);
+            Tap("Badge24");
+            RunFrames(100, true, () => reward.instant_reward_panel.activeSelf);
+            Assert.True(reward.claim_button.isEnabled);
+            int gems = Kept().gems;
+            int boxes = Kept().gachas.Count;
+            UICamera.Click(reward.claim_button.gameObject);
+            RunFrames(300, true, () => Kept().ranking_rewards[24].claimed);
+            Assert.False(reward.claim_button.gameObject.activeSelf);
+            Assert.Equal(gems + Lanes.Content.RankStars["24"].instant_reward.gems, Kept().gems);
+            Assert.Equal(boxes + 1, Kept().gachas.Count);
+            Assert.Equal(Kept().gachas.Count, PlayerProfile.Instance.data.gachas.Count);
+        }
 
-            // The leaderboard: the player among the profiles the lobby holds.
-            Login(server, "rival-device");
+        [Fact]
+        public void RivalsRowInTheRankingOpensTheirProfileWhoseBattleLogListsTheirBattles()
+        {
+            Begin(true);
+            ClientSession.instance.OnMessage += game.Add;
             ClientSession.instance.Send(Season.RANKING, 1L, 10L);
             RankingList ranking = new RankingList();
             ranking.ParseFromMessage(GameWaits(Season.RANKING));
-            Assert.Equal(2, ranking.entries.Count);
-            GameObject top = GameObject.Find("Ranking").transform.Find("PanelTopRanking").gameObject;
-            top.SetActive(true);
-            Func<RankingSlot> mine = () => top.GetComponentsInChildren<RankingSlot>().FirstOrDefault(r => r.isPlayer);
-            RunFrames(300, true, () => mine() != null);
-            Assert.Equal(ranking.entries.Single(e => e.pub.id == id).ranking.ToString(), mine().position.text);
-            Assert.Equal(2, top.GetComponentsInChildren<RankingSlot>().Count(r => !r.Cleared));
-            top.SetActive(false);
-
-            // The battle log lists the battles the lobby has seen.
+            string rival = ranking.entries.Single(e => e.pub.id != id).pub.id;
             BattleLog battle = new BattleLog();
-            battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = id, name = "Player" } } });
-            battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = "rival", name = "Rival" } } });
+            battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = rival, name = "Rival" } } });
+            battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = id, name = "Player" } } });
             server.RecordBattle(battle);
-            DynamicPanelsController.Instance.showPlayerBattleLog(id);
-            GameObject panelLog = DynamicPanelsController.Instance.panelBattleLog;
-            RunFrames(300, true, () => panelLog.GetComponentsInChildren<SlotBattleLog>(true).Any());
-            SlotBattleLog slot = panelLog.GetComponentsInChildren<SlotBattleLog>(true).Single();
-            Assert.Equal(1, slot.battleResult());
-            Assert.True(slot.base_victory.activeSelf);
-            Assert.Equal("Rival", slot.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text);
-            Assert.Equal("1", panelLog.GetComponent<PanelBattleLog>().victories.text);
 
-            // The season ends: its reward at the next check, then the end-of-season popups up to the new season's.
+            Tap("ButtonRanking");
+            Func<RankingSlot> row = () => UnityEngine.Object.FindObjectsOfType<RankingSlot>().FirstOrDefault(r => !r.Cleared && !r.isPlayer);
+            RunFrames(300, true, () => row() != null);
+            UICamera.Click(row().button.gameObject);
+            Tap("ButtonBattleLog");
+            GameObject panel = DynamicPanelsController.Instance.panelBattleLog;
+            RunFrames(300, true, () => panel.GetComponentsInChildren<SlotBattleLog>().Any());
+            SlotBattleLog slot = panel.GetComponentsInChildren<SlotBattleLog>().Single();
+            Assert.True(slot.base_victory.activeSelf);
+            Assert.Equal("Player", slot.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text);
+            Assert.Equal("1", panel.GetComponent<PanelBattleLog>().victories.text);
+        }
+
+        [Fact]
+        public void NewsFeedsRowGivesItsRewardOnceWhenTappedAndIsThenNoLongerListed()
+        {
+            Begin();
+            int gems = Kept().gems;
+            UICamera.Click(UnityEngine.Object.FindObjectOfType<PopulateFeed>().transform.Find("Button").gameObject);
+            RunFrames(300, true, () => UnityEngine.Object.FindObjectOfType<PopulateFeed>() == null);
+            Assert.Contains("FEED_WELCOME", Kept().read_feeds);
+            Assert.Equal(gems + Lanes.Content.Feeds["FEED_WELCOME"].reward.gems, Kept().gems);
+            Assert.Equal(Kept().gems, PlayerProfile.Instance.data.gems);
+            Assert.DoesNotContain(log, l => l.StartsWith("Coroutine couldn't be started"));
+        }
+
+        [Fact]
+        public void SeasonsEndGivesItsRewardAtTheNextStartWithTheEndOfSeasonPopupsUpToTheNewSeasons()
+        {
+            Begin();
             Assert.NotEqual(string.Empty, GameObject.Find("TimeToEndSeason").GetComponent<TimeToEndSeason>().label.text);
-            kept().season--;
-            kept().numBattles = 4;
-            kept().pub.rank = 12;
-            gems = kept().gems;
-            ClientSession.instance.Send(Model.Profile.CHECK_REWARD);
-            ClientSession.instance.Send(Model.Profile.REQUEST);
-            GameWaits(Model.Profile.LOADED);
-            Assert.True(PlayerProfile.Instance.data.new_season);
+            Kept().season--;
+            Kept().numBattles = 4;
+            Kept().pub.rank = 12;
+            int gems = Kept().gems;
+
+            typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            Host.Program.Start();
+            RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
             Assert.Equal(gems + Lanes.Content.Bundles["SEASON_REWARD_MID"].gems, PlayerProfile.Instance.data.gems);
             Assert.Equal(15, PlayerProfile.Instance.data.pub.rank);
-            GameObject endSeason = GameObject.Find("EndSeason");
-            endSeason.SetActive(false);
-            endSeason.SetActive(true);
-            GameObject newSeason = endSeason.GetComponent<EndSeasonController>().popup_new_season;
+            GameObject newSeason = GameObject.Find("EndSeason").GetComponent<EndSeasonController>().popup_new_season;
             RunFrames(3000, false, () => newSeason.activeSelf);
             Assert.True(newSeason.activeSelf);
-            Sync();
-            Assert.False(kept().new_season);
+            RunFrames(300, true, () => !Kept().new_season);
+            Assert.False(Kept().new_season);
         }
     }
 }
