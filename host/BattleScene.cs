@@ -35,9 +35,8 @@ namespace Host
             {
                 prefab.AddComponent<Animator>();
                 prefab.AddComponent<CapsuleCollider>();
-                GameObject agent = Point("Agent", prefab, Vector3.zero).gameObject;
-                agent.AddComponent<NavMeshAgent>();
-                agent.AddComponent<NavMeshObstacle>();
+                prefab.AddComponent<NavMeshAgent>();
+                prefab.AddComponent<NavMeshObstacle>();
                 prefab.AddComponent<MinionView>();
                 prefab.AddComponent<CharacterUI>().anchorPoint = Point("Anchor", prefab, Vector3.zero);
                 prefab.AddComponent<HintViewer>();
@@ -97,15 +96,16 @@ namespace Host
         }
 
         /// <summary>
-        /// The camera looking down on the field, which turns a tap on the field into the lane tapped (the lanes'
-        /// tap areas), and the lane markers that LaneSelectionController shows.
+        /// The camera looking at the field from above one side, at the angle that CameraController turns it through,
+        /// which turns a tap on the field into the lane tapped (the lanes' tap areas), and the lane markers that
+        /// LaneSelectionController shows.
         /// </summary>
         static void BuildView(GameObject level)
         {
             GameObject view = Inactive("Main Camera", null);
             view.tag = "MainCamera";
-            view.transform.position = new Vector3(0f, 150f, 0f);
-            view.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            view.transform.position = new Vector3(0f, 100f, -100f);
+            view.transform.LookAt(Vector3.zero);
             view.AddComponent<Camera>().cullingMask = ~(1 << LayerMask.NameToLayer("Ui menus"));
             view.AddComponent<AudioListener>();
             CameraController camera = view.AddComponent<CameraController>();

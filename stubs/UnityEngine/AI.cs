@@ -1,4 +1,4 @@
-// Stand-in for Unity's navigation: an agent walks straight to its destination at its speed, one frame at a time; the whole ground is open navmesh.
+// Stand-in for Unity's navigation: an agent walks straight to its destination at its speed, one frame at a time; the whole ground is open navmesh, and a point that is not a number lies on none, so an agent refuses it as a destination or a warp.
 namespace UnityEngine.AI
 {
     public class NavMeshAgent : Behaviour
@@ -20,6 +20,7 @@ namespace UnityEngine.AI
 
         public bool SetDestination(Vector3 target)
         {
+            if (!OnNavMesh(target)) return false;
             destinationValue = target;
             hasPath = true;
             return true;
@@ -27,12 +28,18 @@ namespace UnityEngine.AI
 
         public bool Warp(Vector3 newPosition)
         {
+            if (!OnNavMesh(newPosition)) return false;
             transform.position = newPosition;
             hasPath = false;
             return true;
         }
 
         public void ResetPath() { hasPath = false; }
+
+        static bool OnNavMesh(Vector3 point)
+        {
+            return !float.IsNaN(point.x) && !float.IsNaN(point.y) && !float.IsNaN(point.z);
+        }
 
         internal void Move()
         {

@@ -79,10 +79,15 @@ namespace Game.Tests
             GameManager game = GameManager.Instance;
             Assert.NotNull(game.GetComponent<LocalGameClient>());
 
+            bool lost = false;
             for (int i = 0; i < 20000 && !game.IsFinished; i++)
+            {
                 EngineLoop.RunFrame();
+                lost |= UnityEngine.Object.FindObjectsOfType<UnityEngine.AI.NavMeshAgent>().Any(a => float.IsNaN(a.transform.position.x));
+            }
 
             Assert.True(game.IsFinished);
+            Assert.False(lost, "a unit's view left the field");
             Simulation simulation = game.GetSimulation();
             Assert.Equal(mode, simulation.GameMode);
             List<Common.GameObject> leaders = simulation.GetObjectsByType(GameObjectType.Invoker).ToList();

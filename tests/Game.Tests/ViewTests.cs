@@ -71,15 +71,18 @@ namespace Game.Tests
             Assert.Null(Hero(game, UnitType.Unit1));
 
             Host.BattlePlayer.TapHero(UnitType.Unit1);
-            Host.BattlePlayer.TapLane(1);
+            Host.BattlePlayer.TapLane(0);
             RunFrames(10, () => Hero(game, UnitType.Unit1) != null);
 
             Common.GameObject hero = Hero(game, UnitType.Unit1);
             Assert.NotNull(hero);
-            Assert.Equal(1, Host.BattlePlayer.ViewLane(hero.lane));
-            Assert.Equal(1, UnityEngine.Object.FindObjectOfType<LaneSelectionController>().SelectedLane);
-            Assert.NotNull(CoreGame.GameUtils.FindUnityGameObject(hero.gameObjectId).GetComponent<MinionView>());
+            Assert.Equal(0, Host.BattlePlayer.ViewLane(hero.lane));
+            Assert.Equal(0, UnityEngine.Object.FindObjectOfType<LaneSelectionController>().SelectedLane);
+            GameObject view = CoreGame.GameUtils.FindUnityGameObject(hero.gameObjectId);
+            Assert.NotNull(view.GetComponent<MinionView>());
             RunFrames(30, () => false);
+            float modelX = CoreGame.GameUtils.GetPosition(game.Globals, hero.posx, hero.lane).x;
+            Assert.InRange(view.transform.position.x, modelX - 1f, modelX + 1f);
             Assert.Equal(hero.health / hero.Stats.hp, Host.BattlePlayer.HeroButton(UnitType.Unit1).GetComponentInChildren<UISlider>().value, 3);
             UISlider leader = GameObject.Find("PlayerHealth").GetComponentInChildren<UISlider>();
             Common.GameObject invoker = game.GetPlayerInvoker();
