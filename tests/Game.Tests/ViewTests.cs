@@ -90,6 +90,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ManaBarsFillOneAfterTheOtherAsTheLeadersManaGrows()
+        {
+            GameManager game = StartBattle();
+            RunFrames(300, () => GameManager.GetMana(game.GetPlayerInvoker()) > 1.5f);
+            RunFrames(1, () => false);
+
+            float mana = GameManager.GetMana(game.GetPlayerInvoker());
+            int[] widths = UnityEngine.Object.FindObjectsOfType<Hud_ManaBar>().OrderBy(b => b.manaID).Select(b => b.manaBar.width).ToArray();
+            Assert.Equal(100, widths[0]);
+            Assert.InRange(widths[1], (int)((mana - 1f) * 100f) - 2, (int)((mana - 1f) * 100f));
+            Assert.True(widths[2] <= 2 && widths[3] <= 2);
+        }
+
+        [Fact]
         public void PowerupTappedWithTooLittleManaIsRefusedAndChangesNothing()
         {
             GameManager game = StartBattle();

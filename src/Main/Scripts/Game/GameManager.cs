@@ -355,7 +355,7 @@ public class GameManager : MonoBehaviour {
 
     public float GetPlayerMana()
     {
-        return 9999;
+        return GetMana(GetPlayerInvoker());
     }
 
     public static float GetMana(Common.GameObject invoker)
