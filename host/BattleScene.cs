@@ -141,8 +141,9 @@ namespace Host
 
         /// <summary>
         /// The battle HUD: a deploy button per hero (with its health and shield bar), the powerup button, the mana
-        /// bars, the leaders' health bars, the time and scores, the surrender button with its popup, the feedback on
-        /// taps, the result screen and the connection error panel.
+        /// bars, the leaders' health bars, the time and scores, the surrender button with its popup, the quick chat
+        /// (its button, a button per message and the two bubbles), the feedback on taps, the result screen and the
+        /// connection error panel.
         /// </summary>
         static void BuildHud()
         {
@@ -217,6 +218,15 @@ namespace Host
             GameObject chat = Inactive("Chat", game);
             ChatManager chatManager = chat.AddComponent<ChatManager>();
             chatManager.options = Inactive("Options", chat);
+            for (int i = 0; i < QuickChatMessages; i++)
+            {
+                UIButton say = Button("Option" + i, chatManager.options, null);
+                ChatOption option = say.gameObject.AddComponent<ChatOption>();
+                option.chatManager = chatManager;
+                option.messageId = i;
+                EventDelegate.Add(say.onClick, option.Say);
+            }
+            Button("Button Chat", chat, chatManager.ToggleOptions);
             chatManager.userMessage = ChatBubble("UserMessage", chat);
             chatManager.oppMessage = ChatBubble("OppMessage", chat);
             chat.SetActive(true);

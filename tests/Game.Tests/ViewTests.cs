@@ -137,8 +137,8 @@ namespace Game.Tests
         {
             StartBattle();
             ChatManager chat = UnityEngine.Object.FindObjectOfType<ChatManager>();
-            chat.ToggleOptions();
-            chat.Say(2);
+            UICamera.Click(GameObject.Find("Button Chat"));
+            UICamera.Click(chat.options.transform.Find("Option2").gameObject);
             RunFrames(5, () => false);
 
             Assert.False(chat.options.activeSelf);
