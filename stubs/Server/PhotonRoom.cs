@@ -142,10 +142,9 @@ namespace LanesServer
                     Broadcast(m);
                     break;
                 case "DevelopmentKill":
-                    Common.GameObject killed = battle == null || finished ? null : battle.simulation.GetObjects().FirstOrDefault(o => o.gameObjectId == m.GetInt(0));
-                    if (killed != null)
+                    if (battle != null && !finished)
                     {
-                        GameUtils.OnUnitDied(new AttackContext(null, killed, battle.simulation, new HitParams()));
+                        battle.Kill(m.GetInt(0));
                     }
                     break;
                 case "Surrender":

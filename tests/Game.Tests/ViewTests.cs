@@ -163,6 +163,20 @@ namespace Game.Tests
             Assert.False(result.matchResult.victory.activeSelf);
         }
 
+        [Fact]
+        public void DebugPanelsWinEndsABattlePlayedOnTheDeviceAsAVictory()
+        {
+            GameManager game = StartBattle();
+            ResultScreen result = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+
+            SROptions.Current.WinMatch();
+            RunFrames(300, () => result.resultContainer.activeSelf);
+
+            Assert.True(game.IsFinished);
+            Assert.Equal(game.GetPlayerTeam(), game.GameResult.winner);
+            Assert.True(result.matchResult.victory.activeSelf);
+        }
+
         [Theory]
         [InlineData(true, 1)]
         [InlineData(false, 1)]

@@ -70,6 +70,10 @@ public class LocalGameClient : MonoBehaviour, GameClient
                 timeScale = m.GetFloat(0);
                 Reply(m);
                 break;
+            case "DevelopmentKill":
+                if (running)
+                    battle.Kill(m.GetInt(0));
+                break;
             case "Surrender":
                 Reply(Message.Create("Surrender", player.GetUserId()));
                 if (running)
@@ -170,6 +174,14 @@ public class LocalGameClient : MonoBehaviour, GameClient
                 return;
             }
             simulation.InjectInput(command);
+        }
+
+        /// <summary>The debug panel's kill of an object of the battle.</summary>
+        public void Kill(int gameObjectId)
+        {
+            Common.GameObject killed = simulation.GetObjects().FirstOrDefault(o => o.gameObjectId == gameObjectId);
+            if (killed != null)
+                GameUtils.OnUnitDied(new AttackContext(null, killed, simulation, new HitParams()));
         }
 
         /// <summary>Plays one frame; true once the battle is over.</summary>
