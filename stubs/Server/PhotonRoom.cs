@@ -14,7 +14,6 @@ namespace LanesServer
 {
     class PhotonRoom
     {
-        const int BOT_ID = 100;
         const int PING_TICKS = 30;
 
         readonly GameServer lobby;
@@ -182,7 +181,8 @@ namespace LanesServer
             if (withBot)
             {
                 bool victim = Bot.ShouldFightAgainstVictimBot(members[0].GetProfile(), metaContent);
-                bot = gameMode.CreateBot(metaContent, BOT_ID, random.Next(), PlayerTeam.Blue, players.ToArray(), victim, config);
+                // The bot's connection id becomes its leader's object id: it stays below the ids the simulation gives units.
+                bot = gameMode.CreateBot(metaContent, members.Count + 1, random.Next(), PlayerTeam.Blue, players.ToArray(), victim, config);
                 players.Add(bot);
             }
             PhotonServer.Log("battle in " + Id + ": " + mode + " on " + config.sceneId + " between " + string.Join(", ", players.Select(p => p.GetUserId())));

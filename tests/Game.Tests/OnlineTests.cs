@@ -42,9 +42,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MatchMakingPairsTwoPlayersInOneRoomWhereEachGetsTheGameStartInfoAndSeesTheOthersDeploys()
+        public void MatchMakingPairsTwoPlayersInOneRoomWhereEachSeesTheOthersDeploysAndBothSeeTheEnd()
         {
-            GameServer server = StartServers();
+            GameServer server = StartServers(ShortBattles());
             ReachMainMenu();
             Assert.Equal(photon.Address, PhotonBaseClient.MasterAddress);
             PlayerProfileData mine = PlayerProfile.Instance.data;
@@ -80,6 +80,17 @@ namespace Game.Tests
             Func<bool> enemyHero = () => GameManager.Instance.GetSimulation().GetObjectsByType(Common.GameObjectType.Unit, GameManager.Instance.GetEnemyTeam()).Any(u => u.unitType == Common.UnitType.Unit1);
             RunFrames(300, true, () => other.Service() && enemyHero());
             Assert.True(enemyHero());
+
+            // The host's player taps the result screen's Continue.
+            ResultScreen result = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+            RunFrames(600, true, () => other.Service() && result.resultContainer.activeInHierarchy);
+            Assert.True(result.resultContainer.activeInHierarchy);
+            Common.PlayerTeam winner = GameManager.Instance.GameResult.winner;
+            RunFrames(900, true, () => other.Service() && SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+            GameResult theirResult = new GameResult();
+            theirResult.ParseFromMessage(other.Received("GameFinished"));
+            Assert.Equal(winner, theirResult.winner);
         }
 
         [Fact]
@@ -123,17 +134,10 @@ namespace Game.Tests
         [Fact]
         public void APlayerWhoAsksForABotPlaysTheServersBotToTheEndAndTheServerKeepsTheResult()
         {
-            string content = Path.Combine(data, "content");
-            Directory.CreateDirectory(content);
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content")))
-            {
-                File.Copy(file, Path.Combine(content, Path.GetFileName(file)));
-            }
-            string core = Path.Combine(content, "content.tsv");
-            File.WriteAllText(core, File.ReadAllText(core).Replace("MAX_GAME_DURATION_SECONDS\t180", "MAX_GAME_DURATION_SECONDS\t10"));
-            GameServer server = StartServers(content);
+            GameServer server = StartServers(ShortBattles());
             ReachMainMenu();
             string me = PlayerProfile.Instance.data.pub.id;
+            int played = server.ProfileOf(me).numBattles;
             List<string> heroes = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes.ToList();
             Func<string, int> timesUsed = hero => server.ProfileOf(me).units.Union(server.ProfileOf(me).totem_units).First(u => u.name == hero).times_used;
             List<int> usedBefore = heroes.Select(timesUsed).ToList();
@@ -154,6 +158,10 @@ namespace Game.Tests
             Assert.Contains(log, l => l.StartsWith("Launching fight on level") && l.Contains("RoomId=" + me + "@"));
             Assert.Equal(2, GameManager.Instance.gameInfo.playersConfig.Count);
             Assert.Equal(usedBefore.Select(n => n + 1), heroes.Select(timesUsed));
+            Assert.Equal(played + 1, server.ProfileOf(me).numBattles);
+            // A leader's object id is its player's connection id: the bot's stays below every unit's.
+            Assert.True(GameManager.Instance.gameInfo.playersConfig.Max(p => p.connection.id)
+                < GameManager.Instance.GetSimulation().GetObjects().Where(o => o.type != Common.GameObjectType.Invoker).Select(o => o.gameObjectId).DefaultIfEmpty(int.MaxValue).Min());
             using (Lobby other = new Lobby(server, "other-device"))
             {
                 other.Send(Message.Create(Model.BattleLog.LIST, me));
@@ -200,6 +208,20 @@ namespace Game.Tests
             Assert.Null(GameObject.Find("PanelCampaign"));
             Assert.Equal(Common.EGameMode.Ranked, GameManager.NextGameMode);
             Assert.NotNull(GameObject.Find("WaitingOpponentPanel"));
+        }
+
+        /// <summary>The content with battles of ten seconds, for the server stand-in.</summary>
+        string ShortBattles()
+        {
+            string content = Path.Combine(data, "content");
+            Directory.CreateDirectory(content);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content")))
+            {
+                File.Copy(file, Path.Combine(content, Path.GetFileName(file)));
+            }
+            string core = Path.Combine(content, "content.tsv");
+            File.WriteAllText(core, File.ReadAllText(core).Replace("MAX_GAME_DURATION_SECONDS\t180", "MAX_GAME_DURATION_SECONDS\t10"));
+            return content;
         }
 
         /// <summary>Opens the campaign map from the war lobby's PLAY; the button of a mission once the mission shows its status.</summary>

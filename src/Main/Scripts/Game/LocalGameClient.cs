@@ -128,7 +128,8 @@ public class LocalGameClient : MonoBehaviour, GameClient
 
     /// <summary>
     /// The server's part of one battle, as the game server plays it: the simulation with the game's rules, the
-    /// players' commands (a chat message echoed to all), the state sent every few frames and the profiles' update.
+    /// players' commands (a chat message echoed to all), the state sent every few frames and the profiles' update
+    /// (the battle counted, and the game mode's result).
     /// </summary>
     public class Battle
     {
@@ -207,6 +208,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
 
         public void UpdateProfile(PlayerProfileData profile, PlayerTeam team, PlayerTeam winner, MetaContentParser metaContent)
         {
+            profile.numBattles++;
             if (winner == team)
                 gameMode.UpdateWinnerProfile(profile, metaContent, simulation, team);
             else if (winner == PlayerTeam.None)
