@@ -143,7 +143,7 @@ namespace Host
         /// The battle HUD: a deploy button per hero (with its health and shield bar), the powerup button, the mana
         /// bars, the leaders' health bars, the time and scores, the surrender button with its popup, the quick chat
         /// (its button, a button per message and the two bubbles), the feedback on taps, the result screen and the
-        /// connection error panel.
+        /// connection error panel (its Restart, and the popups that offer to reconnect or to restart).
         /// </summary>
         static void BuildHud()
         {
@@ -244,11 +244,13 @@ namespace Host
             Hud_ErrorPanel errorPanel = errors.AddComponent<Hud_ErrorPanel>();
             errorPanel.errorTitle = Widget<UILabel>("Title", errors);
             errorPanel.errorLabel = Widget<UILabel>("Text", errors);
-            errorPanel.restartButton = Button("Restart", errors, null);
+            errorPanel.restartButton = Button("Restart", errors, errorPanel.OnRestartClick);
             errorPanel.labelButton = Widget<UILabel>("Label", errorPanel.restartButton.gameObject);
             errorPanel.restartLabel = Widget<UILabel>("RestartLabel", errors);
             errorPanel.panelReconnect = Inactive("PanelReconnect", hud);
+            Button("Reconnect", errorPanel.panelReconnect, errorPanel.OnReconnectClick);
             errorPanel.panelNoReconnect = Inactive("PanelNoReconnect", hud);
+            Button("Restart", errorPanel.panelNoReconnect, errorPanel.OnRestartClick);
             errorPanel.panelPermissions = Inactive("PanelPermissions", hud);
             errors.SetActive(true);
             hud.SetActive(true);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using game;
 using Lanes;
 using Lanes.MiniJSON;
@@ -14,6 +15,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 using ConnectionProtocol = ExitGames.Client.Photon.ConnectionProtocol;
+using LoadBalancingClient = ExitGames.Client.Photon.LoadBalancing.LoadBalancingClient;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Game.Tests
@@ -113,9 +115,7 @@ namespace Game.Tests
                 RunFrames(600, true, () => other.Service() && started && GameManager.Instance.GetSimulation().GetFrame() > 60);
                 Assert.True(started);
 
-                PhotonGameClient client = GameManager.Instance.GetComponent<PhotonGameClient>();
-                client.Disconnect();
-                client.Reconnect(0);
+                DropConnection(GameManager.Instance.GetComponent<PhotonGameClient>());
                 RunFrames(300, true, () => other.Service() && restored);
             }
             finally
@@ -125,10 +125,36 @@ namespace Game.Tests
             }
 
             Assert.True(restored);
+            Assert.Contains(log, l => l.StartsWith("Reconnecting to battle, room=Room1"));
             Assert.Equal("Room1", GameManager.Instance.GetComponent<PhotonGameClient>().ConnectedRoomId);
-            Assert.True(GameManager.Instance.GetSimulation().GetFrame() > 60);
             Assert.Equal(PlayerProfile.Instance.data.pub.id, other.Received("UserLeft").GetString(0));
+            int frame = GameManager.Instance.GetSimulation().GetFrame();
+            RunFrames(30, true, () => false);
+            Assert.True(GameManager.Instance.GetSimulation().GetFrame() > frame);
             Assert.False(GameManager.Instance.IsFinished);
+            Assert.Null(GameObject.Find("ErrorPanel"));
+        }
+
+        [Fact]
+        public void TheErrorPanelsRestartAfterTheLobbyIsLostInABattleGoesBackToTheStart()
+        {
+            GameServer server = StartServer();
+            Host.Program.Start();
+            RunFrames(600, true, () => SceneManager.GetActiveScene().name == "Battle_castles" && GameManager.Instance.GetSimulation() != null);
+            server.Stop();
+            Func<GameObject> restart = () => GameObject.Find("ErrorPanel") == null ? null : GameObject.Find("ErrorPanel").transform.Find("Restart").gameObject;
+            RunFrames(300, true, () => restart() != null);
+
+            UICamera.Click(restart());
+            RunFrames(30, true, () => SceneManager.GetActiveScene().name == "GameFlow");
+            Assert.Equal("GameFlow", SceneManager.GetActiveScene().name);
+        }
+
+        /// <summary>Breaks this device's connection to the Photon server under the game, as a failing network does.</summary>
+        static void DropConnection(PhotonBaseClient client)
+        {
+            object connection = typeof(PhotonBaseClient).GetField("connection", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client);
+            ((TcpClient)typeof(LoadBalancingClient).GetField("socket", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(connection)).Close();
         }
 
         [Fact]

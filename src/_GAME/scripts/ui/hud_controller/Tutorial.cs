@@ -63,7 +63,7 @@ public class Tutorial : MonoBehaviour {
 	}
 
 	void OnConnectionError(string message) {
-		Tutorial.ErrorDuringTutorial = true;
+		Tutorial.ErrorDuringTutorial = Running;
 		Destroy(gameObject);
 	}
 
