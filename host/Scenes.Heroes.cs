@@ -37,8 +37,7 @@ namespace Host
             BuildGemsButtons();
             BuildHeroProfile();
             BuildEditTeam();
-            BuildShop();
-            BuildGacha();
+            BuildShop(BuildGacha());
             BuildInventory();
         }
 
@@ -84,6 +83,7 @@ namespace Host
         static void BuildHeroProfile()
         {
             GameObject root = Inactive("PanelProfileHero", null);
+            header.panelProfileHero = root;
             PanelProfileHeroManager manager = root.AddComponent<PanelProfileHeroManager>();
             manager.panelHeader = Child("Header", root);
             manager.panelLocked = Inactive("PanelLocked", root);
@@ -146,6 +146,38 @@ namespace Host
             powerup.buttonLevelup = Button("ButtonLevelUp", powerup.containerUpgrade, powerup, "OnButtonUpgradePressed").gameObject;
             ability.SetActive(true);
             BuildSponsoredProfile(manager.panelSponsoredProfile, level.stats_prefab);
+            BuildLockedProfile(manager.panelLocked);
+        }
+
+        // A locked hero's profile: its name, rarity and token, the token that unlocks it, and its icons.
+        static void BuildLockedProfile(GameObject panel)
+        {
+            PanelHeroLocked locked = panel.AddComponent<PanelHeroLocked>();
+            locked.unit_name = Widget<UILabel>("Name", panel);
+            locked.rarity = Widget<UILabel>("Rarity", panel);
+            locked.token_icon = Widget<UISprite>("TokenIcon", panel);
+            locked.body_req_parent = Widget<UILabel>("Requirement", panel).gameObject;
+            locked.navigationInfoButton = Child("ButtonInfo", panel);
+            locked.scrollViewIcons = Inactive("Icons", panel);
+            locked.scrollViewIcons.AddComponent<UIScrollView>();
+            FillGridIconsDescHero icons = locked.scrollViewIcons.AddComponent<FillGridIconsDescHero>();
+            icons.gridIcons = Widget<UIGrid>("Grid", locked.scrollViewIcons);
+            icons.element = HeroIcon("Element", icons.gridIcons.gameObject);
+            icons.category = HeroIcon("Category", icons.gridIcons.gameObject);
+            icons.magic = HeroIcon("Magic", icons.gridIcons.gameObject);
+            icons.antimagic = HeroIcon("AntiMagic", icons.gridIcons.gameObject);
+            icons.piercing = HeroIcon("Piercing", icons.gridIcons.gameObject);
+            icons.powerup = HeroIcon("Powerup", icons.gridIcons.gameObject);
+            Widget<UITexture>("Icon", icons.powerup);
+            icons.powerup_base = Child("Base", icons.powerup);
+            icons.auto = HeroIcon("Auto", icons.gridIcons.gameObject);
+        }
+
+        static GameObject HeroIcon(string name, GameObject parent)
+        {
+            GameObject icon = Widget<UISprite>(name, parent).gameObject;
+            Widget<UILabel>("Label", icon);
+            return icon;
         }
 
         // A sponsored hero's profile: its stats and ability, and the button that plays a video ad to try it.
@@ -170,7 +202,7 @@ namespace Host
 
         static void BuildEditTeam()
         {
-            GameObject panel = Inactive("PanelEditTeam", null);
+            GameObject panel = Inactive("PanelEditTeam", TabPanel("Heroes"));
             PanelEditTeam team = panel.AddComponent<PanelEditTeam>();
             team.Container_Height = Widget<UIWidget>("ContainerHeight", panel);
             team.HeroCardPrefab = Resources.Load<GameObject>(HeroPrefabs + "/HeroCard");
@@ -181,17 +213,20 @@ namespace Host
             team.grid_titans = Widget<UIGrid>("Line Titans", team.table.gameObject);
             team.teamSlots = Child("TeamSlots", panel);
             team.grid_team = Widget<UIGrid>("GridTeam", team.teamSlots);
+            panel.SetActive(true);
         }
 
-        static void BuildShop()
+        // The box shop in the Shop tab; its altar button opens the gacha panel, which the header's back button leaves.
+        static void BuildShop(GameObject altar)
         {
-            GameObject panel = Inactive("PanelShop", null);
+            GameObject panel = Inactive("Shop", TabPanel("Shop"));
             ShopController shop = panel.AddComponent<ShopController>();
             shop.ScrollTabs = Widget<UIScrollView>("ScrollTabs", panel);
             shop.grid_items = Widget<UIGrid>("GridItems", shop.ScrollTabs.gameObject);
             shop.gridGems = Child("GridGems", shop.ScrollTabs.gameObject).transform;
             shop.shop_button_prefab = Resources.Load<GameObject>(HeroPrefabs + "/ShopButton");
-            shop.panelAltar = Child("PanelAltar", panel);
+            shop.panelAltar = altar;
+            Button("ButtonAltar", panel, shop, "OnButtonGoToAltar");
             GameObject popup = Child("ShopItemPopup", panel);
             shop.shopItemCtrl = popup.AddComponent<ShopItemCtrl>();
             shop.shopItemCtrl.box_icon = Widget<UISprite>("BoxIcon", popup);
@@ -199,9 +234,10 @@ namespace Host
             shop.shopItemCtrl.description = Widget<UILabel>("Description", popup);
             shop.shopItemCtrl.cost = Widget<UILabel>("Cost", popup);
             Button("ButtonBuy", popup, shop.shopItemCtrl, "OnButtonBuy");
+            panel.SetActive(true);
         }
 
-        static void BuildGacha()
+        static GameObject BuildGacha()
         {
             GameObject panel = Inactive("PanelGatcha", null);
             GameObject altar = Child("Gatcha3D", panel);
@@ -233,12 +269,14 @@ namespace Host
             {
                 gacha.rewardAnchors[i] = Child("RewardAnchor" + i, panel).transform;
             }
+            return panel;
         }
 
         // The inventory's materials and tokens, each dragged onto the wish list to make it the wish.
         static void BuildInventory()
         {
             GameObject panel = Inactive("PanelInventory", null);
+            HeaderButton("Button Inventory", panel);
             StorageController storage = panel.AddComponent<StorageController>();
             storage.grid = Widget<UIGrid>("Grid", panel).gameObject;
             storage.materialItem = Resources.Load<GameObject>(HeroPrefabs + "/InventoryMaterial");
@@ -269,9 +307,35 @@ namespace Host
             wish.materialSprite = Widget<UISprite>("Icon", wish.materialGameObject);
             wish.tokenGameObject = Child("Token", wishlist);
             wish.tokenSprite = Widget<UISprite>("Icon", wish.tokenGameObject);
+            BuildStickers(panel);
         }
 
-        // The prefabs these menus instantiate: a hero card of the team editor and a box button of the shop.
+        // The inventory's album of hero cards by tier, each card opening its hero's profile.
+        static void BuildStickers(GameObject inventory)
+        {
+            GameObject album = Inactive("Stickers", inventory);
+            StickersController stickers = album.AddComponent<StickersController>();
+            stickers.cardPrefab = Resources.Load<GameObject>(HeroPrefabs + "/StickerCard");
+            stickers.scrollView = Widget<UIScrollView>("Scroll", album);
+            stickers.table = Widget<UITable>("Table", stickers.scrollView.gameObject);
+            stickers.invokers = StickerLine("Line Totems", stickers.table.gameObject);
+            stickers.heroes = StickerLine("Line Heroes", stickers.table.gameObject);
+            stickers.titans = StickerLine("Line Titans", stickers.table.gameObject);
+            album.SetActive(true);
+        }
+
+        static UnitCategoryData StickerLine(string name, GameObject parent)
+        {
+            GameObject line = Child(name, parent);
+            return new UnitCategoryData
+            {
+                grid = Widget<UIGrid>("Grid", line).gameObject,
+                amount = new CurrentMaxLabel { current = Widget<UILabel>("Current", line), max = Widget<UILabel>("Max", line) }
+            };
+        }
+
+        // The prefabs these menus instantiate: a hero card of the team editor and of the album, a box button of the shop
+        // and the inventory's piles.
         static void BuildHeroPrefab(GameObject prefab)
         {
             switch (prefab.name)
@@ -301,6 +365,21 @@ namespace Host
                     card.card_background = HeroChildren("Background", 2, prefab);
                     card.frame_rarity = HeroChildren("Frame", 4, prefab);
                     card.sponsored_background = HeroChildren("Sponsored", 3, prefab);
+                    break;
+                case "StickerCard":
+                    prefab.AddComponent<BoxCollider>();
+                    CardController sticker = prefab.AddComponent<CardController>();
+                    sticker.avatar = Widget<UISprite>("Avatar", prefab);
+                    sticker.locked = Child("Locked", prefab);
+                    sticker.notification = Child("Notification", prefab);
+                    sticker.new_notification = Child("New", prefab);
+                    sticker.readyEffect = Child("Ready", prefab);
+                    sticker.colors = HeroChildren("Color", 4, prefab);
+                    sticker.labelMaxLevel = Widget<UILabel>("MaxLevel", prefab);
+                    sticker.levelValue = Widget<UILabel>("Level", prefab);
+                    sticker.bar_fill = Widget<UISprite>("Fill", prefab);
+                    sticker.atlasBW = Widget<UIAtlas>("AtlasBW", prefab);
+                    sticker.atlasColor = Widget<UIAtlas>("AtlasColor", prefab);
                     break;
                 case "HeroStat":
                     prefab.AddComponent<UILabel>();

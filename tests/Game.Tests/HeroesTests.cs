@@ -22,7 +22,8 @@ namespace Game.Tests
             PlayerProfileData kept = server.ProfileOf(mine.pub.id);
             int boxes = mine.gachas.Count;
 
-            ShopController shop = Open<ShopController>("PanelShop");
+            Tap("ButtonShop");
+            ShopController shop = Object.FindObjectOfType<ShopController>();
             ShopButtonCtrl silver = shop.GetComponentsInChildren<ShopButtonCtrl>().First(b => b.id == "SHOP_SILVER");
             GameObject buy = shop.shopItemCtrl.transform.Find("ButtonBuy").gameObject;
             mine.gems = kept.gems = 10;
@@ -41,7 +42,8 @@ namespace Game.Tests
             Assert.Equal("BOX_SILVER", mine.gachas.Last().type);
             Assert.Equal(boxes + 1, kept.gachas.Count);
 
-            GachaController gacha = Open<GachaController>("PanelGatcha");
+            Tap("ButtonAltar");
+            GachaController gacha = Object.FindObjectOfType<GachaController>();
             int items = Items(mine);
             GameObject box = gacha.gatchaBoxDragDrop.gameObject;
             box.SendMessage("OnDragStart");
@@ -77,27 +79,38 @@ namespace Game.Tests
             PlayerProfileData kept = server.ProfileOf(mine.pub.id);
             string newcomer = mine.units.First(u => u.level == 0 && Model.Unit.GetTier(u.name, Lanes.Content.Parser) == Model.Unit.Tier.Champion).name;
             string locked = mine.units.First(u => u.level == 0 && u.name != newcomer && Model.Unit.GetTier(u.name, Lanes.Content.Parser) == Model.Unit.Tier.Champion).name;
-            Model.Unit.FindUnit(newcomer, mine).level = Model.Unit.FindUnit(newcomer, kept).level = 1;
+            Model.Unit.UnlockUnit(newcomer, mine, Lanes.Content.Parser);
+            Model.Unit.UnlockUnit(newcomer, kept, Lanes.Content.Parser);
             string leaving = mine.armies[mine.currentArmy].heroes[1];
 
-            PanelEditTeam team = Open<PanelEditTeam>("PanelEditTeam");
+            Tap("ButtonHeroes");
+            PanelEditTeam team = Object.FindObjectOfType<PanelEditTeam>();
+            Assert.DoesNotContain(team.cardsPool, c => Lanes.Content.UnitsData[c.name].disabled);
             Drag(Card(team, locked), Card(team, leaving));
             Assert.False(Card(team, locked).isInTeam);
             Drag(Card(team, newcomer), Card(team, leaving));
             Assert.True(Card(team, newcomer).isInTeam);
             Assert.False(Card(team, leaving).isInTeam);
-            team.gameObject.SetActive(false);
 
+            Tap("Button Inventory");
             Assert.Equal(newcomer, mine.armies[mine.currentArmy].heroes[1]);
             RunFrames(100, true, () => kept.armies[kept.currentArmy].heroes[1] == newcomer);
 
-            StorageController storage = Open<StorageController>("PanelInventory");
+            StorageController storage = Object.FindObjectOfType<StorageController>();
             string fire = Lanes.Content.Materials["FireMat"].icon;
             WishController wish = storage.GetComponentInChildren<WishController>();
             Drag(storage.grid.GetComponentsInChildren<InventoryItem>().First(i => i.ItemName() == fire), wish);
             Assert.True(wish.materialGameObject.activeSelf);
             RunFrames(100, true, () => kept.pub.wish == fire);
             Assert.Equal(fire, kept.pub.wish);
+
+            UICamera.Click(storage.grid.GetComponentsInChildren<InventoryToken>().First(t => t.tokenName == "Vee").gameObject);
+            Assert.True(storage.popupTokenDescr.activeSelf);
+            Assert.True(storage.popupTokenDescr.GetComponent<PopUpItemDescr>().heroes_sprites[0].gameObject.activeSelf);
+            UICamera.Click(storage.GetComponentsInChildren<CardController>().First(c => c.name == "card_" + newcomer).gameObject);
+            Assert.Equal(newcomer, Object.FindObjectOfType<PanelProfileHeroManager>().hero.name);
+            Tap("PanelHeader/ButtonBack");
+            Assert.True(storage.gameObject.activeInHierarchy);
 
             typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             Host.Program.Start();
@@ -118,12 +131,18 @@ namespace Game.Tests
             foreach (PlayerProfileData profile in new[] { mine, kept })
             {
                 profile.materials.Add(new ServiceMessages.Material { id = "NatureMat", quantity = 20 });
-                profile.units.Where(u => u.level > 0).ToList().ForEach(u => u.power_level = 1);
             }
             RunFrames(100, true, () => CurrentServerTime.Instance.now().Year > 2000);
 
-            CurrentHero.id = "Vee";
-            PanelProfileHeroManager panel = Open<PanelProfileHeroManager>("PanelProfileHero");
+            Tap("ButtonHeroes");
+            string locked = mine.units.First(u => u.level == 0 && !Model.Sponsored.IsSponsored(mine, Lanes.Content.Parser, u.name)).name;
+            PanelProfileHeroManager panel = OpenProfile(locked);
+            Assert.True(panel.panelLocked.activeSelf);
+            Assert.False(panel.panelProfileHero.activeSelf);
+            Assert.EndsWith(InGame.Utils.LocUtils.Localize(Lanes.Content.UnitsData[locked].name), panel.panelLocked.GetComponent<PanelHeroLocked>().unit_name.text);
+
+            OpenProfile("Vee");
+            Assert.True(panel.panelProfileHero.activeSelf);
             ContainerHeroLevel level = panel.GetComponentInChildren<ContainerHeroLevel>();
             Assert.True(level.containerUpgrade.activeSelf);
             UICamera.Click(level.buttonLevelup);
@@ -153,13 +172,12 @@ namespace Game.Tests
             RunFrames(100, true, () => Model.Unit.FindUnit("Vee", kept).power_level == power + 1);
             Assert.Equal(power + 1, Model.Unit.FindUnit("Vee", kept).power_level);
 
-            CurrentHero.id = "Knight";
             foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
             {
                 profile.materials.Add(new ServiceMessages.Material { id = "WaterMat", quantity = 20 });
                 profile.gems = 100;
             }
-            Messenger.Broadcast(MessengerEventsEnum.LOAD_HERO);
+            OpenProfile("Knight");
             UICamera.Click(level.buttonLevelup);
             RunFrames(100, true, () => kept.unit_upgrade != null);
             int cost = Model.Unit.CostToFinishUpgrade(kept, Lanes.Content.Parser, System.DateTime.UtcNow);
@@ -173,8 +191,7 @@ namespace Game.Tests
 
             int top = Lanes.Content.Globals.GetInt("MAX_UNIT_LEVEL");
             Model.Unit.FindUnit("Vee", PlayerProfile.Instance.data).level = Model.Unit.FindUnit("Vee", kept).level = top;
-            CurrentHero.id = "Vee";
-            Messenger.Broadcast(MessengerEventsEnum.LOAD_HERO);
+            OpenProfile("Vee");
             Assert.False(level.containerUpgrade.activeSelf);
             Assert.True(level.max_level_panel.activeSelf);
             Lanes.ClientSession.instance.Send(Model.Unit.UPGRADE, "Vee");
@@ -193,12 +210,10 @@ namespace Game.Tests
             RunFrames(300, true, () => PlayerProfile.Instance.data.sponsored.units.Count > 0);
             Assert.Equal(kept.sponsored.units.Select(u => u.name), PlayerProfile.Instance.data.sponsored.units.Select(u => u.name));
             string trial = kept.sponsored.units.First(u => Model.Unit.FindUnit(u.name, kept).level == 0).name;
-            panel.gameObject.SetActive(false);
-            CurrentHero.id = trial;
             Application.platform = RuntimePlatform.Android;
             try
             {
-                Open<PanelProfileHeroManager>("PanelProfileHero");
+                OpenProfile(trial);
                 SponsoredController sponsored = panel.panelSponsoredProfile.GetComponent<SponsoredController>();
                 Assert.True(panel.panelSponsoredProfile.activeSelf);
                 Assert.Equal("No video available", sponsored.labelMessage.text);
@@ -220,6 +235,30 @@ namespace Game.Tests
                 Assert.Equal(0, Model.Unit.FindUnit(trial, profile).level);
                 Assert.DoesNotContain(trial, profile.armies[profile.currentArmy].heroes);
             }
+        }
+
+        [Fact]
+        public void ATotemsMinionsAreUpgradedFromItsProfile()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfileData kept = server.ProfileOf(PlayerProfile.Instance.data.pub.id);
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                Model.Unit.FindUnit("Merlin", profile).level = 2;
+                profile.materials.AddRange(Model.Unit.FindUpgrade("Merlin", profile, Lanes.Content.Parser).auto_cost.materials.Select(m => new ServiceMessages.Material { id = m.id, quantity = m.quantity }));
+            }
+
+            Tap("ButtonHeroes");
+            PanelProfileHeroManager panel = OpenProfile("Vee");
+            OpenProfile("Merlin");
+            ContainerHeroPowerup minions = panel.GetComponentInChildren<ContainerHeroPowerup>();
+            Assert.Equal("1", minions.current_level.text);
+            UICamera.Click(minions.buttonLevelup);
+            RunFrames(100, true, () => Model.Unit.FindUnit("Goblin", kept, true).level == 2);
+            Assert.Equal(2, Model.Unit.FindUnit("Goblin", kept, true).level);
+            Assert.Equal(2, Model.Unit.FindUnit("Merlin", kept).auto_level);
+            Assert.Equal("2", minions.current_level.text);
         }
 
         [Fact]
@@ -270,7 +309,7 @@ namespace Game.Tests
                 GachaAnswer answer = Model.Gacha.OnGachaThrow(1, content, profile, random);
                 Assert.InRange(answer.rewards.Count(r => r.heroUnlocks.Count == 0), 1, gold.slots.Count);
                 Assert.All(answer.rewards.SelectMany(r => r.tokens), t => Assert.Contains(t.id, unlocked));
-                Assert.All(answer.rewards.SelectMany(r => r.materials), m => Assert.Contains(m.id, content.materials.Keys));
+                Assert.All(answer.rewards.SelectMany(r => r.materials), m => Assert.Equal(content.materials[m.id].icon, m.icon));
                 heroUnlocks.AddRange(answer.rewards.SelectMany(r => r.heroUnlocks));
             }
             Assert.Empty(profile.gachas);
@@ -309,12 +348,16 @@ namespace Game.Tests
             return profile;
         }
 
-        static T Open<T>(string name) where T : Component
+        // The hero's card tapped in the team editor, after the header's back button when a profile is open.
+        static PanelProfileHeroManager OpenProfile(string hero)
         {
-            T panel = SceneManager.GetActiveScene().GetRootGameObjects().First(g => g.name == name).GetComponent<T>();
-            panel.gameObject.SetActive(true);
+            if (GameObject.Find("PanelHeader/ButtonBack") != null)
+            {
+                Tap("PanelHeader/ButtonBack");
+            }
+            UICamera.Click(Card(Object.FindObjectOfType<PanelEditTeam>(), hero).gameObject);
             RunFrames(5, true, () => false);
-            return panel;
+            return Object.FindObjectOfType<PanelProfileHeroManager>();
         }
 
         static HeroCardManager Card(PanelEditTeam team, string hero)
