@@ -7,10 +7,11 @@ namespace Host
     public static partial class Scenes
     {
         /// <summary>
-        /// The war lobby in the Battle tab: the rank, the PLAY (ranked), casual and challenge-your-friends buttons,
-        /// the panel that waits for an opponent (FightLauncher, whose MatchMakingClient reads the panel's TimeOut,
-        /// with its bot buttons and error box), the level-up panel, and the friend challenges (ChallengeClient with
-        /// the challenge panel and the notification that asks to accept a friend's challenge).
+        /// The war lobby in the Battle tab: the rank, the PLAY (ranked), casual and challenge-your-friends buttons (the
+        /// last challenges the friends online and opens the challenge panel), the panel that waits for an opponent
+        /// (FightLauncher, whose MatchMakingClient reads the panel's TimeOut, with its bot buttons and error box), the
+        /// level-up panel, and the friend challenges (ChallengeClient with the challenge panel and the notification
+        /// that asks to accept a friend's challenge).
         /// </summary>
         static partial void BuildBattleLobby()
         {
@@ -24,7 +25,7 @@ namespace Host
             manager.friendsController = Inactive("PanelFriends", lobby);
             Button("Button Ranked", lobby, manager, "OnButtonRankedPressed");
             Button("Button Casual", lobby, null, null).gameObject.AddComponent<OnClickLaunchBattle>();
-            Button("Button Challenge", lobby, manager, "OnButtonFriendsChallengePressed");
+            UIButton challenge = Button("Button Challenge", lobby, manager, "OnButtonFriendsChallengePressed");
 
             manager.waitingOpponentPanel = Inactive("WaitingOpponentPanel", lobby);
             manager.waitingOpponentPanel.AddComponent(typeof(GameManager).Assembly.GetType("TimeOut"));
@@ -44,11 +45,12 @@ namespace Host
             levelUp.AddComponent<XPController>().panelLevelUp = Inactive("PanelLevelUp", levelUp);
             levelUp.SetActive(true);
 
-            BuildChallenges(lobby, manager.friendsController);
+            FriendsChallengeManager challengePanel = BuildChallenges(lobby, manager.friendsController);
+            challenge.onClick.Add(new EventDelegate(challengePanel, "Activate"));
             lobby.SetActive(true);
         }
 
-        static void BuildChallenges(GameObject lobby, GameObject friends)
+        static FriendsChallengeManager BuildChallenges(GameObject lobby, GameObject friends)
         {
             GameObject root = Inactive("ChallengeClient", null);
             ChallengeClient challenges = root.AddComponent<ChallengeClient>();
@@ -91,6 +93,7 @@ namespace Host
             Button("ButtonAccept", notification.PanelOfflineChallenge, notification, "OnButtonAcceptChallengeOfflineClick");
             Button("ButtonDecline", notification.PanelOfflineChallenge, notification, "OnButtonCancelChallengeOfflineClick");
             root.SetActive(true);
+            return challenge;
         }
     }
 

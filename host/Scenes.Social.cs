@@ -155,8 +155,7 @@ namespace Host
             profile.buttons_grid = Child("Buttons", panel).AddComponent<UIGrid>();
             profile.ButtonUnfriend = Child("ButtonUnfriend", profile.buttons_grid.gameObject);
             profile.ButtonBlock = Child("ButtonBlock", profile.buttons_grid.gameObject);
-            profile.ButtonChallenge = Child("ButtonChallenge", profile.buttons_grid.gameObject);
-            profile.ButtonChallenge.AddComponent<UIButton>();
+            profile.ButtonChallenge = Button("ButtonChallenge", profile.buttons_grid.gameObject, profile, "OnButtonChallengeClick").gameObject;
             profile.ButtonChallengeDisabled = Child("ButtonChallengeDisabled", profile.buttons_grid.gameObject);
             profile.ButtonChallengeSent = Child("ButtonChallengeSent", profile.buttons_grid.gameObject);
             profile.ButtonAddFriend = Child("ButtonAddFriend", profile.buttons_grid.gameObject);

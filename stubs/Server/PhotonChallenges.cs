@@ -1,4 +1,4 @@
-// Stand-in for the lobby's friend challenges: relays a challenge and its answers between two players, and gives both one Photon room once both are ready.
+// Stand-in for the lobby's friend challenges: relays a challenge and its answers between two players, and gives both one Photon room once both are ready; a friend challenged while offline is announced to the challenger (ChallengeAvailable) once available.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,11 +9,32 @@ namespace LanesServer
 {
     public partial class GameServer
     {
+        /// <summary>The friends challenged while offline, each with the players who challenged them.</summary>
+        readonly Dictionary<string, HashSet<string>> challengeNotifications = new Dictionary<string, HashSet<string>>();
+
         partial void HandleBattles(Connection c, Player player, Message m, ref bool handled)
         {
             string me = player.profile.pub.id;
             switch (m.Type)
             {
+                case "ChallengeRequestNotification":
+                    bool isFriend = Set(friends, me).Contains(m.GetString(0));
+                    if (isFriend)
+                    {
+                        Set(challengeNotifications, m.GetString(0)).Add(me);
+                    }
+                    Send(c, Message.Create("ChallengeRequestNotificationAnswer", isFriend));
+                    break;
+                case "FriendsSetBusy":
+                    if (!m.GetBoolean(0))
+                    {
+                        foreach (Player challenger in Set(challengeNotifications, me).Select(ById).Where(p => p != null && ConnectionOf(p) != null))
+                        {
+                            Push(challenger, Message.Create("ChallengeAvailable", me));
+                        }
+                        challengeNotifications.Remove(me);
+                    }
+                    return;
                 case "ChallengeBroadcast":
                     List<Player> available = Set(friends, me).Select(ById).Where(p => p != null && ConnectionOf(p) != null && !busy.Contains(p.profile.pub.id)).ToList();
                     available.ForEach(p => Push(p, Message.Create("ChallengeRequest", me, player.profile.pub.username, player.profile.pub.avatar)));

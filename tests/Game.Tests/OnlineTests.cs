@@ -260,7 +260,83 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AChallengeTheFriendDeclinesStartsNoBattle()
+        public void AFriendChallengedFromTheWarLobbyAcceptsAndOnceBothAreReadyBothMeetInOneBattleRoom()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            TurnTutorialOff();
+            string me = PlayerProfile.Instance.data.pub.id;
+            using (Lobby friend = new Lobby(server, "friend-device"))
+            {
+                friend.Send(Message.Create("FriendsRequest", me));
+                friend.Expect("FriendsRequestAnswer");
+                Lanes.ClientSession.instance.Send("FriendsAcceptRequest", friend.profile.pub.id);
+                friend.Expect("FriendsRefresh");
+
+                UICamera.Click(GameObject.Find("Button Challenge"));
+                FriendsChallengeManager panel = FriendsChallengeManager.Instance;
+                Assert.True(panel.gameObject.activeInHierarchy);
+                Assert.Equal(me, friend.Expect("ChallengeRequest").GetString(0));
+                friend.Send(Message.Create("ChallengeRequestAccepted", me));
+                RunFrames(150, true, () => panel.ButtonReady.activeInHierarchy);
+                Assert.Equal("friend-device", panel.LabelFriendName.text);
+
+                UICamera.Click(panel.ButtonReady);
+                RunFrames(150, true, () => friend.Poll("ChallengeRequestReady") != null);
+                Assert.Equal(me, friend.Poll("ChallengeRequestReady").GetString(0));
+                friend.Send(Message.Create("ChallengeRequestReady", me));
+                RunFrames(150, true, () => friend.Poll("ChallengeAssignRoom") != null);
+                Message assigned = friend.Poll("ChallengeAssignRoom");
+                BattleConfig config = new BattleConfig();
+                config.DeserializeFromString(assigned.GetString(2));
+                Device other = new Device(photon.Address, friend.profile);
+                other.JoinBattle(assigned.GetString(0), config, Common.EGameMode.Challenge);
+                RunFrames(600, true, () => other.Service() && other.Received("GameStartInfo") != null && GameManager.Instance != null && GameManager.Instance.gameInfo != null);
+
+                Assert.Equal(assigned.GetString(0), GameManager.Instance.GetComponent<PhotonGameClient>().ConnectedRoomId);
+                Assert.Equal(new[] { me, friend.profile.pub.id }.OrderBy(id => id), GameManager.Instance.gameInfo.playersConfig.Select(p => p.profile.id).OrderBy(id => id));
+            }
+        }
+
+        [Fact]
+        public void AFriendChallengedWhileOfflineIsAnnouncedOnceBackAndTheChallengeThenGoesOut()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            TurnTutorialOff();
+            string me = PlayerProfile.Instance.data.pub.id;
+            string friendId;
+            using (Lobby friend = new Lobby(server, "friend-device"))
+            {
+                friendId = friend.profile.pub.id;
+                friend.Send(Message.Create("FriendsRequest", me));
+                friend.Expect("FriendsRequestAnswer");
+                Lanes.ClientSession.instance.Send("FriendsAcceptRequest", friendId);
+                friend.Expect("FriendsRefresh");
+            }
+            UICamera.Click(GameObject.Find("Button Challenge"));
+            RunFrames(150, true, () => GameObject.Find("PanelChallengeNoFriends") != null);
+            Assert.NotNull(GameObject.Find("PanelChallengeNoFriends"));
+
+            // The friends menu and its rows have no taps in this scene yet: the profile is opened as a row would.
+            GameObject.Find("Social").transform.Find("Friends").gameObject.SetActive(true);
+            DynamicPanelsController.Instance.showPlayerProfile(FriendsManager.Instance.Friends.Single(p => p.id == friendId));
+            UICamera.Click(GameObject.Find("PanelFriendProfile").transform.Find("Buttons/ButtonChallenge").gameObject);
+            RunFrames(150, true, () => FriendsManager.Instance.IsFriendChallenged(friendId));
+            Assert.True(FriendsManager.Instance.IsFriendChallenged(friendId));
+
+            using (Lobby friend = new Lobby(server, "friend-device"))
+            {
+                friend.Send(Message.Create("FriendsSetBusy", false));
+                RunFrames(150, true, () => GameObject.Find("PanelOfflineChallenge") != null);
+                UICamera.Click(GameObject.Find("PanelOfflineChallenge").transform.Find("ButtonAccept").gameObject);
+                RunFrames(150, true, () => friend.Poll("ChallengeRequest") != null);
+                Assert.Equal(me, friend.Poll("ChallengeRequest").GetString(0));
+            }
+        }
+
+        [Fact]
+        public void AChallengeTheFriendDeclinesStartsNoBattleAndOneAcceptedIsReadiedOnItsPanel()
         {
             GameServer server = StartServers();
             ReachMainMenu();
@@ -283,6 +359,17 @@ namespace Game.Tests
                 Assert.False(asked.activeSelf);
                 Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
                 Assert.False(FriendsChallengeManager.IsPlaying);
+
+                challenger.Send(Message.Create("ChallengeRequest", me));
+                RunFrames(150, true, () => asked.activeInHierarchy);
+                UICamera.Click(asked.transform.Find("ButtonAccept").gameObject);
+                Assert.Equal(me, challenger.Expect("ChallengeRequestAccepted").GetString(0));
+                FriendsChallengeManager panel = FriendsChallengeManager.Instance;
+                Assert.True(panel.ButtonReady.activeInHierarchy);
+                Assert.Equal("challenger-device", panel.LabelFriendName.text);
+                UICamera.Click(panel.ButtonReady);
+                RunFrames(150, true, () => challenger.Poll("ChallengeRequestReady") != null);
+                Assert.Equal(me, challenger.Poll("ChallengeRequestReady").GetString(0));
             }
         }
 
@@ -331,7 +418,7 @@ namespace Game.Tests
 
             public Lobby(GameServer server, string deviceId)
             {
-                client = new TcpClient("127.0.0.1", server.TcpPort);
+                client = new TcpClient("127.0.0.1", server.TcpPort) { ReceiveTimeout = 10000 };
                 stream = client.GetStream();
                 Dictionary<string, object> login = new Dictionary<string, object> { { "deviceId", deviceId }, { "username", deviceId }, { "language", "en" } };
                 Send(Message.Create("LoginExtended", Json.Serialize(login)));
@@ -352,10 +439,25 @@ namespace Game.Tests
             {
                 while (true)
                 {
-                    GameReply reply = (GameReply)new GameProtoSerializer().Deserialize(new MemoryStream(Framing.Read(stream)), null, typeof(GameReply));
-                    received.Add(new Message(reply));
-                    if (reply.type == type) return received.Last();
+                    if (Read().Type == type) return received.Last();
                 }
+            }
+
+            /// <summary>Reads what has arrived, keeping it; the first message of that type read, or null.</summary>
+            public Message Poll(string type)
+            {
+                while (client.Available > 0)
+                {
+                    Read();
+                }
+                return received.FirstOrDefault(m => m.Type == type);
+            }
+
+            Message Read()
+            {
+                GameReply reply = (GameReply)new GameProtoSerializer().Deserialize(new MemoryStream(Framing.Read(stream)), null, typeof(GameReply));
+                received.Add(new Message(reply));
+                return received.Last();
             }
 
             public void Dispose()
