@@ -216,7 +216,11 @@ namespace Game.Tests
             SROptions.Current.WinMatch();
             RunFrames(900, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
             Assert.Equal(Model.Campaign.Status.Claim, server.ProfileOf(me).campaignBattles[1].status);
-            Assert.Equal(Model.Campaign.Status.Fight, server.ProfileOf(me).campaignBattles[2].status);
+            // Three battles counted (the first mission, done from the start, the tutorial battle and this one): the
+            // first three missions count as done.
+            Assert.Equal(3, server.ProfileOf(me).numBattles);
+            Assert.Equal(Model.Campaign.Status.Completed, server.ProfileOf(me).campaignBattles[2].status);
+            Assert.Equal(Model.Campaign.Status.Fight, server.ProfileOf(me).campaignBattles[3].status);
 
             int gems = server.ProfileOf(me).gems;
             GameObject claim = OpenMission(1, Model.Campaign.Status.Claim, "buttonClaim");
@@ -268,10 +272,7 @@ namespace Game.Tests
             string me = PlayerProfile.Instance.data.pub.id;
             using (Lobby friend = new Lobby(server, "friend-device"))
             {
-                friend.Send(Message.Create("FriendsRequest", me));
-                friend.Expect("FriendsRequestAnswer");
-                Lanes.ClientSession.instance.Send("FriendsAcceptRequest", friend.profile.pub.id);
-                friend.Expect("FriendsRefresh");
+                friend.BefriendThisDevice();
 
                 UICamera.Click(GameObject.Find("Button Challenge"));
                 FriendsChallengeManager panel = FriendsChallengeManager.Instance;
@@ -309,10 +310,7 @@ namespace Game.Tests
             using (Lobby friend = new Lobby(server, "friend-device"))
             {
                 friendId = friend.profile.pub.id;
-                friend.Send(Message.Create("FriendsRequest", me));
-                friend.Expect("FriendsRequestAnswer");
-                Lanes.ClientSession.instance.Send("FriendsAcceptRequest", friendId);
-                friend.Expect("FriendsRefresh");
+                friend.BefriendThisDevice();
             }
             UICamera.Click(GameObject.Find("Button Challenge"));
             RunFrames(150, true, () => GameObject.Find("PanelChallengeNoFriends") != null);
@@ -432,6 +430,15 @@ namespace Game.Tests
                 MemoryStream wire = new MemoryStream();
                 new GameProtoSerializer().Serialize(wire, m.ToGameRequest());
                 Framing.Write(stream, wire.ToArray());
+            }
+
+            /// <summary>Asks this device's player for friendship, which the game's session accepts.</summary>
+            public void BefriendThisDevice()
+            {
+                Send(Message.Create("FriendsRequest", PlayerProfile.Instance.data.pub.id));
+                Expect("FriendsRequestAnswer");
+                Lanes.ClientSession.instance.Send("FriendsAcceptRequest", profile.pub.id);
+                Expect("FriendsRefresh");
             }
 
             /// <summary>Reads until a message of that type comes, keeping all it read.</summary>
