@@ -35,9 +35,8 @@ namespace Host
             {
                 prefab.AddComponent<Animator>();
                 prefab.AddComponent<CapsuleCollider>();
-                GameObject agent = Point("Agent", prefab, Vector3.zero).gameObject;
-                agent.AddComponent<NavMeshAgent>();
-                agent.AddComponent<NavMeshObstacle>();
+                prefab.AddComponent<NavMeshAgent>();
+                prefab.AddComponent<NavMeshObstacle>();
                 prefab.AddComponent<MinionView>().materials = new Material[0];
                 prefab.AddComponent<CharacterUI>().anchorPoint = Point("Anchor", prefab, Vector3.zero);
                 prefab.AddComponent<HintViewer>();
@@ -103,15 +102,16 @@ namespace Host
         }
 
         /// <summary>
-        /// The camera looking down on the field, which turns a tap on the field into the lane tapped (the lanes'
-        /// tap areas), and the lane markers that LaneSelectionController shows.
+        /// The camera looking at the field from above one side, at the angle that CameraController turns it through,
+        /// which turns a tap on the field into the lane tapped (the lanes' tap areas), and the lane markers that
+        /// LaneSelectionController shows.
         /// </summary>
         static void BuildView(GameObject level)
         {
             GameObject view = Inactive("Main Camera", null);
             view.tag = "MainCamera";
-            view.transform.position = new Vector3(0f, 150f, 0f);
-            view.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            view.transform.position = new Vector3(0f, 100f, -100f);
+            view.transform.LookAt(Vector3.zero);
             view.AddComponent<Camera>().cullingMask = ~(1 << LayerMask.NameToLayer("Ui menus"));
             view.AddComponent<AudioListener>();
             CameraController camera = view.AddComponent<CameraController>();
@@ -147,8 +147,9 @@ namespace Host
 
         /// <summary>
         /// The battle HUD: a deploy button per hero (with its health and shield bar), the powerup button, the mana
-        /// bars, the leaders' health bars, the time and scores, the surrender button with its popup, the feedback on
-        /// taps, the result screen and the connection error panel.
+        /// bars, the leaders' health bars, the time and scores, the surrender button with its popup, the quick chat
+        /// (its button, a button per message and the two bubbles), the feedback on taps, the result screen and the
+        /// connection error panel (its Restart, and the popups that offer to reconnect or to restart).
         /// </summary>
         static void BuildHud()
         {
@@ -223,6 +224,15 @@ namespace Host
             GameObject chat = Inactive("Chat", game);
             ChatManager chatManager = chat.AddComponent<ChatManager>();
             chatManager.options = Inactive("Options", chat);
+            for (int i = 0; i < QuickChatMessages; i++)
+            {
+                UIButton say = Button("Option" + i, chatManager.options, null);
+                ChatOption option = say.gameObject.AddComponent<ChatOption>();
+                option.chatManager = chatManager;
+                option.messageId = i;
+                EventDelegate.Add(say.onClick, option.Say);
+            }
+            Button("Button Chat", chat, chatManager.ToggleOptions);
             chatManager.userMessage = ChatBubble("UserMessage", chat);
             chatManager.oppMessage = ChatBubble("OppMessage", chat);
             chat.SetActive(true);
@@ -240,11 +250,13 @@ namespace Host
             Hud_ErrorPanel errorPanel = errors.AddComponent<Hud_ErrorPanel>();
             errorPanel.errorTitle = Widget<UILabel>("Title", errors);
             errorPanel.errorLabel = Widget<UILabel>("Text", errors);
-            errorPanel.restartButton = Button("Restart", errors, null);
+            errorPanel.restartButton = Button("Restart", errors, errorPanel.OnRestartClick);
             errorPanel.labelButton = Widget<UILabel>("Label", errorPanel.restartButton.gameObject);
             errorPanel.restartLabel = Widget<UILabel>("RestartLabel", errors);
             errorPanel.panelReconnect = Inactive("PanelReconnect", hud);
+            Button("Reconnect", errorPanel.panelReconnect, errorPanel.OnReconnectClick);
             errorPanel.panelNoReconnect = Inactive("PanelNoReconnect", hud);
+            Button("Restart", errorPanel.panelNoReconnect, errorPanel.OnRestartClick);
             errorPanel.panelPermissions = Inactive("PanelPermissions", hud);
             errors.SetActive(true);
             hud.SetActive(true);

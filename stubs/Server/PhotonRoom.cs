@@ -14,7 +14,6 @@ namespace LanesServer
 {
     class PhotonRoom
     {
-        const int BOT_ID = 100;
         const int PING_TICKS = 30;
 
         readonly GameServer lobby;
@@ -142,10 +141,9 @@ namespace LanesServer
                     Broadcast(m);
                     break;
                 case "DevelopmentKill":
-                    Common.GameObject killed = battle == null || finished ? null : battle.simulation.GetObjects().FirstOrDefault(o => o.gameObjectId == m.GetInt(0));
-                    if (killed != null)
+                    if (battle != null && !finished)
                     {
-                        GameUtils.OnUnitDied(new AttackContext(null, killed, battle.simulation, new HitParams()));
+                        battle.Kill(m.GetInt(0));
                     }
                     break;
                 case "Surrender":
@@ -183,7 +181,8 @@ namespace LanesServer
             if (withBot)
             {
                 bool victim = Bot.ShouldFightAgainstVictimBot(members[0].GetProfile(), metaContent);
-                bot = gameMode.CreateBot(metaContent, BOT_ID, random.Next(), PlayerTeam.Blue, players.ToArray(), victim, config);
+                // The bot's connection id becomes its leader's object id: it stays below the ids the simulation gives units.
+                bot = gameMode.CreateBot(metaContent, members.Count + 1, random.Next(), PlayerTeam.Blue, players.ToArray(), victim, config);
                 players.Add(bot);
             }
             PhotonServer.Log("battle in " + Id + ": " + mode + " on " + config.sceneId + " between " + string.Join(", ", players.Select(p => p.GetUserId())));

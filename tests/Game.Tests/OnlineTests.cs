@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Reflection;
 using game;
 using Lanes;
 using Lanes.MiniJSON;
@@ -14,6 +15,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 using ConnectionProtocol = ExitGames.Client.Photon.ConnectionProtocol;
+using LoadBalancingClient = ExitGames.Client.Photon.LoadBalancing.LoadBalancingClient;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 namespace Game.Tests
@@ -42,9 +44,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void MatchMakingPairsTwoPlayersInOneRoomWhereEachGetsTheGameStartInfoAndSeesTheOthersDeploys()
+        public void MatchMakingPairsTwoPlayersInOneRoomWhereEachSeesTheOthersDeploysAndBothSeeTheEnd()
         {
-            GameServer server = StartServers();
+            GameServer server = StartServers(ShortBattles());
             ReachMainMenu();
             Assert.Equal(photon.Address, PhotonBaseClient.MasterAddress);
             PlayerProfileData mine = PlayerProfile.Instance.data;
@@ -80,6 +82,17 @@ namespace Game.Tests
             Func<bool> enemyHero = () => GameManager.Instance.GetSimulation().GetObjectsByType(Common.GameObjectType.Unit, GameManager.Instance.GetEnemyTeam()).Any(u => u.unitType == Common.UnitType.Unit1);
             RunFrames(300, true, () => other.Service() && enemyHero());
             Assert.True(enemyHero());
+
+            // The host's player taps the result screen's Continue.
+            ResultScreen result = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+            RunFrames(600, true, () => other.Service() && result.resultContainer.activeInHierarchy);
+            Assert.True(result.resultContainer.activeInHierarchy);
+            Common.PlayerTeam winner = GameManager.Instance.GameResult.winner;
+            RunFrames(900, true, () => other.Service() && SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
+            GameResult theirResult = new GameResult();
+            theirResult.ParseFromMessage(other.Received("GameFinished"));
+            Assert.Equal(winner, theirResult.winner);
         }
 
         [Fact]
@@ -102,9 +115,7 @@ namespace Game.Tests
                 RunFrames(600, true, () => other.Service() && started && GameManager.Instance.GetSimulation().GetFrame() > 60);
                 Assert.True(started);
 
-                PhotonGameClient client = GameManager.Instance.GetComponent<PhotonGameClient>();
-                client.Disconnect();
-                client.Reconnect(0);
+                DropConnection(GameManager.Instance.GetComponent<PhotonGameClient>());
                 RunFrames(300, true, () => other.Service() && restored);
             }
             finally
@@ -114,26 +125,45 @@ namespace Game.Tests
             }
 
             Assert.True(restored);
+            Assert.Contains(log, l => l.StartsWith("Reconnecting to battle, room=Room1"));
             Assert.Equal("Room1", GameManager.Instance.GetComponent<PhotonGameClient>().ConnectedRoomId);
-            Assert.True(GameManager.Instance.GetSimulation().GetFrame() > 60);
             Assert.Equal(PlayerProfile.Instance.data.pub.id, other.Received("UserLeft").GetString(0));
+            int frame = GameManager.Instance.GetSimulation().GetFrame();
+            RunFrames(30, true, () => false);
+            Assert.True(GameManager.Instance.GetSimulation().GetFrame() > frame);
             Assert.False(GameManager.Instance.IsFinished);
+            Assert.Null(GameObject.Find("ErrorPanel"));
+        }
+
+        [Fact]
+        public void TheErrorPanelsRestartAfterTheLobbyIsLostInABattleGoesBackToTheStart()
+        {
+            GameServer server = StartServer();
+            Host.Program.Start();
+            RunFrames(600, true, () => SceneManager.GetActiveScene().name == "Battle_castles" && GameManager.Instance.GetSimulation() != null);
+            server.Stop();
+            Func<GameObject> restart = () => GameObject.Find("ErrorPanel") == null ? null : GameObject.Find("ErrorPanel").transform.Find("Restart").gameObject;
+            RunFrames(300, true, () => restart() != null);
+
+            UICamera.Click(restart());
+            RunFrames(30, true, () => SceneManager.GetActiveScene().name == "GameFlow");
+            Assert.Equal("GameFlow", SceneManager.GetActiveScene().name);
+        }
+
+        /// <summary>Breaks this device's connection to the Photon server under the game, as a failing network does.</summary>
+        static void DropConnection(PhotonBaseClient client)
+        {
+            object connection = typeof(PhotonBaseClient).GetField("connection", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(client);
+            ((TcpClient)typeof(LoadBalancingClient).GetField("socket", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(connection)).Close();
         }
 
         [Fact]
         public void APlayerWhoAsksForABotPlaysTheServersBotToTheEndAndTheServerKeepsTheResult()
         {
-            string content = Path.Combine(data, "content");
-            Directory.CreateDirectory(content);
-            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content")))
-            {
-                File.Copy(file, Path.Combine(content, Path.GetFileName(file)));
-            }
-            string core = Path.Combine(content, "content.tsv");
-            File.WriteAllText(core, File.ReadAllText(core).Replace("MAX_GAME_DURATION_SECONDS\t180", "MAX_GAME_DURATION_SECONDS\t10"));
-            GameServer server = StartServers(content);
+            GameServer server = StartServers(ShortBattles());
             ReachMainMenu();
             string me = PlayerProfile.Instance.data.pub.id;
+            int played = server.ProfileOf(me).numBattles;
             List<string> heroes = PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes.ToList();
             Func<string, int> timesUsed = hero => server.ProfileOf(me).units.Union(server.ProfileOf(me).totem_units).First(u => u.name == hero).times_used;
             List<int> usedBefore = heroes.Select(timesUsed).ToList();
@@ -154,6 +184,10 @@ namespace Game.Tests
             Assert.Contains(log, l => l.StartsWith("Launching fight on level") && l.Contains("RoomId=" + me + "@"));
             Assert.Equal(2, GameManager.Instance.gameInfo.playersConfig.Count);
             Assert.Equal(usedBefore.Select(n => n + 1), heroes.Select(timesUsed));
+            Assert.Equal(played + 1, server.ProfileOf(me).numBattles);
+            // A leader's object id is its player's connection id: the bot's stays below every unit's.
+            Assert.True(GameManager.Instance.gameInfo.playersConfig.Max(p => p.connection.id)
+                < GameManager.Instance.GetSimulation().GetObjects().Where(o => o.type != Common.GameObjectType.Invoker).Select(o => o.gameObjectId).DefaultIfEmpty(int.MaxValue).Min());
             using (Lobby other = new Lobby(server, "other-device"))
             {
                 other.Send(Message.Create(Model.BattleLog.LIST, me));
@@ -182,7 +216,11 @@ namespace Game.Tests
             SROptions.Current.WinMatch();
             RunFrames(900, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
             Assert.Equal(Model.Campaign.Status.Claim, server.ProfileOf(me).campaignBattles[1].status);
-            Assert.Equal(Model.Campaign.Status.Fight, server.ProfileOf(me).campaignBattles[2].status);
+            // Three battles counted (the first mission, done from the start, the tutorial battle and this one): the
+            // first three missions count as done.
+            Assert.Equal(3, server.ProfileOf(me).numBattles);
+            Assert.Equal(Model.Campaign.Status.Completed, server.ProfileOf(me).campaignBattles[2].status);
+            Assert.Equal(Model.Campaign.Status.Fight, server.ProfileOf(me).campaignBattles[3].status);
 
             int gems = server.ProfileOf(me).gems;
             GameObject claim = OpenMission(1, Model.Campaign.Status.Claim, "buttonClaim");
@@ -202,6 +240,20 @@ namespace Game.Tests
             Assert.NotNull(GameObject.Find("WaitingOpponentPanel"));
         }
 
+        /// <summary>The content with battles of ten seconds, for the server stand-in.</summary>
+        string ShortBattles()
+        {
+            string content = Path.Combine(data, "content");
+            Directory.CreateDirectory(content);
+            foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Content")))
+            {
+                File.Copy(file, Path.Combine(content, Path.GetFileName(file)));
+            }
+            string core = Path.Combine(content, "content.tsv");
+            File.WriteAllText(core, File.ReadAllText(core).Replace("MAX_GAME_DURATION_SECONDS\t180", "MAX_GAME_DURATION_SECONDS\t10"));
+            return content;
+        }
+
         /// <summary>Opens the campaign map from the war lobby's PLAY; the button of a mission once the mission shows its status.</summary>
         static GameObject OpenMission(int mission, Model.Campaign.Status status, string button)
         {
@@ -212,7 +264,77 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void AChallengeTheFriendDeclinesStartsNoBattle()
+        public void AFriendChallengedFromTheWarLobbyAcceptsAndOnceBothAreReadyBothMeetInOneBattleRoom()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            TurnTutorialOff();
+            string me = PlayerProfile.Instance.data.pub.id;
+            using (Lobby friend = new Lobby(server, "friend-device"))
+            {
+                friend.BefriendThisDevice();
+
+                UICamera.Click(GameObject.Find("Button Challenge"));
+                FriendsChallengeManager panel = FriendsChallengeManager.Instance;
+                Assert.True(panel.gameObject.activeInHierarchy);
+                Assert.Equal(me, friend.Expect("ChallengeRequest").GetString(0));
+                friend.Send(Message.Create("ChallengeRequestAccepted", me));
+                RunFrames(150, true, () => panel.ButtonReady.activeInHierarchy);
+                Assert.Equal("friend-device", panel.LabelFriendName.text);
+
+                UICamera.Click(panel.ButtonReady);
+                RunFrames(150, true, () => friend.Poll("ChallengeRequestReady") != null);
+                Assert.Equal(me, friend.Poll("ChallengeRequestReady").GetString(0));
+                friend.Send(Message.Create("ChallengeRequestReady", me));
+                RunFrames(150, true, () => friend.Poll("ChallengeAssignRoom") != null);
+                Message assigned = friend.Poll("ChallengeAssignRoom");
+                BattleConfig config = new BattleConfig();
+                config.DeserializeFromString(assigned.GetString(2));
+                Device other = new Device(photon.Address, friend.profile);
+                other.JoinBattle(assigned.GetString(0), config, Common.EGameMode.Challenge);
+                RunFrames(600, true, () => other.Service() && other.Received("GameStartInfo") != null && GameManager.Instance != null && GameManager.Instance.gameInfo != null);
+
+                Assert.Equal(assigned.GetString(0), GameManager.Instance.GetComponent<PhotonGameClient>().ConnectedRoomId);
+                Assert.Equal(new[] { me, friend.profile.pub.id }.OrderBy(id => id), GameManager.Instance.gameInfo.playersConfig.Select(p => p.profile.id).OrderBy(id => id));
+            }
+        }
+
+        [Fact]
+        public void AFriendChallengedWhileOfflineIsAnnouncedOnceBackAndTheChallengeThenGoesOut()
+        {
+            GameServer server = StartServers();
+            ReachMainMenu();
+            TurnTutorialOff();
+            string me = PlayerProfile.Instance.data.pub.id;
+            string friendId;
+            using (Lobby friend = new Lobby(server, "friend-device"))
+            {
+                friendId = friend.profile.pub.id;
+                friend.BefriendThisDevice();
+            }
+            UICamera.Click(GameObject.Find("Button Challenge"));
+            RunFrames(150, true, () => GameObject.Find("PanelChallengeNoFriends") != null);
+            Assert.NotNull(GameObject.Find("PanelChallengeNoFriends"));
+
+            // The friends menu and its rows have no taps in this scene yet: the profile is opened as a row would.
+            GameObject.Find("Social").transform.Find("Friends").gameObject.SetActive(true);
+            DynamicPanelsController.Instance.showPlayerProfile(FriendsManager.Instance.Friends.Single(p => p.id == friendId));
+            UICamera.Click(GameObject.Find("PanelFriendProfile").transform.Find("Buttons/ButtonChallenge").gameObject);
+            RunFrames(150, true, () => FriendsManager.Instance.IsFriendChallenged(friendId));
+            Assert.True(FriendsManager.Instance.IsFriendChallenged(friendId));
+
+            using (Lobby friend = new Lobby(server, "friend-device"))
+            {
+                friend.Send(Message.Create("FriendsSetBusy", false));
+                RunFrames(150, true, () => GameObject.Find("PanelOfflineChallenge") != null);
+                UICamera.Click(GameObject.Find("PanelOfflineChallenge").transform.Find("ButtonAccept").gameObject);
+                RunFrames(150, true, () => friend.Poll("ChallengeRequest") != null);
+                Assert.Equal(me, friend.Poll("ChallengeRequest").GetString(0));
+            }
+        }
+
+        [Fact]
+        public void AChallengeTheFriendDeclinesStartsNoBattleAndOneAcceptedIsReadiedOnItsPanel()
         {
             GameServer server = StartServers();
             ReachMainMenu();
@@ -235,6 +357,17 @@ namespace Game.Tests
                 Assert.False(asked.activeSelf);
                 Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
                 Assert.False(FriendsChallengeManager.IsPlaying);
+
+                challenger.Send(Message.Create("ChallengeRequest", me));
+                RunFrames(150, true, () => asked.activeInHierarchy);
+                UICamera.Click(asked.transform.Find("ButtonAccept").gameObject);
+                Assert.Equal(me, challenger.Expect("ChallengeRequestAccepted").GetString(0));
+                FriendsChallengeManager panel = FriendsChallengeManager.Instance;
+                Assert.True(panel.ButtonReady.activeInHierarchy);
+                Assert.Equal("challenger-device", panel.LabelFriendName.text);
+                UICamera.Click(panel.ButtonReady);
+                RunFrames(150, true, () => challenger.Poll("ChallengeRequestReady") != null);
+                Assert.Equal(me, challenger.Poll("ChallengeRequestReady").GetString(0));
             }
         }
 
@@ -321,7 +454,7 @@ namespace Game.Tests
 
             public Lobby(GameServer server, string deviceId)
             {
-                client = new TcpClient("127.0.0.1", server.TcpPort);
+                client = new TcpClient("127.0.0.1", server.TcpPort) { ReceiveTimeout = 10000 };
                 stream = client.GetStream();
                 Dictionary<string, object> login = new Dictionary<string, object> { { "deviceId", deviceId }, { "username", deviceId }, { "language", "en" } };
                 Send(Message.Create("LoginExtended", Json.Serialize(login)));
@@ -337,15 +470,39 @@ namespace Game.Tests
                 Framing.Write(stream, wire.ToArray());
             }
 
+            /// <summary>Asks this device's player for friendship, which the game's session accepts.</summary>
+            public void BefriendThisDevice()
+            {
+                Send(Message.Create("FriendsRequest", PlayerProfile.Instance.data.pub.id));
+                Expect("FriendsRequestAnswer");
+                Lanes.ClientSession.instance.Send("FriendsAcceptRequest", profile.pub.id);
+                Expect("FriendsRefresh");
+            }
+
             /// <summary>Reads until a message of that type comes, keeping all it read.</summary>
             public Message Expect(string type)
             {
                 while (true)
                 {
-                    GameReply reply = (GameReply)new GameProtoSerializer().Deserialize(new MemoryStream(Framing.Read(stream)), null, typeof(GameReply));
-                    received.Add(new Message(reply));
-                    if (reply.type == type) return received.Last();
+                    if (Read().Type == type) return received.Last();
                 }
+            }
+
+            /// <summary>Reads what has arrived, keeping it; the first message of that type read, or null.</summary>
+            public Message Poll(string type)
+            {
+                while (client.Available > 0)
+                {
+                    Read();
+                }
+                return received.FirstOrDefault(m => m.Type == type);
+            }
+
+            Message Read()
+            {
+                GameReply reply = (GameReply)new GameProtoSerializer().Deserialize(new MemoryStream(Framing.Read(stream)), null, typeof(GameReply));
+                received.Add(new Message(reply));
+                return received.Last();
             }
 
             public void Dispose()

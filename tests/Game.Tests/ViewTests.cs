@@ -71,19 +71,36 @@ namespace Game.Tests
             Assert.Null(Hero(game, UnitType.Unit1));
 
             Host.BattlePlayer.TapHero(UnitType.Unit1);
-            Host.BattlePlayer.TapLane(1);
+            Host.BattlePlayer.TapLane(0);
             RunFrames(10, () => Hero(game, UnitType.Unit1) != null);
 
             Common.GameObject hero = Hero(game, UnitType.Unit1);
             Assert.NotNull(hero);
-            Assert.Equal(1, Host.BattlePlayer.ViewLane(hero.lane));
-            Assert.Equal(1, UnityEngine.Object.FindObjectOfType<LaneSelectionController>().SelectedLane);
-            Assert.NotNull(CoreGame.GameUtils.FindUnityGameObject(hero.gameObjectId).GetComponent<MinionView>());
+            Assert.Equal(0, Host.BattlePlayer.ViewLane(hero.lane));
+            Assert.Equal(0, UnityEngine.Object.FindObjectOfType<LaneSelectionController>().SelectedLane);
+            GameObject view = CoreGame.GameUtils.FindUnityGameObject(hero.gameObjectId);
+            Assert.NotNull(view.GetComponent<MinionView>());
             RunFrames(30, () => false);
+            float modelX = CoreGame.GameUtils.GetPosition(game.Globals, hero.posx, hero.lane).x;
+            Assert.InRange(view.transform.position.x, modelX - 1f, modelX + 1f);
             Assert.Equal(hero.health / hero.Stats.hp, Host.BattlePlayer.HeroButton(UnitType.Unit1).GetComponentInChildren<UISlider>().value, 3);
             UISlider leader = GameObject.Find("PlayerHealth").GetComponentInChildren<UISlider>();
             Common.GameObject invoker = game.GetPlayerInvoker();
             Assert.Equal(invoker.health / invoker.Stats.hp, leader.value, 3);
+        }
+
+        [Fact]
+        public void ManaBarsFillOneAfterTheOtherAsTheLeadersManaGrows()
+        {
+            GameManager game = StartBattle();
+            RunFrames(300, () => GameManager.GetMana(game.GetPlayerInvoker()) > 1.5f);
+            RunFrames(1, () => false);
+
+            float mana = GameManager.GetMana(game.GetPlayerInvoker());
+            int[] widths = UnityEngine.Object.FindObjectsOfType<Hud_ManaBar>().OrderBy(b => b.manaID).Select(b => b.manaBar.width).ToArray();
+            Assert.Equal(100, widths[0]);
+            Assert.InRange(widths[1], (int)((mana - 1f) * 100f) - 2, (int)((mana - 1f) * 100f));
+            Assert.True(widths[2] <= 2 && widths[3] <= 2);
         }
 
         [Fact]
@@ -120,8 +137,8 @@ namespace Game.Tests
         {
             StartBattle();
             ChatManager chat = UnityEngine.Object.FindObjectOfType<ChatManager>();
-            chat.ToggleOptions();
-            chat.Say(2);
+            UICamera.Click(GameObject.Find("Button Chat"));
+            UICamera.Click(chat.options.transform.Find("Option2").gameObject);
             RunFrames(5, () => false);
 
             Assert.False(chat.options.activeSelf);
@@ -144,6 +161,20 @@ namespace Game.Tests
             Assert.Equal(game.GetEnemyTeam(), game.GameResult.winner);
             Assert.True(result.matchResult.defeat.activeSelf);
             Assert.False(result.matchResult.victory.activeSelf);
+        }
+
+        [Fact]
+        public void DebugPanelsWinEndsABattlePlayedOnTheDeviceAsAVictory()
+        {
+            GameManager game = StartBattle();
+            ResultScreen result = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+
+            SROptions.Current.WinMatch();
+            RunFrames(300, () => result.resultContainer.activeSelf);
+
+            Assert.True(game.IsFinished);
+            Assert.Equal(game.GetPlayerTeam(), game.GameResult.winner);
+            Assert.True(result.matchResult.victory.activeSelf);
         }
 
         [Theory]

@@ -70,6 +70,10 @@ public class LocalGameClient : MonoBehaviour, GameClient
                 timeScale = m.GetFloat(0);
                 Reply(m);
                 break;
+            case "DevelopmentKill":
+                if (running)
+                    battle.Kill(m.GetInt(0));
+                break;
             case "Surrender":
                 Reply(Message.Create("Surrender", player.GetUserId()));
                 if (running)
@@ -124,7 +128,8 @@ public class LocalGameClient : MonoBehaviour, GameClient
 
     /// <summary>
     /// The server's part of one battle, as the game server plays it: the simulation with the game's rules, the
-    /// players' commands (a chat message echoed to all), the state sent every few frames and the profiles' update.
+    /// players' commands (a chat message echoed to all), the state sent every few frames and the profiles' update
+    /// (the battle counted, and the game mode's result).
     /// </summary>
     public class Battle
     {
@@ -172,6 +177,14 @@ public class LocalGameClient : MonoBehaviour, GameClient
             simulation.InjectInput(command);
         }
 
+        /// <summary>The debug panel's kill of an object of the battle.</summary>
+        public void Kill(int gameObjectId)
+        {
+            Common.GameObject killed = simulation.GetObjects().FirstOrDefault(o => o.gameObjectId == gameObjectId);
+            if (killed != null)
+                GameUtils.OnUnitDied(new AttackContext(null, killed, simulation, new HitParams()));
+        }
+
         /// <summary>Plays one frame; true once the battle is over.</summary>
         public bool Step()
         {
@@ -195,6 +208,7 @@ public class LocalGameClient : MonoBehaviour, GameClient
 
         public void UpdateProfile(PlayerProfileData profile, PlayerTeam team, PlayerTeam winner, MetaContentParser metaContent)
         {
+            profile.numBattles++;
             if (winner == team)
                 gameMode.UpdateWinnerProfile(profile, metaContent, simulation, team);
             else if (winner == PlayerTeam.None)
