@@ -316,9 +316,10 @@ namespace Game.Tests
             RunFrames(150, true, () => GameObject.Find("PanelChallengeNoFriends") != null);
             Assert.NotNull(GameObject.Find("PanelChallengeNoFriends"));
 
-            // The friends menu and its rows have no taps in this scene yet: the profile is opened as a row would.
-            GameObject.Find("Social").transform.Find("Friends").gameObject.SetActive(true);
-            DynamicPanelsController.Instance.showPlayerProfile(FriendsManager.Instance.Friends.Single(p => p.id == friendId));
+            Tap("Button Friends");
+            RunFrames(150, true, () => PanelFriendsManager.Instance.grid_friends.GetComponentsInChildren<FriendSlot>().Any(f => f.profile.id == friendId));
+            UICamera.Click(PanelFriendsManager.Instance.grid_friends.GetComponentsInChildren<FriendSlot>().First(f => f.profile.id == friendId).transform.Find("ButtonProfile").gameObject);
+            RunFrames(5, true, () => false);
             UICamera.Click(GameObject.Find("PanelFriendProfile").transform.Find("Buttons/ButtonChallenge").gameObject);
             RunFrames(150, true, () => FriendsManager.Instance.IsFriendChallenged(friendId));
             Assert.True(FriendsManager.Instance.IsFriendChallenged(friendId));
