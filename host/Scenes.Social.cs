@@ -9,6 +9,8 @@ namespace Host
     public static partial class Scenes
     {
         const string SocialPrefabs = "Social";
+        const int FriendsTabs = 3;
+        const int ClanChatTabs = 4;
 
         /// <summary>
         /// The social menus' managers (the friends list, the player's clan, its chat and its inbox, each kept in step
@@ -87,8 +89,8 @@ namespace Host
             friends.panelClan = Child("PanelClan", root);
             friends.panelSearch = Inactive("PanelSearch", root);
             friends.panelHelp = Child("PanelHelp", root);
-            friends.friendsBtn = SocialTabButton("ButtonFriends", root, friends.panelFriends);
-            friends.searchBtn = SocialTabButton("ButtonSearch", root, friends.panelSearch);
+            friends.friendsBtn = SocialTabButton("ButtonFriends", root, friends.panelFriends, FriendsTabs);
+            friends.searchBtn = SocialTabButton("ButtonSearch", root, friends.panelSearch, FriendsTabs);
             PanelFriendsManager list = friends.panelFriends.AddComponent<PanelFriendsManager>();
             list.panelFriends = Child("PanelList", friends.panelFriends);
             list.table = Child("Table", list.panelFriends).AddComponent<UITable>();
@@ -137,12 +139,13 @@ namespace Host
             return root;
         }
 
-        /// <summary>A button of a menu's tab bar (a toggle) that shows panel.</summary>
-        static UIToggle SocialTabButton(string name, GameObject parent, GameObject panel)
+        /// <summary>A button of a menu's tab bar: a toggle of the bar's group that shows panel while it is on.</summary>
+        static UIToggle SocialTabButton(string name, GameObject parent, GameObject panel, int group)
         {
-            UIButton button = Button(name, parent, null, null);
-            button.gameObject.AddComponent<ButtonController>().targetPanel = panel;
-            return button.gameObject.AddComponent<UIToggle>();
+            UIToggle toggle = Button(name, parent, null, null).gameObject.AddComponent<UIToggle>();
+            toggle.group = group;
+            toggle.onChange.Add(new EventDelegate(() => panel.SetActive(toggle.value)));
+            return toggle;
         }
 
         /// <summary>The close button of a panel, which also answers the back key.</summary>
@@ -394,8 +397,8 @@ namespace Host
             chat.inbox = Child("Inbox", panel).AddComponent<InboxController>();
             chat.inbox.grid = Widget<UIGrid>("Grid", chat.inbox.gameObject);
             chat.inbox.rowPrefab = Resources.Load<GameObject>(SocialPrefabs + "/InboxLine");
-            chat.chatButton = SocialTabButton("ButtonChat", panel, chat.chat.gameObject);
-            chat.logButton = SocialTabButton("ButtonInbox", panel, chat.inbox.gameObject);
+            chat.chatButton = SocialTabButton("ButtonChat", panel, chat.chat.gameObject, ClanChatTabs);
+            chat.logButton = SocialTabButton("ButtonInbox", panel, chat.inbox.gameObject, ClanChatTabs);
             chat.buttonOpenClose = Button("ButtonOpenClose", panel, chat, "openContainerChat").gameObject;
             chat.buttonOpenClose.AddComponent<ButtonBackAndroid>();
             chat.iconOpen = Child("IconOpen", chat.buttonOpenClose);

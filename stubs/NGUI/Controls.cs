@@ -6,7 +6,10 @@ public class UIToggle : MonoBehaviour
 {
     static readonly List<UIToggle> list = new List<UIToggle>();
 
+    public static UIToggle current;
+
     public int group;
+    public List<EventDelegate> onChange = new List<EventDelegate>();
 
     bool mIsActive;
 
@@ -36,6 +39,10 @@ public class UIToggle : MonoBehaviour
             }
         }
         mIsActive = state;
+        UIToggle previous = current;
+        current = this;
+        EventDelegate.Execute(onChange);
+        current = previous;
     }
 }
 

@@ -162,6 +162,7 @@ namespace Game.Tests
                 bee.Wait("FriendsRequestReceived");
                 bee.Send("FriendsAcceptRequest", me);
                 Assert.True(bee.Wait("FriendsAcceptRequestAnswer").GetBoolean(0));
+                Tap("ButtonFriends");
                 PanelFriendsManager list = PanelFriendsManager.Instance;
                 Until(() => Row(list.grid_friends, bee) != null);
 
@@ -313,6 +314,7 @@ namespace Game.Tests
                 Until(() => lines(chat.chat.grid.gameObject).SequenceEqual(new[] { "welcome", "hello" }));
 
                 Tap(chat.gameObject, "ButtonInbox");
+                Assert.False(chat.chat.gameObject.activeSelf);
                 Assert.Equal(new[] { Model.Clans.INBOX_CLAN_CREATED, Model.Clans.INBOX_MEMBER_JOINED }, chat.inbox.grid.GetChildList().Select(t => t.name));
                 Assert.Equal("Bee", lines(chat.inbox.grid.gameObject).Last());
             }
