@@ -314,6 +314,17 @@ namespace Host
                     GameObject status = Child("Status", prefab);
                     member.status_icon = new[] { Child("Online", status), Child("Offline", status), Child("Busy", status) };
                     break;
+                case "SlotClan":
+                    prefab.AddComponent<BoxCollider>();
+                    SlotClan row = prefab.AddComponent<SlotClan>();
+                    row.clanBanner = SocialBanner("ClanBanner", prefab);
+                    row.clanName = Widget<UILabel>("ClanName", prefab);
+                    row.clanFlag = SocialFlag("ClanFlag", prefab);
+                    row.members = Widget<UILabel>("Members", prefab);
+                    row.trophies = Widget<UILabel>("Trophies", prefab);
+                    row.join = Button("ButtonJoin", prefab, row, "clickJoin");
+                    row.request = Button("ButtonRequest", prefab, row, "clickRequest");
+                    break;
                 case "SlotInviteFriends":
                     prefab.AddComponent<BoxCollider>();
                     prefab.AddComponent<SlotClanMemberInviteToClan>().tooltip_invite_friends = Child("Tooltip", prefab);
@@ -405,7 +416,7 @@ namespace Host
 
         /// <summary>
         /// The clan panels of the panel stack: another clan's profile with its header and members (loaded by
-        /// ShowFriendsClan when a clan banner or row is tapped), a clan's expanded information and the clan search.
+        /// ShowFriendsClan when a clan banner or row is tapped), a clan's expanded information and the clan search with its rows.
         /// </summary>
         static void BuildClanPanels()
         {
@@ -431,6 +442,13 @@ namespace Host
             SocialCloseButton(info.gameObject);
 
             panels.panelClanSearch = StackedPanel("PanelClanSearch", panels.MasterFolder);
+            PanelClanSearch search = panels.panelClanSearch.AddComponent<PanelClanSearch>();
+            search.input = Widget<UIInput>("InputClanName", search.gameObject);
+            search.input.label = Widget<UILabel>("Label", search.input.gameObject);
+            search.input.onSubmit.Add(new EventDelegate(search, "search"));
+            Button("ButtonSearch", search.gameObject, search, "search");
+            search.grid = Widget<UIGrid>("Grid", search.gameObject);
+            search.slotClan = Resources.Load<GameObject>(SocialPrefabs + "/SlotClan");
             SocialCloseButton(panels.panelClanSearch);
         }
 

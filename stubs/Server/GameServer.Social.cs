@@ -261,6 +261,16 @@ namespace LanesServer
                     Clan loaded = ClanById(id);
                     if (loaded != null) Send(c, ClanMessage(loaded));
                     break;
+                case Model.Clans.SEARCH_CLAN:
+                case Model.Clans.SUGGEST_CLAN:
+                    Message found = Message.Create(m.Type);
+                    new ClanInfoList
+                    {
+                        clan_info = clans.Values.Where(k => k.info.access != Model.Clans.Access.HIDDEN && (m.Type == Model.Clans.SEARCH_CLAN
+                            ? k.info.name.IndexOf(id, StringComparison.OrdinalIgnoreCase) >= 0 : k != mine && Model.Clans.hasCapacity(k))).Select(k => k.info).ToList()
+                    }.Serialize(found);
+                    Send(c, found);
+                    break;
                 case Model.Clans.JOIN:
                     Clan joined = ClanById(id);
                     bool invited = joined != null && Inbox(me).Any(i => i.msg == Model.Clans.INBOX_INVITE && i.sender.clan != null && i.sender.clan.id == id);

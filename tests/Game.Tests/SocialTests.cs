@@ -137,6 +137,17 @@ namespace Game.Tests
             return clans;
         }
 
+        /// <summary>The other player creates a clan of this name; returns its id.</summary>
+        static string CreateClan(GameServer server, Device player, string name)
+        {
+            server.ProfileOf(player.profile.pub.id).gems = 1000;
+            Message create = Message.Create(Model.Clans.CREATE_CLAN);
+            new ClanInfo { name = name }.Serialize(create);
+            player.Send(create);
+            player.Wait(Model.Clans.UPDATE_PLAYER_CLAN_INFO, m => m.GetBoolean(0));
+            return server.ProfileOf(player.profile.pub.id).pub.clan.id;
+        }
+
         static int Tokens(PlayerProfileData profile, string token)
         {
             return profile.tokens.Where(t => t.id == token).Sum(t => t.quantity);
@@ -242,11 +253,7 @@ namespace Game.Tests
             string me = PlayerProfile.Instance.data.pub.id;
             using (Device bee = new Device(server, "second-device"))
             {
-                server.ProfileOf(bee.profile.pub.id).gems = 1000;
-                Message create = Message.Create(Model.Clans.CREATE_CLAN);
-                new ClanInfo { name = "Bees" }.Serialize(create);
-                bee.Send(create);
-                bee.Wait(Model.Clans.UPDATE_PLAYER_CLAN_INFO, m => m.GetBoolean(0));
+                CreateClan(server, bee, "Bees");
                 bee.Send(Model.Clans.INVITE, me);
                 Until(() => InboxManager.Instance.Messages.Any(m => m.msg == Model.Clans.INBOX_INVITE));
 
@@ -286,6 +293,31 @@ namespace Game.Tests
                 uint offset = 1;
                 beeClan.ParseFromMessage(bee.Wait(Model.Clans.UPDATE_PLAYER_CLAN_INFO, m => m.GetBoolean(0) && m.GetInt(4) == (int)Credentials.ELDER), ref offset);
                 Assert.Equal("Titans", beeClan.name);
+            }
+        }
+
+        [Fact]
+        public void AClanAnotherPlayerCreatedIsFoundByNameOnTheClansTabAndJoinedFromItsRow()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            using (Device bee = new Device(server, "second-device"))
+            {
+                string id = CreateClan(server, bee, "Bees");
+
+                Tap("ButtonClans");
+                Tap(Object.FindObjectOfType<PanelClanManager>().panelNoClan, "ContainerSuggested/ButtonSearchClan");
+                GameObject search = DynamicPanelsController.Instance.panelClanSearch;
+                // Suggested as the search opens; a name that no clan holds lists none.
+                Until(() => search.transform.Find("Grid/" + id) != null);
+                search.GetComponentInChildren<UIInput>().value = "ants";
+                Tap(search, "ButtonSearch");
+                Until(() => search.GetComponentInChildren<SlotClan>() == null);
+                search.GetComponentInChildren<UIInput>().value = "bee";
+                Tap(search, "ButtonSearch");
+                Until(() => search.transform.Find("Grid/" + id) != null);
+                Tap(search, "Grid/" + id + "/ButtonJoin");
+                Until(() => ClanManager.Instance.clan_loaded && ClanManager.Instance.clan.info.id == id && ClanManager.Instance.clan.members.Count == 2);
             }
         }
 
