@@ -246,19 +246,13 @@ namespace Host
 
             BuildResultScreen(hud, game);
 
-            GameObject errors = Inactive("ErrorPanel", hud);
-            Hud_ErrorPanel errorPanel = errors.AddComponent<Hud_ErrorPanel>();
-            errorPanel.errorTitle = Widget<UILabel>("Title", errors);
-            errorPanel.errorLabel = Widget<UILabel>("Text", errors);
-            errorPanel.restartButton = Button("Restart", errors, errorPanel.OnRestartClick);
-            errorPanel.labelButton = Widget<UILabel>("Label", errorPanel.restartButton.gameObject);
-            errorPanel.restartLabel = Widget<UILabel>("RestartLabel", errors);
+            Hud_ErrorPanel errorPanel = Scenes.BuildErrorPanel(hud);
+            errorPanel.restartLabel = Widget<UILabel>("RestartLabel", errorPanel.gameObject);
             errorPanel.panelReconnect = Inactive("PanelReconnect", hud);
             Button("Reconnect", errorPanel.panelReconnect, errorPanel.OnReconnectClick);
             errorPanel.panelNoReconnect = Inactive("PanelNoReconnect", hud);
             Button("Restart", errorPanel.panelNoReconnect, errorPanel.OnRestartClick);
             errorPanel.panelPermissions = Inactive("PanelPermissions", hud);
-            errors.SetActive(true);
             hud.SetActive(true);
         }
 

@@ -54,15 +54,16 @@ namespace Host
         /// The popup that shows the session's errors and notices (Hud_ErrorPanel), closed until one comes; its
         /// Restart button restarts the session, or opens the store's page when the game is too old.
         /// </summary>
-        static void BuildErrorPanel()
+        internal static Hud_ErrorPanel BuildErrorPanel(GameObject parent = null)
         {
-            GameObject errors = Inactive("ErrorPanel", null);
+            GameObject errors = Inactive("ErrorPanel", parent);
             Hud_ErrorPanel panel = errors.AddComponent<Hud_ErrorPanel>();
             panel.errorTitle = Widget<UILabel>("Title", errors);
             panel.errorLabel = Widget<UILabel>("Text", errors);
             panel.restartButton = Button("Restart", errors, panel, "OnRestartClick");
             panel.labelButton = Widget<UILabel>("Label", panel.restartButton.gameObject);
             errors.SetActive(true);
+            return panel;
         }
 
         /// <summary>
