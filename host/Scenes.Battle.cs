@@ -58,6 +58,7 @@ namespace Host
             challenges.PanelWarLobby = lobby;
             challenges.PanelFriendsController = friends;
             challenges.PanelChallengeNoFriends = Inactive("PanelChallengeNoFriends", root);
+            SocialCloseButton(challenges.PanelChallengeNoFriends);
 
             challenges.PanelFriendsChallenge = Inactive("PanelFriendsChallenge", root);
             GameObject panel = challenges.PanelFriendsChallenge;

@@ -68,7 +68,8 @@ namespace Host
 
         /// <summary>
         /// The main menu's header (PanelHeaderManager): its first button opens the tabbed menu, the others the menus that
-        /// the scene builders add (HeaderButton); its back button returns to the panel that another one was opened from.
+        /// the scene builders add (HeaderButton); its back button, which answers the back key, returns to the panel that
+        /// another one was opened from.
         /// It wakes once every menu is built.
         /// </summary>
         static void BuildHeader()
@@ -76,6 +77,7 @@ namespace Host
             GameObject root = Inactive("PanelHeader", null);
             header = root.AddComponent<PanelHeaderManager>();
             header.backButton = Button("ButtonBack", root, header, "OnBackButtonPressed").gameObject;
+            header.backButton.AddComponent<ButtonBackAndroid>();
             header.moreOptions = Inactive("MoreOptions", root).AddComponent<MoreOptions>();
             Button("ButtonMoreOptions", root, null, null).gameObject.AddComponent<ButtonController>().targetPanel = header.moreOptions.gameObject;
             HeaderButton("Button War Lobby", menuTabs.gameObject);

@@ -151,7 +151,7 @@ namespace Host
             close.targetPanel = popup;
         }
 
-        // The battle log opens in the stack of DynamicPanelsController, as its panelBattleLog.
+        // The battle log opens in the stack of DynamicPanelsController, as its panelBattleLog; its close button answers the back key.
         static void BuildBattleLog()
         {
             DynamicPanelsController panels = Object.FindObjectOfType<DynamicPanelsController>();
@@ -166,6 +166,7 @@ namespace Host
             log.victories = Widget<UILabel>("Victories", panel);
             log.defeats = Widget<UILabel>("Defeats", panel);
             log.draws = Widget<UILabel>("Draws", panel);
+            SocialCloseButton(panel);
             panels.panelBattleLog = panel;
         }
 

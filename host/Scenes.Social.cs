@@ -78,7 +78,7 @@ namespace Host
 
         /// <summary>
         /// The friends menu: the list with its pages of requests, friends and blocked players, its gift request and
-        /// received gifts, and the search by friend code.
+        /// received gifts, the search by friend code, and the help that the list and the search show (FriendsContainerHelp).
         /// </summary>
         static GameObject BuildFriends(GameObject social)
         {
@@ -89,6 +89,10 @@ namespace Host
             friends.panelClan = Child("PanelClan", root);
             friends.panelSearch = Inactive("PanelSearch", root);
             friends.panelHelp = Child("PanelHelp", root);
+            FriendsContainerHelp help = friends.panelHelp.AddComponent<FriendsContainerHelp>();
+            help.container = Inactive("Container", friends.panelHelp);
+            help.title = Widget<UILabel>("Title", help.container);
+            help.desc = Widget<UILabel>("Description", help.container);
             friends.friendsBtn = SocialTabButton("ButtonFriends", root, friends.panelFriends, FriendsTabs);
             friends.searchBtn = SocialTabButton("ButtonSearch", root, friends.panelSearch, FriendsTabs);
             PanelFriendsManager list = friends.panelFriends.AddComponent<PanelFriendsManager>();

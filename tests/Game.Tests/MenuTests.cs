@@ -92,6 +92,11 @@ namespace Game.Tests
             Assert.False(settings.activeSelf);
 
             GameObject exit = GameObject.Find("PopUpExit").transform.GetChild(0).gameObject;
+            Tap("ButtonAltar");
+            GameObject altar = Find<GachaController>().gameObject;
+            PressBack();
+            Assert.False(altar.activeSelf);
+            Assert.False(exit.activeSelf);
             PressBack();
             Assert.True(exit.activeSelf);
             PressBack();

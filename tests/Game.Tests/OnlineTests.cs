@@ -314,7 +314,8 @@ namespace Game.Tests
             }
             UICamera.Click(GameObject.Find("Button Challenge"));
             RunFrames(150, true, () => GameObject.Find("PanelChallengeNoFriends") != null);
-            Assert.NotNull(GameObject.Find("PanelChallengeNoFriends"));
+            Tap("ChallengeClient/PanelChallengeNoFriends/ButtonClose");
+            Assert.Null(GameObject.Find("PanelChallengeNoFriends"));
 
             Tap("Button Friends");
             RunFrames(150, true, () => PanelFriendsManager.Instance.grid_friends.GetComponentsInChildren<FriendSlot>().Any(f => f.profile.id == friendId));

@@ -418,30 +418,41 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RivalsRowInTheRankingOpensTheirProfileWhoseBattleLogListsTheirBattles()
+        public void RivalsRowInTheRankingOpensTheirProfileWhoseBattleLogListsOnlyTheirBattlesAndIsClosedByItsButton()
         {
             Begin(true);
+            Login(server, "second-rival-device");
             ClientSession.instance.OnMessage += game.Add;
             ClientSession.instance.Send(Season.RANKING, 1L, 10L);
             RankingList ranking = new RankingList();
             ranking.ParseFromMessage(GameWaits(Season.RANKING));
-            string rival = ranking.entries.Single(e => e.pub.id != id).pub.id;
-            BattleLog battle = new BattleLog();
-            battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = rival, name = "Rival" } } });
-            battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = id, name = "Player" } } });
-            server.RecordBattle(battle);
+            foreach (string rival in ranking.entries.Where(e => e.pub.id != id).Select(e => e.pub.id))
+            {
+                BattleLog battle = new BattleLog();
+                battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = rival, name = "Rival" } } });
+                battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = id, name = "Player" } } });
+                server.RecordBattle(battle);
+            }
 
             Tap("ButtonRanking");
-            Func<RankingSlot> row = () => UnityEngine.Object.FindObjectsOfType<RankingSlot>().FirstOrDefault(r => !r.Cleared && !r.isPlayer);
-            RunFrames(300, true, () => row() != null);
-            UICamera.Click(row().button.gameObject);
-            Tap("ButtonBattleLog");
+            Func<RankingSlot[]> rows = () => UnityEngine.Object.FindObjectsOfType<RankingSlot>().Where(r => !r.Cleared && !r.isPlayer).ToArray();
+            RunFrames(300, true, () => rows().Length == 2);
             GameObject panel = DynamicPanelsController.Instance.panelBattleLog;
-            RunFrames(300, true, () => panel.GetComponentsInChildren<SlotBattleLog>().Any());
-            SlotBattleLog slot = panel.GetComponentsInChildren<SlotBattleLog>().Single();
-            Assert.True(slot.base_victory.activeSelf);
-            Assert.Equal("Player", slot.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text);
-            Assert.Equal("1", panel.GetComponent<PanelBattleLog>().victories.text);
+            string first = null;
+            foreach (RankingSlot row in rows())
+            {
+                UICamera.Click(row.button.gameObject);
+                Tap("ButtonBattleLog");
+                RunFrames(300, true, () => panel.GetComponentsInChildren<SlotBattleLog>().Any());
+                SlotBattleLog slot = panel.GetComponentsInChildren<SlotBattleLog>().Single();
+                Assert.NotEqual(first, slot.name);
+                Assert.True(slot.base_victory.activeSelf);
+                Assert.Equal("Player", slot.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text);
+                Assert.Equal("1", panel.GetComponent<PanelBattleLog>().victories.text);
+                first = slot.name;
+                Tap("DynamicPanels/MasterFolder/PanelBattleLog/ButtonClose");
+                Assert.False(panel.activeSelf);
+            }
         }
 
         [Fact]

@@ -162,11 +162,16 @@ namespace Game.Tests
             using (Device bee = new Device(server, "second-device"))
             {
                 Tap("Button Friends");
+                FriendsContainerHelp help = Object.FindObjectOfType<FriendsContainerHelp>();
+                Until(() => help.container.activeSelf);
+                Assert.Equal("No friends yet. Your ID: " + PlayerProfile.Instance.data.pub.usercode, help.title.text);
                 Tap("ButtonSearch");
+                Assert.Equal("ID: " + PlayerProfile.Instance.data.pub.usercode, help.title.text);
                 PanelSearchFriendsManager search = Object.FindObjectOfType<PanelSearchFriendsManager>();
                 search.GetComponentInChildren<UIInput>().value = "NOSUCHCODE";
                 Tap("ButtonSearchCode");
-                Until(() => !search.panelSearching.activeSelf);
+                Until(() => help.container.activeSelf);
+                Assert.Equal("No results", help.title.text);
                 Assert.Empty(search.grid.GetComponentsInChildren<FriendSlot>());
 
                 Tap(Search(bee).gameObject, "PanelFriend/ButtonAddFriend");
