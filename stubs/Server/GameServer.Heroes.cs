@@ -39,18 +39,18 @@ namespace LanesServer
                     Send(c, Message.Create(Model.Unit.IS_UPGRADE_READY, ready));
                     break;
                 case Model.Unit.FINISH_UPGRADE:
+                    bool finished = false;
                     if (profile.unit_upgrade != null)
                     {
                         int cost = Math.Max(0, Model.Unit.CostToFinishUpgrade(profile, metacontent, now));
-                        if (profile.gems >= cost)
+                        finished = profile.gems >= cost;
+                        if (finished)
                         {
                             profile.gems -= cost;
                             FinishUpgrade(profile);
                         }
                     }
-                    Message loaded = Message.Create(Model.Profile.LOADED);
-                    profile.Serialize(loaded);
-                    Send(c, loaded);
+                    Send(c, Message.Create(Model.Unit.IS_UPGRADE_READY, finished));
                     break;
                 case Model.Unit.LEVEL_UP_POWERUP:
                     Model.Unit.LevelUpPowerup(m.GetString(0), profile, metacontent);
