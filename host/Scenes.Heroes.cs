@@ -81,7 +81,8 @@ namespace Host
             button.SetActive(true);
         }
 
-        // A hero's profile with its training container: start, wait, collect; the hero shown is CurrentHero.id.
+        // A hero's profile with its training container: start, wait, collect; the hero shown is CurrentHero.id. A hero new
+        // from a box is first shown in its unlocked popup, whose close button leads on to the profile.
         static void BuildHeroProfile()
         {
             GameObject root = Inactive("PanelProfileHero", null);
@@ -149,6 +150,37 @@ namespace Host
             ability.SetActive(true);
             BuildSponsoredProfile(manager.panelSponsoredProfile, level.stats_prefab);
             BuildLockedProfile(manager.panelLocked);
+            BuildTrainingBusy(manager.popupTrainingBusy);
+
+            NavigationController navigation = root.AddComponent<NavigationController>();
+            navigation.panelProfileHero = manager.panelProfileHero;
+            navigation.containerOptNavigations = manager.containerOptNavigations;
+            GameObject popup = Inactive("PopupHeroUnlocked", root);
+            root.AddComponent<HeroIsNew>().popup_hero_unlocked = popup;
+            PopupHeroUnlocked unlocked = popup.AddComponent<PopupHeroUnlocked>();
+            unlocked.heroName = Widget<UILabel>("Name", popup);
+            unlocked.icon = Widget<UISprite>("Icon", popup);
+            unlocked.rarity = Widget<UILabel>("Rarity", popup);
+            unlocked.back_button = manager.back_button;
+            SocialCloseButton(popup);
+        }
+
+        // The hero in training shown when another one is to train: its time, and the buttons that speed it up with gems
+        // or collect it once ready, either closing the popup.
+        static void BuildTrainingBusy(GameObject popup)
+        {
+            UnitUpgradeSlot slot = popup.AddComponent<UnitUpgradeSlot>();
+            slot.popupTrainingBusy = popup;
+            slot.panelInventory = menuTabs.gameObject;
+            slot.content = Child("Content", popup);
+            slot.sprite_avatar = Widget<UI2DSprite>("Avatar", slot.content);
+            slot.level_value = Widget<UILabel>("Level", slot.content);
+            slot.time_value = Widget<UILabel>("Time", slot.content);
+            slot.time_value.gameObject.AddComponent<TimerHeroUpgrade>();
+            slot.colors = HeroChildren("Color", 3, slot.content);
+            slot.button_speed_up = Button("ButtonSpeedUp", slot.content, slot, "OnButtonSpeedUpPressed").gameObject;
+            Widget<UILabel>("Cost", slot.button_speed_up).gameObject.AddComponent<CostSpeedUp>();
+            slot.button_ready = Button("ButtonReady", slot.content, slot, "OnButtonReadyPressed").gameObject;
         }
 
         // A locked hero's profile: its name, rarity and token, the token that unlocks it, and its icons.

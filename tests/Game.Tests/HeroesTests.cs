@@ -73,7 +73,19 @@ namespace Game.Tests
             Assert.Equal(1, Model.Unit.FindUnit(unlocked, mine).level);
             Assert.True(gacha.panelNewHeroUnlocked.activeSelf);
             Tap("ButtonViewNow");
-            Assert.Equal(unlocked, Object.FindObjectOfType<PanelProfileHeroManager>().hero.name);
+            PanelProfileHeroManager profile = Object.FindObjectOfType<PanelProfileHeroManager>();
+            Assert.Equal(unlocked, profile.hero.name);
+            // The profile that the altar asks for comes back with the hero still new: the popup shows once more.
+            for (int i = 0; i < 2; i++)
+            {
+                RunFrames(300, true, () => GameObject.Find("PanelProfileHero/PopupHeroUnlocked") != null);
+                Tap("PanelProfileHero/PopupHeroUnlocked/ButtonClose");
+            }
+            Assert.True(profile.panelProfileHero.activeSelf);
+            Assert.DoesNotContain("TID_", profile.GetComponentInChildren<PopupHeroUnlocked>(true).rarity.text);
+            Assert.False(Model.Unit.FindUnit(unlocked, PlayerProfile.Instance.data).isNew);
+            RunFrames(100, true, () => !Model.Unit.FindUnit(unlocked, kept).isNew);
+            Assert.False(Model.Unit.FindUnit(unlocked, kept).isNew);
             Tap("PanelHeader/ButtonBack");
             Assert.True(gacha.gameObject.activeInHierarchy);
 
@@ -153,6 +165,7 @@ namespace Game.Tests
             foreach (PlayerProfileData profile in new[] { mine, kept })
             {
                 profile.materials.Add(new ServiceMessages.Material { id = "NatureMat", quantity = 20 });
+                profile.materials.Add(new ServiceMessages.Material { id = "WaterMat", quantity = 20 });
             }
             RunFrames(100, true, () => CurrentServerTime.Instance.now().Year > 2000);
 
@@ -175,12 +188,19 @@ namespace Game.Tests
 
             RunFrames(20, true, () => false);
             Assert.False(panel.popupUpgradeCompleted.activeSelf);
+            OpenProfile("Knight");
+            UICamera.Click(level.buttonLevelup);
+            Assert.True(panel.popupTrainingBusy.activeSelf);
             kept.unit_upgrade.started = mine.unit_upgrade.started = mine.unit_upgrade.started.AddSeconds(-300);
+            RunFrames(300, true, () => GameObject.Find("PanelProfileHero/PopupTrainingBusy/Content/ButtonReady") != null);
+            Tap("PanelProfileHero/PopupTrainingBusy/Content/ButtonReady");
+            Assert.False(panel.popupTrainingBusy.activeSelf);
             RunFrames(300, true, () => panel.popupUpgradeCompleted.activeSelf);
             Assert.True(panel.popupUpgradeCompleted.activeSelf);
             Assert.Equal(2, Model.Unit.FindUnit("Vee", PlayerProfile.Instance.data).level);
             Assert.Equal(2, Model.Unit.FindUnit("Vee", kept).level);
-            Assert.Null(kept.unit_upgrade);
+            RunFrames(100, true, () => kept.unit_upgrade != null);
+            Assert.Equal("Knight", kept.unit_upgrade.unit);
 
             ContainerHeroPowerup ability = panel.GetComponentInChildren<ContainerHeroPowerup>();
             int power = Model.Unit.FindUnit("Vee", PlayerProfile.Instance.data).power_level;
@@ -196,16 +216,15 @@ namespace Game.Tests
 
             foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
             {
-                profile.materials.Add(new ServiceMessages.Material { id = "WaterMat", quantity = 20 });
                 profile.gems = 100;
             }
             OpenProfile("Knight");
-            UICamera.Click(level.buttonLevelup);
-            RunFrames(100, true, () => kept.unit_upgrade != null);
             int cost = Model.Unit.CostToFinishUpgrade(kept, Lanes.Content.Parser, System.DateTime.UtcNow);
             Assert.InRange(cost, 1, 99);
             UICamera.Click(level.buttonSpeedup);
-            RunFrames(100, true, () => Model.Unit.FindUnit("Knight", PlayerProfile.Instance.data).level == 2);
+            RunFrames(100, true, () => panel.popupUpgradeCompleted.activeSelf);
+            Assert.Equal("2", level.current_level.text);
+            Assert.False(level.buttonSpeedup.activeSelf);
             Assert.Equal(2, Model.Unit.FindUnit("Knight", PlayerProfile.Instance.data).level);
             Assert.Null(kept.unit_upgrade);
             Assert.InRange(kept.gems, 100 - cost - 1, 100 - cost);
