@@ -242,6 +242,10 @@ namespace Host
 
         static GameObject BuildGacha()
         {
+            Resources.RegisterPrefabs("Gatcha/Boxes", prefab =>
+            {
+                if (prefab.name == Lanes.Content.Boxes["Guaranteed"].image) prefab.AddComponent<GuaranteedGachaBoxPrefab>();
+            });
             GameObject panel = Inactive("PanelGatcha", null);
             GameObject altar = Child("Gatcha3D", panel);
             GameObject box = Child("Box", panel);

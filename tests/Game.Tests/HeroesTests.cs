@@ -90,6 +90,24 @@ namespace Game.Tests
             Assert.False(IAPManager.PurchaseInProgress);
             Assert.Equal(new[] { before, before }, new[] { mine.gems, kept.gems });
             Assert.False(kept.has_purchased);
+
+            mine = PlayerProfile.Instance.data;
+            Lanes.GuaranteedBox offer = Lanes.Content.GuaranteedBoxes[mine.guaranteed_box.id.ToString()];
+            foreach (PlayerProfileData profile in new[] { mine, kept })
+            {
+                profile.gachas.Clear();
+                profile.gems = offer.tiers[mine.guaranteed_box.tier].cost;
+            }
+            UICamera.Click(shop.GetComponentsInChildren<ShopButtonCtrl>().First(b => b.id == "SHOP_GUARANTEED").gameObject);
+            UICamera.Click(buy);
+            RunFrames(100, true, () => kept.gachas.Count == 1);
+            log.Clear();
+            Tap("ButtonAltar");
+            Drag(gacha.gatchaBoxDragDrop, gacha.endpos_collider);
+            RunFrames(300, true, () => gacha.RewardsReady);
+            Assert.Empty(kept.gachas);
+            Assert.Contains(mine.tokens, t => t.id == offer.token);
+            Assert.DoesNotContain(log, l => l.Contains("Exception"));
         }
 
         [Fact]
