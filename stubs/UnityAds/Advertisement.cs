@@ -1,4 +1,4 @@
-// Stand-in for the Unity Ads SDK: no ad is ever ready, and a show request ends at once as failed.
+// Stand-in for the Unity Ads SDK: an ad is ready unless a test has taken it away; showing it shows nothing and ends at once as a finished view.
 using System;
 
 namespace UnityEngine.Advertisements
@@ -18,6 +18,9 @@ namespace UnityEngine.Advertisements
 
     public static class Advertisement
     {
+        /// <summary>Test hook: whether an ad is ready to show. Nothing in the game sets this.</summary>
+        public static bool adReady = true;
+
         public static bool isSupported
         {
             get { return Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer; }
@@ -29,18 +32,18 @@ namespace UnityEngine.Advertisements
 
         public static bool IsReady()
         {
-            return false;
+            return adReady;
         }
 
         public static bool IsReady(string placementId)
         {
-            return false;
+            return adReady;
         }
 
         public static void Show(string placementId, ShowOptions options)
         {
             if (options != null && options.resultCallback != null)
-                options.resultCallback(ShowResult.Failed);
+                options.resultCallback(adReady ? ShowResult.Finished : ShowResult.Failed);
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Vungle ads SDK: no ad is ever available, so a play request shows nothing and reports nothing.
+// Stand-in for the Vungle ads SDK: an ad is always available; playing it shows nothing and reports at once a completed view.
 using System;
 using System.Collections.Generic;
 
@@ -19,11 +19,13 @@ public static class Vungle
 
     public static bool isAdvertAvailable()
     {
-        return false;
+        return true;
     }
 
     public static void playAdWithOptions(Dictionary<string, object> options)
     {
+        if (onAdFinishedEvent != null)
+            onAdFinishedEvent(new AdFinishedEventArgs { IsCompletedView = true });
     }
 
     public static void onPause()

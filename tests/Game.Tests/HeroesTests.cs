@@ -162,7 +162,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HeroesTrainAndCollectAfterTheWaitOrWithGemsAbilitiesUpgradeAHeroAtTheTopLevelCannotTrainAndASponsoredOneIsNotTriedWithoutAnAd()
+        public void HeroesTrainAndCollectAfterTheWaitOrWithGemsAbilitiesUpgradeAHeroAtTheTopLevelCannotTrain()
         {
             GameServer server = StartServer();
             ReachMainMenu();
@@ -239,42 +239,6 @@ namespace Game.Tests
             RunFrames(100, true, () => false);
             Assert.Null(kept.unit_upgrade);
             Assert.Equal(top, Model.Unit.FindUnit("Vee", kept).level);
-
-            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
-            {
-                profile.numBattles = 4;
-            }
-            GameObject check = Object.FindObjectOfType<SponsoredCheck>().gameObject;
-            check.SetActive(false);
-            check.SetActive(true);
-            RunFrames(300, true, () => PlayerProfile.Instance.data.sponsored.units.Count > 0);
-            Assert.Equal(kept.sponsored.units.Select(u => u.name), PlayerProfile.Instance.data.sponsored.units.Select(u => u.name));
-            string trial = kept.sponsored.units.First(u => Model.Unit.FindUnit(u.name, kept).level == 0).name;
-            Application.platform = RuntimePlatform.Android;
-            try
-            {
-                OpenProfile(trial);
-                SponsoredController sponsored = panel.panelSponsoredProfile.GetComponent<SponsoredController>();
-                Assert.True(panel.panelSponsoredProfile.activeSelf);
-                Assert.Equal("No video available", sponsored.labelMessage.text);
-                Assert.False(sponsored.buttonViewAd.GetComponent<UIButton>().isEnabled);
-                UICamera.Click(sponsored.buttonViewAd);
-                sponsored.OnWatchVideoButtonClicked();
-                RunFrames(20, true, () => false);
-                Assert.False(AdsController.IsPlaying);
-                Assert.False(sponsored.labelAvailable.activeSelf);
-                Assert.True(sponsored.buttonViewAd.activeSelf);
-            }
-            finally
-            {
-                Application.platform = RuntimePlatform.LinuxPlayer;
-            }
-            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
-            {
-                Assert.False(Model.Sponsored.CanEquip(profile, Lanes.Content.Parser, trial));
-                Assert.Equal(0, Model.Unit.FindUnit(trial, profile).level);
-                Assert.DoesNotContain(trial, profile.armies[profile.currentArmy].heroes);
-            }
         }
 
         [Fact]
@@ -415,6 +379,55 @@ namespace Game.Tests
         static int Items(PlayerProfileData profile)
         {
             return profile.tokens.Sum(t => t.quantity) + profile.materials.Sum(t => t.quantity) + profile.gems;
+        }
+
+        [Fact]
+        public void ASponsoredHeroIsTriedAfterAVideoAdAndRefusedWhenNoAdIsAvailable()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfileData kept = server.ProfileOf(PlayerProfile.Instance.data.pub.id);
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                profile.numBattles = 4;
+            }
+            GameObject check = Object.FindObjectOfType<SponsoredCheck>().gameObject;
+            check.SetActive(false);
+            check.SetActive(true);
+            RunFrames(300, true, () => PlayerProfile.Instance.data.sponsored.units.Count > 0);
+            Assert.Equal(kept.sponsored.units.Select(u => u.name), PlayerProfile.Instance.data.sponsored.units.Select(u => u.name));
+            string[] trials = kept.sponsored.units.Where(u => Model.Unit.FindUnit(u.name, kept).level == 0).Select(u => u.name).ToArray();
+            Tap("ButtonHeroes");
+            Application.platform = RuntimePlatform.Android;
+            try
+            {
+                PanelProfileHeroManager panel = OpenProfile(trials[0]);
+                SponsoredController sponsored = panel.panelSponsoredProfile.GetComponent<SponsoredController>();
+                Assert.True(panel.panelSponsoredProfile.activeSelf);
+                UICamera.Click(sponsored.buttonViewAd);
+                Assert.False(AdsController.IsPlaying);
+                Assert.True(sponsored.labelAvailable.activeSelf);
+                Assert.False(sponsored.buttonViewAd.activeSelf);
+
+                UnityEngine.Advertisements.Advertisement.adReady = false;
+                OpenProfile(trials[1]);
+                Assert.Equal("No video available", sponsored.labelMessage.text);
+                Assert.False(sponsored.buttonViewAd.GetComponent<UIButton>().isEnabled);
+                UICamera.Click(sponsored.buttonViewAd);
+                RunFrames(20, true, () => false);
+                Assert.False(sponsored.labelAvailable.activeSelf);
+                Assert.True(sponsored.buttonViewAd.activeSelf);
+            }
+            finally
+            {
+                Application.platform = RuntimePlatform.LinuxPlayer;
+                UnityEngine.Advertisements.Advertisement.adReady = true;
+            }
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                Assert.False(Model.Sponsored.CanEquip(profile, Lanes.Content.Parser, trials[1]));
+                Assert.DoesNotContain(trials[1], profile.armies[profile.currentArmy].heroes);
+            }
         }
     }
 }
