@@ -72,6 +72,10 @@ namespace Game.Tests
             string unlocked = Lanes.Content.UnlockOrder.First(r => r.throws == 2).tokens[0];
             Assert.Equal(1, Model.Unit.FindUnit(unlocked, mine).level);
             Assert.True(gacha.panelNewHeroUnlocked.activeSelf);
+            // Its model takes the texture of the hero's material, downloaded as a DLC bundle.
+            SkinnedMeshRenderer model = gacha.rewardHeroUnlockAnchor.GetComponentInChildren<SkinnedMeshRenderer>();
+            RunFrames(100, true, () => model.sharedMaterial.HasProperty("_MainTex"));
+            Assert.True(model.sharedMaterial.HasProperty("_MainTex"));
             Tap("ButtonViewNow");
             Assert.Equal(unlocked, Object.FindObjectOfType<PanelProfileHeroManager>().hero.name);
             Tap("PanelHeader/ButtonBack");

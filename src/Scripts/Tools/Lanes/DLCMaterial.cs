@@ -46,13 +46,11 @@ namespace Lanes
 
         void OnDestroy()
         {
-            if (string.IsNullOrEmpty(url)) return;
             AssetBundleManager.Release(url, Version);
         }
 
         void ApplyMaterial(AssetBundle bundle)
         {
-            if (!bundle) return;
             AssetBundleManager.Acquire(url, Version);
 
             var mat = Instantiate(bundle.LoadAsset(MaterialName.Split('/')[1])) as Material;
