@@ -72,6 +72,10 @@ namespace Game.Tests
             string unlocked = Lanes.Content.UnlockOrder.First(r => r.throws == 2).tokens[0];
             Assert.Equal(1, Model.Unit.FindUnit(unlocked, mine).level);
             Assert.True(gacha.panelNewHeroUnlocked.activeSelf);
+            // Its model takes the texture of the hero's material, downloaded as a DLC bundle.
+            SkinnedMeshRenderer model = gacha.rewardHeroUnlockAnchor.GetComponentInChildren<SkinnedMeshRenderer>();
+            RunFrames(100, true, () => model.sharedMaterial.HasProperty("_MainTex"));
+            Assert.True(model.sharedMaterial.HasProperty("_MainTex"));
             Tap("ButtonViewNow");
             PanelProfileHeroManager profile = Object.FindObjectOfType<PanelProfileHeroManager>();
             Assert.Equal(unlocked, profile.hero.name);
@@ -102,6 +106,24 @@ namespace Game.Tests
             Assert.False(IAPManager.PurchaseInProgress);
             Assert.Equal(new[] { before, before }, new[] { mine.gems, kept.gems });
             Assert.False(kept.has_purchased);
+
+            mine = PlayerProfile.Instance.data;
+            Lanes.GuaranteedBox offer = Lanes.Content.GuaranteedBoxes[mine.guaranteed_box.id.ToString()];
+            foreach (PlayerProfileData profile in new[] { mine, kept })
+            {
+                profile.gachas.Clear();
+                profile.gems = offer.tiers[mine.guaranteed_box.tier].cost;
+            }
+            UICamera.Click(shop.GetComponentsInChildren<ShopButtonCtrl>().First(b => b.id == "SHOP_GUARANTEED").gameObject);
+            UICamera.Click(buy);
+            RunFrames(100, true, () => kept.gachas.Count == 1);
+            log.Clear();
+            Tap("ButtonAltar");
+            Drag(gacha.gatchaBoxDragDrop, gacha.endpos_collider);
+            RunFrames(300, true, () => gacha.RewardsReady);
+            Assert.Empty(kept.gachas);
+            Assert.Contains(mine.tokens, t => t.id == offer.token);
+            Assert.DoesNotContain(log, l => l.Contains("Exception"));
         }
 
         [Fact]
@@ -156,7 +178,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void HeroesTrainAndCollectAfterTheWaitOrWithGemsAbilitiesUpgradeAHeroAtTheTopLevelCannotTrainAndASponsoredOneIsNotTriedWithoutAnAd()
+        public void HeroesTrainAndCollectAfterTheWaitOrWithGemsAbilitiesUpgradeAHeroAtTheTopLevelCannotTrain()
         {
             GameServer server = StartServer();
             ReachMainMenu();
@@ -240,42 +262,6 @@ namespace Game.Tests
             RunFrames(100, true, () => false);
             Assert.Null(kept.unit_upgrade);
             Assert.Equal(top, Model.Unit.FindUnit("Vee", kept).level);
-
-            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
-            {
-                profile.numBattles = 4;
-            }
-            GameObject check = Object.FindObjectOfType<SponsoredCheck>().gameObject;
-            check.SetActive(false);
-            check.SetActive(true);
-            RunFrames(300, true, () => PlayerProfile.Instance.data.sponsored.units.Count > 0);
-            Assert.Equal(kept.sponsored.units.Select(u => u.name), PlayerProfile.Instance.data.sponsored.units.Select(u => u.name));
-            string trial = kept.sponsored.units.First(u => Model.Unit.FindUnit(u.name, kept).level == 0).name;
-            Application.platform = RuntimePlatform.Android;
-            try
-            {
-                OpenProfile(trial);
-                SponsoredController sponsored = panel.panelSponsoredProfile.GetComponent<SponsoredController>();
-                Assert.True(panel.panelSponsoredProfile.activeSelf);
-                Assert.Equal("No video available", sponsored.labelMessage.text);
-                Assert.False(sponsored.buttonViewAd.GetComponent<UIButton>().isEnabled);
-                UICamera.Click(sponsored.buttonViewAd);
-                sponsored.OnWatchVideoButtonClicked();
-                RunFrames(20, true, () => false);
-                Assert.False(AdsController.IsPlaying);
-                Assert.False(sponsored.labelAvailable.activeSelf);
-                Assert.True(sponsored.buttonViewAd.activeSelf);
-            }
-            finally
-            {
-                Application.platform = RuntimePlatform.LinuxPlayer;
-            }
-            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
-            {
-                Assert.False(Model.Sponsored.CanEquip(profile, Lanes.Content.Parser, trial));
-                Assert.Equal(0, Model.Unit.FindUnit(trial, profile).level);
-                Assert.DoesNotContain(trial, profile.armies[profile.currentArmy].heroes);
-            }
         }
 
         [Fact]
@@ -416,6 +402,55 @@ namespace Game.Tests
         static int Items(PlayerProfileData profile)
         {
             return profile.tokens.Sum(t => t.quantity) + profile.materials.Sum(t => t.quantity) + profile.gems;
+        }
+
+        [Fact]
+        public void ASponsoredHeroIsTriedAfterAVideoAdAndRefusedWhenNoAdIsAvailable()
+        {
+            GameServer server = StartServer();
+            ReachMainMenu();
+            PlayerProfileData kept = server.ProfileOf(PlayerProfile.Instance.data.pub.id);
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                profile.numBattles = 4;
+            }
+            GameObject check = Object.FindObjectOfType<SponsoredCheck>().gameObject;
+            check.SetActive(false);
+            check.SetActive(true);
+            RunFrames(300, true, () => PlayerProfile.Instance.data.sponsored.units.Count > 0);
+            Assert.Equal(kept.sponsored.units.Select(u => u.name), PlayerProfile.Instance.data.sponsored.units.Select(u => u.name));
+            string[] trials = kept.sponsored.units.Where(u => Model.Unit.FindUnit(u.name, kept).level == 0).Select(u => u.name).ToArray();
+            Tap("ButtonHeroes");
+            Application.platform = RuntimePlatform.Android;
+            try
+            {
+                PanelProfileHeroManager panel = OpenProfile(trials[0]);
+                SponsoredController sponsored = panel.panelSponsoredProfile.GetComponent<SponsoredController>();
+                Assert.True(panel.panelSponsoredProfile.activeSelf);
+                UICamera.Click(sponsored.buttonViewAd);
+                Assert.False(AdsController.IsPlaying);
+                Assert.True(sponsored.labelAvailable.activeSelf);
+                Assert.False(sponsored.buttonViewAd.activeSelf);
+
+                UnityEngine.Advertisements.Advertisement.adReady = false;
+                OpenProfile(trials[1]);
+                Assert.Equal("No video available", sponsored.labelMessage.text);
+                Assert.False(sponsored.buttonViewAd.GetComponent<UIButton>().isEnabled);
+                UICamera.Click(sponsored.buttonViewAd);
+                RunFrames(20, true, () => false);
+                Assert.False(sponsored.labelAvailable.activeSelf);
+                Assert.True(sponsored.buttonViewAd.activeSelf);
+            }
+            finally
+            {
+                Application.platform = RuntimePlatform.LinuxPlayer;
+                UnityEngine.Advertisements.Advertisement.adReady = true;
+            }
+            foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
+            {
+                Assert.False(Model.Sponsored.CanEquip(profile, Lanes.Content.Parser, trials[1]));
+                Assert.DoesNotContain(trials[1], profile.armies[profile.currentArmy].heroes);
+            }
         }
     }
 }
