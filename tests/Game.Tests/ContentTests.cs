@@ -72,7 +72,7 @@ namespace Game.Tests
             }
             Assert.All(meta.quests.Values.SelectMany(q => q.stages), s => Assert.True(meta.bundles.ContainsKey(s.reward)));
             Assert.All(meta.achievements.Values, a => Assert.NotNull(a.reward));
-            Assert.All(meta.shopItems.Values, i => Assert.True(i.box_id == "Guaranteed" || meta.boxes.ContainsKey(i.box_id)));
+            Assert.All(meta.shopItems.Values, i => Assert.True(meta.boxes.ContainsKey(i.box_id)));
             Assert.Equal(4, meta.boxes["BOX_GOLD"].slots.Count);
             Assert.Equal(3, meta.guaranteedboxes["1"].tiers.Count);
             Assert.Equal(26, meta.rankStars.Count);
