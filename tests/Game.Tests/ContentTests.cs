@@ -85,7 +85,6 @@ namespace Game.Tests
             // Every unit and token name that the menus show has an English text.
             IEnumerable<string> tids = meta.unitsData.Values.Select(u => u.name).Concat(meta.tokens.Values.Select(t => t.name));
             Assert.All(tids, tid => Assert.NotEqual(tid, localization.Localize(tid, "en")));
-            Assert.Equal("Version {0} is out. Please update.", localization.Localize("TID_NEW_UPDATE_FORCED", "en"));
         }
     }
 }

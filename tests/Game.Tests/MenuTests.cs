@@ -47,6 +47,7 @@ namespace Game.Tests
             Assert.False(LocUtils.Downloaded);
             Assert.Equal("GameFlow", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal("Update required", ErrorTitle());
+            Assert.Equal("A new version is out. Please update.", GameObject.Find("ErrorPanel/Text").GetComponent<UILabel>().text);
             Tap("ErrorPanel/Restart");
             RunFrames(300, true, () => Application.lastOpenedURL == "market://details?id=com.example.lanes");
             Assert.Equal("market://details?id=com.example.lanes", Application.lastOpenedURL);

@@ -363,6 +363,14 @@ namespace Game.Tests
             Assert.True(Kept().achievements.Single(a => a.id == "ACH_FIRST_WIN").claimed);
             Assert.Equal(gems + Lanes.Content.Achievements["ACH_FIRST_WIN"].reward.gems, Kept().gems);
             Assert.Equal(Kept().gems, PlayerProfile.Instance.data.gems);
+
+            // Its avatar is unlocked in the profile's selectors.
+            string avatar = Lanes.Content.Achievements["ACH_FIRST_WIN"].reward.avatars.Single();
+            Tap("Button Profile");
+            Tap("avatarSelect_" + avatar);
+            Tap("ButtonSelectAvatar");
+            RunFrames(300, true, () => Kept().pub.avatar == avatar);
+            Assert.Equal(avatar, Kept().pub.avatar);
         }
 
         [Fact]
@@ -449,7 +457,9 @@ namespace Game.Tests
         {
             Begin();
             int gems = Kept().gems;
-            UICamera.Click(UnityEngine.Object.FindObjectOfType<PopulateFeed>().transform.Find("Button").gameObject);
+            PopulateFeed feed = UnityEngine.Object.FindObjectOfType<PopulateFeed>();
+            Assert.Equal(new[] { "Welcome to the lanes!", "Here is a gift to start your journey." }, new[] { feed.title.text, feed.body.text });
+            UICamera.Click(feed.transform.Find("Button").gameObject);
             RunFrames(300, true, () => UnityEngine.Object.FindObjectOfType<PopulateFeed>() == null);
             Assert.Contains("FEED_WELCOME", Kept().read_feeds);
             Assert.Equal(gems + Lanes.Content.Feeds["FEED_WELCOME"].reward.gems, Kept().gems);
