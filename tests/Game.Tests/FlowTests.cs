@@ -134,7 +134,7 @@ namespace Game.Tests
         [Fact]
         public void NewPlayersFirstTutorialBattleIsPlayedToItsEndThenTheMainMenuLoadsAndTheServerKeepsItDone()
         {
-            StartServer();
+            GameServer server = StartServer();
             List<Common.PlayerTeam> result = new List<Common.PlayerTeam>();
             Action finished = () => result.AddRange(new[] { GameManager.Instance.GameResult.winner, GameManager.Instance.GetPlayerTeam() });
             Messenger.AddListener(MessengerEventsEnum.GAME_ON_FINISHED, finished);
@@ -151,11 +151,23 @@ namespace Game.Tests
             Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
             Assert.Contains("Starting tutorial 'AfterFirstBattle' in scene 'Main_Menu'", log);
             Assert.Contains("FirstBattle", PlayerProfile.Instance.data.completed_tutorials);
+            string id = PlayerProfile.Instance.data.pub.id;
 
             log.Clear();
             Host.Program.Start();
             Host.Program.Run(300, () => log.Any(l => l.StartsWith("Starting tutorial")));
             Assert.Contains("Starting tutorial 'AfterFirstBattle' in scene 'Main_Menu'", log);
+
+            // Back from the tutorial battles, the main menu's tutorials run through and the first PLAY starts a battle.
+            server.ProfileOf(id).completed_tutorials.AddRange(new[] { "AfterFirstBattle", "SecondBattle", "AfterSecondBattle", "ThirdBattle" });
+            typeof(PlayerProfile).GetField("s_data", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            log.Clear();
+            Host.Program.Start();
+            RunFrames(900, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded && !Tutorial.Running);
+            Assert.Contains("Starting tutorial 'CongratsEndTutorial' in scene 'Main_Menu'", log);
+            Tap("Button Casual");
+            RunFrames(300, true, () => SceneManager.GetActiveScene().name == "Battle_castles");
+            Assert.Equal("Battle_castles", SceneManager.GetActiveScene().name);
         }
 
         [Fact]
