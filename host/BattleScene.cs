@@ -46,6 +46,7 @@ namespace Host
                 effects.powerup1 = new AttackData();
                 effects.automatic = new AttackData();
                 effects.chainPowerup1 = new System.Collections.Generic.List<AttackData>();
+                effects.anchorTargetHit = Point("TargetHit", prefab, new Vector3(0f, 4f, 0f));
                 Point("Body", prefab, Vector3.zero).gameObject.AddComponent<SkinnedMeshRenderer>();
             });
             Resources.RegisterPrefabs("Characters_UIs", prefab =>

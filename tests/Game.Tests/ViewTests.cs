@@ -25,8 +25,9 @@ namespace Game.Tests
         }
 
         // The battle scene with a new player's first tutorial battle started on the device; the test taps instead of
-        // the host's stand-in player.
-        static GameManager StartBattle()
+        // the host's stand-in player. With a pickup, a casual battle whose pickup comes at 5 s in the middle of a
+        // lane: the scene takes the device's client for a tutorial mode, the battle is made in the casual mode.
+        static GameManager StartBattle(bool pickup = false)
         {
             EngineLoop.Reset();
             Lanes.Content.Invalidate();
@@ -34,6 +35,11 @@ namespace Game.Tests
             CoreContent.Invalidate();
             CoreContent.LoadContent(BattleTests.ContentFile("content.tsv"));
             MetaContentParser meta = Lanes.Content.Parser;
+            if (pickup)
+            {
+                meta.scenes["castles"].bonusSpawnTimes = new List<float> { 5f };
+                meta.scenes["castles"].bonusParameters.Clear();
+            }
             PlayerProfileData profile = BattleTests.NewProfile(meta);
             GameObject persistent = new GameObject("PlayerProfile");
             UnityEngine.Object.DontDestroyOnLoad(persistent);
@@ -41,10 +47,12 @@ namespace Game.Tests
             persistent.AddComponent<TrackingClient>();
             GameManager.NextGameMode = EGameMode.Tutorial0;
             GameManager.PlayAgainstBot = true;
-            PhotonGameClient.BattleConfig = new BattleConfig { sceneId = "Tutorial" };
+            PhotonGameClient.BattleConfig = new BattleConfig { sceneId = pickup ? "castles" : "Tutorial" };
             Host.BattleScene.Register(() => { });
             SceneManager.LoadScene(Host.BattleScene.Name);
             EngineLoop.RunFrame();
+            if (pickup)
+                GameManager.NextGameMode = EGameMode.Casual;
             UnityEngine.Object.Destroy(GameObject.Find("Player"));
             RunFrames(300, () => Host.BattlePlayer.HeroButton(UnitType.Unit1) != null);
             return GameManager.Instance;
@@ -87,6 +95,25 @@ namespace Game.Tests
             UISlider leader = GameObject.Find("PlayerHealth").GetComponentInChildren<UISlider>();
             Common.GameObject invoker = game.GetPlayerInvoker();
             Assert.Equal(invoker.health / invoker.Stats.hp, leader.value, 3);
+        }
+
+        [Fact]
+        public void PickupOnTheLaneWhereAHeroIsSentIsClaimedAndCarriedWithoutError()
+        {
+            GameManager game = StartBattle(true);
+            Common.GameObject pickup = null;
+            RunFrames(300, () => (pickup = game.GetSimulation().GetObjects().FirstOrDefault(o => o.BonusComponent != null)) != null);
+            Host.BattlePlayer.TapHero(UnitType.Unit1);
+            Host.BattlePlayer.TapLane(Host.BattlePlayer.ViewLane(pickup.lane));
+            List<string> errors = new List<string>();
+            Application.LogCallback record = (text, stack, type) => errors.Add(stack);
+            Application.logMessageReceived += record;
+            RunFrames(3000, () => pickup.BonusComponent.Claimed);
+            RunFrames(5, () => false);
+            Application.logMessageReceived -= record;
+
+            Assert.True(pickup.BonusComponent.Claimed);
+            Assert.DoesNotContain(errors, e => e.Contains("PickupView"));
         }
 
         [Fact]
