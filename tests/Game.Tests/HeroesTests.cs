@@ -109,10 +109,10 @@ namespace Game.Tests
 
             mine = PlayerProfile.Instance.data;
             Lanes.GuaranteedBox offer = Lanes.Content.GuaranteedBoxes[mine.guaranteed_box.id.ToString()];
-            foreach (PlayerProfileData profile in new[] { mine, kept })
+            foreach (PlayerProfileData copy in new[] { mine, kept })
             {
-                profile.gachas.Clear();
-                profile.gems = offer.tiers[mine.guaranteed_box.tier].cost;
+                copy.gachas.Clear();
+                copy.gems = offer.tiers[mine.guaranteed_box.tier].cost;
             }
             UICamera.Click(shop.GetComponentsInChildren<ShopButtonCtrl>().First(b => b.id == "SHOP_GUARANTEED").gameObject);
             UICamera.Click(buy);
