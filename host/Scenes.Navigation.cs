@@ -116,11 +116,7 @@ namespace Host
             action.loadingIcon = Child("LoadingIcon", panels.panelActionInProgress);
 
             panels.panelNoGems = StackedPanel("PanelNoGems", panels.MasterFolder);
-            UIButton close = Button("ButtonClose", panels.panelNoGems, null, null);
-            ButtonController closer = close.gameObject.AddComponent<ButtonController>();
-            closer.buttonType = ButtonController.ButtonType.CLOSE_BUTTON;
-            closer.targetPanel = panels.panelNoGems;
-            close.gameObject.AddComponent<ButtonBackAndroid>();
+            SocialCloseButton(panels.panelNoGems);
             root.SetActive(true);
         }
 
