@@ -53,6 +53,7 @@ namespace Host
         public static void Start()
         {
             EngineLoop.Reset();
+            UnityEngine.Advertisements.Advertisement.rewardCallback = "http://" + Lobby + "/" + LanesServer.GameServer.AdReward;
             Scenes.RegisterAll();
             SceneManager.LoadScene(FirstScene);
         }

@@ -1,6 +1,7 @@
-// Stand-in for the lobby's hero services: training and upgrades, the battle team, the wish, the sponsored heroes, gacha boxes, the box shop and the check of in-app purchase receipts.
+// Stand-in for the lobby's hero services: training and upgrades, the battle team, the wish, the sponsored heroes and the ads' reward callback that readies one, gacha boxes, the box shop and the check of in-app purchase receipts.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Lanes;
 using Lanes.MiniJSON;
 using ServiceMessages;
@@ -10,6 +11,7 @@ namespace LanesServer
     public partial class GameServer
     {
         public const string ReceiptRefused = "TID_IAP_RECEIPT_REFUSED";
+        public const string AdReward = "adreward";
 
         readonly Random gachaRandom = new Random();
 
@@ -106,6 +108,26 @@ namespace LanesServer
                     return;
             }
             Store(c.deviceId, player);
+        }
+
+        // A video ad watched to its end, as the ad network reports it: the sid "publicId_platform_hero" readies that
+        // sponsored hero, and the player's devices get the profile.
+        void RewardAd(string sid)
+        {
+            string[] fields = sid.Split(new[] { '_' }, 3);
+            KeyValuePair<string, Player> entry;
+            lock (sync)
+            {
+                entry = players.First(kv => kv.Value.profile.pub.id == fields[0]);
+            }
+            Model.Sponsored.SetReadytoEquip(entry.Value.profile, metacontent, fields[2]);
+            Store(entry.Key, entry.Value);
+            Message loaded = Message.Create(Model.Profile.LOADED);
+            entry.Value.profile.Serialize(loaded);
+            foreach (Connection c in Connections().Where(c => c.deviceId == entry.Key))
+            {
+                Send(c, loaded);
+            }
         }
 
         // The guaranteed box the shop offers, drawn anew when the player has none or its offer has run out.

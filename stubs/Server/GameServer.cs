@@ -207,6 +207,12 @@ namespace LanesServer
                 Log("HTTP asset bundle " + bundle);
                 body = File.ReadAllBytes(bundle);
             }
+            else if (path[0] == AdReward)
+            {
+                Log("HTTP ad reward for " + context.Request.QueryString["sid"]);
+                RewardAd(context.Request.QueryString["sid"]);
+                body = Encoding.UTF8.GetBytes("1");
+            }
             else if (path.Length == 2)
             {
                 Log("HTTP lobby proxy for " + path[0] + " " + path[1]);

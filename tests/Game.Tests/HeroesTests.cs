@@ -431,6 +431,8 @@ namespace Game.Tests
                 Assert.False(AdsController.IsPlaying);
                 Assert.True(sponsored.labelAvailable.activeSelf);
                 Assert.False(sponsored.buttonViewAd.activeSelf);
+                RunFrames(300, true, () => Model.Sponsored.CanEquip(PlayerProfile.Instance.data, Lanes.Content.Parser, trials[0]));
+                Assert.True(Model.Sponsored.CanEquip(kept, Lanes.Content.Parser, trials[0]));
 
                 UnityEngine.Advertisements.Advertisement.adReady = false;
                 OpenProfile(trials[1]);
@@ -446,6 +448,12 @@ namespace Game.Tests
                 Application.platform = RuntimePlatform.LinuxPlayer;
                 UnityEngine.Advertisements.Advertisement.adReady = true;
             }
+            Tap("PanelHeader/ButtonBack");
+            PanelEditTeam team = Object.FindObjectOfType<PanelEditTeam>();
+            Drag(Card(team, trials[0]), Card(team, PlayerProfile.Instance.data.armies[kept.currentArmy].heroes[1]));
+            Tap("Button Inventory");
+            RunFrames(100, true, () => kept.armies[kept.currentArmy].heroes[1] == trials[0]);
+            Assert.Equal(trials[0], PlayerProfile.Instance.data.armies[kept.currentArmy].heroes[1]);
             foreach (PlayerProfileData profile in new[] { PlayerProfile.Instance.data, kept })
             {
                 Assert.False(Model.Sponsored.CanEquip(profile, Lanes.Content.Parser, trials[1]));
