@@ -37,7 +37,10 @@ namespace Host
                 prefab.AddComponent<CapsuleCollider>();
                 prefab.AddComponent<NavMeshAgent>();
                 prefab.AddComponent<NavMeshObstacle>();
-                prefab.AddComponent<MinionView>().materials = new Material[0];
+                MinionView view = prefab.AddComponent<MinionView>();
+                view.materials = new Material[0];
+                UnitDescription unit;
+                if (Lanes.CoreContent.ContentParser.units.TryGetValue(prefab.name, out unit) && unit.type == Common.GameObjectType.Invoker) view.destroyTime = -1f;
                 prefab.AddComponent<CharacterUI>().anchorPoint = Point("Anchor", prefab, Vector3.zero);
                 prefab.AddComponent<HintViewer>();
                 prefab.AddComponent<ModelConnection>();

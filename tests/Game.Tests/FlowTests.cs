@@ -148,6 +148,7 @@ namespace Game.Tests
             }
 
             Assert.Equal(result[1], result[0]);
+            Assert.DoesNotContain(log, l => l.Contains("Exception"));
             Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
             Assert.Contains("Starting tutorial 'AfterFirstBattle' in scene 'Main_Menu'", log);
             Assert.Contains("FirstBattle", PlayerProfile.Instance.data.completed_tutorials);
