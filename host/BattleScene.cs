@@ -275,6 +275,10 @@ namespace Host
             reward.particles_skull = Widget<ParticleBurst>("ParticlesSkull", result.panel_reward).gameObject;
             reward.particles_opening = Inactive("ParticlesOpening", result.panel_reward);
             reward.box = Inactive("Box", result.panel_reward);
+            TweenScale opening = reward.box.AddComponent<TweenScale>();
+            opening.tweenGroup = 75;
+            opening.enabled = false;
+            opening.onFinished.Add(new EventDelegate(reward, "boxOpened"));
             reward.token = Inactive("Token", result.panel_reward);
             reward.token_sprite = Widget<UISprite>("TokenSprite", reward.token);
             reward.gem_sprite = Widget<UISprite>("GemSprite", reward.token);

@@ -104,6 +104,18 @@ namespace LanesServer
                     Send(c, answer);
                     changed = false;
                     break;
+                case Model.ResultScreenReward.GET_REWARD:
+                    int cost = metacontent.Globals.GetInt("RESULT_SCREEN_REWARD_COST_OPEN_REWARD");
+                    if (profile.accumulatedScore.score >= cost)
+                    {
+                        profile.accumulatedScore.score -= cost;
+                        profile.accumulatedScore.last_box++;
+                        Model.Profile.Reward(metacontent.bundles["RESULT_SCREEN_REWARD"], profile, metacontent);
+                        Message reward = Message.Create(Model.ResultScreenReward.ANSWER);
+                        metacontent.bundles["RESULT_SCREEN_REWARD"].Serialize(reward);
+                        Send(c, reward);
+                    }
+                    break;
                 case "FeedsRequest":
                     FeedList feeds = new FeedList();
                     feeds.feeds.AddRange(metacontent.feeds.Values

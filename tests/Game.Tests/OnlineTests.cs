@@ -160,7 +160,11 @@ namespace Game.Tests
         [Fact]
         public void APlayerWhoAsksForABotPlaysTheServersBotToTheEndAndTheServerKeepsTheResult()
         {
-            GameServer server = StartServers(ShortBattles());
+            // Battles of 25 s on lanes of 60, where the fights start early enough to score, and a reward box for each point.
+            string content = ShortBattles();
+            File.WriteAllText(Path.Combine(content, "content.tsv"), File.ReadAllText(Path.Combine(content, "content.tsv")).Replace("MAX_GAME_DURATION_SECONDS\t10", "MAX_GAME_DURATION_SECONDS\t25"));
+            File.WriteAllText(Path.Combine(content, "metagamecontent.tsv"), File.ReadAllText(Path.Combine(content, "metagamecontent.tsv")).Replace("\t200\t40\t20\t", "\t60\t10\t20\t").Replace("OPEN_REWARD\t10", "OPEN_REWARD\t1"));
+            GameServer server = StartServers(content);
             ReachMainMenu();
             string me = PlayerProfile.Instance.data.pub.id;
             int played = server.ProfileOf(me).numBattles;
@@ -181,6 +185,11 @@ namespace Game.Tests
             }
 
             Assert.True(finished);
+            int score = GameManager.Instance.GetPlayerInvoker().ScoreComponent.GetScore(), gems = server.ProfileOf(me).gems;
+            RewardController reward = UnityEngine.Object.FindObjectOfType<RewardController>();
+            RunFrames(300, true, () => reward.token.activeSelf);
+            Assert.Equal("5", reward.reward_quantity.text);
+            Assert.Equal(new[] { score - 1, 1, gems + 5 }, new[] { server.ProfileOf(me).accumulatedScore.score, server.ProfileOf(me).accumulatedScore.last_box, server.ProfileOf(me).gems });
             Assert.Contains(log, l => l.StartsWith("Launching fight on level") && l.Contains("RoomId=" + me + "@"));
             Assert.Equal(2, GameManager.Instance.gameInfo.playersConfig.Count);
             Assert.Equal(usedBefore.Select(n => n + 1), heroes.Select(timesUsed));
@@ -197,6 +206,9 @@ namespace Game.Tests
                 Assert.Equal(me, battle.teams.SelectMany(t => t.players).First().uid);
                 Assert.Equal(2, battle.teams.Count(t => t.players.Count == 1));
             }
+            // The host's player taps the result screen's Continue; the menu loads the rewarded profile.
+            RunFrames(900, true, () => SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+            Assert.Equal(gems + 5, PlayerProfile.Instance.data.gems);
         }
 
         [Fact]
