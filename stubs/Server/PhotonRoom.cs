@@ -74,14 +74,8 @@ namespace LanesServer
             }
             else if (!finished)
             {
-                GameStateRestore restore = new GameStateRestore();
-                restore.startInfo = battle.info;
-                restore.state = battle.simulation.GetGameState();
-                restore.commands.AddRange(battle.commands);
-                Message m = Message.Create("GameStateRestore");
-                restore.Serialize(m);
                 PhotonServer.Log(peer.userId + " restored to " + Id + " at frame " + battle.simulation.GetFrame());
-                peer.Send(m);
+                peer.Send(battle.Restore());
             }
         }
 
@@ -144,6 +138,18 @@ namespace LanesServer
                     if (battle != null && !finished)
                     {
                         battle.Kill(m.GetInt(0));
+                    }
+                    break;
+                case "DevelopmentEndMatch":
+                    if (battle != null && !finished)
+                    {
+                        Finish(PlayerTeam.None);
+                    }
+                    break;
+                case "DevelopmentRestore":
+                    if (battle != null && !finished)
+                    {
+                        peer.Send(battle.Restore());
                     }
                     break;
                 case "Surrender":

@@ -133,6 +133,17 @@ namespace Game.Tests
             Assert.True(GameManager.Instance.GetSimulation().GetFrame() > frame);
             Assert.False(GameManager.Instance.IsFinished);
             Assert.Null(GameObject.Find("ErrorPanel"));
+
+            // The debug panel's Test Rejoin and Draw: the room sends the battle so far, then ends it with no winner.
+            restored = false;
+            Messenger.AddListener(MessengerEventsEnum.GAME_ON_GAME_RESTORED, onRestore);
+            SROptions.Current.ForceStateRestore();
+            RunFrames(300, true, () => other.Service() && restored);
+            Messenger.RemoveListener(MessengerEventsEnum.GAME_ON_GAME_RESTORED, onRestore);
+            Assert.True(restored);
+            SROptions.Current.DrawMatch();
+            RunFrames(300, true, () => other.Service() && GameManager.Instance.IsFinished);
+            Assert.Equal(Common.PlayerTeam.None, GameManager.Instance.GameResult.winner);
         }
 
         [Fact]

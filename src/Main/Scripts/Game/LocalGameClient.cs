@@ -79,6 +79,14 @@ public class LocalGameClient : MonoBehaviour, GameClient
                 if (running)
                     Finish(bot.GetTeam());
                 break;
+            case "DevelopmentEndMatch":
+                if (running)
+                    Finish(PlayerTeam.None);
+                break;
+            case "DevelopmentRestore":
+                if (running)
+                    Reply(battle.Restore());
+                break;
         }
     }
 
@@ -183,6 +191,18 @@ public class LocalGameClient : MonoBehaviour, GameClient
             Common.GameObject killed = simulation.GetObjects().FirstOrDefault(o => o.gameObjectId == gameObjectId);
             if (killed != null)
                 GameUtils.OnUnitDied(new AttackContext(null, killed, simulation, new HitParams()));
+        }
+
+        /// <summary>The battle so far, as a player who rejoins it gets it.</summary>
+        public Message Restore()
+        {
+            GameStateRestore restore = new GameStateRestore();
+            restore.startInfo = info;
+            restore.state = simulation.GetGameState();
+            restore.commands.AddRange(commands);
+            Message m = Message.Create("GameStateRestore");
+            restore.Serialize(m);
+            return m;
         }
 
         /// <summary>Plays one frame; true once the battle is over.</summary>
