@@ -110,9 +110,10 @@ namespace LanesServer
                     {
                         profile.accumulatedScore.score -= cost;
                         profile.accumulatedScore.last_box++;
-                        Model.Profile.Reward(metacontent.bundles["RESULT_SCREEN_REWARD"], profile, metacontent);
+                        Bundle box = metacontent.bundles["RESULT_SCREEN_REWARD"];
+                        Model.Profile.Reward(box, profile, metacontent);
                         Message reward = Message.Create(Model.ResultScreenReward.ANSWER);
-                        metacontent.bundles["RESULT_SCREEN_REWARD"].Serialize(reward);
+                        box.Serialize(reward);
                         Send(c, reward);
                     }
                     break;

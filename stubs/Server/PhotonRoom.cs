@@ -220,7 +220,7 @@ namespace LanesServer
             {
                 PlayerProfileData profile = profiles[member];
                 battle.UpdateProfile(profile, member.GetTeam(), winner, metaContent);
-                profile.accumulatedScore.score += battle.simulation.GetObjects().Concat(battle.simulation.GetPool()).First(o => o.type == GameObjectType.Invoker && o.SummonerComponent.player_public_id == profile.pub.id).ScoreComponent.GetScore();
+                profile.accumulatedScore.score += QuestTrigger.GetInvoker(profile, battle.simulation).ScoreComponent.GetScore();
                 lobby.SaveProfile(profile);
                 if (member.peer != null)
                 {
