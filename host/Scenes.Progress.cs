@@ -151,7 +151,8 @@ namespace Host
             close.targetPanel = popup;
         }
 
-        // The battle log opens in the stack of DynamicPanelsController, as its panelBattleLog; its close button answers the back key.
+        // The battle log opens in the stack of DynamicPanelsController, as its panelBattleLog, and a tapped battle over it in
+        // panelBattleLogDetail; their close buttons answer the back key.
         static void BuildBattleLog()
         {
             DynamicPanelsController panels = Object.FindObjectOfType<DynamicPanelsController>();
@@ -168,6 +169,12 @@ namespace Host
             log.draws = Widget<UILabel>("Draws", panel);
             SocialCloseButton(panel);
             panels.panelBattleLog = panel;
+
+            panels.panelBattleLogDetail = StackedPanel("PanelBattleLogDetail", panels.MasterFolder);
+            SlotBattleLog detail = ProgressBattleLogSlot(panels.panelBattleLogDetail);
+            detail.addFriend = Button("ButtonAddFriend", panels.panelBattleLogDetail, null, null).gameObject;
+            detail.addFriend.AddComponent<AddFriend>();
+            SocialCloseButton(panels.panelBattleLogDetail);
         }
 
         static void BuildTopRanking()
@@ -381,20 +388,8 @@ namespace Host
                     mission.xp_value = Child("XP", prefab);
                     break;
                 case "SlotBattleLog":
-                    SlotBattleLog slot = prefab.AddComponent<SlotBattleLog>();
-                    slot.points_left = Widget<UILabel>("PointsLeft", prefab);
-                    slot.points_right = Widget<UILabel>("PointsRight", prefab);
-                    slot.my_totem = Child("MyTotem", prefab);
-                    slot.enemy_totem = Child("EnemyTotem", prefab);
-                    slot.player_surrender = Child("PlayerSurrender", prefab);
-                    slot.enemy_surrender = Child("EnemySurrender", prefab);
-                    slot.container_player_left = ProgressBattleLogPlayer("PlayerLeft", prefab);
-                    slot.container_player_right = ProgressBattleLogPlayer("PlayerRight", prefab);
-                    slot.base_victory = Child("BaseVictory", prefab);
-                    slot.base_defeat = Child("BaseDefeat", prefab);
-                    slot.base_draw = Child("BaseDraw", prefab);
-                    slot.date = Widget<UILabel>("Date", prefab);
-                    slot.label_result = Widget<UILabel>("Result", prefab);
+                    prefab.AddComponent<BoxCollider>();
+                    ProgressBattleLogSlot(prefab);
                     break;
                 case "RankingSlot":
                     prefab.AddComponent<UIWidget>();
@@ -468,6 +463,25 @@ namespace Host
                     widget.claimableUnseen = Child("ClaimableUnseen", prefab);
                     break;
             }
+        }
+
+        static SlotBattleLog ProgressBattleLogSlot(GameObject go)
+        {
+            SlotBattleLog slot = go.AddComponent<SlotBattleLog>();
+            slot.points_left = Widget<UILabel>("PointsLeft", go);
+            slot.points_right = Widget<UILabel>("PointsRight", go);
+            slot.my_totem = Child("MyTotem", go);
+            slot.enemy_totem = Child("EnemyTotem", go);
+            slot.player_surrender = Child("PlayerSurrender", go);
+            slot.enemy_surrender = Child("EnemySurrender", go);
+            slot.container_player_left = ProgressBattleLogPlayer("PlayerLeft", go);
+            slot.container_player_right = ProgressBattleLogPlayer("PlayerRight", go);
+            slot.base_victory = Child("BaseVictory", go);
+            slot.base_defeat = Child("BaseDefeat", go);
+            slot.base_draw = Child("BaseDraw", go);
+            slot.date = Widget<UILabel>("Date", go);
+            slot.label_result = Widget<UILabel>("Result", go);
+            return slot;
         }
 
         static GameObject ProgressBattleLogPlayer(string name, GameObject parent)

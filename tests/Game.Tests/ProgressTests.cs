@@ -458,9 +458,19 @@ namespace Game.Tests
                 Assert.Equal("Player", slot.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text);
                 Assert.Equal("1", panel.GetComponent<PanelBattleLog>().victories.text);
                 first = slot.name;
+                UICamera.Click(slot.gameObject);
+                SlotBattleLog detail = DynamicPanelsController.Instance.panelBattleLogDetail.GetComponent<SlotBattleLog>();
+                Assert.True(detail.gameObject.activeSelf);
+                Assert.Equal(new[] { "Rival", "Player", "2", "1", "Crushing victory" }, new[] { detail.container_player_left.GetComponent<BattleLogContainerPlayer>().playerName.text,
+                    detail.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text, detail.points_left.text, detail.points_right.text, detail.label_result.text });
+                Input.Press(KeyCode.Escape);
+                RunFrames(1, false, () => false);
+                Input.Release(KeyCode.Escape);
+                Assert.False(detail.gameObject.activeSelf);
                 Tap("DynamicPanels/MasterFolder/PanelBattleLog/ButtonClose");
                 Assert.False(panel.activeSelf);
             }
+            Assert.DoesNotContain(log, l => l.Contains("Exception"));
         }
 
         [Fact]
