@@ -156,9 +156,7 @@ namespace Host
         static void BuildBattleLog()
         {
             DynamicPanelsController panels = Object.FindObjectOfType<DynamicPanelsController>();
-            GameObject panel = Inactive("PanelBattleLog", panels.MasterFolder);
-            panel.AddComponent<UIPanel>();
-            panel.AddComponent<PanelChangeDepth>();
+            GameObject panel = StackedPanel("PanelBattleLog", panels.MasterFolder);
             PanelBattleLog log = panel.AddComponent<PanelBattleLog>();
             log.scrollView = Child("Scroll", panel);
             log.scrollView.AddComponent<UIScrollView>();
