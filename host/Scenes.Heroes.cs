@@ -82,7 +82,8 @@ namespace Host
         }
 
         // A hero's profile with its training container: start, wait, collect; the hero shown is CurrentHero.id. A hero new
-        // from a box is first shown in its unlocked popup, whose close button leads on to the profile.
+        // from a box is first shown in its unlocked popup, whose close button leads on to the profile. Its navigation
+        // goes to the previous or next hero and opens the hero's info, whose close button goes back to the profile.
         static void BuildHeroProfile()
         {
             GameObject root = Inactive("PanelProfileHero", null);
@@ -148,13 +149,22 @@ namespace Host
             powerup.material_icon = Widget<UISprite>("MaterialIcon", powerup.containerUpgrade);
             powerup.buttonLevelup = Button("ButtonLevelUp", powerup.containerUpgrade, powerup, "OnButtonUpgradePressed").gameObject;
             ability.SetActive(true);
+            BuildHeroTitle(manager.panelProfileHero);
             BuildSponsoredProfile(manager.panelSponsoredProfile, level.stats_prefab);
-            BuildLockedProfile(manager.panelLocked);
+            HeroNavigationButton("ButtonPrev", manager.containerOptNavigations, ChangeHeroButton.button_types.PREV);
+            HeroNavigationButton("ButtonNext", manager.containerOptNavigations, ChangeHeroButton.button_types.NEXT);
+            BuildLockedProfile(manager.panelLocked, HeroNavigationButton("ButtonInfo", manager.containerOptNavigations, ChangeHeroButton.button_types.INFO));
             BuildTrainingBusy(manager.popupTrainingBusy);
 
             NavigationController navigation = root.AddComponent<NavigationController>();
             navigation.panelProfileHero = manager.panelProfileHero;
             navigation.containerOptNavigations = manager.containerOptNavigations;
+            navigation.panelHeroLocked = manager.panelLocked;
+            navigation.panelHeroInfo = Inactive("PanelInfo", root);
+            PanelInfo info = navigation.panelHeroInfo.AddComponent<PanelInfo>();
+            info.unit_name = Widget<UILabel>("Name", navigation.panelHeroInfo);
+            info.unit_desc = Widget<UILabel>("Description", navigation.panelHeroInfo);
+            SocialCloseButton(navigation.panelHeroInfo);
             GameObject popup = Inactive("PopupHeroUnlocked", root);
             root.AddComponent<HeroIsNew>().popup_hero_unlocked = popup;
             PopupHeroUnlocked unlocked = popup.AddComponent<PopupHeroUnlocked>();
@@ -163,6 +173,28 @@ namespace Host
             unlocked.rarity = Widget<UILabel>("Rarity", popup);
             unlocked.back_button = manager.back_button;
             SocialCloseButton(popup);
+        }
+
+        // The hero's name, rarity, category (its icon's tooltip names it), range and speed.
+        static void BuildHeroTitle(GameObject panel)
+        {
+            ProfileHero title = panel.AddComponent<ProfileHero>();
+            title.unit_name = Widget<UILabel>("Name", panel);
+            title.rarity = Widget<UILabel>("Rarity", panel);
+            title.unit_category_label = Widget<UILabel>("Category", panel);
+            title.unit_category_icon = Widget<UISprite>("CategoryIcon", panel);
+            title.unit_category_tooltip = title.unit_category_icon.gameObject;
+            title.unit_category_tooltip.AddComponent<Tooltip>();
+            title.unit_range = Widget<UILabel>("Range", panel);
+            title.unit_speed = Widget<UILabel>("Speed", panel);
+        }
+
+        // The profile's previous and next hero buttons, and its info button.
+        static GameObject HeroNavigationButton(string name, GameObject navigation, ChangeHeroButton.button_types type)
+        {
+            GameObject button = Button(name, navigation, null, null).gameObject;
+            button.AddComponent<ChangeHeroButton>().button_type = type;
+            return button;
         }
 
         // The hero in training shown when another one is to train: its time, and the buttons that speed it up with gems
@@ -183,15 +215,15 @@ namespace Host
             slot.button_ready = Button("ButtonReady", slot.content, slot, "OnButtonReadyPressed").gameObject;
         }
 
-        // A locked hero's profile: its name, rarity and token, the token that unlocks it, and its icons.
-        static void BuildLockedProfile(GameObject panel)
+        // A locked hero's profile: its name, rarity and token, the token that unlocks it, and its icons; it hides the info button.
+        static void BuildLockedProfile(GameObject panel, GameObject infoButton)
         {
             PanelHeroLocked locked = panel.AddComponent<PanelHeroLocked>();
             locked.unit_name = Widget<UILabel>("Name", panel);
             locked.rarity = Widget<UILabel>("Rarity", panel);
             locked.token_icon = Widget<UISprite>("TokenIcon", panel);
             locked.body_req_parent = Widget<UILabel>("Requirement", panel).gameObject;
-            locked.navigationInfoButton = Child("ButtonInfo", panel);
+            locked.navigationInfoButton = infoButton;
             locked.scrollViewIcons = Inactive("Icons", panel);
             locked.scrollViewIcons.AddComponent<UIScrollView>();
             FillGridIconsDescHero icons = locked.scrollViewIcons.AddComponent<FillGridIconsDescHero>();

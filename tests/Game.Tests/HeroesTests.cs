@@ -265,7 +265,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ATotemsMinionsAreUpgradedFromItsProfile()
+        public void AHerosProfileShowsItsNamePagesThroughTheHeroesAndShowsItsInfoAndATotemsMinionsAreUpgradedFromIt()
         {
             GameServer server = StartServer();
             ReachMainMenu();
@@ -278,6 +278,34 @@ namespace Game.Tests
 
             Tap("ButtonHeroes");
             PanelProfileHeroManager panel = OpenProfile("Vee");
+            ProfileHero title = panel.GetComponentInChildren<ProfileHero>();
+            Assert.EndsWith(InGame.Utils.LocUtils.Localize("TID_UNIT_VEE"), title.unit_name.text);
+            Assert.EndsWith(InGame.Utils.LocUtils.Localize("TID_HERO_RARITY_COMMON"), title.rarity.text);
+            Assert.Equal(new[] { InGame.Utils.LocUtils.Localize("TID_DPS"), "icon_Dps" }, new[] { title.unit_category_label.text, title.unit_category_icon.spriteName });
+            Assert.NotEmpty(title.unit_range.text + title.unit_speed.text);
+            Assert.DoesNotContain(log, l => l.Contains("Exception"));
+            List<string> heroes = PanelEditTeam.Instance.cardsPool.Select(c => c.name).ToList();
+            string next = heroes[(heroes.IndexOf("Vee") + 1) % heroes.Count];
+            Tap("PanelProfileHero/Navigation/ButtonNext");
+            Assert.Equal(next, CurrentHero.id);
+            Assert.Equal(next, MainMenuCamera.instance.currentProfileHeroController.name);
+            Assert.EndsWith(InGame.Utils.LocUtils.Localize(Lanes.Content.UnitsData[next].name), title.unit_name.text);
+            Tap("PanelProfileHero/Navigation/ButtonPrev");
+            Assert.Equal("Vee", CurrentHero.id);
+            Assert.Equal("Vee", MainMenuCamera.instance.currentProfileHeroController.name);
+            Assert.EndsWith(InGame.Utils.LocUtils.Localize("TID_UNIT_VEE"), title.unit_name.text);
+
+            // The loaded model's battle components, destroyed at the end of a frame, still run the frame after a tap.
+            log.Clear();
+            Tap("PanelProfileHero/Navigation/ButtonInfo");
+            PanelInfo info = Object.FindObjectOfType<PanelInfo>();
+            Assert.False(panel.panelProfileHero.activeSelf);
+            Assert.Equal(InGame.Utils.LocUtils.Localize("TID_DESC_VEE"), info.unit_desc.text);
+            Tap("PanelProfileHero/PanelInfo/ButtonClose");
+            Assert.False(info.gameObject.activeSelf);
+            Assert.True(panel.panelProfileHero.activeSelf);
+            Assert.DoesNotContain(log, l => l.Contains("Exception"));
+
             OpenProfile("Merlin");
             ContainerHeroPowerup minions = panel.GetComponentInChildren<ContainerHeroPowerup>();
             Assert.Equal("1", minions.current_level.text);
