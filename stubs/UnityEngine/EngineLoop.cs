@@ -152,6 +152,7 @@ namespace UnityEngine
 
         public static void RunFrame()
         {
+            RunDestroyQueue();
             FrameCount++;
             Time.Advance();
             foreach (MonoBehaviour mb in Behaviours())

@@ -283,7 +283,6 @@ namespace Game.Tests
             Assert.EndsWith(InGame.Utils.LocUtils.Localize("TID_HERO_RARITY_COMMON"), title.rarity.text);
             Assert.Equal(new[] { InGame.Utils.LocUtils.Localize("TID_DPS"), "icon_Dps" }, new[] { title.unit_category_label.text, title.unit_category_icon.spriteName });
             Assert.NotEmpty(title.unit_range.text + title.unit_speed.text);
-            Assert.DoesNotContain(log, l => l.Contains("Exception"));
             List<string> heroes = PanelEditTeam.Instance.cardsPool.Select(c => c.name).ToList();
             string next = heroes[(heroes.IndexOf("Vee") + 1) % heroes.Count];
             Tap("PanelProfileHero/Navigation/ButtonNext");
@@ -294,9 +293,6 @@ namespace Game.Tests
             Assert.Equal("Vee", CurrentHero.id);
             Assert.Equal("Vee", MainMenuCamera.instance.currentProfileHeroController.name);
             Assert.EndsWith(InGame.Utils.LocUtils.Localize("TID_UNIT_VEE"), title.unit_name.text);
-
-            // The loaded model's battle components, destroyed at the end of a frame, still run the frame after a tap.
-            log.Clear();
             Tap("PanelProfileHero/Navigation/ButtonInfo");
             PanelInfo info = Object.FindObjectOfType<PanelInfo>();
             Assert.False(panel.panelProfileHero.activeSelf);
