@@ -296,6 +296,8 @@ namespace Game.Tests
             using (Lobby friend = new Lobby(server, "friend-device"))
             {
                 friend.BefriendThisDevice();
+                Tap("Button Friends");
+                Tap("Button War Lobby");
 
                 UICamera.Click(GameObject.Find("Button Challenge"));
                 FriendsChallengeManager panel = FriendsChallengeManager.Instance;
@@ -319,6 +321,7 @@ namespace Game.Tests
 
                 Assert.Equal(assigned.GetString(0), GameManager.Instance.GetComponent<PhotonGameClient>().ConnectedRoomId);
                 Assert.Equal(new[] { me, friend.profile.pub.id }.OrderBy(id => id), GameManager.Instance.gameInfo.playersConfig.Select(p => p.profile.id).OrderBy(id => id));
+                Assert.DoesNotContain(log, l => l.Contains("Exception"));
             }
         }
 

@@ -53,8 +53,6 @@ public class FriendsManager : MonoBehaviour {
 		Messenger.RemoveListener(MessengerEventsEnum.PROFILE_LOADED, ProfileLoaded);
 		if (isInitialized && ClientSession.instance != null)
 			ClientSession.instance.OnMessage -= OnMessage;
-		if (Instance == this)
-			Instance = null;
 	}
 
 	void ProfileLoaded() {
