@@ -136,7 +136,17 @@ namespace Game.Tests
         {
             GameServer server = StartServer();
             List<Common.PlayerTeam> result = new List<Common.PlayerTeam>();
-            Action finished = () => result.AddRange(new[] { GameManager.Instance.GameResult.winner, GameManager.Instance.GetPlayerTeam() });
+            bool shown = false;
+            IEnumerator Watch(GameObject container)
+            {
+                while (!(shown = container.activeSelf)) yield return null;
+            }
+            Action finished = () =>
+            {
+                result.AddRange(new[] { GameManager.Instance.GameResult.winner, GameManager.Instance.GetPlayerTeam() });
+                ResultScreen screen = UnityEngine.Object.FindObjectOfType<ResultScreen>();
+                screen.StartCoroutine(Watch(screen.resultContainer));
+            };
             Messenger.AddListener(MessengerEventsEnum.GAME_ON_FINISHED, finished);
             try
             {
@@ -148,6 +158,7 @@ namespace Game.Tests
             }
 
             Assert.Equal(result[1], result[0]);
+            Assert.True(shown, "the tutorial left the battle before its result showed");
             Assert.DoesNotContain(log, l => l.Contains("Exception"));
             Assert.Equal("Main_Menu", SceneManager.GetActiveScene().name);
             Assert.Contains("Starting tutorial 'AfterFirstBattle' in scene 'Main_Menu'", log);
