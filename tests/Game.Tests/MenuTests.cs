@@ -60,9 +60,19 @@ namespace Game.Tests
             ReachMainMenu();
             string id = PlayerProfile.Instance.data.pub.id;
 
+            // The server's notice asks for a Restart first (back to the main menu, the tutorial off); the loss that
+            // follows reaches only the session that runs since, which tells it and recovers.
+            PlayerPrefs.SetString("tutorial", bool.FalseString);
+            server.Broadcast(ServiceMessages.Message.Create(Model.Session.SERVER_NOTICE, "Server restarts in 5 minutes"));
+            RunFrames(600, true, () => GameObject.Find("ErrorPanel/Restart") != null);
+            Assert.Equal("Server restarts in 5 minutes", GameObject.Find("ErrorPanel/Text").GetComponent<UILabel>().text);
+            Tap("ErrorPanel/Restart");
+            RunFrames(600, true, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);
+
             server.Stop();
             RunFrames(300, true, () => ErrorTitle() != null);
             Assert.Equal("No connection", ErrorTitle());
+            Assert.DoesNotContain("ClientSession.onError : client is restarting...", log);
             StartServer();
             Tap("ErrorPanel/Restart");
             RunFrames(600, true, () => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Main_Menu" && PlayerProfile.IsLoaded);

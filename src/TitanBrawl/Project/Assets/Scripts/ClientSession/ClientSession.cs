@@ -555,7 +555,7 @@ namespace Lanes {
           _contentUpdate = false;
           Disconnect();
         }
-        client = null;
+        Disconnect();
         SceneManager.LoadScene("GameFlow");
       }
     }
