@@ -59,18 +59,20 @@ namespace Host
         }
 
         /// <summary>
-        /// Runs frames at the pace of real time, so the game's timeouts measure the same time as the network does,
-        /// until the frame limit, the game quits or until() holds; then the game is told it quits.
+        /// Runs frames at the pace of real time, so the game's timeouts measure the same time as the network does
+        /// (after a stall it catches up at most Time.maximumDeltaTime, as Unity does), until the frame limit, the game quits or until() holds; then the game is told it quits.
         /// </summary>
         public static int Run(int frames, Func<bool> until)
         {
             Stopwatch clock = Stopwatch.StartNew();
+            double due = 0;
             int frame = 0;
             while (frame < frames && !EngineLoop.QuitRequested && (until == null || !until()))
             {
                 EngineLoop.RunFrame();
                 frame++;
-                int ahead = (int)(frame * Time.Step * 1000 - clock.ElapsedMilliseconds);
+                due = Math.Max(due + Time.Step * 1000, clock.ElapsedMilliseconds - Time.maximumDeltaTime * 1000);
+                int ahead = (int)(due - clock.ElapsedMilliseconds);
                 if (ahead > 0) Thread.Sleep(ahead);
             }
             EngineLoop.BroadcastToAll("OnApplicationQuit", null);
