@@ -60,7 +60,8 @@ namespace Host
 
         /// <summary>
         /// Runs frames at the pace of real time, so the game's timeouts measure the same time as the network does
-        /// (after a stall it catches up at most Time.maximumDeltaTime, as Unity does), until the frame limit, the game quits or until() holds; then the game is told it quits.
+        /// (after a stall it catches up at most Time.maximumDeltaTime, as Unity does), until the frame limit, the game
+        /// quits or until() holds; then the game is told it quits.
         /// </summary>
         public static int Run(int frames, Func<bool> until)
         {

@@ -82,6 +82,21 @@ namespace Game.Tests
             return found;
         }
 
+        /// <summary>The back key, pressed for a frame.</summary>
+        protected static void PressBack()
+        {
+            Input.Press(KeyCode.Escape);
+            RunFrames(1, false, () => false);
+            Input.Release(KeyCode.Escape);
+        }
+
+        /// <summary>A player who has turned the tutorial off, in the main menu: the tutorial under way stops too.</summary>
+        protected static void TurnTutorialOff()
+        {
+            PlayerPrefs.SetString("tutorial", bool.FalseString);
+            Tutorial.Instance.enabled = false;
+        }
+
         /// <summary>A player's tap on what the screen shows under that name or path, and the frames the menu takes to answer.</summary>
         protected static GameObject Tap(string name)
         {

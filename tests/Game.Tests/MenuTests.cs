@@ -62,7 +62,7 @@ namespace Game.Tests
 
             // The server's notice asks for a Restart first (back to the main menu, the tutorial off); the loss that
             // follows reaches only the session that runs since, which tells it and recovers.
-            PlayerPrefs.SetString("tutorial", bool.FalseString);
+            TurnTutorialOff();
             server.Broadcast(ServiceMessages.Message.Create(Model.Session.SERVER_NOTICE, "Server restarts in 5 minutes"));
             RunFrames(600, true, () => GameObject.Find("ErrorPanel/Restart") != null);
             Assert.Equal("Server restarts in 5 minutes", GameObject.Find("ErrorPanel/Text").GetComponent<UILabel>().text);
@@ -116,13 +116,6 @@ namespace Game.Tests
             Assert.False(EngineLoop.QuitRequested);
             Tap("PopUpExit/Content/ButtonQuit");
             Assert.True(EngineLoop.QuitRequested);
-        }
-
-        static void PressBack()
-        {
-            Input.Press(KeyCode.Escape);
-            RunFrames(1, false, () => false);
-            Input.Release(KeyCode.Escape);
         }
 
         [Fact]

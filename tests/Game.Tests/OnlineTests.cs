@@ -437,13 +437,6 @@ namespace Game.Tests
             Assert.NotNull(mate.Received("TeamLobbyPlayerLeft"));
         }
 
-        /// <summary>A player who has turned the tutorial off, in the main menu: the tutorial under way stops too.</summary>
-        static void TurnTutorialOff()
-        {
-            PlayerPrefs.SetString("tutorial", bool.FalseString);
-            Tutorial.Instance.enabled = false;
-        }
-
         /// <summary>The war lobby's button that launches a casual battle.</summary>
         static void PressPlay()
         {

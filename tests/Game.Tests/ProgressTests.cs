@@ -463,9 +463,7 @@ namespace Game.Tests
                 Assert.True(detail.gameObject.activeSelf);
                 Assert.Equal(new[] { "Rival", "Player", "2", "1", "Crushing victory" }, new[] { detail.container_player_left.GetComponent<BattleLogContainerPlayer>().playerName.text,
                     detail.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text, detail.points_left.text, detail.points_right.text, detail.label_result.text });
-                Input.Press(KeyCode.Escape);
-                RunFrames(1, false, () => false);
-                Input.Release(KeyCode.Escape);
+                PressBack();
                 Assert.False(detail.gameObject.activeSelf);
                 Tap("DynamicPanels/MasterFolder/PanelBattleLog/ButtonClose");
                 Assert.False(panel.activeSelf);
