@@ -301,6 +301,10 @@ namespace Game.Tests
             Assert.False(info.gameObject.activeSelf);
             Assert.True(panel.panelProfileHero.activeSelf);
             Assert.DoesNotContain(log, l => l.Contains("Exception"));
+            // A profile opened from a card shows that hero's model and category.
+            OpenProfile("Druid");
+            Assert.Equal("Druid", MainMenuCamera.instance.currentProfileHeroController.name);
+            Assert.Equal(InGame.Utils.LocUtils.Localize("TID_SUPPORT"), title.unit_category_label.text);
 
             OpenProfile("Merlin");
             ContainerHeroPowerup minions = panel.GetComponentInChildren<ContainerHeroPowerup>();

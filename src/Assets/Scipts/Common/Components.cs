@@ -13,9 +13,9 @@ namespace Common
         public static bool IsTitan(this Category c) { return ((CategoryFlag)c & CategoryFlag.Titan) != 0; }
         public static bool IsTotemUnit(this Category c) { return ((CategoryFlag)c & CategoryFlag.TotemUnit) != 0; }
         public static bool IsArmyUnit(this Category c) { return c == Category.Invoker || c.IsRegularHero() || c.IsTitan(); }
-        public static bool IsDps(this Category c) { return (c & Category.Dps) != 0; }
-        public static bool IsTank(this Category c) { return (c & Category.Tank) != 0; }
-        public static bool IsSupport(this Category c) { return (c & Category.Support) != 0; }
+        public static bool IsDps(this Category c) { return ((CategoryFlag)c & CategoryFlag.Dps) != 0; }
+        public static bool IsTank(this Category c) { return ((CategoryFlag)c & CategoryFlag.Tank) != 0; }
+        public static bool IsSupport(this Category c) { return ((CategoryFlag)c & CategoryFlag.Support) != 0; }
         #endregion
     }
 

@@ -135,6 +135,7 @@ public class PanelHeaderManager : MonoBehaviour
     {
         CurrentHero.id = heroName;
         SetCurrentPanel(panelProfileHero, currentPanel);
+        MainMenuCamera.instance.LoadProfileHeroObj(heroName);
 
         Common.Parameters parameters = new Common.Parameters();
         if (showProfile)
