@@ -434,17 +434,24 @@ namespace Game.Tests
             ClientSession.instance.Send(Season.RANKING, 1L, 10L);
             RankingList ranking = new RankingList();
             ranking.ParseFromMessage(GameWaits(Season.RANKING));
-            foreach (string rival in ranking.entries.Where(e => e.pub.id != id).Select(e => e.pub.id))
-            {
-                BattleLog battle = new BattleLog();
-                battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = rival, name = "Rival" } } });
-                battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = id, name = "Player" } } });
-                server.RecordBattle(battle);
-            }
+            List<string> rivals = ranking.entries.Where(e => e.pub.id != id).Select(e => e.pub.id).ToList();
 
             Tap("ButtonRanking");
             Func<RankingSlot[]> rows = () => UnityEngine.Object.FindObjectsOfType<RankingSlot>().Where(r => !r.Cleared && !r.isPlayer).ToArray();
             RunFrames(300, true, () => rows().Length == 2);
+            // Each rival fought another player, who came after the ranking was shown.
+            Login(server, "third-device");
+            Login(server, "fourth-device");
+            ClientSession.instance.Send(Season.RANKING, 1L, 10L);
+            ranking.ParseFromMessage(GameWaits(Season.RANKING));
+            List<string> others = ranking.entries.Select(e => e.pub.id).Except(rivals.Concat(new[] { id })).ToList();
+            for (int i = 0; i < rivals.Count; i++)
+            {
+                BattleLog battle = new BattleLog();
+                battle.teams.Add(new BattleLogTeam { stars = 2, players = { new BattleLogPlayer { uid = rivals[i], name = "Rival" } } });
+                battle.teams.Add(new BattleLogTeam { stars = 1, invokerDestroyed = true, players = { new BattleLogPlayer { uid = others[i], name = "Player" } } });
+                server.RecordBattle(battle);
+            }
             GameObject panel = DynamicPanelsController.Instance.panelBattleLog;
             string first = null;
             foreach (RankingSlot row in rows())
@@ -463,6 +470,11 @@ namespace Game.Tests
                 Assert.True(detail.gameObject.activeSelf);
                 Assert.Equal(new[] { "Rival", "Player", "2", "1", "Crushing victory" }, new[] { detail.container_player_left.GetComponent<BattleLogContainerPlayer>().playerName.text,
                     detail.container_player_right.GetComponent<BattleLogContainerPlayer>().playerName.text, detail.points_left.text, detail.points_right.text, detail.label_result.text });
+                // Its add-friend asks the other side's player once; the next battle's detail asks another.
+                Assert.True(detail.addFriend.GetComponent<UIButton>().isEnabled);
+                UICamera.Click(detail.addFriend);
+                Assert.True(GameWaits("FriendsRequestAnswer").GetBoolean(0));
+                Assert.False(detail.addFriend.GetComponent<UIButton>().isEnabled);
                 PressBack();
                 Assert.False(detail.gameObject.activeSelf);
                 Tap("DynamicPanels/MasterFolder/PanelBattleLog/ButtonClose");
