@@ -126,6 +126,16 @@ namespace LanesServer
             Set(friends, b).Remove(a);
         }
 
+        void Left(Connection c)
+        {
+            Player player = c.deviceId != null ? Find(c.deviceId) : null;
+            if (player != null && ConnectionOf(player) == null)
+            {
+                busy.Remove(player.profile.pub.id);
+                PushOnlineStatus(player);
+            }
+        }
+
         void PushOnlineStatus(Player player)
         {
             string me = player.profile.pub.id;

@@ -270,6 +270,7 @@ namespace LanesServer
             lock (sync)
             {
                 connections.Remove(c);
+                Left(c);
             }
             c.client.Close();
         }

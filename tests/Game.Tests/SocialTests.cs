@@ -248,6 +248,11 @@ namespace Game.Tests
                 GiftStatus status = new GiftStatus();
                 status.ParseFromMessage(bee.Wait(Model.Gifts.STATUS_ANSWER));
                 Assert.Equal(1, status.gift_request_received);
+
+                // The friend's device leaves: its row turns offline.
+                Assert.True(Row(list.grid_friends, bee).ImageOnline.activeSelf);
+                bee.Dispose();
+                Until(() => Row(list.grid_friends, bee) != null && Row(list.grid_friends, bee).ImageOffline.activeSelf);
             }
         }
 
