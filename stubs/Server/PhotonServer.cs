@@ -230,6 +230,7 @@ namespace LanesServer
             }
             else if (room == null)
             {
+                waiting.RemoveAll(p => p.userId == peer.userId);
                 waiting.Add(peer);
                 Match();
             }

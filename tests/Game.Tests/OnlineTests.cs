@@ -51,11 +51,15 @@ namespace Game.Tests
             Assert.Equal(photon.Address, PhotonBaseClient.MasterAddress);
             PlayerProfileData mine = PlayerProfile.Instance.data;
             Device other = new Device(photon.Address, LoginDevice(server, "other-device"));
-            other.JoinMatchMaking();
 
-            // Past the first battles, which the game plays against a bot without asking for a match.
+            // Past the first battles, which the game plays against a bot without asking for a match. PLAY tapped twice.
             PlayerProfile.Instance.data.numBattles = 5;
-            PressPlay();
+            for (int taps = 1; taps <= 2; taps++)
+            {
+                PressPlay();
+                RunFrames(300, true, () => log.Count(l => l.StartsWith("PhotonBaseClient.OnRoomJoined")) == taps);
+            }
+            other.JoinMatchMaking();
             RunFrames(300, true, () => other.Service() && other.Received("MatchMakingAssignRoom") != null && SceneManager.GetActiveScene().name != "Main_Menu");
 
             MatchMakingResponse assigned = new MatchMakingResponse();
