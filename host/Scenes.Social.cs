@@ -479,14 +479,14 @@ namespace Host
             edit.clan_name = Child("ClanName", edit.containerEdit).AddComponent<UILabel>();
             edit.clan_description = Child("ClanDescription", edit.containerEdit);
             edit.clan_description.AddComponent<UILabel>();
-            edit.clan_description.AddComponent<UIInput>();
+            edit.clan_description.AddComponent<UIInput>().label = edit.clan_description.GetComponent<UILabel>();
             edit.create_cost = Child("CreateCost", edit.containerEdit).AddComponent<UILabel>();
             edit.button_create = Button("ButtonCreate", edit.containerEdit, edit, "createClan");
             edit.button_update = Button("ButtonUpdate", edit.containerEdit, edit, "updateClan");
             Button("ButtonVisibility", edit.containerEdit, edit, "changeTypeOfClanForward");
             Button("ButtonTerminate", edit.containerEdit, edit, "TerminateClan");
             Button("ButtonCancel", edit.containerEdit, edit, "buttonCancel");
-            edit.clan_banner = Child("ClanBanner", edit.containerEdit).AddComponent<ClanBanner>();
+            edit.clan_banner = SocialBanner("ClanBanner", edit.containerEdit);
             edit.clan_flag = SocialFlag("ClanFlag", edit.containerEdit);
             edit.typeOfClan = new[] { Child("Public", edit.containerEdit), Child("Private", edit.containerEdit), Child("Hidden", edit.containerEdit) };
         }
