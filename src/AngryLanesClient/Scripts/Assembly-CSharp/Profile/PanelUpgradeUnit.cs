@@ -42,7 +42,7 @@ public class PanelUpgradeUnit : MonoBehaviour
 	void displayUpgradeInfo(string hero_name, string token_name, string material_name){
 		ServiceMessages.Upgrade up = Model.Unit.FindUpgrade(hero_name, PlayerProfile.Instance.data, Lanes.Content.Parser);
 		ServiceMessages.Unit unit = Model.Unit.FindUnit(hero_name, PlayerProfile.Instance.data).Copy();
-		upgradeTimeCost = up.time;
+		upgradeTimeCost = up != null ? up.time : 0;
 		upgradeTime.text = SetUpgradeTime(upgradeTimeCost);
         unit_next_level.text = InGame.Utils.LocUtils.Localize("TID_UPGRADE_TO_LEVEL")+ " " + (unit.level+1).ToString();
 
