@@ -66,7 +66,7 @@ namespace ServiceMessages
 		public override int GetHashCode()
 		{
 			int hash = 13;
-			hash = (hash * 7) + heroes.GetHashCode();
+			hash = heroes.Aggregate(hash, (h, o) => (h * 7) + (o == null ? 0 : o.GetHashCode()));
 			return hash;
 		}
 
