@@ -158,6 +158,9 @@ namespace Common
                 GameUtils.DeployAttack(new AttackDeployContext(trap), affected, trap.depth);
 
                 trap.hits_left--;
+
+                if (trap.hits_left <= 0)
+                    return;
             }
 
             trap.cooldown = trap.hit_cooldown;
