@@ -57,7 +57,11 @@ public static class ShowUnitStats {
 			
 			if (!string.IsNullOrEmpty(current_value)) {
 				if (p == "attack_speed" || p == "mvt_speed") current_value = Common.Parameter.FindParameter(current_parameters, "time");	
-				AddStat(p, Mathf.Abs(float.Parse(current_value, CultureInfo.InvariantCulture)).ToString(), 0, grid_stats, stat_prefab);
+				try {
+					AddStat(p, Mathf.Abs(float.Parse(current_value, CultureInfo.InvariantCulture)).ToString(), 0, grid_stats, stat_prefab);
+				} catch {
+					AddStat(p, current_value, 0, grid_stats, stat_prefab);
+				}
 			}	
 				
 		}
@@ -76,6 +80,7 @@ public static class ShowUnitStats {
 		unit.level += 1;
 		
 		Lanes.CoreContent.ContentParser.ApplyLevelModifiers(unit, mod);
+		unit.level -= 1 - upgradevalue;
 
 		if (current.stats.magic_dps> 0)
 			AddStat("magicdps", current.stats.magic_dps.ToString(), (mod.stats.magic_dps - current.stats.magic_dps), grid_stats, stat_prefab);
