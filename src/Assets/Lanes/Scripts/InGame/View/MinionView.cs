@@ -698,7 +698,7 @@ public class MinionView : MonoBehaviour, ViewInterface {
 		float enemyX = enemyGO.transform.position.x;
 		float enemyZ = enemyGO.transform.position.z;
 		var laneX = laneCenter.x;
-		var topZ = Mathf.Sqrt (-enemyX * enemyX + 2 * enemyX * laneX + maxAttackDistance * maxAttackDistance - laneX * laneX) ;
+		var topZ = Mathf.Sqrt (Mathf.Max (0f, -enemyX * enemyX + 2 * enemyX * laneX + maxAttackDistance * maxAttackDistance - laneX * laneX)) ;
 
 		var z1 = enemyZ + topZ;
 		var z2 = enemyZ - topZ;
