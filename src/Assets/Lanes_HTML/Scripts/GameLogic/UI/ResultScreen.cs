@@ -510,7 +510,7 @@ public class ResultScreen : MonoBehaviour
 
             case CompareResult.Greater:
 
-                StartCoroutine(UpgradeRank(maxStarsBefore, maxStarsAfter, before.stars, after.stars));
+                yield return StartCoroutine(UpgradeRank(maxStarsBefore, maxStarsAfter, before.stars, after.stars));
                 break;
         }
     }
