@@ -60,6 +60,11 @@ public class RewardController : MonoBehaviour
         }
     }
 
+    void OnDisable()
+    {
+        ClientSession.instance.OnMessage -= getReward;
+    }
+
     private IEnumerator fillBar(float delay)
     {
         yield return new WaitForSeconds(delay);
