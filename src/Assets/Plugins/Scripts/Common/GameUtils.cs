@@ -118,7 +118,7 @@ namespace Common
                             var fromPos = context.attacker == null
                                 ? context.enemy.posx
                                 : context.attacker.posx;
-                            var targetPos = fromPos + context.hitParams.shove_amount*GameUtils.SpeedFactor(context.attacker);
+                            var targetPos = fromPos + context.hitParams.shove_amount*(context.attacker == null ? -GameUtils.SpeedFactor(context.enemy) : GameUtils.SpeedFactor(context.attacker));
                             var dist = targetPos - context.enemy.posx;
                             stunTime = dist / sign;
                             if (stunTime < 0)
@@ -129,7 +129,7 @@ namespace Common
                         }
                         else
                         {
-                            sign = GameUtils.SpeedFactor(context.attacker);
+                            sign = context.attacker == null ? -GameUtils.SpeedFactor(context.enemy) : GameUtils.SpeedFactor(context.attacker);
                             stunTime = context.hitParams.shove_amount;
                         }
                         var move2 = context.enemy.MoveComponent;
