@@ -10,7 +10,7 @@ namespace Common
         public float invokerOffset = 40;
         public float commonZone = 60;
 
-        public Globals() { }
+        public Globals() { rows = new Dictionary<string, float>(); }
 
         public Globals(GameStartInfo info)
         {
