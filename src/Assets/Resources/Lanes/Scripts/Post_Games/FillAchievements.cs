@@ -40,8 +40,11 @@ public class FillAchievements : MonoBehaviour
         PopulateGrid();
         isStarted = true;
 
-        gps_manager.UpdateAchievements();
-        OnGameServicesLogin(gps_manager.GameServiceId);
+        if (gps_manager)
+        {
+            gps_manager.UpdateAchievements();
+            OnGameServicesLogin(gps_manager.GameServiceId);
+        }
 
         Messenger<string>.AddListener(MessengerEventsEnum.GAMESERVICE_ID_CHANGED, OnGameServicesLogin);
     }
