@@ -276,7 +276,7 @@ namespace Common
 		public void AreaAttack(float center)
 		{
 			var stats = gameObject.Stats;
-			var enemies = FindAreaEnemies(center).OrderBy(o => Math.Abs(o.posx - gameObject.posx));
+			var enemies = FindAreaEnemies(center).OrderBy(o => Math.Abs(o.posx - gameObject.posx)).ToList();
 			int damage = (int)(stats.attack_rate* stats.dps);
 			int magicDamage = (int)(stats.attack_rate* stats.magic_dps);
 			for (int i = 0; i < enemies.Count(); i++)
@@ -425,7 +425,7 @@ namespace Common
         {
             claimed = s.bonusState.claimed;
             claimerId = s.bonusState.claimerId;
-            SetStateImpl(s);
+            GetStateImpl(s);
         }
 
         public override void GetState(Messages.GameObjectState s)
@@ -433,6 +433,7 @@ namespace Common
             s.bonusState = new Messages.BonusComponentState();
             s.bonusState.claimed = claimed;
             s.bonusState.claimerId = claimerId;
+            SetStateImpl(s);
         }
 
         #endregion
