@@ -39,7 +39,13 @@ public class XPcontroller : MonoBehaviour
 			xp_points.text = current_points.ToString();
         }
 
-        var nextLevel = Lanes.Content.Parser.xp.ToList().SkipWhile(p => int.Parse(p.Value.xp.ToString()) <= current_points).First().Key;
+        var nextLevel = Lanes.Content.Parser.xp.ToList().SkipWhile(p => int.Parse(p.Value.xp.ToString()) <= current_points).FirstOrDefault().Key;
+
+        if (nextLevel == null)
+        {
+            bar_fill.fillAmount = 1f;
+            return;
+        }
 
         int levelNext = int.Parse(nextLevel);
         int currentLevel = levelNext - 1;
