@@ -159,7 +159,7 @@ namespace Model
 			// Control the remotion of more tokens than needed
 			if (status.gift_request_received > status.gift_request_total)
 			{
-				ret = status.gift_request_total - status.gift_request_received;
+				ret = status.gift_request_total - (status.gift_request_received - amount);
 				status.gift_request_received = status.gift_request_total;
 			}
 
