@@ -353,15 +353,15 @@ public class CameraController : MonoBehaviour
 
         if (startTransitionEnabled && startTransitionTime != 0)
         {
-            startTransitionEnabled = (startTransitionElapsed < startTransitionTime);
+            startTransitionEnabled = (startTransitionElapsed < startTransitionTime + startTransitionDelay);
             float z = startTransitionZoom.Evaluate(Mathf.Clamp01((startTransitionElapsed - startTransitionDelay) / startTransitionTime));
             currentZoom = Mathf.Lerp(startingZoom, startingTransitionEndZoom, z);
 
             startTransitionElapsed += Time.deltaTime;
 
-            if (startTransitionElapsed >= startTransitionTime)
+            if (startTransitionElapsed >= startTransitionTime + startTransitionDelay)
             {
-                startTransitionElapsed = startTransitionTime;
+                startTransitionElapsed = startTransitionTime + startTransitionDelay;
             }
         }
         else
