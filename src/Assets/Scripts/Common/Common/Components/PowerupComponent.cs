@@ -124,7 +124,8 @@ namespace Common
 					if(noReturnFrame < 0 || simulation.GetFrame() < noReturnFrame)
 					{
 						var powerup = GetPowerup(currentPowerup, depth);
-						invoker.ManaComponent.IncreaseMana(powerup.cost);
+						if(currentPowerup == PowerType.Active && invoker != null && gameObject != invoker && invoker.ManaComponent != null)
+							invoker.ManaComponent.IncreaseMana(powerup.cost);
 						nextCooldownFrame = 0;
 					}
 					else
@@ -497,6 +498,13 @@ namespace Common
 			playerId = s.powerupState.playerId;
 			
 			repeatCount = s.powerupState.repeatCount;
+			
+			var restoredPowerup = GetPowerup(currentPowerup, depth);
+			if(restoredPowerup != null)
+			{
+				repeat = Parameter.ParseInt(restoredPowerup.parameters, "repeat", 0);
+				repeatCooldown = Parameter.ParseFloat(restoredPowerup.parameters, "repeat_cooldown", 0);
+			}
 		}
 		
 		public override void GetState(GameObjectState s)
