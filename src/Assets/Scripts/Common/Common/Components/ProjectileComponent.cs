@@ -307,7 +307,8 @@ namespace Common
             if (proj != null)
             {
                 // Resurrected projectile
-                projectiles.Add(proj);
+                if (!projectiles.Contains(proj))
+                    projectiles.Add(proj);
                 deadPool.Remove(proj);
 
                 proj.posx = projectileConfig.startPos;
