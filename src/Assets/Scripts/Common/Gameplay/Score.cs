@@ -37,10 +37,10 @@ namespace Common
 			if (context.enemy.type == GameObjectType.Invoker && enemyLivingComponent != null)
 			{
 				int hp = context.enemy.Stats.hp;
-				if (prevHP > 0 && prevHP < hp)
+				if (prevHP > 0 && prevHP <= hp)
 				{
 					int frac = hp / (int) context.simulation.globals.Get("INVOKER_SCORE_FRACTIONS");
-					int prevFrac = (int)(prevHP / frac);
+					int prevFrac = (int)(System.Math.Min(prevHP, hp - 1) / frac);
 					int newFrac = (int)(enemyLivingComponent.health / frac);
 
 					if (enemyLivingComponent.health <= 0)
