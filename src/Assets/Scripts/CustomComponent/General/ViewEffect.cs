@@ -257,6 +257,7 @@ public class ViewEffect
 			// modify the shadow any way
 			if(fx.shadowFX.active)
 			{
+				ResetShadow();
 				var anim = obj.GetComponent<AnimBridge>();
 				var shadowObj = anim == null ? null : anim.Shadow;
 				shadow = (anim != null && shadowObj != null) ? shadowObj.GetComponent<Projector>() : null;
@@ -465,6 +466,7 @@ public class ViewEffect
         {
             finishedFx.Add(permanent.fx.name);
 			permanent.Dispose();
+			permanent = null;
 		}
     }
 
@@ -634,7 +636,7 @@ public class ViewEffect
 			var obj = GameObject.Instantiate(fx.hitEffect, objPos, Quaternion.identity) as GameObject;
 			obj.transform.SetParent(xform);
 			obj.name = obj.name.Replace("(Clone)", "-FX-" + fx.name);
-			obj.transform.localScale = fx.hitUseScale ? xform.transform.localScale : Vector3.one;
+			obj.transform.localScale = fx.hitUseScale && xform != null ? xform.transform.localScale : Vector3.one;
 			if(fx.rotationIndependent)
 			{
 				obj.transform.SetParent(null);
