@@ -129,6 +129,8 @@ namespace UnityEngine
 
         public int length { get { return keys.Length; } }
 
+        public Keyframe this[int index] { get { return keys[index]; } }
+
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
             return new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));

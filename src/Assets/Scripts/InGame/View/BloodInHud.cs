@@ -21,7 +21,7 @@ public class BloodInHud : MonoBehaviour {
     if (doingBloodEffect) {
       delta += Time.deltaTime;
       blood.GetComponent<UIWidget>().alpha = curve.Evaluate(delta);
-      if (delta >= curve.length) {
+      if (curve.length == 0 || delta >= curve[curve.length - 1].time) {
         blood.SetActive(false);
         doingBloodEffect = false;
       }
