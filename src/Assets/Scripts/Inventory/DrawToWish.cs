@@ -43,7 +43,7 @@ namespace Inventory
 		
 		protected override void OnDragDropRelease(GameObject surface)
 		{
-			if(surface.name == "wishlist"){
+			if(surface != null && surface.name == "wishlist"){
 				MakeWish();
 			}
 			
