@@ -117,7 +117,10 @@ public class GameFlow : MonoBehaviour
         }
         else
         {
-            Tutorial.Instance.enabled = false;
+            if(Tutorial.Instance != null)
+            {
+                Tutorial.Instance.enabled = false;
+            }
         }
 
         if(!loadingLevel) 
