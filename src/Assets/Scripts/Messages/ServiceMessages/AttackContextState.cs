@@ -39,6 +39,8 @@ namespace Messages {
 					hitParams = new HitParams();
 				}
 				hitParams.ParseFromMessage(message, ref offset);
+			}else{
+				hitParams = null;
 			}
 			element = (Element)message.GetInt(offset++);
 			currentRound = message.GetInt(offset++);
@@ -80,7 +82,7 @@ namespace Messages {
 
 			bool result =  (attackerId.Equals(el.attackerId))
  && (enemyId.Equals(el.enemyId))
- && (hitParams == null || hitParams.Equals(el.hitParams))
+ && (hitParams == null ? el.hitParams == null : hitParams.Equals(el.hitParams))
  && (element.Equals(el.element))
  && (currentRound.Equals(el.currentRound));
 
