@@ -23,6 +23,8 @@ namespace Messages {
 			if(message.GetBoolean(offset++)){
 				if(attackContext == null) attackContext = new AttackContextState();
 				attackContext.ParseFromMessage(message, ref offset);
+			}else{
+				attackContext = null;
 			}
 		}
 
@@ -41,7 +43,7 @@ namespace Messages {
 			if(el == null){
 				return false;
 			}
-			return cooldown.Equals(el.cooldown) && (attackContext == null || attackContext.Equals(el.attackContext));
+			return cooldown.Equals(el.cooldown) && (attackContext == null ? el.attackContext == null : attackContext.Equals(el.attackContext));
 		}
 
 		public override int GetHashCode() {
