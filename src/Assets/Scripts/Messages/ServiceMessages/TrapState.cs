@@ -69,12 +69,16 @@ namespace Messages {
 					hitParams = new HitParams();
 				}
 				hitParams.ParseFromMessage(message, ref offset);
+			}else{
+				hitParams = null;
 			}
 			if(message.GetBoolean(offset++)){
 				if(influence == null){
 					influence = new Influence();
 				}
 				influence.ParseFromMessage(message, ref offset);
+			}else{
+				influence = null;
 			}
 			int statModifiers_length = message.GetInt(offset++);
 			if(statModifiers == null){
@@ -150,6 +154,7 @@ namespace Messages {
 
 			Persistence.DatabaseArray statModifiers = dbObject.GetArray("statModifiers");
 			if(statModifiers != null){
+				this.statModifiers.Clear();
 				for(int i=0; i < statModifiers.Count(); i++){
 					this.statModifiers.Add(statModifiers.GetString(i));
 				}
@@ -173,8 +178,8 @@ namespace Messages {
 			}
 
 			bool result =  (attackerId.Equals(el.attackerId))
- && (hitParams == null || hitParams.Equals(el.hitParams))
- && (influence == null || influence.Equals(el.influence))
+ && (object.Equals(hitParams, el.hitParams))
+ && (object.Equals(influence, el.influence))
  && (statModifiers.SequenceEqual(el.statModifiers))
  && (hits_left.Equals(el.hits_left))
  && (hit_cooldown.Equals(el.hit_cooldown))
@@ -195,7 +200,7 @@ namespace Messages {
 			hash = (hash * 7) + attackerId.GetHashCode();
 			hash = (hash * 7) + (hitParams == null ? 0 : hitParams.GetHashCode());
 			hash = (hash * 7) + (influence == null ? 0 : influence.GetHashCode());
-			hash = (hash * 7) + statModifiers.GetHashCode();
+			hash = (hash * 7) + statModifiers.Aggregate(0, (h, s) => (h * 7) + (s == null ? 0 : s.GetHashCode()));
 			hash = (hash * 7) + hits_left.GetHashCode();
 			hash = (hash * 7) + hit_cooldown.GetHashCode();
 			hash = (hash * 7) + cooldown.GetHashCode();
