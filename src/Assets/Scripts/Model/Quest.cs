@@ -48,7 +48,7 @@ namespace Model
 			newQuest.parameters = this.parameters.Clone().ToList();
 			newQuest.stages = this.stages.Select(s => {
 				var stage = new Stage();
-				stage.conditions = s.conditions;
+				stage.conditions = s.conditions.Select(c => c.Instantiate(content, profile, parameters)).ToList();
 				stage.reward = QuestParameters.Apply(s.reward, parameters, content, profile);
 				stage.text = QuestParameters.Apply(s.text, parameters, content, profile);
 				stage.textArgs = s.textArgs.Select((string arg) => {
