@@ -190,6 +190,10 @@ namespace Model
 
         public static void SpnosoredHardReset(PlayerProfileData profile)
         {
+            if (profile.sponsored == null)
+            {
+                return;
+            }
             for (int i = 0; i < 3; i++)
             {
                 RestoreArmyAtIndex(profile, i);
