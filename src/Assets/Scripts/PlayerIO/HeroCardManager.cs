@@ -85,9 +85,14 @@ public class HeroCardManager : MonoBehaviour {
 			return inTeam;
 		}
 		set {
+			if(inTeam == value) {
+				return;
+			}
 			inTeam = value;
 			if(inTeam) {
 				Messenger<UnityEngine.Vector2>.AddListener(MessengerEventsEnum.CARD_DRAGGING_POS, isCandidate);
+			} else {
+				Messenger<UnityEngine.Vector2>.RemoveListener(MessengerEventsEnum.CARD_DRAGGING_POS, isCandidate);
 			}
 		}
 	}
@@ -97,6 +102,9 @@ public class HeroCardManager : MonoBehaviour {
 		Messenger<int>.AddListener(MessengerEventsEnum.DRAG_DECK_TO_TEAM, dragDeckToTeam);
 		Messenger.AddListener(MessengerEventsEnum.RESET_ALL_TWEENS, resetTweens);
 		Messenger.AddListener(MessengerEventsEnum.CHANGE_SPONSORED_UNIT, sponsoredChanged);
+		if(isInTeam) {
+			Messenger<Vector2>.AddListener(MessengerEventsEnum.CARD_DRAGGING_POS, isCandidate);
+		}
 		StartCoroutine(resetingTweens());
 	}
 
