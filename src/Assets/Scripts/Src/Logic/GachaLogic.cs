@@ -136,7 +136,7 @@ namespace Model
                     {
                         heroUnlocks = new List<string>
                     {
-                        box.token,
+                        unit.id,
                     },
                     } );
             }
@@ -398,14 +398,14 @@ namespace Model
             int maxGuaranteedBoxId = content.guaranteedboxes.Count();
             int maxTiers = content.guaranteedboxes.First().Value.tiers.Count();
 
-            int rand_guaranteedbox_id = rand.Next( 1, maxGuaranteedBoxId );
+            int rand_guaranteedbox_id = rand.Next( 1, maxGuaranteedBoxId + 1 );
             while ( rand_guaranteedbox_id == playerProfile.guaranteed_box.id || !content.guaranteedboxes[rand_guaranteedbox_id.ToString()].isActive )
             {
-                rand_guaranteedbox_id = rand.Next( 1, maxGuaranteedBoxId );
+                rand_guaranteedbox_id = rand.Next( 1, maxGuaranteedBoxId + 1 );
             }
 
             int rand_guaranteedbox_tier = rand.Next( 0, maxTiers );
-            while ( rand_guaranteedbox_tier == playerProfile.guaranteed_box.tier || rand_guaranteedbox_tier >= maxTiers ) // error if max
+            while ( ( maxTiers > 1 && rand_guaranteedbox_tier == playerProfile.guaranteed_box.tier ) || rand_guaranteedbox_tier >= maxTiers ) // error if max
             {
                 rand_guaranteedbox_tier = rand.Next( 0, maxTiers );
             }
