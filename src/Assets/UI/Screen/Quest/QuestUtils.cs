@@ -24,18 +24,19 @@ internal static class QuestUtils
 			return string.Empty;
 		}
 
-		for (int i = 0; i < textArgs.Count; i++)
+		var args = textArgs.ToArray();
+		for (int i = 0; i < args.Length; i++)
 		{
-			if (textArgs[i].StartsWith("TID"))
+			if (args[i].StartsWith("TID"))
 			{
-				textArgs[i] = LocUtils.Localize(textArgs[i]);
+				args[i] = LocUtils.Localize(args[i]);
 			}
 		}
 
 		var format = LocUtils.Localize(text);
 		try
 		{
-			var value = String.Format(format, textArgs.ToArray());
+			var value = String.Format(format, args);
 			return value;
 		}
 		catch
