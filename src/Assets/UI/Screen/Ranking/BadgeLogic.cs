@@ -42,7 +42,8 @@ public class BadgeLogic : MonoBehaviour
 		this.profile = profile;
 		friends_grid.SetActive (false);
 		myRankSelection.SetActive(false);
-		starsList.Clear ();
+		if (!starsCreated)
+			starsList.Clear ();
 		maxStars = stars;
 		_rank = pos;
 		label.text = pos.ToString ();
