@@ -17,13 +17,13 @@ public class ChatController : MonoBehaviour {
 
 	void OnEnable() {
 		Messenger.AddListener(MessengerEventsEnum.CLAN_CHAT_NEWMESSAGE, OnNewMessage);
-		Messenger.AddListener(MessengerEventsEnum.CHAT_RELOAD, Refresh);
-		Refresh();
+		Messenger.AddListener(MessengerEventsEnum.CHAT_RELOAD, OnChatReload);
+		OnChatReload();
 	}
 
 	void OnDisable() {
 		Messenger.RemoveListener(MessengerEventsEnum.CLAN_CHAT_NEWMESSAGE, OnNewMessage);
-		Messenger.RemoveListener(MessengerEventsEnum.CHAT_RELOAD, Refresh);
+		Messenger.RemoveListener(MessengerEventsEnum.CHAT_RELOAD, OnChatReload);
 	}
 
 	public void Clean() {
@@ -34,6 +34,11 @@ public class ChatController : MonoBehaviour {
 	public void OnSubmit() {
 		ClanChatManager.Instance.Speak(input.value);
 		input.value = string.Empty;
+	}
+
+	private void OnChatReload() {
+		Clean();
+		Refresh();
 	}
 
 	void OnNewMessage() {
