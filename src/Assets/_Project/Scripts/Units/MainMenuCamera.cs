@@ -380,7 +380,7 @@ public class MainMenuCamera : MonoBehaviour {
         }
       case PrefabLoadContext.Custom: {
           if (!string.IsNullOrEmpty(customSetup)) {
-            useViewEffect.SetupMenu("ResultScreen");
+            useViewEffect.SetupMenu(customSetup);
             useViewEffect.UpdateEffects(0f);
           }
           break;
