@@ -97,7 +97,7 @@ namespace ServiceMessages
 			var data = other as GiftReceived;
 			if(data == null) return false;
 			
-			return ((profile == null || profile.Equals(data.profile)) && (token == null || token.Equals(data.token)));
+			return (object.Equals(profile, data.profile) && object.Equals(token, data.token));
 		}
 		
 		public override int GetHashCode()
