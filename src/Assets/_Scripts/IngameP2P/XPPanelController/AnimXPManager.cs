@@ -38,7 +38,8 @@ public class AnimXPManager : MonoBehaviour
     private void initXP()
     {
         current_points = PlayerProfile.Instance.data.pub.xp - XPController.Instance.delta_xp;
-        string result = Lanes.Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= current_points).First().Key;
+        var levels = Lanes.Content.Parser.xp.ToList();
+        string result = levels.SkipWhile(p => p.Value.xp <= current_points).Select(p => p.Key).DefaultIfEmpty(levels.Last().Key).First();
         xp_level.text = result;
         current_level = int.Parse(result);
         int next_level = current_level - 1;
@@ -83,7 +84,7 @@ public class AnimXPManager : MonoBehaviour
                 xp_level.text = current_level.ToString();
                 bar_fill.fillAmount = (0);
                 bar_fill_white.fillAmount = (0);
-                StartCoroutine(animAddingXP(q, nextLevel_points, 0));
+                addXP(nextLevel_points);
             }
             else
             {
