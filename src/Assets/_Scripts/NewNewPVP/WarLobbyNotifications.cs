@@ -13,6 +13,7 @@ public class WarLobbyNotifications : MonoBehaviour
     {
         value.text = string.Empty;
         value.gameObject.SetActive(false);
+        StartCoroutine(CheckNewMissions());
     }
 
     private IEnumerator CheckNewMissions()
