@@ -381,6 +381,10 @@ using Persistence;
             {
                 isEqual &= this.token.Equals(otherItem.token);
             }
+            else
+            {
+                isEqual &= otherItem.token == null;
+            }
 
             return isEqual;
         }
