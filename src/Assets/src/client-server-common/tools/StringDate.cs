@@ -29,7 +29,7 @@ namespace Common
 
 		public static string String(DateTime dateTime)
 		{
-			return dateTime.ToString(Formats[0]);
+			return dateTime.ToString(Formats[0], CultureInfo.InvariantCulture);
 		}
 
 		public static DateTime DateTimeFromDBTimestamp(double timestamp) {
