@@ -187,6 +187,8 @@ public class CharacterEffects : UseViewEffectsData, ViewInterface
 	        for(int i = 0; args.parameters.Keys.Contains("target"+i); i++)
 	        {
 		        GameObject target = CoreGame.GameUtils.FindUnityGameObject((int) args.parameters["target"+i]);
+		        if (target == null)
+			        continue;
 				Vector3 position = target.transform.position;
 		        GameObject groundEffect = Instantiate(data.groundEffect, position, Common.GameUtils.ViewSpeedFactor(model, GameManager.Instance.GetPlayerTeam()) >= 0 ? Quaternion.identity : Quaternion.AngleAxis(180, Vector3.up)) as GameObject;
 				groundEffect.name = name + "'s " + data.groundEffect.name.Replace("(Clone)", string.Empty);
