@@ -1,4 +1,4 @@
-// Stand-in for Unity's Application, Screen, SystemInfo and QualitySettings: this machine's values, no device.
+// Stand-in for Unity's Application, Screen, SystemInfo, QualitySettings and iOS Device: this machine's values, no device.
 using System;
 
 namespace UnityEngine
@@ -100,5 +100,13 @@ namespace UnityEngine
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { currentLevel = index; }
 
         public static int GetQualityLevel() { return currentLevel; }
+    }
+}
+
+namespace UnityEngine.iOS
+{
+    public static class Device
+    {
+        public static void RequestStoreReview() { Debug.Log("RequestStoreReview"); }
     }
 }

@@ -85,7 +85,10 @@ public class RateTheApp : MonoBehaviour
 
 	public void OnButtonRatePressed()
 	{
-		Application.OpenURL("market://details?id=com.dorrinia.lanes");
+		if (Application.platform == RuntimePlatform.IPhonePlayer)
+			UnityEngine.iOS.Device.RequestStoreReview();
+		else
+			Application.OpenURL("market://details?id=com.dorrinia.lanes");
 		// never show
 
 		PlayerPrefs.SetInt("rating_done", 1);
