@@ -79,6 +79,11 @@ public class CampaignContainerPVE : MonoBehaviour
 	
 	void OnDisable()
 	{
+		if (!isInitialized)
+		{
+			initStart = false;
+		}
+		
 		if (MapCameraController.Instance != null)
 		{
 			MapCameraController.Instance.gameObject.SetActive(false);
@@ -157,8 +162,8 @@ public class CampaignContainerPVE : MonoBehaviour
 			delegate{
                 initStart = true;
 			},
-			() => Enumerable.Range(0, Content.CampaignPVE.Count),
-			i => CreateSlot(i),
+			() => Enumerable.Range(widgets.Count, Content.CampaignPVE.Count - widgets.Count),
+			i => { if (i == widgets.Count) CreateSlot(i); },
 			delegate(int n)
 			{
 			},
