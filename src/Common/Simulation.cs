@@ -221,6 +221,7 @@ namespace Common
 				return;
 			int victualFrame = frame;
 			Rewind(command.frame);    // rewind to command input
+			if (frame < victualFrame) { FastForward(victualFrame); return; } // replay applies the stored command
 			switch (command.buttonId)
 			{
 				case GameButton.ServerSpawnBonus:
@@ -329,7 +330,7 @@ namespace Common
 		public void RewindAndSpawnUnit(PlayerCommand serverCommand)
 		{
 			int victualFrame = frame;  // keep current frame
-			Rewind(frame);
+			Rewind(serverCommand.frame);
 			var playerInfo = info.playersConfig.Find(o => o.connection.id == serverCommand.playerId);
 			var invoker = GetObjects().FirstOrDefault(u => u.type == GameObjectType.Invoker && u.SummonerComponent.playerId == serverCommand.playerId);
 			var unitDescription = GetSpawnUnitDescription(serverCommand, playerInfo);
@@ -648,7 +649,7 @@ namespace Common
 		public void RewindAndKillUnit(PlayerCommand command)
 		{
 			int victualFrame = frame;  // keep current frame
-			Rewind(frame);
+			Rewind(command.frame);
 
 			KillUnit(command);
 
