@@ -59,6 +59,12 @@ public class PanelSearchFriendsManager : MonoBehaviour {
 		backButtonScript.enabled = false;
 	}
 
+	void OnDestroy() {
+		if (Lanes.ClientSession.instance != null) {
+			Lanes.ClientSession.instance.OnMessage -= OnMessage;
+		}
+	}
+
 	private void Reset()
 	{
 		rows.Clear();
