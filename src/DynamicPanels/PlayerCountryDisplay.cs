@@ -45,7 +45,10 @@ public class PlayerCountryDisplay : MonoBehaviour
 	
 	void LanguageChanged(string lang)
 	{
-		this.SetCountryName(PlayerProfile.Instance.data.pub.flag);
+		var pp = PlayerProfile.Instance;
+		if (pp == null || pp.data == null || pp.data.pub == null)
+			return;
+		this.SetCountryName(pp.data.pub.flag);
 	}
 	
 	void ProfileLoaded() 
