@@ -11,6 +11,7 @@ public class TutorialMoveTo : MonoBehaviour {
 	public float endDelay;
 	
 	Vector3 startPos;
+	Vector3 originPos;
 	Vector3 targetPos;
 	float totalTime;
 	
@@ -19,6 +20,7 @@ public class TutorialMoveTo : MonoBehaviour {
 	// Use this for initialization
 	void Start () {
 		startPos = transform.position;
+		originPos = startPos;
 		totalTime = startDelay + time + endDelay;
 	}
 	
@@ -39,6 +41,7 @@ public class TutorialMoveTo : MonoBehaviour {
 				int n = targetTransforms.Count;
 				int idx = Mathf.Min(Mathf.FloorToInt(n * t), n - 1);
 				if (idx > 0) startPos = targetTransforms[idx - 1].position;
+				else if (!startTransform) startPos = originPos;
 				targetTransform = targetTransforms[idx];
 				t = n * t - idx;
 			}
