@@ -31,14 +31,14 @@ public class FillAvatarSelectors : MonoBehaviour{ // Crear el indicador de heroe
 			UnityEngine.GameObject cardInstance = null;
 			ServiceMessages.Unit unit = Model.Unit.FindUnit(data.name, datos, false);
 
-			if(cardsPool.Count<datos.units.Count){
+			cardInstance = cardsPool.Find(u => u.name == "avatarSelect_" + data.name);
+			if(cardInstance == null){
 				cardInstance = NGUITools.AddChild(base.gameObject,avatarButtonPrefab);
 				cardInstance.name = "avatarSelect_" + data.name;
 				NGUITools.AdjustDepth(cardInstance, childDepth);
 				cardsPool.Add(cardInstance);
 			}
 			else{
-				cardInstance = cardsPool.Find(u => u.name == "avatarSelect_" + data.name);
 				cardInstance.transform.parent = base.gameObject.transform;
 			}
 
