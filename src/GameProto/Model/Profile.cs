@@ -88,7 +88,8 @@ namespace Model {
             if (!profile.xp_level_up)
                 return;
 
-            Reward(metacontent.xp[GetLevel(profile, metacontent).ToString()].reward, profile, metacontent);
+            int rewardLevel = GetLevel(profile, metacontent) - profile.xp_level_up_nlevels + 1;
+            Reward(metacontent.xp[rewardLevel.ToString()].reward, profile, metacontent);
             profile.xp_level_up_nlevels--;
             if (profile.xp_level_up_nlevels == 0)
                 profile.xp_level_up = false;
@@ -122,7 +123,7 @@ namespace Model {
             if (GetLevel(profile, metacontent) > oldLevel)
             {
                 profile.xp_level_up = true;
-                profile.xp_level_up_nlevels = GetLevel(profile, metacontent) - oldLevel;
+                profile.xp_level_up_nlevels += GetLevel(profile, metacontent) - oldLevel;
             }
         }
 
