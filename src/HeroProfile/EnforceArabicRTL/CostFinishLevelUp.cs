@@ -14,7 +14,7 @@ public class CostFinishLevelUp : MonoBehaviour {
 		cost_value.enabled = false;
 		UpdateValue ();
 	}
-	void OnDestroy(){
+	void OnDisable(){
 		Messenger.RemoveListener (MessengerEventsEnum.UNIT_UPGRADING, UpdateValue);
 	}
 	
