@@ -554,6 +554,10 @@ public class Hud_HeroDeploy : MonoBehaviour
         }
 
         Common.Simulation simulation = gameManager.GetSimulation();
+        if (simulation == null)
+        {
+            return;
+        }
         IEnumerable<Common.GameObject> ownUnits = simulation.GetObjects().Where(o =>
             o.type == Common.GameObjectType.Unit &&
             o.unitType != Common.UnitType.None &&
