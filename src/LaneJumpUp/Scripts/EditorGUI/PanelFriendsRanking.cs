@@ -141,7 +141,7 @@ public class PanelFriendsRanking : MonoBehaviour  {
 				badge.GetComponent<BadgeLogic> ().reset ();
 			}
 		}
-		StartCoroutine (checkSelected ());
+		StartCoroutine ("checkSelected");
 	}
 
 	void centerBadge(int rank)
@@ -169,7 +169,8 @@ public class PanelFriendsRanking : MonoBehaviour  {
 
 	void scrollStart()
 	{
-		StartCoroutine (checkSelected ());
+		StopCoroutine ("checkSelected");
+		StartCoroutine ("checkSelected");
 		PlayTweens.ResetAndPlayReverse (rewards, PlayTweens.TweenType.RANK_REWARDS);
 		PlayTweens.ResetAndPlayReverse (rank_selected, PlayTweens.TweenType.RANK_BADGE_OVER);
 
