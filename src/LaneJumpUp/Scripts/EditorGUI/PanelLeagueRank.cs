@@ -23,6 +23,8 @@ public class PanelLeagueRank : MonoBehaviour  {
 
 	private List<GameObject> badges = new List<GameObject>();
 
+	private Coroutine checkSelectedRoutine;
+
 	void Awake(){
 		badgesCreated = false;
 		starsCreated = false;
@@ -149,7 +151,7 @@ public class PanelLeagueRank : MonoBehaviour  {
 				badge.GetComponent<LeagueRankLogic> ().reset ();
 			}
 		}
-		StartCoroutine (checkSelected ());
+		checkSelectedRoutine = StartCoroutine (checkSelected ());
 	}
 
 	void centerBadge(int rank)
@@ -177,7 +179,9 @@ public class PanelLeagueRank : MonoBehaviour  {
 
 	void scrollStart()
 	{
-		StartCoroutine (checkSelected ());
+		if (checkSelectedRoutine != null)
+			StopCoroutine (checkSelectedRoutine);
+		checkSelectedRoutine = StartCoroutine (checkSelected ());
 		PlayTweens.ResetAndPlayReverse (rewards, PlayTweens.TweenType.RANK_REWARDS);
 		PlayTweens.ResetAndPlayReverse (rank_selected, PlayTweens.TweenType.RANK_BADGE_OVER);
 
@@ -191,7 +195,7 @@ public class PanelLeagueRank : MonoBehaviour  {
 
 	void onFriendsRefresh()
 	{
-		if (FriendsManager.Instance.FriendsLoaded) {
+		if (starsCreated && FriendsManager.Instance.FriendsLoaded) {
 			
 			List<PublicProfile> friends = FriendsManager.Instance.Friends;
 			foreach (PublicProfile friend in friends) {
