@@ -193,6 +193,7 @@ namespace Common
 			this.lane = 0;
 			this.AttackComponent = null;
 			this.AutomaticComponent = null;
+			this.BonusComponent = null;
 			this.LivingComponent = null;
 			this.ManaComponent = null;
 			this.MinionSpawnerComponent = null;
