@@ -202,9 +202,9 @@ namespace Lanes {
 			quest.id = row[(int)QuestColumn.Id].ToString();
 			quest.name = row[(int)QuestColumn.ParentQuestName].ToString();
 			quest.icon = row[(int)QuestColumn.Icon].ToString();
-			quest.timePass = float.Parse(row[(int)QuestColumn.TimePass].ToString());
-			quest.timeNext = float.Parse(row[(int)QuestColumn.TimeNext].ToString());
-			quest.slot = int.Parse(row[(int)QuestColumn.Slot].ToString());
+			quest.timePass = float.Parse(row[(int)QuestColumn.TimePass].ToString(), CultureInfo.InvariantCulture);
+			quest.timeNext = float.Parse(row[(int)QuestColumn.TimeNext].ToString(), CultureInfo.InvariantCulture);
+			quest.slot = int.Parse(row[(int)QuestColumn.Slot].ToString(), CultureInfo.InvariantCulture);
 			quest.filter = row[(int)QuestColumn.Filter].ToString();
 			quest.chain = row[(int)QuestColumn.Chain].ToString();
 			quest.obtain = (Quest.Obtain) System.Enum.Parse(typeof(Quest.Obtain), row[(int)QuestColumn.Obtain].ToString());
