@@ -188,7 +188,7 @@ namespace Common
             parameters.Add(string.Format("{0}:{1}", key, value));
         }
         public void Add(string key, float value) {
-            parameters.Add(string.Format("{0}:{1}", key, value));
+            parameters.Add(string.Format(CultureInfo.InvariantCulture, "{0}:{1}", key, value));
         }
         public bool Contains(string name) {
             return Parameter.FindParameter(parameters, name) != string.Empty;
