@@ -27,7 +27,11 @@ public class GenericBar : MonoBehaviour
         if (divisionPrefab) divisionPrefab.SetActive(false);
         if (divisionBigPrefab) divisionBigPrefab.SetActive(false);
 
-        backdrop = transform.Find("Backdrop").GetComponent<UISprite>();
+        if (backdrop == null)
+        {
+            Transform backdropChild = transform.Find("Backdrop");
+            if (backdropChild != null) backdrop = backdropChild.GetComponent<UISprite>();
+        }
         slider = GetComponent<UISlider>();
 
         awoken = true;
@@ -119,7 +123,7 @@ public class GenericBar : MonoBehaviour
                     else if (list[i].depthSort)
                     {
                         UISlider bar = list[i].slider;
-                        list[i].backdrop.depth = (49 + (i * 2));
+                        if (list[i].backdrop != null) list[i].backdrop.depth = (49 + (i * 2));
 
                         if (bar != null)
                         {
