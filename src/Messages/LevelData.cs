@@ -248,11 +248,20 @@ namespace Messages
       hash = (hash * 7) + laneLength.GetHashCode ();
       hash = (hash * 7) + commonZone.GetHashCode ();
       hash = (hash * 7) + invokerOffset.GetHashCode ();
-      hash = (hash * 7) + towers.GetHashCode ();
-      hash = (hash * 7) + spawn.GetHashCode ();
-      hash = (hash * 7) + bonusPool.GetHashCode ();
-      hash = (hash * 7) + bonusSpawnTimes.GetHashCode ();
-      hash = (hash * 7) + bonusParameters.GetHashCode ();
+      hash = (hash * 7) + SequenceHash (towers);
+      hash = (hash * 7) + SequenceHash (spawn);
+      hash = (hash * 7) + SequenceHash (bonusPool);
+      hash = (hash * 7) + SequenceHash (bonusSpawnTimes);
+      hash = (hash * 7) + SequenceHash (bonusParameters);
+      return hash;
+    }
+
+    private static int SequenceHash<T> (List<T> list)
+    {
+      int hash = 13;
+      foreach (var o in list) {
+        hash = (hash * 7) + (o == null ? 0 : o.GetHashCode ());
+      }
       return hash;
     }
 
