@@ -77,8 +77,11 @@ public class LevelUpXP : MonoBehaviour
         var next_level = Lanes.Content.Parser.xp
             .ToList()
             .SkipWhile(p => p.Value.xp <= current_points)
-            .First()
-            .Key;
+            .Select(p => p.Key)
+            .FirstOrDefault();
+
+        if (next_level == null)
+            return;
 
         int next_lvl_nmbr = int.Parse(next_level);
 
