@@ -445,7 +445,7 @@ public class PanelFriendsManager : MonoBehaviour {
 		} else if(m.Type == "FriendsAcceptRequestAnswer" || m.Type == "FriendsBlock") {
 			string friendid = FriendsController.Instance.RequestFriendId;
 			FriendsController.Instance.RequestFriendId = String.Empty;
-			if (!string.IsNullOrEmpty(friendid)) {
+			if (!string.IsNullOrEmpty(friendid) && findFriendSlot(friendid) != null) {
 				FriendSlot slot = findFriendSlot(friendid);
 				slot.ShowProcessing(false);	
 				if(m.Type == "FriendsAcceptRequestAnswer") {
@@ -470,6 +470,8 @@ public class PanelFriendsManager : MonoBehaviour {
 						Debug.LogWarning("PanelFriendsManager.OnMessage : type="+m.Type+", error=" + m.GetString(1u));
 					}
 				}
+			} else if (!string.IsNullOrEmpty(friendid)) {
+				FriendsManager.Instance.ListRefresh();
 			}
 
 		// Action : Remove Friendship
@@ -477,7 +479,7 @@ public class PanelFriendsManager : MonoBehaviour {
 		{
 			string friendid = FriendsController.Instance.RequestFriendId;
 			FriendsController.Instance.RequestFriendId = String.Empty;
-			if (!string.IsNullOrEmpty(friendid)) {
+			if (!string.IsNullOrEmpty(friendid) && findFriendSlot(friendid) != null) {
 				FriendSlot slot = findFriendSlot(friendid);
 				if(m.Type == "FriendsDeclineRequestAnswer") {
 					FriendsManager.Instance.Requests.Remove(slot.profile);
@@ -487,6 +489,8 @@ public class PanelFriendsManager : MonoBehaviour {
 					FriendsManager.Instance.Friends.Remove(slot.profile);
 					FriendsManager.Instance.NotifyRefresh();
 				}
+			} else if (!string.IsNullOrEmpty(friendid)) {
+				FriendsManager.Instance.ListRefresh();
 			}
 		// Gifts status personal
 		} else if(m.Type == "GiftsStatusAnswer") {
