@@ -68,8 +68,8 @@ public class ModelConnection : MonoBehaviour {
 	}
 
 	public void SetModel(Common.GameObject model) {
-		if (model != null) {
-			model.OnEvent -= OnModelEvent;
+		if (this.model != null) {
+			this.model.OnEvent -= OnModelEvent;
 		}
 		this.model = model;
 		this.model.OnEvent += OnModelEvent;
