@@ -660,7 +660,7 @@ public class HintViewer : MonoBehaviour
             {
 
                 var target = targetCom != null ? CoreGame.GameUtils.FindUnityGameObject(targetCom.gameObjectId) : null;
-                pos = target.transform.position;
+                pos = target != null ? target.transform.position : CoreGame.GameUtils.GetPosition(globals, model.posx + Common.GameUtils.SpeedFactor(this.model) * dist, lane);
                 if (target != null)
                 {
                     var otherHintComponent = target.GetComponent<HintViewer>();
@@ -732,7 +732,7 @@ public class HintViewer : MonoBehaviour
         {
             var targetCom = targets.ElementAt(targetNum);
             targetGO = CoreGame.GameUtils.FindUnityGameObject(targetCom.gameObjectId);
-            pos = targetGO.transform.position;
+            pos = targetGO != null ? targetGO.transform.position : CoreGame.GameUtils.GetPosition(globals, targetCom.posx, targetCom.lane);
             targetPos = targetCom.posx;
             targetLane = targetCom.lane;
             found = true;
