@@ -70,8 +70,8 @@ public class MapCameraSpring : MonoBehaviour {
 
       camController.SetScrollAmount(scroll);
 
-      if(finishedSpring && onFinished != null) {
-        EventDelegate.Execute(onFinished);
+      if(finishedSpring) {
+        if(onFinished != null) EventDelegate.Execute(onFinished);
         springTarget = null;
       }
     }
