@@ -161,6 +161,8 @@ public class TopRanking : MonoBehaviour
 
     public void OnDisable()
     {
+        ClientSession.instance.OnMessage -= OnPlayerRanking;
+        ClientSession.instance.OnMessage -= OnRankingPage;
         top = bottom = lastHidden = -1;
         centerOnPlayer         = false;
         foreach (var page in pages)
@@ -300,6 +302,7 @@ public class TopRanking : MonoBehaviour
             }
         }
         ClientSession.instance.Send("SeasonRanking", requestedFrom, requestedTo);
+        ClientSession.instance.OnMessage -= OnRankingPage;
         ClientSession.instance.OnMessage += OnRankingPage;
     }
 
@@ -374,7 +377,7 @@ public class TopRanking : MonoBehaviour
             if (centerOnPlayer && cachedPlayerIndex.HasValue)
             {
                                 centerOnPlayer = false;
-                CenterOnChild(cachedPlayerIndex.Value);
+                CenterOnChild(page.items[cachedPlayerIndex.Value].transform.GetSiblingIndex());
             }
             if (initFakePlayerProfile && playerRank.HasValue)
             {
@@ -458,9 +461,7 @@ public class TopRanking : MonoBehaviour
 
     private void CenterOnChild(int nChild, bool spring = true)
     {
-        var item = pages.SelectMany(p => p.items)
-                  .Where(s => s.transform.parent == grid.transform)
-                  .ElementAt(nChild);
+        var item = grid.transform.GetChild(nChild).GetComponent<RankingSlot>();
         bool animateSmoothly = grid.animateSmoothly;
         grid.animateSmoothly = false;
         grid.Reposition();
@@ -532,6 +533,7 @@ public class TopRanking : MonoBehaviour
         if (requestSent)
         {
             ClientSession.instance.Send("SeasonRanking", requestedFrom, requestedTo);
+            ClientSession.instance.OnMessage -= OnRankingPage;
             ClientSession.instance.OnMessage += OnRankingPage;
             VoidPage.Create(this, grid.gameObject, slotPrefab, requestedFrom, requestedTo);
             RepositionGrid();
