@@ -97,7 +97,7 @@ public class RankingEntry {
 		RankingEntry o = other as RankingEntry;
 		if (o == null)
 			return false;
-		return ((this.last_season_ranking.Equals(o.last_season_ranking) && this.ranking.Equals(o.ranking)) && (this.pub == null || this.pub.Equals(o.pub)));
+		return ((this.last_season_ranking.Equals(o.last_season_ranking) && this.ranking.Equals(o.ranking)) && (this.pub == null ? o.pub == null : this.pub.Equals(o.pub)));
 	}
 	public override int GetHashCode() {
 		int hash = 13;
@@ -486,7 +486,7 @@ public class BattleLogPlayer {
 		BattleLogPlayer o = other as BattleLogPlayer;
 		if (o == null)
 			return false;
-		return ((this.uid.Equals(o.uid) && this.name.Equals(o.name)) && (this.avatar.Equals(o.avatar) && this.rank.Equals(o.rank)) && (this.flag.Equals(o.flag) && this.clan_banner.Equals(o.clan_banner)) && (this.army == null || this.army.Equals(o.army)) && this.gameMode.Equals(o.gameMode));
+		return ((this.uid.Equals(o.uid) && this.name.Equals(o.name)) && (this.avatar.Equals(o.avatar) && this.rank.Equals(o.rank)) && (this.flag.Equals(o.flag) && this.clan_banner.Equals(o.clan_banner)) && (this.army == null ? o.army == null : this.army.Equals(o.army)) && this.gameMode.Equals(o.gameMode));
 	}
 	public override int GetHashCode() {
 		int hash = 13;
