@@ -86,6 +86,8 @@ public class RankingSlot : MonoBehaviour {
       go.SetActive(false);
     }
     if(button) button.isEnabled = false;
+    if(button) EventDelegate.Remove(button.onClick, GoToProfile);
+    if(button && mainController) EventDelegate.Remove(button.onClick, mainController.GoToPlayerRanks);
     if(profile) profile.Clear();
     if(position) position.text = string.Empty;
     if(highlight) highlight.SetActive(false);
