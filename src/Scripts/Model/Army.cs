@@ -57,7 +57,7 @@ namespace Model
             var pack = new ServiceMessages.Army() {
                 heroes = units.Take(ARMY_SIZE).ToList()
             };
-            profile.armies = LinqEx.AsRepeatedEnumerable(pack, MAX_ARMIES).ToList();
+            profile.armies = Enumerable.Range(0, MAX_ARMIES).Select(_ => new ServiceMessages.Army() { heroes = new List<string>(pack.heroes) }).ToList();
             Validate(profile, metacontent);
         }
 
