@@ -52,7 +52,7 @@ namespace InGame.Utils
 
         public static float ClampMargin(float value, float margin)
         {
-            return Clamp(value, value - margin, value + margin);
+            return Clamp(value, -margin, margin);
         }
 
         public static float Clamp(float value, float inf, float sup)
