@@ -189,14 +189,23 @@ namespace ServiceMessages
 		public override int GetHashCode() {
 			var hash = 13;
 			hash = (hash * 7) + this.id.GetHashCode();
-			hash = (hash * 7) + this.tokens.GetHashCode();
+			hash = (hash * 7) + ListHash(this.tokens);
 			hash = (hash * 7) + this.gems.GetHashCode();
-			hash = (hash * 7) + this.materials.GetHashCode();
-			hash = (hash * 7) + this.gachas.GetHashCode();
+			hash = (hash * 7) + ListHash(this.materials);
+			hash = (hash * 7) + ListHash(this.gachas);
 			hash = (hash * 7) + this.xp.GetHashCode();
-			hash = (hash * 7) + this.avatars.GetHashCode();
-			hash = (hash * 7) + this.heroUnlocks.GetHashCode();
+			hash = (hash * 7) + ListHash(this.avatars);
+			hash = (hash * 7) + ListHash(this.heroUnlocks);
 			return hash;
+		}
+		
+		private static int ListHash<T>(System.Collections.Generic.List<T> list) {
+			var h = 0;
+			if (list == null) return h;
+			foreach (var item in list) {
+				h = (h * 7) + (item == null ? 0 : item.GetHashCode());
+			}
+			return h;
 		}
 		
 		public Bundle Copy() {
