@@ -161,7 +161,7 @@ public class TrackingClient : MonoBehaviour
 
     private void TutorialCompleted(string tutorialId)
     {
-        if (tutorialId == "CongratsEndTutorial")
+        if (tutorialId == "CongratsEndTutorial" && Tracking != null)
         {
             Tracking.trackTutorialComplete(tutorialId);
         }
@@ -502,7 +502,7 @@ public class TrackingClient : MonoBehaviour
         ServiceMessages.PlayerProfileData profileData = PlayerProfile.Instance.data;
         Dictionary<string, string> parameters = new Dictionary<string, string>();
         parameters.Add("user_level", Model.Profile.GetLevel(profileData, Lanes.Content.Parser).ToString());
-        parameters.Add("friends_count", FriendsManager.Instance.Friends.Count.ToString());
+        parameters.Add("friends_count", (FriendsManager.Instance != null && FriendsManager.Instance.FriendsLoaded ? FriendsManager.Instance.Friends.Count : 0).ToString());
         parameters.Add("elo", profileData.pub.elo.ToString());
         parameters.Add("characters_unlocked", profileData.units.Count.ToString());
         parameters.Add("is_spender", (!profileData.has_purchased) ? bool.FalseString : bool.TrueString);
@@ -551,7 +551,7 @@ public class TrackingClient : MonoBehaviour
             yield return null;
         }
 
-        Tracking.trackCustomEvent(eventType, buildParams(serverTime));
+        trackCustomEvent(eventType, buildParams(serverTime));
     }
 
     public void OnMsgServerTime(ServiceMessages.Message m)
