@@ -45,6 +45,7 @@ public class PopulateFeed : MonoBehaviour
 	private IEnumerator OpenURLRoutine()
 	{
 		
+		leftApp = false;
 		Application.OpenURL(feed.link);
 
 		yield return new WaitForSeconds (1);
