@@ -115,6 +115,11 @@ public class FriendProfileManager : MonoBehaviour{
             ButtonChallenge.GetComponent<UIButton>().isEnabled = !isChallenged;
             LabelChallenge.SetActive(!isChallenged);
         }
+        else
+        {
+            ButtonChallenge.GetComponent<UIButton>().isEnabled = true;
+            LabelChallenge.SetActive(ButtonChallenge.activeSelf);
+        }
 
         ButtonChallengeDisabled.SetActive((isOffline || isBusy) && !isChallenged);
         ButtonChallengeSent.SetActive((isOffline || isBusy) && isChallenged);
