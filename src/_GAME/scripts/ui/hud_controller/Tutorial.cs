@@ -166,7 +166,7 @@ public class Tutorial : MonoBehaviour {
 			stepId = 0;
 			enabled = false;
 		}
-		if (isFinished) {
+		if (isFinished && !string.IsNullOrEmpty(tutorialId)) {
 			Update(); // Execute actions without waiting a frame
 		}
 		if (curStep != null) {
@@ -630,6 +630,7 @@ public class Tutorial : MonoBehaviour {
 	public void OnWaitTap(TutorialButton button) {
 		if (curButtonTap == button) {
 			lockInput(null);
+			curButtonTap = null;
 			isFinished = true;
 		}
 	}
@@ -651,6 +652,9 @@ public class Tutorial : MonoBehaviour {
 		int waitStepId = stepId;
 		yield return new WaitForSeconds(timeSecs);
 		if (waitStepId == stepId) {
+			if (curButtonTap != null) {
+				lockInput(null);
+			}
 			curButtonTap = null;
 			CancelWaitEvent();
 			gotoStepId = 0;
