@@ -313,8 +313,11 @@ namespace Model
             if (!hasChainedMissions)
             {
                 profile.quests[index] = profile.quests[index + NUM_QUESTS];
-                profile.quests[index].locked = false;
-                profile.quests[index].timestamp = now;
+                if (profile.quests[index] != null)
+                {
+                    profile.quests[index].locked = false;
+                    profile.quests[index].timestamp = now;
+                }
                 profile.quests[index + NUM_QUESTS] = null;
             }
 
