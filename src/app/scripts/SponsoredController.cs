@@ -76,7 +76,7 @@ public class SponsoredController : MonoBehaviour {
 	}
 
 	private bool checkVideoAvailability() {
-		bool videoIsAvailable = AdsController.instance.isAdvertAvailable();
+		bool videoIsAvailable = AdsController.instance != null && AdsController.instance.isAdvertAvailable();
 		// se siamo su mobile e abbiamo erc o unity ad disabilitiamo il btn del video sponsored se non ci sono video
 		if (Application.platform == RuntimePlatform.IPhonePlayer || Application.platform == RuntimePlatform.Android) {
 			if (AdsController.instance != null)
