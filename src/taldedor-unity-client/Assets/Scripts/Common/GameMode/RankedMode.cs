@@ -149,8 +149,8 @@ public class RankedMode : GameMode {
         target.pub.xp = (int)(0.5 + Utils.RandomNormal(new System.Random(), origin.pub.xp * 0.1f, origin.pub.xp));
         for (int i = 0; i < target.armies[target.currentArmy].heroes.Count; ++i) {
             string name = target.armies[target.currentArmy].heroes[i];
-            var humanHero = origin.units.Where(u => u.name == origin.armies[origin.currentArmy].heroes[i]).First();
-            var bothHero = target.units.Where(u => u.name == name).First();
+            var humanHero = origin.units.Where(u => u.name == origin.armies[origin.currentArmy].heroes.ElementAtOrDefault(i)).FirstOrDefault();
+            var bothHero = target.units.Where(u => u.name == name).FirstOrDefault();
             if (humanHero == null || bothHero == null) {
                 continue;
             }
@@ -347,9 +347,9 @@ public class RankedMode : GameMode {
         content.ApplyLevelModifiers(profile.totem_units.FirstOrDefault(u => u.name == totem.minion), config.minion);
         for (int i = 0; i < content.tiers.Count; ++i ) {
             var tier = content.tiers[i].Copy();
-            int poolSize = (i >= content.tiers.Count) ? 5 : totem.poolSize[i];
-            int poolStep = (i >= content.tiers.Count) ? 5 : totem.poolStep[i];
-            float poolCooldown = (i >= content.tiers.Count) ? 5 : totem.poolCooldown[i];
+            int poolSize = (i >= totem.poolSize.Count()) ? 5 : totem.poolSize[i];
+            int poolStep = (i >= totem.poolStep.Count()) ? 5 : totem.poolStep[i];
+            float poolCooldown = (i >= totem.poolCooldown.Count()) ? 5 : totem.poolCooldown[i];
             tier.spawnMinionPoolCooldown = poolCooldown;
             tier.spawnMinionPoolSize = poolSize;
             tier.spawnMinionPoolStep = poolStep;
