@@ -124,12 +124,12 @@ public partial class PanelEditTeam : MonoBehaviour
 	{
 		GameObject cardGO = null;
 
-		if (cardsPool.Count < PlayerProfile.Instance.data.units.Count) {
+		cardGO = cardsPool.Find(u => u.name == cardName);
+		if (cardGO == null) {
 			cardGO = NGUITools.AddChild (current_grid.gameObject, HeroCardPrefab);
 			cardGO.name = cardName;
 			cardsPool.Add (cardGO);
 		} else {
-			cardGO = cardsPool.Find(u => u.name == cardName);
 			cardGO.transform.parent = current_grid.transform;
 			cardGO.GetComponent<HeroCardManager> ().restoreSiblingIndex ();
 		}
