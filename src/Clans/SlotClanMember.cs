@@ -43,7 +43,7 @@ public class SlotClanMember : UnityEngine.MonoBehaviour
         this.profile = profile;
         playerName.text = profile.username;
 
-        xp.text = Lanes.Content.Parser.xp.ToList().SkipWhile(p => p.Value.xp <= profile.xp).First().Key;
+        xp.text = Model.Profile.GetLevel(profile, Lanes.Content.Parser).ToString();
         AvatarManager.Instance.Show(playerAvatar, profile.avatar, AvatarManager.Type.sprite);
 
 
