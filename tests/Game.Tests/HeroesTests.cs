@@ -331,6 +331,15 @@ namespace Game.Tests
 
             List<string> missing = Model.Army.lastArmyValidation(new List<string> { "Merlin", null, "Vee", "Druid", "Golem" }, profile, content);
             Assert.Equal(new[] { "Merlin", "Knight", "Vee", "Druid", "Golem" }, missing);
+
+            Model.Army.CreateNew(profile, content);
+            List<string> first = new List<string>(profile.armies[0].heroes);
+            List<string> second = Enumerable.Reverse(first).ToList();
+            m = Message.Create(Model.Army.UPDATE);
+            new ArmyUpdate { index = 1, heroes = second }.Serialize(m);
+            Model.Army.OnArmyUpdate(m, profile, content);
+            Assert.Equal(second, profile.armies[1].heroes);
+            Assert.Equal(first, profile.armies[0].heroes);
         }
 
         [Fact]
@@ -372,7 +381,13 @@ namespace Game.Tests
             Assert.All(heroUnlocks, h => Assert.Equal(1, Model.Unit.FindUnit(h, profile).level));
 
             profile.guaranteed_box = new GuaranteedGacha();
-            Model.Gacha.changeGuaranteedBox(profile, content);
+            HashSet<int> offered = new HashSet<int>();
+            for (int i = 0; i < 30; i++)
+            {
+                Model.Gacha.changeGuaranteedBox(profile, content, false);
+                offered.Add(profile.guaranteed_box.id);
+            }
+            Assert.Equal(content.guaranteedboxes.Keys.Select(int.Parse).OrderBy(i => i), offered.OrderBy(i => i));
             Lanes.GuaranteedBox offer = content.guaranteedboxes[profile.guaranteed_box.id.ToString()];
             profile.gems = offer.tiers[profile.guaranteed_box.tier].cost;
             Model.Gacha.Purchase("SHOP_GUARANTEED", profile, content);

@@ -15,7 +15,7 @@ namespace Game.Tests
         const int BlueId = 2;
 
         // A ranked battle between two bots on "castles", set up the way the game mode does it.
-        static Simulation StartBattle()
+        static Simulation StartBattle(bool authority = true)
         {
             MetaContentParser metaContent = MetaContentParser.Create();
             ContentParser content = ContentParser.Create();
@@ -28,7 +28,7 @@ namespace Game.Tests
             BattleConfig battleConfig = new BattleConfig { sceneId = "castles" };
             GameStartInfo info = mode.CreateGameStartInfo(new Random(3), battleConfig, players, content, metaContent);
             Simulation simulation = new Simulation(info, mode, 5);
-            simulation.IsAuthority = true;
+            simulation.IsAuthority = authority;
             simulation.Start();
             return simulation;
         }
@@ -123,6 +123,53 @@ namespace Game.Tests
             Assert.True(simulation.Finished());
             Assert.Equal(PlayerTeam.Red, simulation.GetWinner());
             Assert.Empty(simulation.GetObjectsOfTeam(PlayerTeam.Blue));
+        }
+        [Fact]
+        public void ALeaderHitFromFullHealthScoresEachFractionItLosesAndNoMore()
+        {
+            Simulation simulation = StartBattle();
+            Common.GameObject red = Deploy(simulation, RedId, PlayerTeam.Red, UnitType.Unit1);
+            Common.GameObject blue = Deploy(simulation, BlueId, PlayerTeam.Blue, UnitType.Unit1);
+            Common.GameObject redLeader = simulation.GetObjectsByType(GameObjectType.Invoker, PlayerTeam.Red).Single();
+            Common.GameObject blueLeader = simulation.GetObjectsByType(GameObjectType.Invoker, PlayerTeam.Blue).Single();
+            int fraction = (int)simulation.globals.Get("SCORE_ON_INVOKER_FRACTION_DESTROY");
+            int redScore = redLeader.ScoreComponent.GetScore();
+            int blueScore = blueLeader.ScoreComponent.GetScore();
+
+            GameUtils.AttackUnit(new AttackContext(red, blueLeader, simulation, new HitParams { damage = blueLeader.Stats.hp * 0.01f }));
+            Assert.True(blueLeader.health < blueLeader.Stats.hp);
+            Assert.Equal(redScore, redLeader.ScoreComponent.GetScore());
+
+            GameUtils.AttackUnit(new AttackContext(blue, redLeader, simulation, new HitParams { damage = redLeader.Stats.hp * 0.2f }));
+            int left = (int)(redLeader.health / (redLeader.Stats.hp / 10));
+            Assert.InRange(left, 1, 8);
+            Assert.Equal(blueScore + (9 - left) * fraction, blueLeader.ScoreComponent.GetScore());
+        }
+
+        [Fact]
+        public void AUnitTheServerSpawnsLateStandsWhereItWouldHaveStoodOnTime()
+        {
+            Simulation onTime = StartBattle(false);
+            Simulation late = StartBattle(false);
+            for (int i = 0; i < 5; i++)
+            {
+                onTime.Step();
+                late.Step();
+            }
+            PlayerCommand spawn = Command(onTime, RedId, GameButton.SpawnUnit, UnitType.Unit1);
+            spawn.fromServer = true;
+            onTime.RewindAndSpawnUnit(spawn);
+            Func<Simulation, float> posx = s => s.GetObjectsByType(GameObjectType.Unit, PlayerTeam.Red).Single(o => o.unitType == UnitType.Unit1).posx;
+            float start = posx(onTime);
+            for (int i = 0; i < 10; i++)
+            {
+                onTime.Step();
+                late.Step();
+            }
+            late.RewindAndSpawnUnit(spawn);
+
+            Assert.NotEqual(start, posx(onTime));
+            Assert.Equal(posx(onTime), posx(late), 3);
         }
     }
 }

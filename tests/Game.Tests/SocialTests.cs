@@ -407,7 +407,7 @@ namespace Game.Tests
             status.gift_request_total = 5;
             Assert.Equal(0, Model.Gifts.ReceiveGift(status, "y", 3));
             Assert.Equal(3, Model.Gifts.ReceiveGift(status, "x", 3));
-            Model.Gifts.ReceiveGift(status, "x", 3);
+            Assert.Equal(2, Model.Gifts.ReceiveGift(status, "x", 3));
             Assert.Equal(5, status.gift_request_received);
         }
 

@@ -208,6 +208,7 @@ namespace Game.Tests
         [InlineData(true, 1)]
         [InlineData(false, 1)]
         [InlineData(false, 0)]
+        [InlineData(true, 3)]
         public void ResultScreenShowsTheRankChangeOfModelRank(bool win, int stars)
         {
             GameManager game = StartBattle();
@@ -230,7 +231,8 @@ namespace Game.Tests
             Assert.Equal(!win, result.matchResult.defeat.activeSelf);
             result.OnContinueClick();
             ResultScreen.BadgePageMessages messages = result.badgePageMessage;
-            GameObject expected = after.pub.rank > before.pub.rank ? messages.rankDown
+            GameObject expected = after.pub.rank < before.pub.rank ? messages.rankUp
+                : after.pub.rank > before.pub.rank ? messages.rankDown
                 : after.stars > before.stars ? messages.winRegular
                 : after.stars < before.stars ? messages.lost
                 : messages.lostNoTrophies;
@@ -238,6 +240,12 @@ namespace Game.Tests
 
             Assert.True(expected.activeSelf);
             Assert.True(result.rankContainer.activeSelf);
+            if (after.pub.rank < before.pub.rank)
+            {
+                Assert.False(result.tap_to_continue.activeSelf);
+                RunFrames(600, () => result.tap_to_continue.activeSelf);
+                Assert.True(result.tap_to_continue.activeSelf);
+            }
             List<BadgeRanking> badges = result.gridBadges.GetComponentsInChildren<BadgeRanking>(true).ToList();
             if (after.pub.rank == before.pub.rank)
             {
