@@ -107,7 +107,7 @@ namespace Messages
       if (o == null) {
         return false;
       }
-      return projectiles.SequenceEqual (o.projectiles) && (ridingProjectile == null || ridingProjectile.Equals (o.ridingProjectile));
+      return projectiles.SequenceEqual (o.projectiles) && (ridingProjectile == null ? o.ridingProjectile == null : ridingProjectile.Equals (o.ridingProjectile));
     }
 
     public override int GetHashCode ()

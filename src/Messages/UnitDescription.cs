@@ -180,10 +180,10 @@ namespace Messages
       return name.Equals (o.name) &&
       type.Equals (o.type) &&
       unitType.Equals (o.unitType) &&
-      (stats == null || stats.Equals (o.stats)) &&
-      (passive == null || passive.Equals (o.passive)) &&
-      (active == null || active.Equals (o.active)) &&
-      (automatic == null || automatic.Equals (o.automatic)) &&
+      (stats == null ? o.stats == null : stats.Equals (o.stats)) &&
+      (passive == null ? o.passive == null : passive.Equals (o.passive)) &&
+      (active == null ? o.active == null : active.Equals (o.active)) &&
+      (automatic == null ? o.automatic == null : automatic.Equals (o.automatic)) &&
       level.Equals (o.level);
     }
 

@@ -374,9 +374,9 @@ public class UnitPower
 		}
 		return id.Equals(val.id)
 			&& type.Equals(val.type)
-			&& (influence == null || influence.Equals(val.influence))
+			&& (influence == null ? val.influence == null : influence.Equals(val.influence))
 			&& action.Equals(val.action)
-			&& (projectile_influence == null || projectile_influence.Equals(val.projectile_influence))
+			&& (projectile_influence == null ? val.projectile_influence == null : projectile_influence.Equals(val.projectile_influence))
 			&& charge.Equals(val.charge)
 			&& recover.Equals(val.recover)
 			&& cooldown.Equals(val.cooldown)
@@ -384,8 +384,8 @@ public class UnitPower
 			&& trigger.Equals(val.trigger)
 			&& cost.Equals(val.cost)
 			&& parameters.SequenceEqual(val.parameters)
-			&& (unitParameter == null || unitParameter.Equals(val.unitParameter))
-			&& (chainPower == null || chainPower.Equals(val.chainPower))
+			&& (unitParameter == null ? val.unitParameter == null : unitParameter.Equals(val.unitParameter))
+			&& (chainPower == null ? val.chainPower == null : chainPower.Equals(val.chainPower))
 			&& levels.SequenceEqual(val.levels)
 			&& visualStats.SequenceEqual(val.visualStats);
 	}

@@ -202,7 +202,7 @@ namespace Messages
 		{
 			GameStartInfo ot = other as GameStartInfo;
 			if(ot == null) return false;
-			return (playersConfig.SequenceEqual(ot.playersConfig) && (levelData == null || levelData.Equals(ot.levelData)) && globalParams.SequenceEqual(ot.globalParams) && globalValues.SequenceEqual(ot.globalValues) && spawnBonusTasks.SequenceEqual(ot.spawnBonusTasks));
+			return (playersConfig.SequenceEqual(ot.playersConfig) && (levelData == null ? ot.levelData == null : levelData.Equals(ot.levelData)) && globalParams.SequenceEqual(ot.globalParams) && globalValues.SequenceEqual(ot.globalValues) && spawnBonusTasks.SequenceEqual(ot.spawnBonusTasks));
 		}
 
 		public override int GetHashCode()

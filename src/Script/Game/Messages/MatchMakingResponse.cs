@@ -117,7 +117,7 @@ namespace Messages
 		{
 			MatchMakingResponse ot = other as MatchMakingResponse;
 			if(ot == null) return false;
-			return (roomId.Equals(ot.roomId) && teamId.Equals(ot.teamId) && (config == null || config.Equals(ot.config)) && profiles.SequenceEqual(ot.profiles));
+			return (roomId.Equals(ot.roomId) && teamId.Equals(ot.teamId) && (config == null ? ot.config == null : config.Equals(ot.config)) && profiles.SequenceEqual(ot.profiles));
 		}
 
 		public override int GetHashCode()

@@ -311,7 +311,7 @@ namespace Messages
 		{
 			PlayerConfig ot = other as PlayerConfig;
 			if(ot == null) return false;
-			return ((connection == null || connection.Equals(ot.connection)) && (profile == null || profile.Equals(ot.profile)) && units.SequenceEqual(ot.units) && (leader == null || leader.Equals(ot.leader)) && (tower == null || tower.Equals(ot.tower)) && tiers.SequenceEqual(ot.tiers) && (minion == null || minion.Equals(ot.minion)) && (minionSpawnInit == null || minionSpawnInit.Equals(ot.minionSpawnInit)) && parameters.Equals(ot.parameters));
+			return ((connection == null ? ot.connection == null : connection.Equals(ot.connection)) && (profile == null ? ot.profile == null : profile.Equals(ot.profile)) && units.SequenceEqual(ot.units) && (leader == null ? ot.leader == null : leader.Equals(ot.leader)) && (tower == null ? ot.tower == null : tower.Equals(ot.tower)) && tiers.SequenceEqual(ot.tiers) && (minion == null ? ot.minion == null : minion.Equals(ot.minion)) && (minionSpawnInit == null ? ot.minionSpawnInit == null : minionSpawnInit.Equals(ot.minionSpawnInit)) && parameters.Equals(ot.parameters));
 		}
 
 		public override int GetHashCode()

@@ -103,7 +103,7 @@ namespace Messages
 		{
 			SpawnBonusTask o = other as SpawnBonusTask;
 			if(o == null) return false;
-			return (description == null || description.Equals(o.description)) && originalTime.Equals(o.originalTime)
+			return (description == null ? o.description == null : description.Equals(o.description)) && originalTime.Equals(o.originalTime)
 				&& normalDist.Equals(o.normalDist) && deviation.Equals(o.deviation) && GetState().Equals(o.GetState());
 		}
 

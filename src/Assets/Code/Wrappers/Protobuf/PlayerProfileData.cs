@@ -1068,17 +1068,17 @@ namespace ServiceMessages
 				this.device_id.Equals(compare.device_id) &&
 				this.facebook_id.Equals(compare.facebook_id) &&
 				this.gameservice_id.Equals(compare.gameservice_id) &&
-				(this.pub == null || this.pub.Equals(compare.pub)) &&
+				(this.pub == null ? compare.pub == null : this.pub.Equals(compare.pub)) &&
 				this.stars.Equals(compare.stars) &&
 				this.ranking_rewards.SequenceEqual(compare.ranking_rewards) &&
-				(this.accumulatedScore == null || this.accumulatedScore.Equals(compare.accumulatedScore)) &&
+				(this.accumulatedScore == null ? compare.accumulatedScore == null : this.accumulatedScore.Equals(compare.accumulatedScore)) &&
 				this.numBattles.Equals(compare.numBattles) &&
 				this.currentArmy.Equals(compare.currentArmy) &&
 				this.armies.SequenceEqual(compare.armies) &&
 				this.units.SequenceEqual(compare.units) &&
 				this.totem_units.SequenceEqual(compare.totem_units) &&
 				this.disabled_units.SequenceEqual(compare.disabled_units) &&
-				(this.unit_upgrade == null || this.unit_upgrade.Equals(compare.unit_upgrade)) &&
+				(this.unit_upgrade == null ? compare.unit_upgrade == null : this.unit_upgrade.Equals(compare.unit_upgrade)) &&
 				this.gems.Equals(compare.gems) &&
 				this.materials.SequenceEqual(compare.materials) &&
 				this.tokens.SequenceEqual(compare.tokens) &&
@@ -1089,7 +1089,7 @@ namespace ServiceMessages
 				this.gacha_probability.Equals(compare.gacha_probability) &&
 				this.unlock_preset.Equals(compare.unlock_preset) &&
 				this.gacha_unlocker_throws.Equals(compare.gacha_unlocker_throws) &&
-				(this.guaranteed_box == null || this.guaranteed_box.Equals(compare.guaranteed_box)) &&
+				(this.guaranteed_box == null ? compare.guaranteed_box == null : this.guaranteed_box.Equals(compare.guaranteed_box)) &&
 				this.season.Equals(compare.season) &&
 				this.new_season.Equals(compare.new_season) &&
 				this.last_season_rank.Equals(compare.last_season_rank) &&
@@ -1104,7 +1104,7 @@ namespace ServiceMessages
 				this.last_purchase.Equals(compare.last_purchase) &&
 				this.completed_tutorials.SequenceEqual(compare.completed_tutorials) &&
 				this.notification_token.Equals(compare.notification_token) &&
-				(this.sponsored == null || this.sponsored.Equals(compare.sponsored)) &&
+				(this.sponsored == null ? compare.sponsored == null : this.sponsored.Equals(compare.sponsored)) &&
 				this.server_version.Equals(compare.server_version) &&
 				this.patches.SequenceEqual(compare.patches) &&
 				this.devices.SequenceEqual(compare.devices) &&

@@ -159,7 +159,7 @@ namespace ServiceMessages {
 				 && is_online.Equals(casted.is_online)
 				 && xp.Equals(casted.xp)
 				 && elo.Equals(casted.elo)
-				 && (clan == null || clan.Equals(casted.clan))
+				 && (clan == null ? casted.clan == null : clan.Equals(casted.clan))
 				 && unlocked_heroes.SequenceEqual(casted.unlocked_heroes);
 		}
 

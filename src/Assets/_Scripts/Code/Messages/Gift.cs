@@ -266,7 +266,7 @@ namespace ServiceMessages
 			var data = other as AccountSummary;
 			if(data == null) return false;
 			
-			return ((pub == null || pub.Equals(data.pub)) && gems.Equals(data.gems) && timestamp.Equals(data.timestamp));
+			return ((pub == null ? data.pub == null : pub.Equals(data.pub)) && gems.Equals(data.gems) && timestamp.Equals(data.timestamp));
 		}
 		
 		public override int GetHashCode()

@@ -179,6 +179,10 @@ using Persistence;
             {
                 isEqual &= this.reward.Equals(otherItem.reward);
             }
+            else
+            {
+                isEqual &= otherItem.reward == null;
+            }
             isEqual &= this.image_url.Equals(otherItem.image_url);
             isEqual &= this.link.Equals(otherItem.link);
             isEqual &= this.start_date.Equals(otherItem.start_date);

@@ -218,14 +218,26 @@ using Persistence;
             {
                 isEqual &= this.cost.Equals(otherItem.cost);
             }
+            else
+            {
+                isEqual &= otherItem.cost == null;
+            }
             isEqual &= this.time.Equals(otherItem.time);
             if(this.powerup_cost!= null)
             {
                 isEqual &= this.powerup_cost.Equals(otherItem.powerup_cost);
             }
+            else
+            {
+                isEqual &= otherItem.powerup_cost == null;
+            }
             if(this.auto_cost!= null)
             {
                 isEqual &= this.auto_cost.Equals(otherItem.auto_cost);
+            }
+            else
+            {
+                isEqual &= otherItem.auto_cost == null;
             }
 
             return isEqual;
