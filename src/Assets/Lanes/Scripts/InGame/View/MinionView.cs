@@ -481,6 +481,10 @@ public class MinionView : MonoBehaviour, ViewInterface {
 		Messenger.AddListener (MessengerEventsEnum.GAME_ON_FINISHED, OnGameFinish);
 	}
 
+	private void OnDisable() {
+		Messenger.RemoveListener (MessengerEventsEnum.GAME_ON_FINISHED, OnGameFinish);
+	}
+
 	private void OnGameFinish() {
 		OnViewRideEnd ();
 	}
