@@ -97,7 +97,7 @@ namespace ServiceMessages
 			var data = other as GiftReceived;
 			if(data == null) return false;
 			
-			return ((profile == null || profile.Equals(data.profile)) && (token == null || token.Equals(data.token)));
+			return (object.Equals(profile, data.profile) && object.Equals(token, data.token));
 		}
 		
 		public override int GetHashCode()
@@ -266,7 +266,7 @@ namespace ServiceMessages
 			var data = other as AccountSummary;
 			if(data == null) return false;
 			
-			return ((pub == null || pub.Equals(data.pub)) && gems.Equals(data.gems) && timestamp.Equals(data.timestamp));
+			return ((pub == null ? data.pub == null : pub.Equals(data.pub)) && gems.Equals(data.gems) && timestamp.Equals(data.timestamp));
 		}
 		
 		public override int GetHashCode()
