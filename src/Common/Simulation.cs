@@ -219,9 +219,9 @@ namespace Common
 			Logger.LogInfo("Input command frame: " + command.frame);
 			if (command.fromServer && command.buttonId == GameButton.ServerCreateMinion)
 				return;
-			int victualFrame = frame;
+			int actualFrame = frame;
 			Rewind(command.frame);    // rewind to command input
-			if (frame < victualFrame) { FastForward(victualFrame); return; } // replay applies the stored command
+			if (frame < actualFrame) { FastForward(actualFrame); return; } // replay applies the stored command
 			switch (command.buttonId)
 			{
 				case GameButton.ServerSpawnBonus:
@@ -244,7 +244,7 @@ namespace Common
 					SpawnMinions(command);
 					break;
 			}
-			FastForward(victualFrame); // replay to present time
+			FastForward(actualFrame); // replay to present time
 		}
 
 		private void SetMinionLane(PlayerCommand command)
@@ -329,7 +329,7 @@ namespace Common
 
 		public void RewindAndSpawnUnit(PlayerCommand serverCommand)
 		{
-			int victualFrame = frame;  // keep current frame
+			int actualFrame = frame;  // keep current frame
 			Rewind(serverCommand.frame);
 			var playerInfo = info.playersConfig.Find(o => o.connection.id == serverCommand.playerId);
 			var invoker = GetObjects().FirstOrDefault(u => u.type == GameObjectType.Invoker && u.SummonerComponent.playerId == serverCommand.playerId);
@@ -339,7 +339,7 @@ namespace Common
 				GameObjectFactory theFactory = invoker != null ? invoker.SummonerComponent.factory : factory;
 				InternalSpawnUnit(unitDescription, theFactory, serverCommand.targetUnitId, serverCommand.laneId, serverCommand.buttonId, serverCommand.playerId, serverCommand.key, serverCommand.posx, spawnMultiple: true);
 			}
-			FastForward(victualFrame); // replay to present time
+			FastForward(actualFrame); // replay to present time
 
 		}
 
@@ -648,12 +648,12 @@ namespace Common
 
 		public void RewindAndKillUnit(PlayerCommand command)
 		{
-			int victualFrame = frame;  // keep current frame
+			int actualFrame = frame;  // keep current frame
 			Rewind(command.frame);
 
 			KillUnit(command);
 
-			FastForward(victualFrame); // replay to present time
+			FastForward(actualFrame); // replay to present time
 		}
 
 		internal void KillUnit(PlayerCommand command)
