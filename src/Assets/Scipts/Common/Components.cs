@@ -413,11 +413,11 @@ namespace Common
 
         #region ujsonSerializable
 
-        protected virtual void SetStateImpl(Messages.GameObjectState s)
+        protected virtual void GetStateImpl(Messages.GameObjectState s)
         {
         }
 
-        protected virtual void GetStateImpl(Messages.GameObjectState s)
+        protected virtual void SetStateImpl(Messages.GameObjectState s)
         {
         }
 
@@ -425,7 +425,7 @@ namespace Common
         {
             claimed = s.bonusState.claimed;
             claimerId = s.bonusState.claimerId;
-            GetStateImpl(s);
+            SetStateImpl(s);
         }
 
         public override void GetState(Messages.GameObjectState s)
@@ -433,7 +433,7 @@ namespace Common
             s.bonusState = new Messages.BonusComponentState();
             s.bonusState.claimed = claimed;
             s.bonusState.claimerId = claimerId;
-            SetStateImpl(s);
+            GetStateImpl(s);
         }
 
         #endregion

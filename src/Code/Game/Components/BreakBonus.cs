@@ -9,8 +9,8 @@ public class BreakBonus : BonusComponent {
     public float RedHP { get { return redHP; } }
     public float BlueHP { get { return blueHP; } }
     public override void Update(float deltaTime) { }
-    protected override void SetStateImpl(Messages.GameObjectState s) { s.bonusState.value1 = redHP; s.bonusState.value2 = blueHP; }
-    protected override void GetStateImpl(Messages.GameObjectState s) { redHP = s.bonusState.value1; blueHP = s.bonusState.value2; }
+    protected override void GetStateImpl(Messages.GameObjectState s) { s.bonusState.value1 = redHP; s.bonusState.value2 = blueHP; }
+    protected override void SetStateImpl(Messages.GameObjectState s) { redHP = s.bonusState.value1; blueHP = s.bonusState.value2; }
     internal override void OnAttacked(AttackContext context, out float damageDone, out float magicDamageDone) {
         damageDone = 0; magicDamageDone = 0;
         if(!claimed && context.attacker != null) switch(context.attacker.team) {

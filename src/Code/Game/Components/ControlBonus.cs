@@ -17,11 +17,11 @@ public class ControlBonus : BonusComponent {
     public float CurrentControl { get { return currentControl; } }
     public GameObject Custodian { get { return custodian; } }
 
-    protected override void SetStateImpl(Messages.GameObjectState s) {
+    protected override void GetStateImpl(Messages.GameObjectState s) {
         s.bonusState.value1 = currentControl;
         s.bonusState.value2 = custodian == null ? -1 : custodian.gameObjectId;
     }
-    protected override void GetStateImpl(Messages.GameObjectState s) {
+    protected override void SetStateImpl(Messages.GameObjectState s) {
         currentControl = s.bonusState.value1;
         custodian = s.bonusState.value2 < 0 ? null : simulation.GetObjectById((int)s.bonusState.value2);
     }
