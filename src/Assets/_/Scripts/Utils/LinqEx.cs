@@ -179,12 +179,12 @@ namespace InGame.Utils
         public static TSource DrawRandomWeighted<TSource>(this IEnumerable<TSource> source,
             Func<TSource, int> weightSelector, Random random)
         {
-            var ranysum = source.AccumulatedScore(weightSelector).ToArray();
-            if (ranysum.Length > 0)
+            var cumulative = source.AccumulatedScore(weightSelector).ToArray();
+            if (cumulative.Length > 0)
             {
-                int sum = ranysum[ranysum.Length - 1].Value;
+                int sum = cumulative[cumulative.Length - 1].Value;
                 int rand = random.Next(sum);
-                return ranysum.FirstOrDefault(v => rand < v.Value).Key;
+                return cumulative.FirstOrDefault(v => rand < v.Value).Key;
             }
             return default(TSource);
         }
@@ -192,12 +192,12 @@ namespace InGame.Utils
         public static TSource DrawRandomWeighted<TSource>(this IEnumerable<TSource> source,
             Func<TSource, float> weightSelector, Random random)
         {
-            var ranysum = source.AccumulatedScore(weightSelector).ToArray();
-            if (ranysum.Length > 0)
+            var cumulative = source.AccumulatedScore(weightSelector).ToArray();
+            if (cumulative.Length > 0)
             {
-                float sum = ranysum[ranysum.Length - 1].Value;
+                float sum = cumulative[cumulative.Length - 1].Value;
                 double rand = random.NextDouble();
-                return ranysum.FirstOrDefault(v => rand < v.Value / sum).Key;
+                return cumulative.FirstOrDefault(v => rand < v.Value / sum).Key;
             }
             return default(TSource);
         }
