@@ -313,8 +313,8 @@ namespace Common
 		void FindEnemy()
 		{
 			var range = MoveRange(gameObject.Stats);
-			var evenManAdvances = gameObject.type == GameObjectType.Invoker;
-			if (enemy != null && GameUtils.IsEnemyInRange(simulation.globals, enemy, gameObject, range, evenManAdvances))
+			var anyLane = gameObject.type == GameObjectType.Invoker;
+			if (enemy != null && GameUtils.IsEnemyInRange(simulation.globals, enemy, gameObject, range, anyLane))
 			{
 			    float retargettingDistance = Math.Min(simulation.globals.Get("RETARGETTING_DISTANCE"), range);
 			    if (
@@ -325,7 +325,7 @@ namespace Common
 
 			        float weight = InfluenceHelper.ClosestRule(enemy, gameObject.posx);
 			        float newWeight;
-			        var newEnemy = GameUtils.FindEnemiesInRange(simulation.globals, simulation.GetObjects(), gameObject, retargettingDistance, evenManAdvances)
+			        var newEnemy = GameUtils.FindEnemiesInRange(simulation.globals, simulation.GetObjects(), gameObject, retargettingDistance, anyLane)
 			            .FirstInOrder(o => InfluenceHelper.ClosestRule(o, gameObject.posx), out newWeight);
 			        if (newEnemy != null && newWeight < weight)
 			            enemy = newEnemy;
@@ -333,7 +333,7 @@ namespace Common
 			}
 			else
             {
-                enemy = GameUtils.FindEnemiesInRange(simulation.globals, simulation.GetObjects(), gameObject, range, evenManAdvances).FirstInOrder(o => InfluenceHelper.ClosestRule(o, gameObject.posx));
+                enemy = GameUtils.FindEnemiesInRange(simulation.globals, simulation.GetObjects(), gameObject, range, anyLane).FirstInOrder(o => InfluenceHelper.ClosestRule(o, gameObject.posx));
 			}
 			enemyID = enemy == null ? -1 : enemy.gameObjectId;
 		}
