@@ -150,13 +150,13 @@ public class RankedMode : GameMode {
         for (int i = 0; i < target.armies[target.currentArmy].heroes.Count; ++i) {
             string name = target.armies[target.currentArmy].heroes[i];
             var humanHero = origin.units.Where(u => u.name == origin.armies[origin.currentArmy].heroes.ElementAtOrDefault(i)).FirstOrDefault();
-            var bothHero = target.units.Where(u => u.name == name).FirstOrDefault();
-            if (humanHero == null || bothHero == null) {
+            var botHero = target.units.Where(u => u.name == name).FirstOrDefault();
+            if (humanHero == null || botHero == null) {
                 continue;
             }
-            bothHero.level = humanHero.level;
-            bothHero.auto_level = humanHero.level;
-            bothHero.power_level = humanHero.level;
+            botHero.level = humanHero.level;
+            botHero.auto_level = humanHero.level;
+            botHero.power_level = humanHero.level;
         }
     }
 
