@@ -129,10 +129,10 @@ public class CharacterEffects : UseViewEffectsData, ViewInterface
 			
 			var invoker = GameManager.Instance.GetPlayerInvoker();
 			if(model.type == GameObjectType.Unit && model.owner == invoker.owner) {
-				Hud_HeroDeploy destroyer = Hud_HeroDeploy.Get(model.unitType);
-				if(destroyer != null) {
-					destroyer.setStunEffect(string.Empty, 0f);
-					destroyer.setShoveEffect(string.Empty, 0f);
+				Hud_HeroDeploy hud = Hud_HeroDeploy.Get(model.unitType);
+				if(hud != null) {
+					hud.setStunEffect(string.Empty, 0f);
+					hud.setShoveEffect(string.Empty, 0f);
 				}
 			}
         }
@@ -412,11 +412,11 @@ public class CharacterEffects : UseViewEffectsData, ViewInterface
 		    particle.Stop();
         
     	if (model != null && model.type == GameObjectType.Unit && model.owner == GameManager.Instance.GetPlayerInvoker().owner) {
-    		var destroyer = Hud_HeroDeploy.Get(model.unitType);
+    		var hud = Hud_HeroDeploy.Get(model.unitType);
 
-    		if (destroyer != null) {
-    			destroyer.setStunEffect(string.Empty, 0f);
-				destroyer.setShoveEffect(string.Empty, 0f);
+    		if (hud != null) {
+    			hud.setStunEffect(string.Empty, 0f);
+				hud.setShoveEffect(string.Empty, 0f);
     		}
     	}
         
