@@ -276,11 +276,11 @@ namespace Common
 			if(powerupType == PowerType.Active && CanDeployActive())
 			{
 				var powerup = GetPowerup(powerupType);
-				bool isWarrior = gameObject == invoker;
+				bool isInvoker = gameObject == invoker;
 				ManaComponent mana = invoker != null ? invoker.ManaComponent : null;
 				if(powerup == null)
 					return;
-				if(mana == null || (isWarrior ?  
+				if(mana == null || (isInvoker ?  
 					mana.DrainSuperCharge(powerup.cost) : mana.DrainMana(powerup.cost)))
 				{
 					currentPowerup = powerupType;
