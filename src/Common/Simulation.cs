@@ -403,10 +403,10 @@ namespace Common
 				Add(go);
 				created.Add(go);
 			}
-			var gmain = created[0].gameObjectId;
+			var groupId = created[0].gameObjectId;
 			foreach (var obj in created)
 			{
-				obj.groupId = gmain;
+				obj.groupId = groupId;
 			}
 			if (IsAuthority)
 			{
@@ -419,7 +419,7 @@ namespace Common
 				evt.serverCommand.buttonId = buttonId;
 				evt.serverCommand.playerId = playerId;
 				evt.serverCommand.agentUnitId = -1;
-				evt.serverCommand.targetUnitId = gmain;
+				evt.serverCommand.targetUnitId = groupId;
 				evt.serverCommand.key = key;
 				evt.serverCommand.fromServer = true;
 				DispatchEvent(evt);
