@@ -147,12 +147,12 @@ public class MapCameraController : MonoBehaviour {
 
   public void OnDrag(Vector2 delta) {
     if(isActiveAndEnabled) {
-      var deltaa = delta.y;
+      var deltaY = delta.y;
       if(dragEffect == UIScrollView.DragEffect.None)
         momentum = 0f;
       else
-        momentum = Mathf.Lerp(momentum, momentum + deltaa * (0.01f * momentumAmount), 0.67f);
-      Scroll(deltaa);
+        momentum = Mathf.Lerp(momentum, momentum + deltaY * (0.01f * momentumAmount), 0.67f);
+      Scroll(deltaY);
     }
   }
   #endregion
