@@ -68,10 +68,10 @@ public class CampaignSlotTeam : MonoBehaviour {
   void zoom2d(){
     float zoom;
     float fixx;
-    float x = transform.parent.localPosition.y;
+    float ypos = transform.parent.localPosition.y;
     zoom = 1.0f;
-    if( x > 0) {
-      zoom = 1.0f - x/700;
+    if( ypos > 0) {
+      zoom = 1.0f - ypos/700;
 
       if(zoom > 1)
         zoom = 1f;
@@ -85,16 +85,16 @@ public class CampaignSlotTeam : MonoBehaviour {
     fixx = (transform.parent.localPosition.x > 0)
               ? -200
               : 200;
-    if( x > 0) {
+    if( ypos > 0) {
       if(fixx == -200) {
-        fixx += (x/4);
+        fixx += (ypos/4);
         if(fixx > -95) {
           fixx = -95;
         }
       }
       
       if(fixx == 200) {
-        fixx -= (x/4);     
+        fixx -= (ypos/4);     
         if(fixx < 95) {
           fixx = 95;
         }
