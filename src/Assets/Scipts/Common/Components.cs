@@ -296,8 +296,8 @@ namespace Common
 		{
 			var stats = gameObject.Stats;
 			var hit = stats.hitParams.Copy();
-			hit.damage = stats.dps * 0.04f;
-			hit.magic_damage = stats.magic_dps * 0.04f;
+			hit.damage = stats.dps * Simulation.FIXED_DELTA;
+			hit.magic_damage = stats.magic_dps * Simulation.FIXED_DELTA;
 			var context = new AttackContext(gameObject, enemy, simulation, hit);
 			GameUtils.AttackUnit(context, true);
 		}

@@ -102,7 +102,7 @@ namespace Common
 				return 0.0f;
 			}
 			int nextFrames = nextFrameSpawn[unitType];
-			float secsLeft = (nextFrames - simulation.GetFrame()) * 0.04f;
+			float secsLeft = (nextFrames - simulation.GetFrame()) * Simulation.FIXED_DELTA;
 			secsLeft = Math.Max(0, secsLeft);
 			return secsLeft;
 		}
@@ -114,7 +114,7 @@ namespace Common
 				&& args.target.StatsComponent != null
 				&& args.target.Stats.tier_cooldowns.Count > tier)
 			{
-				nextFrameSpawn[args.target.unitType] = (int) (simulation.GetFrame() + args.target.Stats.tier_cooldowns[tier] / 0.04f);
+				nextFrameSpawn[args.target.unitType] = (int) (simulation.GetFrame() + args.target.Stats.tier_cooldowns[tier] / Simulation.FIXED_DELTA);
 			}
 		}
 

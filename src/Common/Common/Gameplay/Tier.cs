@@ -69,7 +69,7 @@ namespace Common
 
 		private bool EvaluateTier(int currentTier, int i)
 		{
-			return simulation.GetFrame() * 0.04f >= tiers[i].time;
+			return simulation.GetFrame() * Simulation.FIXED_DELTA >= tiers[i].time;
 		}
 
 		/// <summary>
@@ -80,7 +80,7 @@ namespace Common
 			unlockSecs = i >= tiers.Count ? 0 : tiers[i].time;
 			TimeSpan timeToUnlock = new TimeSpan(0, 0, unlockSecs);
 
-			TimeSpan elapsedTime = new TimeSpan(0, 0, 0, 0, (int)(1000 * simulation.GetFrame() * 0.04f));
+			TimeSpan elapsedTime = new TimeSpan(0, 0, 0, 0, (int)(1000 * simulation.GetFrame() * Simulation.FIXED_DELTA));
 
 			return timeToUnlock - elapsedTime;
 		}

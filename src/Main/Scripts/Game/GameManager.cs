@@ -1155,7 +1155,7 @@ public class GameManager : MonoBehaviour {
 
     internal float GetRetreatCost()
     {
-        return Common.MoveComponent.GetRetreatCost(simulation, 0.04f);
+        return Common.MoveComponent.GetRetreatCost(simulation, Common.Simulation.FIXED_DELTA);
     }
 
     internal bool ManyUnitsExist(string name)

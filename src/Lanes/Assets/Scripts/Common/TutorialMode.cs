@@ -94,7 +94,7 @@ namespace Common
 				if (l.health <= 0) return true;
 
 			if (mode == EGameMode.Tutorial2)
-				return simulation.GetFrame() > simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / 0.04f;
+				return simulation.GetFrame() > simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / Simulation.FIXED_DELTA;
 
 			return false;
 		}

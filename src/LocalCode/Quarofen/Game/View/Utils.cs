@@ -24,7 +24,7 @@ namespace Common
                 context.contextValues.Add("elo", (float)profile.pub.elo);
                 context.contextValues.Add("rank", profile.pub.rank);
                 context.contextValues.Add("score", GetInvoker(profile, simulation).ScoreComponent.GetScore());
-                context.contextValues.Add("time", (simulation.GetFrame() - 1) * 0.04f);
+                context.contextValues.Add("time", (simulation.GetFrame() - 1) * Simulation.FIXED_DELTA);
                 Model.Quests.OnTrigger(simulation.GameMode, profile, metaContent, context);
                 Model.Achievements.OnTrigger(simulation.GameMode, profile, metaContent, context);
                 OnTeam(simulation, profile, metaContent, "team");

@@ -26,7 +26,7 @@ public class RankedMode : GameMode {
     private float maxFrames;
 
     public void Start(Simulation simulation, GameStartInfo info, ref GameObjectIdCounter objectIdCounter) {
-        maxFrames = simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / 0.04f;
+        maxFrames = simulation.globals.Get("MAX_GAME_DURATION_SECONDS") / Simulation.FIXED_DELTA;
         foreach (PlayerConfig conf in info.playersConfig) {
             GameObjectFactory factory = new GameObjectFactory(simulation, conf, ref objectIdCounter);
             GameObject leader = factory.Create(conf.leader, 0, float.NaN);

@@ -33,7 +33,7 @@ public class TriggerOnTimeChange : MonoBehaviour
 
 		int currentFrame = sim.GetFrame();
 		float MAX_GAME_DURATION_SECONDS = sim.globals.Get("MAX_GAME_DURATION_SECONDS");
-		float currentime = MAX_GAME_DURATION_SECONDS - ( currentFrame * 0.04f );
+		float currentime = MAX_GAME_DURATION_SECONDS - ( currentFrame * Common.Simulation.FIXED_DELTA );
 
 		if (lastime > secondsToActivate && secondsToActivate >= currentime) 
 		{

@@ -21,7 +21,7 @@ public class Hud_GameTime : MonoBehaviour
                 int frame = sim.GetFrame();
                 float totalSeconds = sim.globals.Get("MAX_GAME_DURATION_SECONDS");
 
-                float timeSeconds = totalSeconds - (frame * 0.04f);
+                float timeSeconds = totalSeconds - (frame * Common.Simulation.FIXED_DELTA);
                 if (timeSeconds < 0f)
                 {
                     timeSeconds = 0f;
