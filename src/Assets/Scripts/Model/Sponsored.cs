@@ -25,13 +25,13 @@ namespace Model
             {
                 profile.sponsored = new SponsoredHeroes();
             }
-            for (int i = profile.sponsored.previous_army.Count; i < 3; i++)
+            for (int i = profile.sponsored.previous_army.Count; i < Army.MAX_ARMIES; i++)
             {
                 profile.sponsored.previous_army.Add(new ServiceMessages.Army());
             }
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Army.MAX_ARMIES; i++)
             {
-                for (int j = profile.sponsored.previous_army[i].heroes.Count; j < 5; j++)
+                for (int j = profile.sponsored.previous_army[i].heroes.Count; j < Army.ARMY_SIZE; j++)
                 {
                     profile.sponsored.previous_army[i].heroes.Add("empty");
                 }
@@ -194,7 +194,7 @@ namespace Model
             {
                 return;
             }
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < Army.MAX_ARMIES; i++)
             {
                 RestoreArmyAtIndex(profile, i);
             }
@@ -320,7 +320,7 @@ namespace Model
             }
             if (IsEquipped(profile, unit)) 
             {
-                for (var i = 0; i < 3; i++)
+                for (var i = 0; i < Army.MAX_ARMIES; i++)
                 {
                     removeSponsoredInTeam(unit, i, profile);
                 }

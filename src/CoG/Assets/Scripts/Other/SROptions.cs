@@ -523,7 +523,7 @@ public class SROptions {
       select r.tokens.ElementAtChecked(profile.data.unlock_preset);
       
       using (var it = tokens.GetEnumerator()) {
-        while (profile.data.armies.Any(a => a.heroes.Count < 5) && it.MoveNext()) {
+        while (profile.data.armies.Any(a => a.heroes.Count < Model.Army.ARMY_SIZE) && it.MoveNext()) {
           var t = it.Current;
           var u = profile.data.units.Find(unit => unit.name == t);
           if (u.level == 0) {
