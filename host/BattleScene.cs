@@ -372,7 +372,7 @@ namespace Host
             control.grid = Inactive("Grid", flags);
             control.grid.AddComponent<UICenterOnChild>();
             control.grid.SetActive(true);
-            control.badges = new Transform[25];
+            control.badges = new Transform[Model.Rank.MAX_RANK];
             for (int rank = 0; rank < control.badges.Length; rank++)
             {
                 UISprite flag = Widget<UISprite>("Rank" + rank, control.grid);

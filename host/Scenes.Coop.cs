@@ -63,7 +63,7 @@ namespace Host
 
         static WarLobbySlotController[] CoopSlots(GameObject grid)
         {
-            WarLobbySlotController[] slots = new WarLobbySlotController[5];
+            WarLobbySlotController[] slots = new WarLobbySlotController[Model.Army.ARMY_SIZE];
             for (int i = 0; i < slots.Length; i++)
             {
                 slots[i] = Child("Slot" + i, grid).AddComponent<WarLobbySlotController>();

@@ -420,13 +420,13 @@ namespace Game.Tests
             PublicProfile mine = new PublicProfile();
             mine.ParseFromMessage(mate.Received("TeamLobbyPlayerJoin"));
             Assert.Equal(PlayerProfile.Instance.data.pub.id, mine.id);
-            Assert.Equal(PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes, Enumerable.Range(0, 5).Select(i => mate.Received("TeamLobbyTeamSelected").GetString((uint)i)));
+            Assert.Equal(PlayerProfile.Instance.data.armies[PlayerProfile.Instance.data.currentArmy].heroes, Enumerable.Range(0, Model.Army.ARMY_SIZE).Select(i => mate.Received("TeamLobbyTeamSelected").GetString((uint)i)));
             List<string> team = mate.profile.armies[mate.profile.currentArmy].heroes;
             mate.connection.Send(Message.Create("TeamLobbyTeamSelected", team.Cast<object>().ToArray()));
             mate.connection.Send(Message.Create("TeamLobbyReady"));
             mate.connection.Send(Message.Create("TeamLobbyChat", "hello"));
             RunFrames(300, true, () => mate.Service() && GameObject.Find("LabelReady") != null && text("CoopChat", "Label") != string.Empty);
-            Assert.Equal(team.Select(h => InGame.Utils.LocUtils.Localize(Content.UnitsData[h].name)), Enumerable.Range(0, 5).Select(i => text("MateTeam", "Slot" + i + "/Name")));
+            Assert.Equal(team.Select(h => InGame.Utils.LocUtils.Localize(Content.UnitsData[h].name)), Enumerable.Range(0, Model.Army.ARMY_SIZE).Select(i => text("MateTeam", "Slot" + i + "/Name")));
             Assert.Equal("[AAFFFF]mate-device: [FFFFFF]hello", text("CoopChat", "Label"));
 
             Tap("Button Ready");

@@ -11,6 +11,6 @@ namespace Assets.Scripts.Menus.PanelControllers
     public enum FriendsRankingRanges
     {
         MIN = 0,
-        MAX = 25
+        MAX = Model.Rank.MAX_RANK
     }
 }
