@@ -81,8 +81,7 @@ namespace LanesServer
                     changed = false;
                     break;
                 case Model.Season.RANK_POSITION:
-                    List<PlayerProfileData> ranked = Leaderboard();
-                    Send(c, Message.Create(Model.Season.RANK_POSITION, (long)(ranked.FindIndex(p => p.pub.id == m.GetString(0)) + 1)));
+                    Send(c, Message.Create(Model.Season.RANK_POSITION, (long)(Leaderboard().FindIndex(p => p.pub.id == m.GetString(0)) + 1)));
                     changed = false;
                     break;
                 case Model.Season.RANKING:

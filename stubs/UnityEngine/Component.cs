@@ -111,8 +111,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            object result = EngineLoop.Invoke(this, methodName, value);
-            IEnumerator routine = result as IEnumerator;
+            IEnumerator routine = EngineLoop.Invoke(this, methodName, value) as IEnumerator;
             return routine == null ? null : EngineLoop.StartCoroutine(this, routine, methodName);
         }
 

@@ -93,8 +93,7 @@ namespace UnityEngine
         internal static bool Call(MonoBehaviour mb, string name, object value)
         {
             if (Find(mb.GetType(), name) == null) return false;
-            object result = Invoke(mb, name, value);
-            IEnumerator routine = result as IEnumerator;
+            IEnumerator routine = Invoke(mb, name, value) as IEnumerator;
             if (routine != null && mb.gameObject.activeInHierarchy) StartCoroutine(mb, routine, name);
             return true;
         }

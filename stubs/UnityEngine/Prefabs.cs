@@ -53,24 +53,24 @@ namespace UnityEngine
             foreach (Component c in source.components)
             {
                 if (c is Transform || c.destroyed) continue;
-                Component cc = (Component)CloneShallow(c);
-                cc.instanceId = Object.NextId();
-                cc.AttachTo(copy);
-                MonoBehaviour mb = cc as MonoBehaviour;
+                Component componentCopy = (Component)CloneShallow(c);
+                componentCopy.instanceId = Object.NextId();
+                componentCopy.AttachTo(copy);
+                MonoBehaviour mb = componentCopy as MonoBehaviour;
                 if (mb != null)
                 {
                     mb.awoken = false;
                     mb.started = false;
                     mb.onEnableCalled = false;
                 }
-                copy.components.Add(cc);
-                map[c] = cc;
+                copy.components.Add(componentCopy);
+                map[c] = componentCopy;
             }
             foreach (Transform child in st.children.ToList())
             {
-                GameObject cc = CopyHierarchy(child.gameObject, map);
-                cc.transform.parentValue = copy.transform;
-                copy.transform.children.Add(cc.transform);
+                GameObject childCopy = CopyHierarchy(child.gameObject, map);
+                childCopy.transform.parentValue = copy.transform;
+                copy.transform.children.Add(childCopy.transform);
             }
             return copy;
         }
