@@ -45,10 +45,10 @@ public class PlayerCountryDisplay : MonoBehaviour
 	
 	void LanguageChanged(string lang)
 	{
-		var pp = PlayerProfile.Instance;
-		if (pp == null || pp.data == null || pp.data.pub == null)
+		var profile = PlayerProfile.Instance;
+		if (profile == null || profile.data == null || profile.data.pub == null)
 			return;
-		this.SetCountryName(pp.data.pub.flag);
+		this.SetCountryName(profile.data.pub.flag);
 	}
 	
 	void ProfileLoaded() 
