@@ -135,10 +135,10 @@ public class ContainerHeroPowerup : MonoBehaviour {
 			string mat_id = cost.materials[0].id;
 			num_mats = PlayerProfile.Instance.data.GetNumMaterials(Content.Parser, mat_id);
 			needed_mats = cost.materials[0].quantity;
+			material_icon.spriteName = Content.Materials[cost.materials[0].id].icon;
 			
 		}
 		
-		material_icon.spriteName = Content.Materials[cost.materials[0].id].icon;
 		
 		string color = (needed_mats > num_mats) ? "[D51D1DFF]": "[B5FF49FF]";
 		cost_value.text = color + num_mats.ToString() + "[FFFFFFFF] / " + needed_mats.ToString();	
