@@ -349,7 +349,7 @@ public class CharacterEffects : UseViewEffectsData, ViewInterface
 
     private void DoHit(AttackData data, ViewEventArgs args)
     {
-        GameObject target = CoreGame.GameUtils.FindUnityGameObject(args.target.gameObjectId);
+        GameObject target = args.target == null ? null : CoreGame.GameUtils.FindUnityGameObject(args.target.gameObjectId);
         if (data == null || target == null)
             return;
 
