@@ -217,6 +217,7 @@ namespace Messages {
             multiplicity = dbObject.GetInt("multiplicity", 0);
             DatabaseArray tier_cooldowns = dbObject.GetArray("tier_cooldowns");
             if (tier_cooldowns != null) {
+                this.tier_cooldowns.Clear();
                 for (int i = 0; i < tier_cooldowns.Count(); i++) {
                     this.tier_cooldowns.Add(tier_cooldowns.GetFloat(i));
                 }
@@ -242,6 +243,7 @@ namespace Messages {
             continuous = dbObject.GetBool("continuous", false);
             DatabaseArray statModifiers = dbObject.GetArray("statModifiers");
             if (statModifiers != null) {
+                this.statModifiers.Clear();
                 for (int i = 0; i < statModifiers.Count(); i++) {
                     this.statModifiers.Add(statModifiers.GetString(i));
                 }
@@ -274,12 +276,12 @@ namespace Messages {
             result = (result * 7) + shield_regen.GetHashCode();
             result = (result * 7) + shield_regen_time.GetHashCode();
             result = (result * 7) + multiplicity.GetHashCode();
-            result = (result * 7) + tier_cooldowns.GetHashCode();
+            result = (result * 7) + tier_cooldowns.Aggregate(0, (h, c) => (h * 7) + c.GetHashCode());
             result = (result * 7) + (areaAttack == null ? 0 : areaAttack.GetHashCode());
             result = (result * 7) + (projectile_params == null ? 0 : projectile_params.GetHashCode());
             result = (result * 7) + (hitParams == null ? 0 : hitParams.GetHashCode());
             result = (result * 7) + continuous.GetHashCode();
-            result = (result * 7) + statModifiers.GetHashCode();
+            result = (result * 7) + statModifiers.Aggregate(0, (h, s) => (h * 7) + (s == null ? 0 : s.GetHashCode()));
             result = (result * 7) + element.GetHashCode();
             return result;
         }
