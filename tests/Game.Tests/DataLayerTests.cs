@@ -62,6 +62,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void UnitStatsAndUnitStatesCompareAndHashByContent()
+        {
+            Messages.UnitStats stats = new Messages.UnitStats { name = "knight", hp = 10, tier_cooldowns = new List<float> { 1.5f }, statModifiers = new List<string> { "hp+1" } };
+            Messages.UnitStats copy = stats.Copy();
+            Assert.Equal(stats, copy);
+            Assert.Equal(stats.GetHashCode(), copy.GetHashCode());
+            copy.FromDatabaseObject(stats.ToDatabaseObject());
+            Assert.Equal(stats, copy);
+
+            Messages.GameObjectState moving = new Messages.GameObjectState { id = 1, moveState = new Messages.MoveComponentState() };
+            Messages.GameObjectState still = new Messages.GameObjectState { id = 1 };
+            Assert.False(still.Equals(moving));
+            Assert.False(moving.Equals(still));
+        }
+
+        [Fact]
         public void UpgradeSkipCostFallsWithTheTimeLeft()
         {
             Lanes.MetaContentParser meta = Lanes.MetaContentParser.Create();
