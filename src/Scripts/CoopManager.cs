@@ -148,6 +148,8 @@ public class CoopManager : MonoBehaviour
     {
         TeamMateFinderClient.instance.GetComponent<TeamLobbyClient>().Send("TeamLobbyChat", uiInput.value);
         AddEntryToChat(uiInput.value, PlayerProfile.Instance.data.pub.username);
+        uiInput.value = string.Empty;
+        uiInput.isSelected = false;
     }
 
     public void ChatMsgReceived(string text)
@@ -165,8 +167,6 @@ public class CoopManager : MonoBehaviour
             {
                 text = "[AAFFFF]" + user_name + ": [FFFFFF]" + text;
                 textList.Add(text);
-                uiInput.value = string.Empty;
-                uiInput.isSelected = false;
             }
         }
     }

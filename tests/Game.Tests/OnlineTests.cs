@@ -424,17 +424,20 @@ namespace Game.Tests
             List<string> team = mate.profile.armies[mate.profile.currentArmy].heroes;
             mate.connection.Send(Message.Create("TeamLobbyTeamSelected", team.Cast<object>().ToArray()));
             mate.connection.Send(Message.Create("TeamLobbyReady"));
+            UIInput input = GameObject.Find("CoopChatInput").GetComponent<UIInput>();
+            input.value = "hi";
             mate.connection.Send(Message.Create("TeamLobbyChat", "hello"));
             RunFrames(300, true, () => mate.Service() && GameObject.Find("LabelReady") != null && text("CoopChat", "Label") != string.Empty);
             Assert.Equal(team.Select(h => InGame.Utils.LocUtils.Localize(Content.UnitsData[h].name)), Enumerable.Range(0, Model.Army.ARMY_SIZE).Select(i => text("MateTeam", "Slot" + i + "/Name")));
             Assert.Equal("[AAFFFF]mate-device: [FFFFFF]hello", text("CoopChat", "Label"));
+            Assert.Equal("hi", input.value);
 
             Tap("Button Ready");
-            GameObject.Find("CoopChatInput").GetComponent<UIInput>().value = "hi";
             Tap("Button Send");
             RunFrames(300, true, () => mate.Service() && mate.Received("TeamLobbyChat") != null);
             Assert.NotNull(mate.Received("TeamLobbyReady"));
             Assert.Equal("hi", mate.Received("TeamLobbyChat").GetString(0));
+            Assert.Equal(string.Empty, input.value);
 
             Tap("Button Cancel");
             RunFrames(300, true, () => mate.Service() && mate.Received("TeamLobbyPlayerLeft") != null);
