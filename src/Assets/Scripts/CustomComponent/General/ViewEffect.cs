@@ -651,8 +651,8 @@ public class ViewEffect
 		{
 			if(o != null) o.terminated = true;
 		}
-		if(permanent != null) permanent.terminated = false;
-		if(mesh != null) mesh.terminated = false;
+		if(permanent != null) permanent.terminated = true;
+		if(mesh != null) mesh.terminated = true;
 	}
 
 	internal void Dispose()
