@@ -53,10 +53,13 @@ namespace Game.Tests
 
             Common.GameObject red = Deploy(simulation, RedId, PlayerTeam.Red, UnitType.Unit1);
             Common.GameObject blue = Deploy(simulation, BlueId, PlayerTeam.Blue, UnitType.Unit1);
+            int walks = 0;
+            red.OnEvent += (sender, e) => { if (((ViewEventArgs)e).type == ViewEventArgs.VIEW_WALK) walks++; };
             float start = red.posx;
             for (int i = 0; i < 25; i++)
                 simulation.Step();
             Assert.True(red.posx > start, "a red unit walks towards the blue side");
+            Assert.Equal(1, walks);
             Assert.True(blue.posx < simulation.globals.laneLength / 2, "a blue unit walks towards the red side");
 
             while (!red.AttackComponent.HasEnemy && simulation.GetFrame() < 3000)

@@ -107,6 +107,7 @@ namespace Common
 			updatePosition &= attack == null || !attack.HasEnemy;
 			if (updatePosition)
 			{
+				State prevState = state;
 				state = State.Idle;
 
 				float nextCoord = gameObject.posx + stats.speed * deltaTime;
@@ -114,7 +115,6 @@ namespace Common
 				if (updatePosition)
 				{
 					gameObject.posx = nextCoord;
-					State prevState = state;
 					state = State.Walking;
 					if (prevState != State.Walking)
 					{
