@@ -537,7 +537,7 @@ public class Tutorial : MonoBehaviour {
 				foreach (GameObject o in objs) {
 					var go = o;
 					if (go.GetComponent<UIWidget>() == null) {
-						go = FindWorldToUIObject(go);
+						go = FindWorldToUIObject(go, "TutorialWorldToUI-" + o.name);
 					}
 					moveTo.AddTarget(go.transform);
 				}
@@ -909,15 +909,15 @@ public class Tutorial : MonoBehaviour {
 		return null;
 	}
 	
-	GameObject FindWorldToUIObject(GameObject targetObj) {
-		GameObject obj = GameObject.Find("TutorialWorldToUI");
-		// Create TutorialWorldToUI prefab once and keep referencing it
+	GameObject FindWorldToUIObject(GameObject targetObj, string helperName = "TutorialWorldToUI") {
+		GameObject obj = GameObject.Find(helperName);
+		// Create each helper from the TutorialWorldToUI prefab once and keep referencing it
 		if (obj == null) {
 			UICamera uiCam = FindObjectOfType(typeof(UICamera)) as UICamera;
 			UnityEngine.Object prefab = (UnityEngine.Object)Resources.Load("Tutorial/WorldToUI");
 			if (prefab != null) {
 				obj = (UnityEngine.Object)GameObject.Instantiate(prefab) as GameObject;
-				obj.name = "TutorialWorldToUI";
+				obj.name = helperName;
 				obj.transform.SetParent(uiCam.transform);
 			} else {
 				LogWarning("PREFAB NOT FOUND: Tutorial/WorldToUI");
