@@ -443,7 +443,7 @@ namespace Game.Tests
             Login(server, "third-device");
             Login(server, "fourth-device");
             ClientSession.instance.Send(Season.RANKING, 1L, 10L);
-            ranking.ParseFromMessage(GameWaits(Season.RANKING));
+            ranking.ParseFromMessage(GameWaits(Season.RANKING, m => { RankingList all = new RankingList(); all.ParseFromMessage(m); return all.entries.Count == rivals.Count + 3; }));
             List<string> others = ranking.entries.Select(e => e.pub.id).Except(rivals.Concat(new[] { id })).ToList();
             for (int i = 0; i < rivals.Count; i++)
             {
